@@ -1,0 +1,33 @@
+using System.Linq;
+using System.Reflection;
+using Teigha.Runtime;
+using Xunit;
+
+namespace ixsato.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void WithoutAValidLicenceNothingRuns()
+        {
+            TestHost.NewDrawing();
+            bool ran = false;
+            string output = TestHost.Output(() => Commands.RunLicensed(() => ran = true));
+            Assert.False(ran);
+            Assert.Contains("No valid licence was found.", output);
+        }
+
+        [Fact]
+        public void EveryCommandGoesThroughTheLicenceCheck()
+        {
+            var commands = typeof(Commands).GetMethods()
+                .Where(m => m.GetCustomAttribute<CommandMethodAttribute>() != null).ToList();
+            foreach (MethodInfo command in commands)
+            {
+                var doc = TestHost.NewDrawing();
+                string output = TestHost.Output(() => command.Invoke(new Commands(), null));
+                Assert.Contains("No valid licence was found.", output);
+            }
+        }
+    }
+}
