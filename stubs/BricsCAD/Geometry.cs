@@ -1,30 +1,18 @@
 // Stand-in for the host's Teigha.Geometry namespace (points, vectors, matrices with real arithmetic), its Extents3d (which the host keeps in
 // Teigha.DatabaseServices) and the Teigha.BoundaryRepresentation namespace that src names.
 using System;
+using System.Collections.Generic;
 
 namespace Teigha.Geometry
 {
-    public struct Tolerance
-    {
-        public Tolerance(double equalVector, double equalPoint) { EqualVector = equalVector; EqualPoint = equalPoint; }
-        public double EqualVector { get; }
-        public double EqualPoint { get; }
-        public static Tolerance Global => new Tolerance(1e-12, 1e-10);
-    }
-
     public struct Point2d
     {
         public Point2d(double x, double y) { X = x; Y = y; }
         public double X { get; }
         public double Y { get; }
-        public static Point2d Origin => new Point2d(0, 0);
-        public double GetDistanceTo(Point2d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
+        public double GetDistanceTo(Point2d p) => (p - this).Length;
         public Vector2d GetVectorTo(Point2d p) => p - this;
-        public Point3d Convert3d() => new Point3d(X, Y, 0);
-        public bool IsEqualTo(Point2d p) => IsEqualTo(p, Tolerance.Global);
-        public bool IsEqualTo(Point2d p, Tolerance t) => GetDistanceTo(p) <= t.EqualPoint;
         public static Point2d operator +(Point2d p, Vector2d v) => new Point2d(p.X + v.X, p.Y + v.Y);
-        public static Point2d operator -(Point2d p, Vector2d v) => new Point2d(p.X - v.X, p.Y - v.Y);
         public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
         public static bool operator ==(Point2d a, Point2d b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Point2d a, Point2d b) => !(a == b);
@@ -38,30 +26,14 @@ namespace Teigha.Geometry
         public Vector2d(double x, double y) { X = x; Y = y; }
         public double X { get; }
         public double Y { get; }
-        public static Vector2d XAxis => new Vector2d(1, 0);
-        public static Vector2d YAxis => new Vector2d(0, 1);
         public double Length => Math.Sqrt(X * X + Y * Y);
-        public double Angle { get { double a = Math.Atan2(Y, X); return a < 0 ? a + 2 * Math.PI : a; } }
-        public Vector2d GetNormal() { double l = Length; return new Vector2d(X / l, Y / l); }
         public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
-        public double GetAngleTo(Vector2d v) => Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / (Length * v.Length))));
-        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
-        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Vector2d operator -(Vector2d a) => new Vector2d(-a.X, -a.Y);
         public static Vector2d operator *(Vector2d a, double s) => new Vector2d(a.X * s, a.Y * s);
-        public static Vector2d operator *(double s, Vector2d a) => a * s;
-        public static Vector2d operator /(Vector2d a, double s) => new Vector2d(a.X / s, a.Y / s);
-        public static bool operator ==(Vector2d a, Vector2d b) => a.X == b.X && a.Y == b.Y;
-        public static bool operator !=(Vector2d a, Vector2d b) => !(a == b);
-        public override bool Equals(object o) => o is Vector2d v && v == this;
-        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31);
-        public override string ToString() => $"({X},{Y})";
     }
 
     public struct Point3d
     {
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public Point3d(double[] xyz) : this(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0) { }
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
@@ -70,27 +42,16 @@ namespace Teigha.Geometry
         public Vector3d GetVectorTo(Point3d p) => p - this;
         public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
         public Point3d TransformBy(Matrix3d m) => m.Apply(this);
-        public Point3d Add(Vector3d v) => this + v;
-        public Point3d Subtract(Vector3d v) => this - v;
-        public Point3d MultiplyBy(double s) => new Point3d(X * s, Y * s, Z * s);
-        public Point3d DivideBy(double s) => new Point3d(X / s, Y / s, Z / s);
-        public Point3d RotateBy(double angle, Vector3d axis, Point3d center) => TransformBy(Matrix3d.Rotation(angle, axis, center));
+        // The point's coordinates in the plane's own system (the one Matrix3d.WorldToPlane gives).
         public Point2d Convert2d(Plane plane)
         {
             Point3d q = TransformBy(Matrix3d.WorldToPlane(plane));
             return new Point2d(q.X, q.Y);
         }
-        public bool IsEqualTo(Point3d p) => IsEqualTo(p, Tolerance.Global);
-        public bool IsEqualTo(Point3d p, Tolerance t) => DistanceTo(p) <= t.EqualPoint;
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
-        public double[] ToArray() => new[] { X, Y, Z };
+        public bool IsEqualTo(Point3d p) => DistanceTo(p) <= 1e-10;
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3d operator *(Point3d p, double s) => p.MultiplyBy(s);
-        public static Point3d operator *(double s, Point3d p) => p.MultiplyBy(s);
-        public static Point3d operator *(Matrix3d m, Point3d p) => m.Apply(p);
-        public static Point3d operator /(Point3d p, double s) => p.DivideBy(s);
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
         public override bool Equals(object o) => o is Point3d p && p == this;
@@ -105,38 +66,31 @@ namespace Teigha.Geometry
         public double Y { get; }
         public double Z { get; }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
-        public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public Vector3d GetNormal() { double l = Length; return l == 0 ? this : new Vector3d(X / l, Y / l, Z / l); }
+        public Vector3d GetNormal() { double l = Length; return l == 0 ? this : this / l; }
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
         public double GetAngleTo(Vector3d v) => Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / (Length * v.Length))));
+        // Counterclockwise about the reference vector, from 0 to 2 pi.
         public double GetAngleTo(Vector3d v, Vector3d reference)
         {
             double a = GetAngleTo(v);
             return CrossProduct(v).DotProduct(reference) < 0 ? 2 * Math.PI - a : a;
         }
+        // The host's arbitrary axis rule.
         public Vector3d GetPerpendicularVector()
         {
-            // the host's arbitrary axis rule
             Vector3d n = GetNormal();
-            return Math.Abs(n.X) < 1.0 / 64 && Math.Abs(n.Y) < 1.0 / 64 ? YAxis.CrossProduct(n).GetNormal() : ZAxis.CrossProduct(n).GetNormal();
+            Vector3d w = Math.Abs(n.X) < 1.0 / 64 && Math.Abs(n.Y) < 1.0 / 64 ? new Vector3d(0, 1, 0) : ZAxis;
+            return w.CrossProduct(n).GetNormal();
         }
         public Vector3d TransformBy(Matrix3d m) => m.Apply(this);
-        public Vector3d RotateBy(double angle, Vector3d axis) => TransformBy(Matrix3d.Rotation(angle, axis, Point3d.Origin));
-        public Vector3d MultiplyBy(double s) => this * s;
-        public Vector3d DivideBy(double s) => this / s;
-        public Vector3d Negate() => -this;
-        public bool IsParallelTo(Vector3d v) => CrossProduct(v).Length <= Tolerance.Global.EqualVector * Length * v.Length + 1e-12;
-        public bool IsEqualTo(Vector3d v) => (this - v).Length <= Tolerance.Global.EqualVector;
-        public Vector2d Convert2d() => new Vector2d(X, Y);
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
         public static Vector3d operator *(Vector3d a, double s) => new Vector3d(a.X * s, a.Y * s, a.Z * s);
         public static Vector3d operator *(double s, Vector3d a) => a * s;
-        public static Vector3d operator *(Matrix3d m, Vector3d v) => m.Apply(v);
         public static Vector3d operator /(Vector3d a, double s) => new Vector3d(a.X / s, a.Y / s, a.Z / s);
         public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
@@ -158,108 +112,27 @@ namespace Teigha.Geometry
     {
     }
 
-    // A straight line through a point along a direction: an infinite Line3d or a LineSegment3d.
-    public abstract class LinearEntity3d
-    {
-        protected LinearEntity3d(Point3d point, Vector3d direction) { PointOnLine = point; Direction = direction; }
-        public Point3d PointOnLine { get; }
-        public Vector3d Direction { get; }
-        internal virtual bool Bounded => false;
-    }
-
-    public class Line3d : LinearEntity3d
-    {
-        public Line3d(Point3d point, Vector3d direction) : base(point, direction) { }
-
-        // The point where the two lines meet, or null when they are parallel or skew.
-        public Point3d[] IntersectWith(Line3d line)
-        {
-            Vector3d d1 = Direction, d2 = line.Direction, n = d1.CrossProduct(d2);
-            double nn = n.DotProduct(n);
-            if (nn <= 1e-20 * d1.DotProduct(d1) * d2.DotProduct(d2)) return null;
-            Vector3d w = line.PointOnLine - PointOnLine;
-            Point3d q1 = PointOnLine + d1 * (w.CrossProduct(d2).DotProduct(n) / nn);
-            Point3d q2 = line.PointOnLine + d2 * (w.CrossProduct(d1).DotProduct(n) / nn);
-            return q1.IsEqualTo(q2, new Tolerance(1e-10, 1e-8)) ? new[] { q1 } : null;
-        }
-    }
-
-    public class LineSegment3d : LinearEntity3d
-    {
-        public LineSegment3d(Point3d start, Point3d end) : base(start, end - start) { StartPoint = start; EndPoint = end; }
-        public Point3d StartPoint { get; }
-        public Point3d EndPoint { get; }
-        internal override bool Bounded => true;
-    }
-
-    public class CircularArc3d
-    {
-        // A full circle.
-        public CircularArc3d(Point3d center, Vector3d normal, double radius) { Center = center; Normal = normal.GetNormal(); Radius = radius; }
-        public Point3d Center { get; }
-        public Vector3d Normal { get; }
-        public double Radius { get; }
-
-        // The points where the line meets the circle, or null when there are none.
-        public Point3d[] IntersectWith(LinearEntity3d line)
-        {
-            const double tol = 1e-8;
-            Point3d a = line.PointOnLine;
-            Vector3d d = line.Direction, ac = a - Center;
-            var ts = new System.Collections.Generic.List<double>();
-            double dn = d.DotProduct(Normal);
-            if (Math.Abs(dn) <= tol * d.Length)
-            {
-                // In the circle's plane (or parallel to it): solve |a + t d - c| = r.
-                if (Math.Abs(ac.DotProduct(Normal)) > tol) return null;
-                double qa = d.DotProduct(d), qb = 2 * d.DotProduct(ac), qc = ac.DotProduct(ac) - Radius * Radius;
-                double disc = qb * qb - 4 * qa * qc;
-                if (disc < -tol) return null;
-                if (disc <= tol) ts.Add(-qb / (2 * qa));
-                else { ts.Add((-qb - Math.Sqrt(disc)) / (2 * qa)); ts.Add((-qb + Math.Sqrt(disc)) / (2 * qa)); }
-            }
-            else
-            {
-                // Through the plane: one point, on the circle or not.
-                double t = (Center - a).DotProduct(Normal) / dn;
-                if (Math.Abs((a + d * t).DistanceTo(Center) - Radius) <= tol) ts.Add(t);
-            }
-            var result = new System.Collections.Generic.List<Point3d>();
-            foreach (double t in ts)
-                if (!line.Bounded || (t >= -tol && t <= 1 + tol)) result.Add(a + d * t);
-            return result.Count == 0 ? null : result.ToArray();
-        }
-    }
-
     public class Plane
     {
-        public Plane() : this(Point3d.Origin, Vector3d.ZAxis) { }
         public Plane(Point3d origin, Vector3d normal) { PointOnPlane = origin; Normal = normal.GetNormal(); }
-        public Point3d PointOnPlane { get; }
-        public Vector3d Normal { get; }
+        internal Point3d PointOnPlane { get; }
+        internal Vector3d Normal { get; }
     }
 
     public struct CoordinateSystem3d
     {
-        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis)
-        {
-            Origin = origin; Xaxis = xAxis; Yaxis = yAxis; Zaxis = xAxis.CrossProduct(yAxis).GetNormal();
-        }
-        public Point3d Origin { get; }
+        internal CoordinateSystem3d(Vector3d xAxis) { Xaxis = xAxis; }
         public Vector3d Xaxis { get; }
-        public Vector3d Yaxis { get; }
-        public Vector3d Zaxis { get; }
     }
 
     public struct Matrix3d
     {
-        // row-major 4x4; m[r * 4 + c]
+        // Row-major 4x4, m[row * 4 + column]; the default value is the identity.
         readonly double[] m;
-        public Matrix3d(double[] data) { m = (double[])data.Clone(); }
+        public Matrix3d(double[] data) { m = data; }
         double[] E => m ?? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
-        public double this[int row, int column] => E[row * 4 + column];
-        public double[] ToArray() => (double[])E.Clone();
-        public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
+
+        public static Matrix3d Identity => new Matrix3d(null);
 
         public static Matrix3d Displacement(Vector3d v) =>
             new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
@@ -281,52 +154,22 @@ namespace Teigha.Geometry
             return Displacement(o) * r * Displacement(-o);
         }
 
-        public static Matrix3d Mirroring(Plane plane)
-        {
-            Vector3d n = plane.Normal;
-            Vector3d o = plane.PointOnPlane.GetAsVector();
-            var r = new Matrix3d(new double[] {
-                1 - 2 * n.X * n.X, -2 * n.X * n.Y, -2 * n.X * n.Z, 0,
-                -2 * n.X * n.Y, 1 - 2 * n.Y * n.Y, -2 * n.Y * n.Z, 0,
-                -2 * n.X * n.Z, -2 * n.Y * n.Z, 1 - 2 * n.Z * n.Z, 0,
-                0, 0, 0, 1 });
-            return Displacement(o) * r * Displacement(-o);
-        }
-
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
-                                                     Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis)
-        {
-            Matrix3d from = Frame(fromOrigin, fromXAxis, fromYAxis, fromZAxis);
-            Matrix3d to = Frame(toOrigin, toXAxis, toYAxis, toZAxis);
-            return to * from.Inverse();
-        }
-
+        // The plane's system in world coordinates: its X axis by the arbitrary axis rule.
         public static Matrix3d PlaneToWorld(Vector3d normal) => PlaneToWorld(new Plane(Point3d.Origin, normal));
 
-        public static Matrix3d PlaneToWorld(Plane plane)
-        {
-            Vector3d z = plane.Normal;
-            Vector3d x = z.GetPerpendicularVector();
-            Vector3d y = z.CrossProduct(x).GetNormal();
-            return Frame(plane.PointOnPlane, x, y, z);
-        }
-
-        public static Matrix3d WorldToPlane(Vector3d normal) => PlaneToWorld(normal).Inverse();
         public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
 
-        static Matrix3d Frame(Point3d o, Vector3d x, Vector3d y, Vector3d z) =>
-            new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
+        static Matrix3d PlaneToWorld(Plane plane)
+        {
+            Vector3d z = plane.Normal, x = z.GetPerpendicularVector(), y = z.CrossProduct(x).GetNormal();
+            Point3d o = plane.PointOnPlane;
+            return new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
+        }
 
         public CoordinateSystem3d CoordinateSystem3d
         {
-            get
-            {
-                double[] e = E;
-                return new CoordinateSystem3d(new Point3d(e[3], e[7], e[11]), new Vector3d(e[0], e[4], e[8]), new Vector3d(e[1], e[5], e[9]));
-            }
+            get { double[] e = E; return new CoordinateSystem3d(new Vector3d(e[0], e[4], e[8])); }
         }
-
-        public Vector3d Translation { get { double[] e = E; return new Vector3d(e[3], e[7], e[11]); } }
 
         internal Point3d Apply(Point3d p)
         {
@@ -344,9 +187,6 @@ namespace Teigha.Geometry
                                 e[8] * v.X + e[9] * v.Y + e[10] * v.Z);
         }
 
-        public Matrix3d PreMultiplyBy(Matrix3d left) => left * this;
-        public Matrix3d PostMultiplyBy(Matrix3d right) => this * right;
-
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
             double[] x = a.E, y = b.E, r = new double[16];
@@ -357,10 +197,10 @@ namespace Teigha.Geometry
             return new Matrix3d(r);
         }
 
+        // Gauss-Jordan elimination with partial pivoting.
         public Matrix3d Inverse()
         {
-            // Gauss-Jordan on the 4x4
-            double[] a = ToArray(), inv = Identity.ToArray();
+            double[] a = (double[])E.Clone(), inv = Identity.E;
             for (int c = 0; c < 4; c++)
             {
                 int p = c;
@@ -382,16 +222,77 @@ namespace Teigha.Geometry
             }
             return new Matrix3d(inv);
         }
+    }
 
-        public static bool operator ==(Matrix3d a, Matrix3d b)
+    // A straight line through a point along a direction: an infinite Line3d or a LineSegment3d.
+    public abstract class LinearEntity3d
+    {
+        protected LinearEntity3d(Point3d point, Vector3d direction) { PointOnLine = point; Direction = direction; }
+        internal Point3d PointOnLine { get; }
+        internal Vector3d Direction { get; }
+        internal virtual bool Bounded => false;
+    }
+
+    public class Line3d : LinearEntity3d
+    {
+        public Line3d(Point3d point, Vector3d direction) : base(point, direction) { }
+
+        // The point where the two lines meet, or null when they are parallel or skew.
+        public Point3d[] IntersectWith(Line3d line)
         {
-            double[] x = a.E, y = b.E;
-            for (int i = 0; i < 16; i++) if (x[i] != y[i]) return false;
-            return true;
+            Vector3d d1 = Direction, d2 = line.Direction, n = d1.CrossProduct(d2);
+            double nn = n.DotProduct(n);
+            if (nn <= 1e-20 * d1.DotProduct(d1) * d2.DotProduct(d2)) return null;
+            Vector3d w = line.PointOnLine - PointOnLine;
+            Point3d q1 = PointOnLine + d1 * (w.CrossProduct(d2).DotProduct(n) / nn);
+            Point3d q2 = line.PointOnLine + d2 * (w.CrossProduct(d1).DotProduct(n) / nn);
+            return q1.DistanceTo(q2) <= 1e-8 ? new[] { q1 } : null;
         }
-        public static bool operator !=(Matrix3d a, Matrix3d b) => !(a == b);
-        public override bool Equals(object o) => o is Matrix3d x && x == this;
-        public override int GetHashCode() => E[3].GetHashCode() ^ E[7].GetHashCode();
+    }
+
+    public class LineSegment3d : LinearEntity3d
+    {
+        public LineSegment3d(Point3d start, Point3d end) : base(start, end - start) { }
+        internal override bool Bounded => true;
+    }
+
+    public class CircularArc3d
+    {
+        // A full circle.
+        public CircularArc3d(Point3d center, Vector3d normal, double radius) { this.center = center; this.normal = normal.GetNormal(); this.radius = radius; }
+        readonly Point3d center;
+        readonly Vector3d normal;
+        readonly double radius;
+
+        // The points where the line meets the circle, or null when there are none.
+        public Point3d[] IntersectWith(LinearEntity3d line)
+        {
+            const double tol = 1e-8;
+            Point3d a = line.PointOnLine;
+            Vector3d d = line.Direction, ac = a - center;
+            var ts = new List<double>();
+            double dn = d.DotProduct(normal);
+            if (Math.Abs(dn) <= tol * d.Length)
+            {
+                // In the circle's plane (or parallel to it): solve |a + t d - c| = r.
+                if (Math.Abs(ac.DotProduct(normal)) > tol) return null;
+                double qa = d.DotProduct(d), qb = 2 * d.DotProduct(ac), qc = ac.DotProduct(ac) - radius * radius;
+                double disc = qb * qb - 4 * qa * qc;
+                if (disc < -tol) return null;
+                if (disc <= tol) ts.Add(-qb / (2 * qa));
+                else { ts.Add((-qb - Math.Sqrt(disc)) / (2 * qa)); ts.Add((-qb + Math.Sqrt(disc)) / (2 * qa)); }
+            }
+            else
+            {
+                // Through the plane: one point, on the circle or not.
+                double t = (center - a).DotProduct(normal) / dn;
+                if (Math.Abs((a + d * t).DistanceTo(center) - radius) <= tol) ts.Add(t);
+            }
+            var result = new List<Point3d>();
+            foreach (double t in ts)
+                if (!line.Bounded || (t >= -tol && t <= 1 + tol)) result.Add(a + d * t);
+            return result.Count == 0 ? null : result.ToArray();
+        }
     }
 }
 
@@ -412,8 +313,7 @@ namespace Teigha.DatabaseServices
             MaxPoint = new Point3d(Math.Max(MaxPoint.X, p.X), Math.Max(MaxPoint.Y, p.Y), Math.Max(MaxPoint.Z, p.Z));
         }
 
-        public void AddExtents(Extents3d e) { AddPoint(e.MinPoint); AddPoint(e.MaxPoint); }
-
+        // The box around the eight transformed corners.
         public void TransformBy(Matrix3d m)
         {
             Point3d a = MinPoint, b = MaxPoint;
@@ -424,8 +324,6 @@ namespace Teigha.DatabaseServices
                         e.AddPoint(new Point3d(x, y, z).TransformBy(m));
             this = e;
         }
-
-        public override string ToString() => $"({MinPoint},{MaxPoint})";
     }
 }
 

@@ -1,5 +1,4 @@
-// Stand-in for the host's Teigha.GraphicsInterface and Teigha.GraphicsSystem namespaces: what a jig's WorldDraw uses; drawing shows nothing.
-using System.Collections.Generic;
+// Stand-in for the host's Teigha.GraphicsInterface and Teigha.GraphicsSystem namespaces: what a jig's WorldDraw uses; it draws nothing.
 using Teigha.Geometry;
 
 namespace Teigha.GraphicsInterface
@@ -12,25 +11,11 @@ namespace Teigha.GraphicsInterface
         public WorldGeometry Geometry { get; } = new WorldGeometry();
     }
 
+    // The stand-in has no screen: drawing calls succeed and show nothing.
     public class WorldGeometry
     {
-        readonly Stack<Matrix3d> transforms = new Stack<Matrix3d>();
-
-        public Matrix3d ModelTransform => transforms.Count == 0 ? Matrix3d.Identity : transforms.Peek();
-
-        public bool PushModelTransform(Matrix3d matrix)
-        {
-            transforms.Push(ModelTransform * matrix);
-            return true;
-        }
-
-        public bool PopModelTransform()
-        {
-            transforms.Pop();
-            return true;
-        }
-
-        // Nothing is shown: the stand-in has no screen.
+        public bool PushModelTransform(Matrix3d matrix) => true;
+        public bool PopModelTransform() => true;
         public bool Draw(Drawable value) => true;
     }
 
