@@ -708,7 +708,7 @@ namespace GetRackInfoFinal
         {
             // Closes this dialog before showing the Table form.
             this.Close();
-            Table t = new Table();
+            raldadex.GUI.Table t = new raldadex.GUI.Table();
             t.Show();
 
         }

@@ -256,7 +256,7 @@ namespace GetRackInfoFinal
                                 // Only LOCATION values shaped like "<rack>, Unit <n>, <side>" or
                                 // "<rack>, Top, <side>" are kept; blocks whose location does not
                                 // match are left out of the sorted result entirely.
-                                System.Text.RegularExpressions.Regex mountType = new System.Text.RegularExpressions.Regex(@"(.+)(, )(Unit||Top)( \d+)?(, )(.+)");
+                                System.Text.RegularExpressions.Regex mountType = new System.Text.RegularExpressions.Regex(@"(.+)(, )(Unit|Top)( \d+)?(, )(.+)");
                                 if (mountType.Match(attr.TextString).Success)
                                 {
                                     LocationList.Add(attr.TextString);
@@ -356,7 +356,7 @@ namespace GetRackInfoFinal
             }
             
             //get DistinctedBR_ID list
-            List<Teigha.DatabaseServices.ObjectId> tempDistinctHighlight = ListofCardLocations.OrderBy(x => x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(1)).ThenBy(x => x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(2).Split(' ').ElementAt(1)).Select(x => x.Obj).ToList();
+            List<Teigha.DatabaseServices.ObjectId> tempDistinctHighlight = ListofCardLocations.OrderBy(x => System.Text.RegularExpressions.Regex.Replace(x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(1), @"\d+", m => m.Value.PadLeft(9, '0'))).ThenBy(x => System.Text.RegularExpressions.Regex.Replace(x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(2).Split(' ').ElementAt(1), @"\d+", m => m.Value.PadLeft(9, '0'))).Select(x => x.Obj).ToList();
             // CardLocationList has the same order as the returned ids, but only the ids are
             // returned.
             List<string> CardLocationList = ListofCardLocations.OrderBy(x => x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(1)).ThenBy(x => x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(2).Split(' ').ElementAt(1)).Select(x => x.Location).ToList();
@@ -902,7 +902,7 @@ namespace GetRackInfoFinal
                 // This window is closed before the Table window opens; any exception raised here
                 // is swallowed.
                 Close();
-                Table table = new Table();
+                raldadex.GUI.Table table = new raldadex.GUI.Table();
                 table.Show();
             }
             catch

@@ -21,6 +21,9 @@ namespace ixsato
         {
         }
 
+        [CommandMethod("INSERTIMAGE")] public void InsertImage() => RunLicensed(() => Application.ShowModelessWindow(new cysaria.GUI.MainForm()));
+        [CommandMethod("STRUCTURAL")] public void Structural() => RunLicensed(() => Application.ShowModelessWindow(new cysaria.GUI.MainManager()));
+
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
         /// A check that cannot run counts as no valid licence.

@@ -1,4 +1,4 @@
-// Stand-in for the host's Teigha.DatabaseServices objects and entities: DBObject, Entity, Line, Polyline, Circle, texts, block references and attributes.
+// Stand-in for the host's Teigha.DatabaseServices objects and entities: DBObject, Entity, Line, Polyline, Circle, texts, block references and attributes, raster images.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -457,5 +457,52 @@ namespace Teigha.DatabaseServices
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class RasterImage : Entity { }
+    // A picture placed in the drawing: its definition, and its lower-left corner and sides (Orientation).
+    public class RasterImage : Entity
+    {
+        public ObjectId ImageDefId { get; set; }
+        public CoordinateSystem3d Orientation { get; set; }
+        public bool ShowImage { get; set; }
+        public void AssociateRasterDef(RasterImageDef imageDef) => ImageDefId = imageDef.ObjectId;
+        internal override IEnumerable<Point3d> ExtentPoints
+        {
+            get { var o = Orientation; return new[] { o.Origin, o.Origin + o.Xaxis, o.Origin + o.Yaxis, o.Origin + o.Xaxis + o.Yaxis }; }
+        }
+        public override void TransformBy(Matrix3d transform)
+        {
+            var o = Orientation;
+            Orientation = new CoordinateSystem3d(o.Origin.TransformBy(transform), o.Xaxis.TransformBy(transform), o.Yaxis.TransformBy(transform));
+        }
+    }
+
+    // The picture file behind raster images, kept in the drawing's image dictionary.
+    public class RasterImageDef : DBObject
+    {
+        public string SourceFileName { get; set; } = "";
+        public static ObjectId GetImageDictionary(Database database) =>
+            database.objects.Values.OfType<DBDictionary>().FirstOrDefault(d => d.isImageDictionary && !d.IsErased)?.ObjectId ?? ObjectId.Null;
+        public static ObjectId CreateImageDictionary(Database database) => database.Add(new DBDictionary { isImageDictionary = true }, null);
+    }
+
+    // Named entries, each an object owned by the dictionary.
+    public class DBDictionary : DBObject
+    {
+        internal bool isImageDictionary;
+        internal List<string> names = new List<string>();
+        internal List<ObjectId> ids = new List<ObjectId>();
+        int Find(string name)
+        {
+            for (int i = names.Count - 1; i >= 0; i--)
+                if (string.Equals(names[i], name, StringComparison.OrdinalIgnoreCase) && !ids[i].IsErased) return i;
+            return -1;
+        }
+        public bool Contains(string entryName) => Find(entryName) >= 0;
+        public ObjectId GetAt(string entryName) => Find(entryName) is int i && i >= 0 ? ids[i] : throw new Runtime.Exception(Runtime.ErrorStatus.KeyNotFound);
+        public ObjectId SetAt(string searchKey, DBObject newValue)
+        {
+            ObjectId id = database.Add(newValue, this);
+            names.Add(searchKey); ids.Add(id);
+            return id;
+        }
+    }
 }

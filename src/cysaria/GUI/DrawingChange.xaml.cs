@@ -1,4 +1,5 @@
 using ixsato.Properties;
+using SoftDatabase = raldadex.SQLite.SQLiteMethods;
 using System;
 using System.Collections.Generic;
 using System.IO;

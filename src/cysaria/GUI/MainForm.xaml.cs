@@ -1,4 +1,5 @@
 using ixsato.Properties;
+using SoftDatabase = raldadex.SQLite.SQLiteMethods;
 using DocumentFormat.OpenXml.Bibliography;
 using SpreadsheetLight;
 using System;

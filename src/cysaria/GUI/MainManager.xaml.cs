@@ -12,7 +12,6 @@ using Teigha.Geometry;
 using Color = System.Windows.Media.Color;
 using Teigha.DatabaseServices;
 using Teigha.Colors;
-using CreatePanel;
 using Microsoft.Win32;
 using System.Windows.Controls.Primitives;
 using System.Drawing.Printing;
@@ -315,7 +314,7 @@ namespace cysaria.GUI
                     sl.AutoFitColumn(1, 3);
 
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
-                    saveFileDialog.Filter = "Excel file (*.xls)|*.xls";
+                    saveFileDialog.Filter = "Excel file (*.xlsx)|*.xlsx";
                     if (saveFileDialog.ShowDialog() == true)
                     {
                         try
