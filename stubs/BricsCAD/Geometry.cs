@@ -66,6 +66,7 @@ namespace Teigha.Geometry
         public double Y { get; }
         public double Z { get; }
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
+        public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public Vector3d GetNormal() { double l = Length; return l == 0 ? this : this / l; }
@@ -121,8 +122,10 @@ namespace Teigha.Geometry
 
     public struct CoordinateSystem3d
     {
-        internal CoordinateSystem3d(Vector3d xAxis) { Xaxis = xAxis; }
+        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis) { Origin = origin; Xaxis = xAxis; Yaxis = yAxis; }
+        public Point3d Origin { get; }
         public Vector3d Xaxis { get; }
+        public Vector3d Yaxis { get; }
     }
 
     public struct Matrix3d
@@ -168,7 +171,7 @@ namespace Teigha.Geometry
 
         public CoordinateSystem3d CoordinateSystem3d
         {
-            get { double[] e = E; return new CoordinateSystem3d(new Vector3d(e[0], e[4], e[8])); }
+            get { double[] e = E; return new CoordinateSystem3d(new Point3d(e[3], e[7], e[11]), new Vector3d(e[0], e[4], e[8]), new Vector3d(e[1], e[5], e[9])); }
         }
 
         internal Point3d Apply(Point3d p)
