@@ -1,8 +1,6 @@
 using ixsato;
 using ixsato.Properties;
 using raldadex.CAD;
-using raldadex.equipment_assignment;
-using raldadex.forms;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using System;
@@ -16,7 +14,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Path = System.IO.Path;
 using Application = Bricscad.ApplicationServices.Application;
-using ixsato.GUI;
 using System.Windows.Threading;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;

@@ -21,6 +21,9 @@ namespace ixsato
         {
         }
 
+        [CommandMethod("FLOORPLANS")] public void Floorplans() => RunLicensed(() => Application.ShowModelessWindow(new raldadex.GUI.MainWindow()));
+        [CommandMethod("EQUIPMENTASSIGNMENT")] public void EquipmentAssignment() => RunLicensed(() => Application.ShowModelessWindow(new equipment_assignment.EquipmentAssignment()));
+
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
         /// A check that cannot run counts as no valid licence.

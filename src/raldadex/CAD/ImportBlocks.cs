@@ -8,7 +8,6 @@ using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using raldadex.JIG;
 using raldadex.Classes;
-using raldadex.forms;
 using Attribute = raldadex.CAD.Attribute;
 
 namespace raldadex.CAD

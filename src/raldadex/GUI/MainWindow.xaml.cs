@@ -1,4 +1,3 @@
-using ixsato.Floorplans.GUI;
 using ixsato.Properties;
 using raldadex.CAD;
 using raldadex.Classes;
@@ -7,7 +6,6 @@ using raldadex.SQLite;
 using raldadex.XML;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
-using CreatePanel.GUI;
 using Microsoft.Win32;
 using System;
 using System.Collections;
