@@ -50,19 +50,19 @@ namespace equipment_assignment
                 // Opened ForWrite because the XData property is assigned further down.
                 Entity entity = (Entity)transaction.GetObject(obj, OpenMode.ForWrite);
 
-                // Entities with no extended data return null, so they take the separate path that
+                // Entities with no extended data of this application return null, so they take the path that
                 // builds a fresh buffer.
-                if (entity.XData != null) {
+                if (entity.GetXDataForApplication(appName) != null) {
 
                     // Get old XData
-                    TypedValue[] TV = entity.XData.AsArray();
+                    TypedValue[] TV = entity.GetXDataForApplication(appName).AsArray();
 
                     // Check if it is the right appName
                     if (TV[0].Value.ToString() == appName) {
                         // When the first value matches appName, the new entries are appended after
                         // the ones already stored. Two stored items plus one new item give 1 + 9
                         // values.
-                        ResultBuffer rb = entity.XData;
+                        ResultBuffer rb = entity.GetXDataForApplication(appName);
 
                         foreach (EquipmentAssignmentClass eac in list) {
                             // This adds our EquipmentAssignmentClasse values to the result buffer

@@ -17,10 +17,10 @@ namespace raldadex.GUI
         {
             InitializeComponent();
 
-            // Manufacturers are the file names in the shared folder, with dot-prefixed files
+            // Manufacturers are the .xml file names in the shared folder, with dot-prefixed files
             // skipped. The combo box shows them without extension, and that name rebuilds the file
             // path below.
-            _manufacturers = GetFilesFromFolder(@"C:\Users\Public\SharedLibrary");
+            _manufacturers = GetFilesFromFolder(@"C:\Users\Public\SharedLibrary").Where(x => x.EndsWith(".xml")).ToList();
             ManufacturerCombobox.ItemsSource = _manufacturers.Select(x => System.IO.Path.GetFileNameWithoutExtension(x)).ToList();
         }
 

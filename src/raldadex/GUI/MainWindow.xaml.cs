@@ -99,10 +99,10 @@ namespace raldadex.GUI
             svm = new SymbolViewModel();
             SymbolsDataGrid.DataContext = svm;
 
-            // Each file in this shared folder counts as one manufacturer. GetModelsFromDatabase
+            // Each .xml file in this shared folder counts as one manufacturer. GetModelsFromDatabase
             // later rebuilds the path as this folder plus the name plus ".xml", so these files are
             // expected to carry that extension.
-            _manufacturers = GetFilesFromFolder(@"C:\Users\Public\SharedLibrary");
+            _manufacturers = GetFilesFromFolder(@"C:\Users\Public\SharedLibrary").Where(x => x.EndsWith(".xml")).ToList();
             ManufacturerCombobox.ItemsSource = _manufacturers.Select(x=>Path.GetFileNameWithoutExtension(x)).ToList();
 
             // Keeps the tray tree sorted as items are added or changed.
@@ -876,6 +876,7 @@ namespace raldadex.GUI
             {
                 return;
             }
+            if (e.EditAction == DataGridEditAction.Cancel) return;
             Symbol symbol = (Symbol)SymbolsDataGrid.SelectedItem;
             TextBox textBox = e.EditingElement as TextBox;
             var column = e.Column;
@@ -1601,7 +1602,7 @@ namespace raldadex.GUI
             try
             {
                 string applicationName = "AVCADAdditionalComponents";
-                var currentCableRoute = CableRoutesDataGrid.SelectedItem as raldadex.Classes.CableRoute;
+                var currentCableRoute = CableRoutesDataGrid.SelectedItems[CableRoutesDataGrid.SelectedItems.Count - 1] as raldadex.Classes.CableRoute;
                 ObjectId additionalId = GetObjectIdFromHandle(currentCableRoute.UniqueId);
                 using (doc.LockDocument())
                 {
@@ -1614,7 +1615,7 @@ namespace raldadex.GUI
                         {
                             // Предполагаем, что Label и TextBox находятся в StackPanel
                             // Ищем Label и TextBox внутри StackPanel
-                            string model = ((System.Windows.Controls.Label)stackPanel.Children[0]).Content.ToString().Replace(":", "");
+                            string model = ((System.Windows.Controls.Label)stackPanel.Children[0]).Content.ToString();
                             // Rows whose quantity is not a whole number are dropped silently and
                             // are not saved.
                             if (int.TryParse(((System.Windows.Controls.TextBox)stackPanel.Children[1]).Text, out int value))

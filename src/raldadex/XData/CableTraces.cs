@@ -51,7 +51,7 @@ namespace raldadex.XData
             CableTrace trace = new CableTrace();
             // Index 0 is the app-name entry, and 1 to 3 are the strings in SetXData order. Missing
             // entries leave the property at its default, and extra ones are ignored.
-            TypedValue[] values = ent.XData.AsArray();
+            TypedValue[] values = ent.GetXDataForApplication(appName).AsArray();
             for (int i = 0; i < values.Count(); i++)
             {
                 if (i == 1)

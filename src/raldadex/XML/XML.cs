@@ -54,14 +54,12 @@ namespace raldadex.XML
                     if (tagConduitItem.Header.ToString() == "Width")
                     {
                         TreeViewItem item = (TreeViewItem)tagConduitItem.Items[0];
-                        // The width is parsed with the current culture, so the decimal separator
-                        // in the catalogue must match it.
-                        conduit.Width = Convert.ToDouble(item.Header);
+                        conduit.Width = Convert.ToDouble(item.Header, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (tagConduitItem.Header.ToString() == "Height")
                     {
                         TreeViewItem item = (TreeViewItem)tagConduitItem.Items[0];
-                        conduit.Height = Convert.ToDouble(item.Header);
+                        conduit.Height = Convert.ToDouble(item.Header, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if(tagConduitItem.Header.ToString() == "System")
                     {
