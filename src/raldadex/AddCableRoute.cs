@@ -11,7 +11,7 @@ namespace raldadex
     /// Makes a picked polyline a cable trace: its XData under the traces application name holds
     /// its own handle, the trace title and its length rounded up. Cancelling the pick adds nothing.
     /// </summary>
-    class AddCableRoute
+    public class AddCableRoute
     {
         public AddCableRoute(string title)
         {
