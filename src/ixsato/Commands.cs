@@ -23,6 +23,9 @@ namespace ixsato
 
         [CommandMethod("INSERTIMAGE")] public void InsertImage() => RunLicensed(() => Application.ShowModelessWindow(new cysaria.GUI.MainForm()));
         [CommandMethod("STRUCTURAL")] public void Structural() => RunLicensed(() => Application.ShowModelessWindow(new cysaria.GUI.MainManager()));
+        [CommandMethod("GETRACKINFO")] public void GetRackInfo() => RunLicensed(() => Application.ShowModelessWindow(new GetRackInfoFinal.GetRackInfo_wpf()));
+        [CommandMethod("FLOORPLANS")] public void Floorplans() => RunLicensed(() => Application.ShowModelessWindow(new raldadex.GUI.MainWindow()));
+        [CommandMethod("EQUIPMENTASSIGNMENT")] public void EquipmentAssignment() => RunLicensed(() => Application.ShowModelessWindow(new equipment_assignment.EquipmentAssignment()));
 
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
