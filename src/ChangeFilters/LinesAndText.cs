@@ -13,6 +13,7 @@ using Teigha.Runtime;
 using System.Data.SQLite;
 
 using BELDAVIO;
+using ChangeVariable = Scheme_Manager.ChangeVariable;
 
 namespace ChangeFilters {
     /// <summary>

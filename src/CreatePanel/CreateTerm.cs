@@ -1,7 +1,6 @@
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Teigha.Geometry;
-using CreatePanel.Dialogs;
 using Teigha.DatabaseServices;
 using BricscanApp = Bricscad.ApplicationServices.Application;
 using Teigha.Runtime;

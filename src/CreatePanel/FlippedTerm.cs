@@ -1,7 +1,6 @@
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Teigha.Geometry;
-using Bricscad.FileExtension;
 using Teigha.DatabaseServices;
 using Teigha.Runtime;
 using Teigha.Colors;

@@ -44,5 +44,9 @@ namespace ixsato
             }
             body();
         }
+
+        [CommandMethod("CREATEPATCH")] public void CreatePatch() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel()));
+        [CommandMethod("CREATETERM")] public void CreateTerm() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel { Tabs = { SelectedIndex = 1 } }));
+        [CommandMethod("CHANGEFILTERS")] public void ChangeFilters() => RunLicensed(() => new global::ChangeFilters.ChangeDeviceFilters());
     }
 }
