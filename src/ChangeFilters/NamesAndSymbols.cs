@@ -48,10 +48,10 @@ namespace ChangeFilters
                     string[] strarr = blockName.Split('_');
                     int lastInteger = Convert.ToInt32(strarr[strarr.Count() - 1]);
                     lastInteger++;
-                    // Only the first segment is kept, so "Rack_Main_3" becomes "Rack_4"; the loop
-                    // repeats until the sanitized form is free, giving the caller the unsanitized
-                    // name.
-                    blockName = strarr[0] + "_" + lastInteger;
+                    // Every segment but the counter is kept, so "Rack_Main_3" becomes
+                    // "Rack_Main_4"; the loop repeats until the sanitized form is free, giving the
+                    // caller the unsanitized name.
+                    blockName = string.Join("_", strarr, 0, strarr.Length - 1) + "_" + lastInteger;
                     result = blockName;
                 }
                 else

@@ -106,11 +106,11 @@ namespace CreatePanel
                         {
                             //changing name
                             string[] splitOne = NameOfPatch.Split('_');
-                            // The number after the first underscore is read as the suffix, so that
-                            // part must parse as an integer.
-                            int increment = Convert.ToInt32(splitOne[1]);
+                            // The number after the last underscore is the suffix, so a Sysname
+                            // holding '_' keeps its own parts.
+                            int increment = Convert.ToInt32(splitOne[splitOne.Length - 1]);
                             increment = increment + 1;
-                            NameOfPatch = splitOne[0] + "_" + increment.ToString();
+                            NameOfPatch = string.Join("_", splitOne, 0, splitOne.Length - 1) + "_" + increment.ToString();
                             actualName = NameOfPatch;
                         }
                         else
@@ -192,6 +192,8 @@ namespace CreatePanel
                         AttributeDefinition _attDefPdepth = new AttributeDefinition();
                         AttributeAdd depth = new AttributeAdd(_attDefPdepth, 1.8, "PATCHDEPTH", patchInfo, "PatchName", new Point3d(-1, -1.8, 0), true, btr, myT, br);
                     }
+                    // A cancelled drag draws nothing: the transaction is dropped uncommitted.
+                    if (pr.Status != PromptStatus.OK) return;
                     // Rows 1 to quantity-1 are stacked under the first row. A quantity of 0 or 1
                     // leaves only the first row.
                     for (int i = 1; i < RackNumber; i++)
@@ -208,9 +210,9 @@ namespace CreatePanel
                             {
                                 //changing name
                                 string[] splitOne = NameOfPatch1.Split('_');
-                                int increment = Convert.ToInt32(splitOne[1]);
+                                int increment = Convert.ToInt32(splitOne[splitOne.Length - 1]);
                                 increment = increment + 1;
-                                NameOfPatch1 = splitOne[0] + "_" + increment.ToString();
+                                NameOfPatch1 = string.Join("_", splitOne, 0, splitOne.Length - 1) + "_" + increment.ToString();
                                 actualName1 = NameOfPatch1;
                             }
                             else

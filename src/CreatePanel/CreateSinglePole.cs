@@ -134,12 +134,9 @@ namespace CreatePanel
                     }
                     //-------------------------------         
                     MyBlockJig jig = new MyBlockJig();
-                    // The drag happens inside the open transaction. If the user cancels, the block
-                    // definition is still committed with no reference placed, and the stacked
-                    // connectors below are still created at Position.
+                    // The drag happens inside the open transaction.
                     PromptResult pr = jig.DragMe(btr.ObjectId, out Point3d pt);
-                    // Position is static. When the jig is cancelled, the stacked connectors use
-                    // whatever point the jig returned.
+                    // Position is static, so the stacked connectors below read it.
                     Position = pt;
                     string description="";
                     string oldNamePatch="";
@@ -203,6 +200,8 @@ namespace CreatePanel
                         AttributeAdd AttTermDepth= new AttributeAdd(attTermDepth, 1.8, "TERMDEPTH", PatchDepth, "TermName", new Point3d(-1, -1.8, 0), true, btr, trans, br);
                     }
 
+                    // A cancelled drag draws nothing: the transaction is dropped uncommitted.
+                    if (pr.Status != PromptStatus.OK) return;
                     // The loop starts at 1 because type 0 is drawn by the dragged first connector.
                     // Each further type gets its own uniquely named block definition.
                     for (int i = 1; i < Types.Count(); i++)

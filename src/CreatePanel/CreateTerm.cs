@@ -185,8 +185,7 @@ namespace CreatePanel
                     }
 
                     // The reference and its attributes for the first type are created only when
-                    // placement is confirmed. The loop at 212 still runs afterwards and uses
-                    // Position.
+                    // placement is confirmed.
                     if (pr.Status == PromptStatus.OK)
                     {
                         BlockTableRecord currSpace =
@@ -240,6 +239,8 @@ namespace CreatePanel
                         AttributeAdd attrib_depth = new AttributeAdd(attribDef_depth, 1.8, "TERMDEPTH", PatchDepth, "TermName", new Point3d(-1, -1.8, 0), true, btr, tr, br);
                     }
 
+                    // A cancelled drag draws nothing: the transaction is dropped uncommitted.
+                    if (pr.Status != PromptStatus.OK) return;
                     // The loop starts at 1 because Types[0] was handled by the first block above.
                     // Each further type gets its own block definition and reference.
                     for (int i=1;i< Types.Count();i++)

@@ -59,13 +59,12 @@ namespace CreatePanel
                     // Only set the block name if it isn't in use
                     if (acBlkTbl.Has(NameOfBlockTable))
                     {
-                        // Assumes exactly one underscore; a rack name that already contains '_'
-                        // makes value[1] part of the rack name and Convert.ToInt32 throws or the
-                        // suffix is lost.
+                        // The suffix is the part after the last underscore, so a rack name that
+                        // contains '_' keeps it.
                         string[] value = NameOfBlockTable.Split('_');
-                        int Ts = Convert.ToInt32(value[1]);
+                        int Ts = Convert.ToInt32(value[value.Length - 1]);
                         Ts++;
-                        NameOfBlockTable = value[0] + "_" + Ts.ToString();
+                        NameOfBlockTable = string.Join("_", value, 0, value.Length - 1) + "_" + Ts.ToString();
                         nameP = NameOfBlockTable;
                     }
                     else

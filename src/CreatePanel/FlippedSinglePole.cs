@@ -37,8 +37,7 @@ namespace CreatePanel
 
                 Transaction trans = mDb.TransactionManager.StartTransaction();
 
-                // Same "_N" naming scheme as the patch panel; a rack name containing '_' breaks
-                // the suffix parsing.
+                // Same "_N" naming scheme as the patch panel.
                 string NameOfBlockTable = RackName + "_1";
                 BlockTable acBlkTbl = (BlockTable)trans.GetObject(mDb.BlockTableId, OpenMode.ForRead);
                 String nameP = "";
@@ -51,9 +50,9 @@ namespace CreatePanel
                     if (acBlkTbl.Has(NameOfBlockTable))
                     {
                         string[] value = NameOfBlockTable.Split('_');
-                        int Ts = Convert.ToInt32(value[1]);
+                        int Ts = Convert.ToInt32(value[value.Length - 1]);
                         Ts++;
-                        NameOfBlockTable = value[0] + "_" + Ts.ToString();
+                        NameOfBlockTable = string.Join("_", value, 0, value.Length - 1) + "_" + Ts.ToString();
                         nameP = NameOfBlockTable;
                     }
                     else

@@ -39,8 +39,7 @@ namespace CreatePanel
                 // already in use
                 string blkName = "";
                 // Bumps the numeric suffix until the name is unused; if "X_1" and "X_2" exist, the
-                // block becomes "X_3". This relies on parts[1] being the counter, so BlockName
-                // must contain no '_' of its own, or ToInt32 reads the wrong part.
+                // block becomes "X_3". The counter is the part after the last '_'.
                 do
                 {
                     // ValidateSymbolName throws if seqname is not a legal symbol name, so an
@@ -52,9 +51,9 @@ namespace CreatePanel
                     if (blkTbl.Has(seqname))
                     {
                         var parts = seqname.Split('_');
-                        var num = System.Convert.ToInt32(parts[1]);
+                        var num = System.Convert.ToInt32(parts[parts.Length - 1]);
                         num++;
-                        seqname = (parts[0] + "_" + num.ToString());
+                        seqname = (string.Join("_", parts, 0, parts.Length - 1) + "_" + num.ToString());
                         blkName = seqname;
                     }
                     else
