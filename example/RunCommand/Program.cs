@@ -19,11 +19,15 @@ static class Program
     static int Main(string[] args)
     {
         Assembly plugin = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ixsato.dll"));
-        Type app = plugin.GetTypes().First(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract);
+        Type[] types;
+        // Types that derive from WPF classes do not load under Mono; the others are enough.
+        try { types = plugin.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+        Type app = types.First(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract);
         var extension = (IExtensionApplication)Activator.CreateInstance(app);
         extension.Initialize();
 
-        var commands = plugin.GetTypes().SelectMany(t => t.GetMethods())
+        var commands = types.SelectMany(t => t.GetMethods())
             .Select(m => new { Method = m, Attribute = m.GetCustomAttribute<CommandMethodAttribute>() })
             .Where(c => c.Attribute != null).ToList();
         if (args.Length == 0)
