@@ -21,6 +21,7 @@ namespace Scheme_Manager
             Teigha.Geometry.Point3d point = position;
             comm.HorizontalMode = Teigha.DatabaseServices.TextHorizontalMode.TextLeft;
             comm.AlignmentPoint = point;
+            comm.Position = point;
             comm.TextString = textString;
             comm.Invisible = Invisible;
             // Locking the position keeps the attribute from being dragged apart from its block.

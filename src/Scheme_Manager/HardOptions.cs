@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Windows.Forms;
 using Teigha.DatabaseServices;
-using Scheme_Manager.Modeling.ByMe4;
 using System.Xml;
 
 namespace Scheme_Manager

@@ -8,7 +8,6 @@ using System.Data.SQLite;
 using System.Xml;
 using Scheme_Manager.BELDAVIOLight;
 using Scheme_Manager.BELDAVIOLight.Additional;
-using Scheme_Manager.Modeling.ByMe4;
 using Teigha.DatabaseServices;
 
 namespace Scheme_Manager

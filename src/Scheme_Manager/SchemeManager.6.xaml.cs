@@ -458,27 +458,6 @@ namespace Scheme_Manager
         #endregion
     }
 
-    /// <summary>
-    /// This is a cached option description keyed by manufacturer, model and option name.
-    /// </summary>
-    public class OptionCache
-    {
-        public string Manufacturer { get; set; }
-        public string Model { get; set; }
-        public string OptName { get; set; }
-        public string Description { get; set; }
-    }
-
-    /// <summary>
-    /// This is a cached device description keyed by manufacturer and model.
-    /// </summary>
-    public class DeviceCache
-    {
-        public string Manufacturer { get; set; }
-        public string Model { get; set; }
-        public string Description { get; set; }
-    }
-
 
     /// <summary>
     /// Класс для конвертации размера шрифта (1:1 в 80%)

@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
+using Application = Bricscad.ApplicationServices.Application;
 
 namespace Scheme_Manager
 {

@@ -4,10 +4,7 @@ using Bricscad.Windows;
 using Newtonsoft.Json;
 using Scheme_Manager.BELDAVIOLight.Additional;
 using Scheme_Manager.Attributes.Classes;
-using Scheme_Manager.Elements.ConnectionAppearences;
-using Scheme_Manager.Elements.Devices;
 using Scheme_Manager.EquipmentList;
-using Scheme_Manager.SchemeParser;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -467,5 +464,26 @@ namespace Scheme_Manager
 
             }
         }
+    }
+
+    /// <summary>
+    /// This is a cached option description keyed by manufacturer, model and option name.
+    /// </summary>
+    public class OptionCache
+    {
+        public string Manufacturer { get; set; }
+        public string Model { get; set; }
+        public string OptName { get; set; }
+        public string Description { get; set; }
+    }
+
+    /// <summary>
+    /// This is a cached device description keyed by manufacturer and model.
+    /// </summary>
+    public class DeviceCache
+    {
+        public string Manufacturer { get; set; }
+        public string Model { get; set; }
+        public string Description { get; set; }
     }
 }

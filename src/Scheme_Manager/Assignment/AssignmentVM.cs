@@ -2,7 +2,6 @@ using Scheme_Manager.EquipmentList;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Scheme_Manager.Equipments;
 using Scheme_Manager.Additional;
 
 namespace Scheme_Manager.Assignment

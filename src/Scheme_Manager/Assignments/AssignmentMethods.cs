@@ -1,5 +1,6 @@
 using Bricscad.ApplicationServices;
 using Scheme_Manager.Additional;
+using Layers = ZenraRia.Layers;
 using Scheme_Manager.Assignment;
 using Scheme_Manager.EquipmentList;
 using System;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
-using Scheme_Manager.Schedules;
 using Teigha.DatabaseServices;
 using System.Windows;
 

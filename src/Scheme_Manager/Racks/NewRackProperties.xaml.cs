@@ -144,7 +144,7 @@ namespace Scheme_Manager.Racks
                     insertPoint = new Teigha.Geometry.Point3d(elementValue, insertPoint.Y, insertPoint.Z);
                     // Width and depth are both passed as depth, because a side view is drawn as
                     // deep as the rack.
-                    RackSide r = new RackSide(
+                    global::BELDAVIO.RackSide r = new global::BELDAVIO.RackSide(
                     quant,
                     _rackName,
                     unit,
@@ -152,7 +152,7 @@ namespace Scheme_Manager.Racks
                     depth,
                     inch,
                     tempInches,
-                    insertPoint);
+                    insertPoint.X, insertPoint.Y);
                     Bricscad.ApplicationServices.Application.UpdateScreen();
                     Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.UpdateScreen();
                     Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.Regen();

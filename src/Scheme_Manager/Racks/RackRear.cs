@@ -3,6 +3,7 @@ using t = Teigha.DatabaseServices;
 using e = Bricscad.EditorInput;
 using System;
 using Teigha.Geometry;
+using Scheme_Manager.BELDAVIOLight.Additional;
 
 namespace Scheme_Manager.Racks
 {

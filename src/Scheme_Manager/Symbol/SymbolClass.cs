@@ -8,6 +8,7 @@ using System.Linq;
 using Teigha.DatabaseServices;
 using System.Collections.ObjectModel;
 using Scheme_Manager.EquipmentList;
+using AttributeCollection = Teigha.DatabaseServices.AttributeCollection;
 
 namespace Scheme_Manager.Symbol
 {
