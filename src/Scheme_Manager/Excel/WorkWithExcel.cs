@@ -12,7 +12,7 @@ using System.Xml.Linq;
 using System.Xml;
 using Microsoft.Win32;
 using SpreadsheetLight;
-using SchemeManager;
+using static Scheme_Manager.SchemeManager;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.Data;
 using System.Data.SQLite;
@@ -76,19 +76,19 @@ namespace Scheme_Manager.Excel
                 foreach (SmSymbol cr in crs)
                 {
                     sl.SetCellValue(rw, 1, cr.SchematicSysname);
-                    sl.SetCellStyle(1, 1, slstyle);
+                    sl.SetCellStyle(rw, 1, slstyle);
                     sl.SetCellValue(rw, 2, cr.SchematicFullModel);
-                    sl.SetCellStyle(1, 2, slstyle);
+                    sl.SetCellStyle(rw, 2, slstyle);
                     sl.SetCellValue(rw, 3, cr.SchematicLocation);
-                    sl.SetCellStyle(1, 3, slstyle);
+                    sl.SetCellStyle(rw, 3, slstyle);
                     sl.SetCellValue(rw, 4, cr.FloorplanSysname);
-                    sl.SetCellStyle(1, 4, slstyle);
+                    sl.SetCellStyle(rw, 4, slstyle);
                     sl.SetCellValue(rw, 5, cr.FloorplanFullModel);
-                    sl.SetCellStyle(1, 5, slstyle);
+                    sl.SetCellStyle(rw, 5, slstyle);
                     sl.SetCellValue(rw, 6, cr.FloorplanLocation);
-                    sl.SetCellStyle(1, 6, slstyle);
+                    sl.SetCellStyle(rw, 6, slstyle);
                     sl.SetCellValue(rw, 7, cr.FloorplanFile);
-                    sl.SetCellStyle(1, 7, slstyle);
+                    sl.SetCellStyle(rw, 7, slstyle);
                     rw++;
                 }
                 sl.AutoFitColumn(1, 7);
@@ -148,11 +148,11 @@ namespace Scheme_Manager.Excel
                     // Each route takes one row; its periodic components follow directly below it
                     // with an empty UniqueId column.
                     sl.SetCellValue(rw, 1, cr.UniqueId);
-                    sl.SetCellStyle(1, 1, slstyle);
+                    sl.SetCellStyle(rw, 1, slstyle);
                     sl.SetCellValue(rw, 2, cr.Model);
-                    sl.SetCellStyle(1, 2, slstyle);
+                    sl.SetCellStyle(rw, 2, slstyle);
                     sl.SetCellValue(rw, 3, Convert.ToInt64(cr.Length));
-                    sl.SetCellStyle(1, 3, slstyle);
+                    sl.SetCellStyle(rw, 3, slstyle);
                     rw++;
 
                     // Every XML in the list is asked for periodic components of this route, so a
@@ -170,9 +170,9 @@ namespace Scheme_Manager.Excel
                                 // 5.2, which becomes 6.
                                 double q = Math.Ceiling(Convert.ToDouble(cr.Length) / Convert.ToDouble(p.Period) * Convert.ToDouble(p.Quantity));
                                 sl.SetCellValue(rw, 2, p.Model);
-                                sl.SetCellStyle(1, 2, slstyle);
+                                sl.SetCellStyle(rw, 2, slstyle);
                                 sl.SetCellValue(rw, 3, q);
-                                sl.SetCellStyle(1, 3, slstyle);
+                                sl.SetCellStyle(rw, 3, slstyle);
                                 rw++;
                             }
                         }
@@ -192,9 +192,9 @@ namespace Scheme_Manager.Excel
                     if (f.Total != 0)
                     {
                         sl.SetCellValue(rw, 2, f.Model);
-                        sl.SetCellStyle(1, 2, slstyle);
+                        sl.SetCellStyle(rw, 2, slstyle);
                         sl.SetCellValue(rw, 3, f.Total);
-                        sl.SetCellStyle(1, 3, slstyle);
+                        sl.SetCellStyle(rw, 3, slstyle);
                         rw++;
                     }
                 }
@@ -473,11 +473,11 @@ namespace Scheme_Manager.Excel
                 var galririoParameters = new List<string>();
                 // Project-level parameters come from the project folder given in filePath and get
                 // their own columns after the global ones.
-                if (File.Exists(filePath + @"\AvcadParameters.sqlite3"))
+                if (File.Exists(filePath + @"\GalririoParameters.sqlite3"))
                 {
                     try
                     {
-                        galririoParameters = SoftDatabase.ReturnList(@"Data Source=" + filePath + @"\AvcadParameters.sqlite3", @"SELECT * FROM Parameters", "parameter");
+                        galririoParameters = SoftDatabase.ReturnList(@"Data Source=" + filePath + @"\GalririoParameters.sqlite3", @"SELECT * FROM Parameters", "parameter");
                     
                     }catch(Exception)
                     {
@@ -495,11 +495,11 @@ namespace Scheme_Manager.Excel
                 }
                 var parameters_Galririo = new List<ProjectAttribute>();
 
-                if (File.Exists(filePath + @"\AvcadParameters.sqlite3"))
+                if (File.Exists(filePath + @"\GalririoParameters.sqlite3"))
                 {
                     try
                     {
-                        parameters_Galririo = SoftDatabase.ReturnProjectAttributes(@"Data Source=" + filePath + @"\AvcadParameters.sqlite3", $@"SELECT * FROM Devices");
+                        parameters_Galririo = SoftDatabase.ReturnProjectAttributes(@"Data Source=" + filePath + @"\GalririoParameters.sqlite3", $@"SELECT * FROM Devices");
                     }
                     catch (Exception)
                     {
