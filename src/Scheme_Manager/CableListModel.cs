@@ -80,11 +80,11 @@ namespace Scheme_Manager
 
             foreach (var cbl in SourceCollection)
             {
-                // Keys join system name, port and connector with spaces, so they are never empty
-                // and always get counted, even when all three parts are blank.
+                // Keys join system name, port and connector with spaces; an end whose three parts
+                // are all blank is not counted.
                 string outkeys = string.Format("{0} {1} {2}", cbl.SysnameOut, cbl.PortOut, cbl.ConnectorOut);
                 string inkeys = string.Format("{0} {1} {2}", cbl.SysnameIn, cbl.PortIn, cbl.ConnectorIn);
-                if (outkeys != "")
+                if (outkeys.Trim() != "")
                 {
                     // Out and in ends share one counter, so a port used once as an output and once
                     // as an input also counts as reused.
@@ -94,7 +94,7 @@ namespace Scheme_Manager
                         dictOutPort.Add(outkeys, 1);
                     }
                 }
-                if (inkeys != "")
+                if (inkeys.Trim() != "")
                 {
                     if (dictOutPort.ContainsKey(inkeys)) dictOutPort[inkeys] += 1;
                     else
@@ -116,9 +116,8 @@ namespace Scheme_Manager
             {
                 string outkeys = string.Format("{0} {1} {2}", cbl.SysnameOut, cbl.PortOut, cbl.ConnectorOut);
                 string inkeys = string.Format("{0} {1} {2}", cbl.SysnameIn, cbl.PortIn, cbl.ConnectorIn);
-                // Every key was added in the loop above, so these lookups cannot miss. A cable is
-                // yellow if either of its ends is shared.
-                if (dictOutPort[outkeys] > 1 || dictOutPort[inkeys] > 1) cbl.CableColor = "Yellow";
+                // A cable is yellow if either of its ends is shared.
+                if (duplicatKey.Contains(outkeys) || duplicatKey.Contains(inkeys)) cbl.CableColor = "Yellow";
             }
 
             // Ordering is by ordinal string comparison of the cable number, so "10" sorts before

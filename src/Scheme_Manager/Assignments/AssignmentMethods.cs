@@ -41,12 +41,14 @@ namespace Scheme_Manager.Assignments
                         TextPlacementJig tpj = new TextPlacementJig(tr, db, mtext);
                         var pr = editor.Drag(tpj);
                         // The text is added before the drag, so the jig can show it. On cancel it
-                        // is erased, and the XData is still written to the erased object.
+                        // is erased and gets no XData.
                         if (pr.Status == Bricscad.EditorInput.PromptStatus.Cancel) mtext.Erase();
+                        else {
                         XDATA.XDataClass xclass = new XDATA.XDataClass();
                         // Stores the host's ObjectId as text. DeleteAssignment compares entry 1 of
                         // this XData to find the labels it should remove.
                         xclass.SetXData("GALRIRIOAssignmentText", assign.ID.ToString(), mtext.ObjectId);
+                        }
                     }
                     tr.Commit();
                 }
@@ -78,8 +80,10 @@ namespace Scheme_Manager.Assignments
                         TextPlacementJig tpj = new TextPlacementJig(tr, db, mtext);
                         var pr = editor.Drag(tpj);
                         if (pr.Status == Bricscad.EditorInput.PromptStatus.Cancel) mtext.Erase();
+                        else {
                         XDATA.XDataClass xclass = new XDATA.XDataClass();
                         xclass.SetXData("GALRIRIOAssignmentText", assign.ID.ToString(), mtext.ObjectId);
+                        }
                     }
                     tr.Commit();
                 }

@@ -285,13 +285,14 @@ namespace Scheme_Manager.CableList
                                     TextPlacementJig jigBlock = new TextPlacementJig(tr, db, entity);
                                     PromptResult promptResErase = ed.Drag(jigBlock);
 
-                                    // Only Cancel erases the text; the extended data is still
-                                    // written to the erased entity.
+                                    // Only Cancel erases the text, and an erased text gets no
+                                    // extended data.
                                     if (promptResErase.Status == PromptStatus.Cancel)
                                         entity.Erase();
-
+                                    else {
                                     XDataClass xDataClass = new XDataClass();
                                     xDataClass.SetXData(appName, cable.CableNumber, entity.ObjectId);
+                                    }
                                 }
                             }
                         }

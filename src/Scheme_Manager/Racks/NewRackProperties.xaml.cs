@@ -72,6 +72,7 @@ namespace Scheme_Manager.Racks
             // place the replacements.
             List<Rack> racks = FindRackVersions(_rackName);
             RemoveExistingRacks(racks);
+            _rackName = RackName_TextBox.Text;
             match = inchesOrMM.Match(Depth_TextBox.Text);
             // The quantity box has already blocked non-digit input and an empty value. Convert
             // still uses the current culture.

@@ -91,14 +91,13 @@ namespace Scheme_Manager.Attributes.GUI
         }
 
         /// <summary>
-        /// Stored value for the parameter, or "0" only when textualParam is null; a fresh empty
-        /// ProjectAttribute yields its own Value instead.
+        /// Stored value for the parameter, or "0" when none is stored.
         /// </summary>
         private string FindValue (string parameter, List<ProjectAttribute> parameters)
         {
             string value = "0";
 
-            ProjectAttribute textualParam = new ProjectAttribute();
+            ProjectAttribute textualParam = null;
             if (parameters.Count > 0)
             {
                 List<ProjectAttribute> resultList = parameters.Where(x => x.ParameterForeign == parameter).ToList();

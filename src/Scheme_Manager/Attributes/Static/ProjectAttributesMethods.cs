@@ -139,15 +139,13 @@ namespace Scheme_Manager.Attributes.Static
         }
 
         /// <summary>
-        /// Picks the stored value for a parameter, falling back to "0" only when the list is
-        /// non-empty and has no match is not the case; the fallback applies just if textualParam
-        /// ends up null.
+        /// Picks the stored value for a parameter, or "0" when none is stored.
         /// </summary>
         private static string FindValue(string parameter, List<ProjectAttribute> parameters)
         {
             string value = "0";
 
-            ProjectAttribute textualParam = new ProjectAttribute();
+            ProjectAttribute textualParam = null;
             if (parameters.Count > 0)
             {
                 List<ProjectAttribute> resultList = parameters.Where(x => x.ParameterForeign == parameter).ToList();

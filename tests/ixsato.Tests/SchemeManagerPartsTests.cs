@@ -1,0 +1,318 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Bricscad.ApplicationServices;
+using Bricscad.EditorInput;
+using Scheme_Manager;
+using Scheme_Manager.Assignment;
+using Scheme_Manager.Assignments;
+using Scheme_Manager.Attributes.Classes;
+using Scheme_Manager.CableList;
+using Scheme_Manager.Floorplans;
+using Teigha.DatabaseServices;
+using Teigha.Geometry;
+using Xunit;
+
+namespace ixsato.Tests
+{
+    public class SchemeManagerPartsTests
+    {
+        static object New(string type, params object[] args) =>
+            Activator.CreateInstance(typeof(SoftDatabase).Assembly.GetType(type, true),
+                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
+
+        static ObjectId Add(Document doc, Entity ent, params string[] xdata)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                ms.AppendEntity(ent);
+                tr.AddNewlyCreatedDBObject(ent, true);
+                if (xdata.Length > 0)
+                    ent.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
+                tr.Commit();
+                return ent.ObjectId;
+            }
+        }
+
+        static List<T> All<T>(Document doc) where T : Entity
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
+            }
+        }
+
+        static Dictionary<string, AttributeReference> Attributes(Document doc, BlockReference br)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).ToDictionary(a => a.Tag);
+        }
+
+        static string TempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ixsato-sm-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        // --- Project parameters -------------------------------------------------------------
+
+        static string ParametersDb(string folder, params (string Sysname, string Parameter, string Value)[] values)
+        {
+            string cs = "Data Source=" + folder + "\\GalririoParameters.sqlite3";
+            SoftDatabase.RunQuery(cs, "CREATE TABLE IF NOT EXISTS Parameters ( id INTEGER PRIMARY KEY AUTOINCREMENT, parameter VARCHAR(200))");
+            SoftDatabase.RunQuery(cs, "CREATE TABLE IF NOT EXISTS Devices ( id INTEGER PRIMARY KEY AUTOINCREMENT, sysname STRING, manufacturer STRING, model STRING, value STRING, parameter INTEGER, FOREIGN KEY(parameter) REFERENCES Parameters(id))");
+            foreach (string p in values.Select(v => v.Parameter).Distinct())
+                SoftDatabase.RunQuery(cs, $"INSERT INTO Parameters(parameter) VALUES ('{p}')");
+            foreach (var v in values)
+                SoftDatabase.RunQuery(cs, $"INSERT INTO Devices(sysname, manufacturer, model, value, parameter) VALUES ('{v.Sysname}','Acme','X1','{v.Value}',(SELECT id FROM Parameters WHERE parameter='{v.Parameter}'))");
+            return cs;
+        }
+
+        [Fact]
+        public void ProjectParametersAreStoredPerDeviceAndFollowARename()
+        {
+            string folder = TempFolder();
+            string cs = ParametersDb(folder, ("CAM1", "Room", "101"), ("CAM1", "Floor", "1"), ("CAM2", "Room", "102"));
+
+            Assert.Equal(new[] { "Room", "Floor" }, SoftDatabase.ReturnList(cs, "SELECT * FROM Parameters", "parameter"));
+            Scheme_Manager.Attributes.Static.ProjectAttributesMethods.ChangeProjectAttributeSysname("CAM1", "CAM9", folder);
+
+            List<ProjectAttribute> cam9 = SoftDatabase.ReturnProjectAttributes(cs, "SELECT * FROM Devices WHERE sysname='CAM9'");
+            Assert.Equal(new[] { "Room=101", "Floor=1" }, cam9.Select(p => p.ParameterForeign + "=" + p.Value));
+            Assert.Equal("", SoftDatabase.ReturnValue(cs, "SELECT ID FROM Devices WHERE sysname='CAM1'"));
+        }
+
+        [Theory]
+        [InlineData("Room", "101")]
+        [InlineData("Floor", "0")]
+        public void AParameterWithoutAStoredValueShowsZero(string parameter, string expected)
+        {
+            var stored = new List<ProjectAttribute> { new ProjectAttribute { Sysname = "CAM1", ParameterForeign = "Room", Value = "101" } };
+            MethodInfo findValue = typeof(Scheme_Manager.Attributes.Static.ProjectAttributesMethods).GetMethod("FindValue", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(expected, findValue.Invoke(null, new object[] { parameter, stored }));
+        }
+
+        [Fact]
+        public void ATableOfDevicesAndParametersIsPlacedWhereTheUserPicks()
+        {
+            string folder = TempFolder();
+            ParametersDb(folder, ("CAM1", "Room", "101"), ("CAM2", "Floor", "2"));
+            Document doc = TestHost.NewDrawing();
+            doc.Editor.Queue(new Point3d(50, 20, 0));
+
+            Scheme_Manager.Attributes.Drawing.Table.DrawTable(new List<string> { "Room", "Floor" }, new List<string> { "CAM1", "CAM2" }, folder);
+
+            Table table = All<Table>(doc).Single();
+            Assert.Equal(new Point3d(50, 20, 0), table.Position);
+            Assert.Equal(new[] { "", "Room", "Floor", "CAM1", "101", "", "CAM2", "", "2" },
+                from r in Enumerable.Range(0, 3) from c in Enumerable.Range(0, 3) select table.Cells[r, c].TextString);
+        }
+
+        [Fact]
+        public void AValueIsDrawnInARectangleThatTheUserDrags()
+        {
+            Document doc = TestHost.NewDrawing();
+            doc.Editor.Queue(new Point3d(0, 0, 0), new Point3d(20, 6, 0));
+
+            new ixsato.Customization.DrawRectangleWithText("101", "ProjectAttributeLayer");
+
+            Polyline frame = All<Polyline>(doc).Single();
+            MText text = All<MText>(doc).Single();
+            Assert.Equal(new Point3d(20, 6, 0), frame.GetPoint3dAt(2));
+            Assert.Equal(("101", new Point3d(10, 3, 0), "ProjectAttributeLayer"), (text.Contents, text.Location, text.Layer));
+        }
+
+        // --- Floor plans ----------------------------------------------------------------------
+
+        [Fact]
+        public void RoutesAreReadFromOtherDrawingsWithTheirConduitParts()
+        {
+            string folder = TempFolder();
+            string plan = Path.Combine(folder, "plan.dwg");
+            using (var db = new Database(true, true))
+            {
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                    var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                    var route = new Polyline();
+                    route.AddVertexAt(0, new Point2d(0, 0), 0, 0, 0);
+                    route.AddVertexAt(1, new Point2d(25.2, 0), 0, 0, 0);
+                    ms.AppendEntity(route);
+                    tr.AddNewlyCreatedDBObject(route, true);
+                    route.XData = new ResultBuffer(new TypedValue(1001, "GALRIRIOCableRoutes"), new TypedValue(1000, "R1"), new TypedValue(1000, "Tray 100"), new TypedValue(1000, "0"));
+                    tr.Commit();
+                }
+                db.SaveAs(plan, DwgVersion.Current);
+            }
+            string xml = Path.Combine(folder, "conduits.xml");
+            File.WriteAllText(xml, "<Conduits><Conduit Model=\"Tray 100\"><PeriodicComponents><PeriodicComponent><Model>Clip</Model><Period>10</Period><Quantity>2</Quantity></PeriodicComponent></PeriodicComponents></Conduit></Conduits>");
+            TestHost.NewDrawing();
+
+            CableRoute found = new CableRouteViewModel(new List<string> { plan, Path.Combine(folder, "missing.dwg") }).CableRouteItems.Single();
+
+            Assert.Equal(("R1", "Tray 100", "26", plan), (found.UniqueId, found.Model, found.Length, found.File));
+            PeriodicComponentClass part = CableRoutesMethods.GetPeriodicComponents(xml, found).Single();
+            Assert.Equal(("Clip", "10", "2"), (part.Model, part.Period, part.Quantity));
+            Assert.Empty(CableRoutesMethods.GetPeriodicComponents(xml, new CableRoute { Model = "Other" }));
+        }
+
+        // --- Equipment assignments ------------------------------------------------------------
+
+        static ObjectId Host(Document doc) =>
+            Add(doc, new Circle(new Point3d(10, 10, 0), Vector3d.ZAxis, 2), "GALRIRIOEquipmentAssignment", "Cameras", "Dome camera", "2", "Mounts", "Wall mount", "1");
+
+        [Fact]
+        public void AssignmentsAreListedLabelledAndDeleted()
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId host = Host(doc);
+            List<Assignment> assignments = new AssignmentVM().Assignments.ToList();
+            Assert.Equal(new[] { "Cameras|Dome camera|2", "Mounts|Wall mount|1" }, assignments.Select(a => a.Family + "|" + a.Description + "|" + a.Quantity));
+            Assert.All(assignments, a => Assert.Equal(host, a.ID));
+
+            doc.Editor.Queue(new Point3d(30, 5, 0));
+            AssignmentMethods.AddTextToDrawing(assignments[0], "GALRIRIOEquipmentAssignment");
+            MText label = All<MText>(doc).Single();
+            Assert.Equal(("Dome camera", new Point3d(30, 5, 0), "GALRIRIOAssignmentText"), (label.Contents, label.Location, label.Layer));
+            Assert.Equal(host.ToString(), label.GetXDataForApplication("GALRIRIOAssignmentText").AsArray()[1].Value);
+
+            AssignmentMethods.DeleteAssignment(assignments[0], "GALRIRIOEquipmentAssignment");
+            Assert.Equal(new[] { "Wall mount" }, new AssignmentVM().Assignments.Select(a => a.Description));
+            Assert.Empty(All<MText>(doc));
+        }
+
+        [Fact]
+        public void CancellingTheLabelLeavesNoText()
+        {
+            Document doc = TestHost.NewDrawing();
+            Host(doc);
+            doc.Editor.Queue(PromptStatus.Cancel);
+            AssignmentMethods.AddModelTextToDrawing(new AssignmentVM().Assignments[1], "GALRIRIOEquipmentAssignment");
+            Assert.Empty(All<MText>(doc));
+        }
+
+        // --- Cable labels and the cable list ------------------------------------------------
+
+        static ObjectId Label(Document doc, string number, string outEnd, string inEnd, double x = 0) =>
+            Add(doc, new MText { Contents = number, Location = new Point3d(x, 0, 0), TextHeight = 1 }, "BELDAVIOMarkCablesReport", number, outEnd, inEnd);
+
+        [Fact]
+        public void TheCableListIsBuiltFromTheLabelsAndMarksSharedPorts()
+        {
+            Document doc = TestHost.NewDrawing();
+            Label(doc, "C2", "SW1|LAN|1|x|Rack A|Acme S8", "CAM1|LAN|1|y|Roof|Acme D1|Cat6|40");
+            Label(doc, "C1", "SW1|LAN|1|x|Rack A|Acme S8", "CAM2|LAN|1|y|Hall|Acme D1|Cat6|30");
+            Label(doc, "C1", "SW1|LAN|1|x|Rack A|Acme S8", "CAM2|LAN|1|y|Hall|Acme D1|Cat6|30", 20);
+            Label(doc, "C3", "|||x||", "|||y|||Cat6|5");
+            Label(doc, "C4", "|||x||", "|||y|||Cat6|5");
+            Add(doc, new MText { Contents = "C1" }, "BELDAVIOMarkCablesType", "Cat7");
+
+            List<CableListItem> cables = CableListModel.SetSourceToCableList().ToList();
+
+            Assert.Equal(new[] { "C1", "C2", "C3", "C4" }, cables.Select(c => c.CableNumber));
+            CableListItem c1 = cables[0];
+            Assert.Equal(("SW1", "LAN", "1", "Rack A", "Acme S8", "CAM2", "Hall", "Cat7", "30"),
+                (c1.SysnameOut, c1.ConnectorOut, c1.PortOut, c1.LocationOut, c1.ModelOut, c1.SysnameIn, c1.LocationIn, c1.CableType, c1.CableLength));
+            Assert.Equal(new[] { "Yellow", "Yellow", "White", "White" }, cables.Select(c => c.CableColor));
+        }
+
+        [Theory]
+        [InlineData("IN", -13)]
+        [InlineData("OUT", 6)]
+        public void DeviceInfoIsWrittenBesideTheLabel(string side, double dx)
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId label = Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1", 100);
+            CableLinesMethods.AddDeviceInfo("C1", label, "SW1", side);
+            MText info = All<MText>(doc).Single(m => m.ObjectId != label);
+            Assert.Equal(("SW1", new Point3d(100 + dx, 0, 0), "GALRIRIODeviceInfo"), (info.Contents, info.Location, info.Layer));
+            Assert.Equal("C1", info.GetXDataForApplication("BELDAVIOAdvancedCabling").AsArray()[1].Value);
+        }
+
+        [Fact]
+        public void TheCableTypeIsPlacedAtEachLabelAndSkippedOnCancel()
+        {
+            Document doc = TestHost.NewDrawing();
+            Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1");
+            Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1", 40);
+            doc.Editor.Queue(new Point3d(5, -3, 0), PromptStatus.Cancel);
+
+            CableLinesMethods.AddCableTypeToDrawing(new CableListItem { CableNumber = "C1", CableType = "Cat6" }, "GALRIRIOCableTypes");
+
+            MText type = All<MText>(doc).Single(m => m.Layer == "GALRIRIOCableTypes");
+            Assert.Equal(("Cat6", new Point3d(5, -3, 0)), (type.Contents, type.Location));
+            Assert.Equal("C1", type.GetXDataForApplication("GALRIRIOCableTypes").AsArray()[1].Value);
+        }
+
+        [Theory]
+        [InlineData("Rectangle", 5)]
+        [InlineData("Hexagon", 7)]
+        public void BoundingBoxesOfOneShapeReplaceTheOthers(string shape, int vertices)
+        {
+            Document doc = TestHost.NewDrawing();
+            Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1");
+            CableLinesMethods.SetBoundingBox("Parallelogram", "C1");
+            CableLinesMethods.SetBoundingBox(shape, "C1");
+            Polyline box = All<Polyline>(doc).Single();
+            Assert.Equal((vertices, "GALRIRIOLabelsBoundingBox"), (box.NumberOfVertices, box.Layer));
+            CableLinesMethods.SetBoundingBox("None", "C1");
+            Assert.Empty(All<Polyline>(doc));
+        }
+
+        // --- Racks and free devices ---------------------------------------------------------
+
+        [Fact]
+        public void EveryViewOfARackIsRedrawnWithTheNewSize()
+        {
+            Document doc = TestHost.NewDrawing();
+            New("Scheme_Manager.Racks.RackFront", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(0, 100, 0));
+            New("Scheme_Manager.Racks.RackRear", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(100, 100, 0));
+            New("BELDAVIO.RackSide", 24.0, "R1", 4.4, 60.0, 60.0, (bool?)true, "23.6", 200.0, 100.0);
+
+            var views = All<BlockReference>(doc).Select(b => Attributes(doc, b)).ToList();
+            Assert.Equal(new[] { "FRONT", "REAR", "SIDE" }, views.Select(v => v["RACKVIEW"].TextString));
+            Assert.All(views, v => Assert.Equal(("R1", "24"), (v["RACKNAME"].TextString, v["SIZE"].TextString)));
+            Assert.Equal(new[] { "600", "600", "23.6\"" }, views.Select(v => v["DEPTH"].TextString));
+            Assert.Equal(new[] { "R1_1", "R1_2", "R1_3" }, All<BlockReference>(doc).Select(b => b.Name));
+        }
+
+        [Fact]
+        public void AFreeDeviceIsDrawnWhereTheUserPicksWithItsAttributes()
+        {
+            Document doc = TestHost.NewDrawing();
+            doc.Editor.Queue(new Point3d(40, 40, 0));
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                New("Scheme_Manager.BELDAVIOLight.DrawFreeLight.BlockItself", 48.26, 4.4, 60.0, "Acme S-8", "SW1", "10.0.0.2", "40 W", "Rack A", tr, doc);
+                tr.Commit();
+            }
+            BlockReference device = All<BlockReference>(doc).Single();
+            var atts = Attributes(doc, device);
+            Assert.Equal(("AcmeS8_1", new Point3d(40, 40, 0)), (device.Name, device.Position));
+            Assert.Equal(new[] { "SW1", "Acme S-8", "10.0.0.2", "40 W", "Rack A" }, new[] { "SYSNAME", "MODEL", "IP", "POWER", "LOCATION" }.Select(t => atts[t].TextString));
+            Assert.Equal(new Point3d(40.5, 40 + 4.4 / 2 - 1, 0), atts["SYSNAME"].Position);
+            Assert.True(atts["IP"].Invisible);
+        }
+
+        [Fact]
+        public void NoFreeDeviceIsDrawnWhenThePickIsCancelled()
+        {
+            Document doc = TestHost.NewDrawing();
+            doc.Editor.Queue(PromptStatus.Cancel);
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                New("Scheme_Manager.BELDAVIOLight.DrawFreeLight.BlockItself", 10.0, 4.4, 60.0, "M", "SW1", "", "", tr, doc);
+                tr.Commit();
+            }
+            Assert.Empty(All<BlockReference>(doc));
+        }
+    }
+}
