@@ -277,11 +277,11 @@ namespace Scheme_Manager
                 // to measure line lengths.
                 br.Explode(dBObjectCollection);
 
-                _rackname = item.Sysname;
                 int width = 0;
 
                 if (item.Model != "Side")
                 {
+                    _rackname = item.Sysname;
                     foreach (DBObject item1 in dBObjectCollection)
                     {
                         Entity ent = (Entity)item1;
