@@ -12,7 +12,7 @@ using raldadex.XML;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Xunit;
-using CableRoutes = raldadex.XData.CableRoutes;
+using RouteXData = raldadex.XData.CableRoutes;
 
 namespace ixsato.Tests
 {
@@ -146,13 +146,13 @@ namespace ixsato.Tests
             // The XData as CT writes it.
             Write(doc, tr =>
             {
-                CableRoutes.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
-                CableRoutes.CheckRegApp("AVCADAdditionalComponents", tr, doc.Database);
-                CableRoutes.CheckRegApp("OTHER", tr, doc.Database);
+                RouteXData.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
+                RouteXData.CheckRegApp("AVCADAdditionalComponents", tr, doc.Database);
+                RouteXData.CheckRegApp("OTHER", tr, doc.Database);
                 var pl = (Polyline)tr.GetObject(route, OpenMode.ForWrite);
                 pl.XData = new ResultBuffer(new TypedValue(1001, "OTHER"), new TypedValue(1000, "x"));
-                CableRoutes.SetXData("AVCADCableRoutes", outline.Handle.ToString(), "Tray 200x60", "1001", pl);
-                CableRoutes.SetXDataList("AVCADAdditionalComponents",
+                RouteXData.SetXData("AVCADCableRoutes", outline.Handle.ToString(), "Tray 200x60", "1001", pl);
+                RouteXData.SetXDataList("AVCADAdditionalComponents",
                     new List<AdditionalItem> { new AdditionalItem { Model = "Bend", Quantity = 2 } }, (Entity)tr.GetObject(outline, OpenMode.ForWrite));
                 ((Entity)tr.GetObject(other, OpenMode.ForWrite)).XData = new ResultBuffer(new TypedValue(1001, "OTHER"), new TypedValue(1000, "y"));
             });
@@ -162,7 +162,7 @@ namespace ixsato.Tests
             Assert.Equal(outline.Handle.ToString(), cr.UniqueId);
             Assert.Equal("Tray 200x60", cr.Model);
             Assert.Equal("1001", cr.Length);
-            var parts = CableRoutes.GetXDataList("AVCADAdditionalComponents", Open<Polyline>(outline));
+            var parts = RouteXData.GetXDataList("AVCADAdditionalComponents", Open<Polyline>(outline));
             Assert.Equal("Bend 2", string.Join(";", parts.Select(p => p.Model + " " + p.Quantity)));
         }
 
@@ -177,8 +177,8 @@ namespace ixsato.Tests
             // A route polyline: its own XData comes first and must not be read as the trace's.
             Write(doc, tr =>
             {
-                CableRoutes.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
-                CableRoutes.SetXData("AVCADCableRoutes", "1F", "Tray 200x60", "20", (Entity)tr.GetObject(second, OpenMode.ForWrite));
+                RouteXData.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
+                RouteXData.SetXData("AVCADCableRoutes", "1F", "Tray 200x60", "20", (Entity)tr.GetObject(second, OpenMode.ForWrite));
             });
 
             doc.Editor.Queue(second);
@@ -192,7 +192,7 @@ namespace ixsato.Tests
             Assert.Equal("A trace 11 " + first.Handle + "|B trace 20 " + second.Handle,
                 string.Join("|", traces.Select(t => t.Model + " " + t.Length + " " + t.UniqueId)));
             Assert.Equal(first, traces[0].ObjectId);
-            Assert.Equal("Tray 200x60", CableRoutes.GetXData("AVCADCableRoutes", Open<Polyline>(second)).Model);
+            Assert.Equal("Tray 200x60", RouteXData.GetXData("AVCADCableRoutes", Open<Polyline>(second)).Model);
         }
 
         // ---- Symbols ----
@@ -376,8 +376,8 @@ namespace ixsato.Tests
             ObjectId route = AddPolyline(doc, 0, 0, 10, 0);
             Write(doc, tr =>
             {
-                CableRoutes.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
-                CableRoutes.SetXData("AVCADCableRoutes", "1F", "Tray 200x60", "10", (Entity)tr.GetObject(route, OpenMode.ForWrite));
+                RouteXData.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
+                RouteXData.SetXData("AVCADCableRoutes", "1F", "Tray 200x60", "10", (Entity)tr.GetObject(route, OpenMode.ForWrite));
             });
             var xdata = new equipment_assignment.XData();
             xdata.SetXData("GALRIRIOEquipmentAssignment", new List<equipment_assignment.EquipmentAssignmentClass>
@@ -388,7 +388,7 @@ namespace ixsato.Tests
             var pl = Open<Polyline>(route);
             Assert.Equal("GALRIRIOEquipmentAssignment,Cameras,Dome camera,2,Cables,Acme Cat6 cable,1",
                 string.Join(",", pl.GetXDataForApplication("GALRIRIOEquipmentAssignment").AsArray().Select(v => v.Value)));
-            Assert.Equal("Tray 200x60", CableRoutes.GetXData("AVCADCableRoutes", pl).Model);
+            Assert.Equal("Tray 200x60", RouteXData.GetXData("AVCADCableRoutes", pl).Model);
         }
 
         // ---- Library ----

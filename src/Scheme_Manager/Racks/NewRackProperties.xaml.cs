@@ -72,6 +72,7 @@ namespace Scheme_Manager.Racks
             // place the replacements.
             List<Rack> racks = FindRackVersions(_rackName);
             RemoveExistingRacks(racks);
+            _rackName = RackName_TextBox.Text;
             match = inchesOrMM.Match(Depth_TextBox.Text);
             // The quantity box has already blocked non-digit input and an empty value. Convert
             // still uses the current culture.
@@ -144,7 +145,7 @@ namespace Scheme_Manager.Racks
                     insertPoint = new Teigha.Geometry.Point3d(elementValue, insertPoint.Y, insertPoint.Z);
                     // Width and depth are both passed as depth, because a side view is drawn as
                     // deep as the rack.
-                    RackSide r = new RackSide(
+                    global::BELDAVIO.RackSide r = new global::BELDAVIO.RackSide(
                     quant,
                     _rackName,
                     unit,
@@ -152,7 +153,7 @@ namespace Scheme_Manager.Racks
                     depth,
                     inch,
                     tempInches,
-                    insertPoint);
+                    insertPoint.X, insertPoint.Y);
                     Bricscad.ApplicationServices.Application.UpdateScreen();
                     Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.UpdateScreen();
                     Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.Regen();
