@@ -1,5 +1,6 @@
 using BELDAVIO;
 using BELDAVIO.Additional;
+using Scheme_Manager.BELDAVIOLight.Additional;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using ixsato.SHARED;

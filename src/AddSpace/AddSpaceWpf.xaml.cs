@@ -1,5 +1,6 @@
 using BELDAVIO;
 using BELDAVIO.Additional;
+using Scheme_Manager.BELDAVIOLight.Additional;
 using ixsato.SHARED;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
@@ -15,6 +16,7 @@ using Teigha.Geometry;
 using Teigha.Runtime;
 using Exception = System.Exception;
 using Application = Bricscad.ApplicationServices.Application;
+using ChangeVariable = Scheme_Manager.ChangeVariable;
 
 namespace AddSpace
 {
@@ -146,7 +148,7 @@ namespace AddSpace
 
                     //create a new block table record
                     BlockTableRecord space = new BlockTableRecord();
-                    blockname = BELDAVIO.NamesAndSymbols.RemoveSpecialCharacters(blockname);
+                    blockname = NamesAndSymbols.RemoveSpecialCharacters(blockname);
                     space.Name = blockname;
 
                     bt.UpgradeOpen();
@@ -713,7 +715,7 @@ namespace AddSpace
                     //get a unique block name
                     string blockname = ChangeFilters.NamesAndSymbols.GetBlockNameForInserting(bt, DV.FullName + "_1");
 
-                    blockname = BELDAVIO.NamesAndSymbols.RemoveSpecialCharacters(blockname);
+                    blockname = NamesAndSymbols.RemoveSpecialCharacters(blockname);
 
                     //create a new block table record
                     BlockTableRecord space = new BlockTableRecord();

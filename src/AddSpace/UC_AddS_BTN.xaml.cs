@@ -1,5 +1,6 @@
 using BELDAVIO;
 using BELDAVIO.Additional;
+using Scheme_Manager.BELDAVIOLight.Additional;
 using System;
 using System.Collections.Generic;
 using System.Linq;

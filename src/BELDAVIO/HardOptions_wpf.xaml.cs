@@ -3,12 +3,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using BlockHandler;
+using Scheme_Manager;
 using System.Data.SQLite;
 using System.Data;
 using System.Collections.Generic;
 
 using BELDAVIO.Additional;
+using HardOption = Scheme_Manager.BELDAVIOLight.Additional.HardOption;
 
 namespace BELDAVIO
 {

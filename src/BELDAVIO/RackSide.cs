@@ -6,7 +6,7 @@ using Bricscad.Windows;
 using Teigha.Runtime;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using ITCC_CAD;
+using NamesAndSymbols = Scheme_Manager.BELDAVIOLight.Additional.NamesAndSymbols;
 
 namespace BELDAVIO
 {

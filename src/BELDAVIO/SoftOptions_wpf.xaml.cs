@@ -1,6 +1,6 @@
 using BELDAVIO.Additional;
-using BELDAVIO.Create;
-using BELDAVIO.Device;
+using Scheme_Manager;
+using SoftOption = Scheme_Manager.BELDAVIOLight.Additional.SoftOption;
 using System;
 using System.Collections.Generic;
 using System.Linq;

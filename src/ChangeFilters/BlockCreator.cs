@@ -1,5 +1,7 @@
 using BELDAVIO;
 using BELDAVIO.Additional;
+using Scheme_Manager.BELDAVIOLight.Additional;
+using ChangeVariable = Scheme_Manager.ChangeVariable;
 using ixsato.Properties;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;

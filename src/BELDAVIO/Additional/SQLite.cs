@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
+using Scheme_Manager.BELDAVIOLight.Additional;
 
 namespace BELDAVIO.Additional
 {

@@ -246,7 +246,7 @@ namespace BELDAVIO.BlocksAlign
                     {
                         // Panels sort by name plus the connector number padded to three digits,
                         // e.g. name "P1" and connector 7 give "P1007", so 7 sorts before 12.
-                        string lastText = Convert.ToInt32(StaticGeometry.GetConnectorNumber(blRef.ObjectId)).ToString("D3");
+                        string lastText = Convert.ToInt32(Scheme_Manager.StaticGeometry.GetConnectorNumber(blRef.ObjectId)).ToString("D3");
 
                         SelectedBlockReference sbr = new SelectedBlockReference();
                         sbr.Sysname = ar.TextString + lastText;

@@ -156,6 +156,34 @@ namespace Scheme_Manager.BELDAVIOLight.Additional
         }
 
         /// <summary>
+        /// Lays out a newly placed symbol's four fields in the order and visibility that the
+        /// settings keep: GalririoBlockConfiguration names them top to bottom, and a "0" in
+        /// GalririoBlockHidden hides the field at that rank.
+        /// </summary>
+        public static void AttributesPropertiesPosition(ObjectId id)
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            var configuration = ixsato.Properties.Settings.Default.GalririoBlockConfiguration;
+            var hidden = ixsato.Properties.Settings.Default.GalririoBlockHidden;
+
+            List<AttributeProperty> attributes = new List<AttributeProperty>();
+            for (int i = 0; i < configuration.Count; i++)
+            {
+                attributes.Add(new AttributeProperty { Name = configuration[i], PositionY = -i, IsInvisible = hidden[i] == "0" });
+            }
+
+            using (doc.LockDocument())
+            {
+                using (Teigha.DatabaseServices.Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    BlockReference insert = (BlockReference)tr.GetObject(id, OpenMode.ForWrite);
+                    SetAttributesPropertiesPosition(attributes, tr, insert);
+                    tr.Commit();
+                }
+            }
+        }
+
+        /// <summary>
         /// Reapplies a saved top-to-bottom order of fields to a symbol: the symbol's own four Y
         /// positions are sorted and handed out in the order given by the saved list. The caller
         /// supplies the open transaction.

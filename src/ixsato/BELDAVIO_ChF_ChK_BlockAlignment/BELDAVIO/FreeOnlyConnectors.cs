@@ -14,6 +14,9 @@ using ixsato.SHARED;
 using ixsato.BELDAVIO_ChF_ChK_BlockAlignment.Kits;
 using BELDAVIO;
 using System.Windows;
+using Application = Bricscad.ApplicationServices.Application;
+using Device = Scheme_Manager.BELDAVIOLight.Additional.Device;
+using Connector = Scheme_Manager.BELDAVIOLight.Additional.Connector;
 
 namespace ixsato.BELDAVIO_ChF_ChK_BlockAlignment.BELDAVIO
 {
