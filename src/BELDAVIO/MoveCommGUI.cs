@@ -810,11 +810,10 @@ namespace BELDAVIO
                                     if (transaction.GetObject(objectId2, Teigha.DatabaseServices.OpenMode.ForWrite) is Teigha.DatabaseServices.Line line && line.Length != 6.0)
                                         lineList.Add(line);
                                 }
-                                // Every line is paired with each line from index 1 onward. With 4
-                                // lines this makes 4 × 3 = 12 calls to FilletTwoLines.
+                                // Every pair of lines is filleted once.
                                 for (int index1 = 0; index1 < lineList.Count; ++index1)
                                 {
-                                    for (int index2 = 1; index2 < lineList.Count; ++index2)
+                                    for (int index2 = index1 + 1; index2 < lineList.Count; ++index2)
                                     {
                                         Teigha.DatabaseServices.Line firstLine = lineList[index1];
                                         Teigha.DatabaseServices.Line secondLine = lineList[index2];
