@@ -11,6 +11,7 @@ using System.Windows;
 using Teigha.Colors;
 using System.Windows.Forms;
 using CoreUtilities;
+using ZenraRia;
 using Teigha.Runtime;
 
 namespace MarkCables

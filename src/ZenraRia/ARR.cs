@@ -6,7 +6,7 @@ using System.Linq;
 using Teigha.Colors;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using static ZenraRia.RectangleJig;
+using ZenraRia.RectangleJig;
 
 namespace ZenraRia
 {

@@ -9,6 +9,7 @@ using TApplication = Bricscad.ApplicationServices.Application;
 using ZenraRia.RectangleJig;
 using Bricscad.ApplicationServices;
 using Teigha.DatabaseServices;
+using CoreUtilities;
 
 namespace ZenraRia
 {

@@ -159,6 +159,7 @@ namespace Teigha.DatabaseServices
         public Point2d GetPoint2dAt(int index) => points[index];
         public Point3d GetPoint3dAt(int index) => new Point3d(points[index].X, points[index].Y, Elevation);
         public void SetPointAt(int index, Point2d pt) => points[index] = pt;
+        public double GetBulgeAt(int index) => bulges[index];
         public double GetStartWidthAt(int index) => startWidths[index];
         public double GetEndWidthAt(int index) => endWidths[index];
         internal override List<Point3d> Chain

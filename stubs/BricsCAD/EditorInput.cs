@@ -46,6 +46,7 @@ namespace Bricscad.EditorInput
     [Flags]
     public enum UserInputControls
     {
+        NullResponseAccepted = 1,
         Accept3dCoordinates = 2,
         NoZeroResponseAccepted = 8,
         NoNegativeResponseAccepted = 16,

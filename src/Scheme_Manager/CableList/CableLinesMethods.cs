@@ -1,6 +1,7 @@
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Scheme_Manager.Additional;
+using ZenraRia;
 using System.Collections.Generic;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
