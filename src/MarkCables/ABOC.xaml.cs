@@ -122,10 +122,16 @@ namespace MarkCables
 
         private void MultichamferClearBTN_Click(object sender, RoutedEventArgs e)
         {
+            Hide();
+            var clearMultichamfer = new ZenraRia.FAS(true);
+            Show();
         }
 
         private void MultifilletsClearBTN_Click(object sender, RoutedEventArgs e)
         {
+            Hide();
+            var clearMultifillets = new ZenraRia.ROU(true);
+            Show();
         }
 
     }

@@ -19,8 +19,8 @@ namespace RectangleJig
         private Point3d _secondPoint;
 
         /// <summary>
-        /// Returns "None" or "Cancel" for the first point, or "" otherwise, including when the drag
-        /// is cancelled. After a cancelled drag, the corner getters keep the earlier values.
+        /// Returns "None" or "Cancel" for the first point, "Cancel" when the drag is cancelled, or ""
+        /// once the other corner is picked.
         /// </summary>
         public string SelectRectangle(string message)
         {
@@ -72,7 +72,7 @@ namespace RectangleJig
                             this._secondPoint = pline.GetPoint3dAt(2);
                             break;
                         }
-                        break;
+                        if (res.Status != PromptStatus.Keyword) return "Cancel";
                     } 
                     // The polyline is never added to the database; it is disposed, and only the
                     // corner points are kept.

@@ -320,17 +320,20 @@ namespace ZenraRia
                     }
                     if (listOfPlines.Count > 0)
                     {
-                        Bricscad.EditorInput.PromptDoubleOptions pdo = new Bricscad.EditorInput.PromptDoubleOptions("\nEnter distance to chamfer");
+                        Bricscad.EditorInput.PromptDoubleOptions pdo = new Bricscad.EditorInput.PromptDoubleOptions("\nEnter fillet radius");
                         // The prompt default is the last value confirmed in ROU, which persists
                         // across sessions in the user settings.
                         pdo.DefaultValue = ixsato.Properties.Settings.Default.rou;
-                        Bricscad.EditorInput.PromptDoubleResult pdr = ed.GetDouble(pdo);
+                        // Clearing (revert) asks nothing and fillets with radius 0, which takes the
+                        // arcs out again.
+                        Bricscad.EditorInput.PromptDoubleResult pdr = revert ? null : ed.GetDouble(pdo);
 
-                        if (pdr.Status == Bricscad.EditorInput.PromptStatus.OK)
+                        if (revert || pdr.Status == Bricscad.EditorInput.PromptStatus.OK)
                         {
+                            double radius = revert ? 0 : pdr.Value;
                             // The value is saved only after a confirmed entry, so a cancelled
                             // prompt keeps the previous default.
-                            ixsato.Properties.Settings.Default.rou = pdr.Value;
+                            if (!revert) ixsato.Properties.Settings.Default.rou = pdr.Value;
                             ixsato.Properties.Settings.Default.Save();
                             for (int i = 0; i < listOfPlines.Count; i++)
                             {
@@ -341,7 +344,7 @@ namespace ZenraRia
                                 string filletCommand = string.Format("{0} {1} {2} {3} {4}\n",
                                 "_.FILLET",
                                 "R",
-                                pdr.Value.ToString(CultureInfo.InvariantCulture),
+                                radius.ToString(CultureInfo.InvariantCulture),
                                 "P",
                                 "(handent \"" + listOfPlines.ElementAt(i).ObjectId.Handle.ToString() + "\")");
                                 // Each polyline queues its own fillet command. The radius is given
@@ -429,23 +432,25 @@ namespace ZenraRia
                         // This default reads the separate "fas" setting, so the chamfer distance
                         // is remembered apart from the fillet radius.
                         pdo.DefaultValue = ixsato.Properties.Settings.Default.fas;
-                        Bricscad.EditorInput.PromptDoubleResult pdr = ed.GetDouble(pdo);
+                        // Clearing (revert) asks nothing and chamfers with distance 0.
+                        Bricscad.EditorInput.PromptDoubleResult pdr = revert ? null : ed.GetDouble(pdo);
 
-                        if (pdr.Status == Bricscad.EditorInput.PromptStatus.OK)
+                        if (revert || pdr.Status == Bricscad.EditorInput.PromptStatus.OK)
                         {
-                            ixsato.Properties.Settings.Default.fas = pdr.Value;
+                            double distance = revert ? 0 : pdr.Value;
+                            if (!revert) ixsato.Properties.Settings.Default.fas = pdr.Value;
                             ixsato.Properties.Settings.Default.Save();
                             for (int i = 0; i < listOfPlines.Count; i++)
                             {
-                                string filletR = pdr.Value.ToString(CultureInfo.InvariantCulture);
+                                string filletR = distance.ToString(CultureInfo.InvariantCulture);
                                 // The same value is passed as both chamfer distances, so every cut
                                 // is symmetric. Example: 5 trims 5 units from each side of a
                                 // corner.
                                 string chamferCommand = string.Format("{0} {1} {2} {3} {4} {5}\n",
                                 "_.CHAMFER",
                                 "D",
-                                pdr.Value.ToString(CultureInfo.InvariantCulture),
-                                pdr.Value.ToString(CultureInfo.InvariantCulture),
+                                distance.ToString(CultureInfo.InvariantCulture),
+                                distance.ToString(CultureInfo.InvariantCulture),
                                 "P",
                                 "(handent \"" + listOfPlines.ElementAt(i).ObjectId.Handle.ToString() + "\")");
                                 doc.SendStringToExecute(chamferCommand, false, false, true);

@@ -416,8 +416,10 @@ namespace ZenraRia
                             {
                                 existedCircle.UpgradeOpen();
                                 existedCircle.Erase();
-                                // Only the circle list is updated here. The matching block entry
-                                // in listBR stays in place.
+                                // The matching block entry in listBR goes too, keeping the lists
+                                // parallel.
+                                int index = list.IndexOf(existedCircle.ObjectId);
+                                if (index >= 0) (list == _firstSide ? _firstSideBR : _secondSideBR).RemoveAt(index);
                                 list.Remove(existedCircle.ObjectId);
                                 dummy = false;
                                 break;
@@ -449,6 +451,9 @@ namespace ZenraRia
                             {
                                 existedCircle.UpgradeOpen();
                                 existedCircle.Erase();
+                                int index = list.IndexOf(existedCircle.ObjectId);
+                                if (index >= 0) (list == _firstSide ? _firstSideBR : _secondSideBR).RemoveAt(index);
+                                list.Remove(existedCircle.ObjectId);
                                 dummy = false;
                                 break;
                             }

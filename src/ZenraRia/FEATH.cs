@@ -427,6 +427,8 @@ namespace ZenraRia
                             {
                                 c.UpgradeOpen();
                                 c.Erase();
+                                int index = list.IndexOf(c.ObjectId);
+                                if (index >= 0) (list == _firstSide ? _firstSideBR : _secondSideBR).RemoveAt(index);
                                 list.Remove(c.ObjectId);
                                 flag = false;
                                 break;
@@ -455,6 +457,8 @@ namespace ZenraRia
                             {
                                 c.UpgradeOpen();
                                 c.Erase();
+                                int index = list.IndexOf(c.ObjectId);
+                                if (index >= 0) (list == _firstSide ? _firstSideBR : _secondSideBR).RemoveAt(index);
                                 list.Remove(c.ObjectId);
                                 flag = false;
                                 break;

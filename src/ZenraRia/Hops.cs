@@ -35,6 +35,7 @@ namespace ZenraRia
             peOptions.AddAllowedClass(typeof(Polyline), true);
 
             PromptEntityResult peResult = ed.GetEntity(peOptions);
+            if (peResult.Status != PromptStatus.OK) return;
             // Writes to the database need the document lock when this is started from outside a
             // command, such as from a window.
             using (doc.LockDocument())

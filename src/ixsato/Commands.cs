@@ -21,6 +21,12 @@ namespace ixsato
         {
         }
 
+        [CommandMethod("ABOC")] public void Aboc() => RunLicensed(() => Application.ShowModelessWindow(new MarkCables.ABOC()));
+        [CommandMethod("ARR")] public void Arr() => RunLicensed(() => new ZenraRia.ARR());
+        [CommandMethod("FEATH")] public void Feath() => RunLicensed(() => new ZenraRia.FEATH());
+        [CommandMethod("MARKCABLES")] public void MarkCablesCommand() => RunLicensed(() => { var dialog = new ZenraRia.GUI.MarkCables(); if (Application.ShowModalWindow(dialog) == true) for (int i = 0; i < int.Parse(dialog.ReturnQuantity()); i++) ZenraRia.Additional.MarkLines.MarkCables(dialog.ReturnPrefix() + (int.Parse(dialog.ReturnStartNumber()) + i * int.Parse(dialog.ReturnStep())) + dialog.ReturnSuffix(), ""); });
+        [CommandMethod("BL")] public void Bl() => RunLicensed(() => new ZenraRia.BL());
+
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
         /// A check that cannot run counts as no valid licence.

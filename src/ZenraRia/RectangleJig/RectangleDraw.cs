@@ -55,13 +55,12 @@ namespace ZenraRia.RectangleJig
                         PromptResult status = acEd.Drag(jig);
                         if (status.Status == Bricscad.EditorInput.PromptStatus.OK)
                         {
-                            // Vertices 0 and 2 are opposite corners; when dragging is cancelled
-                            // the stored points keep their earlier values.
+                            // Vertices 0 and 2 are opposite corners.
                             _firstPoint = pline.GetPoint3dAt(0);
                             _secondPoint = pline.GetPoint3dAt(2);
                             break;
                         }
-                        break;
+                        if (status.Status != PromptStatus.Keyword) return "Cancel";
                     }
                     // The polyline is never added to the database, so it is only a preview and is
                     // disposed here.
