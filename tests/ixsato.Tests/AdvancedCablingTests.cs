@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using Bricscad.ApplicationServices;
+using Bricscad.EditorInput;
+using Teigha.DatabaseServices;
+using Teigha.Geometry;
+using Xunit;
+
+namespace ixsato.Tests
+{
+    public class AdvancedCablingTests
+    {
+        // A device block at the origin: a vertical body line at x = bodyX and 6-unit connector stubs
+        // from it (to the left when dx < 0), each with a connector-name attribute definition.
+        static ObjectId Device(Document doc, string name, string sysname, double bodyX, double dx, params double[] ys)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
+                var btr = new BlockTableRecord { Name = name };
+                bt.Add(btr);
+                tr.AddNewlyCreatedDBObject(btr, true);
+                var parts = new List<Entity> { new Line(new Point3d(bodyX, 0, 0), new Point3d(bodyX, 20, 0)) };
+                foreach (double y in ys)
+                {
+                    parts.Add(new Line(new Point3d(bodyX, y, 0), new Point3d(bodyX + dx, y, 0)));
+                    parts.Add(new AttributeDefinition { Tag = "C" + y, TextString = "Port" + y, Position = new Point3d(bodyX - Math.Sign(dx) * 2, y, 0), Height = 1 });
+                }
+                foreach (Entity part in parts) { btr.AppendEntity(part); tr.AddNewlyCreatedDBObject(part, true); }
+                var br = new BlockReference(Point3d.Origin, btr.ObjectId);
+                AddToModel(tr, doc, br);
+                var att = new AttributeReference { Tag = "SYSNAME", TextString = sysname, Position = new Point3d(bodyX, 21, 0), Height = 1 };
+                br.AttributeCollection.AppendAttribute(att);
+                tr.AddNewlyCreatedDBObject(att, true);
+                tr.Commit();
+                return br.ObjectId;
+            }
+        }
+
+        static ObjectId AddToModel(Transaction tr, Document doc, Entity e)
+        {
+            var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+            ((BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite)).AppendEntity(e);
+            tr.AddNewlyCreatedDBObject(e, true);
+            return e.ObjectId;
+        }
+
+        static ObjectId Pline(Document doc, params double[] xy)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var p = new Polyline();
+                for (int i = 0; i < xy.Length; i += 2) p.AddVertexAt(i / 2, new Point2d(xy[i], xy[i + 1]), 0, 0, 0);
+                ObjectId id = AddToModel(tr, doc, p);
+                tr.Commit();
+                return id;
+            }
+        }
+
+        static List<T> All<T>(Document doc) where T : Entity
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
+            }
+        }
+
+        static string Points(Polyline p) => string.Join(" ", Enumerable.Range(0, p.NumberOfVertices).Select(i => $"{p.GetPoint2dAt(i).X:0.##},{p.GetPoint2dAt(i).Y:0.##}"));
+
+        static string XData(Entity e, string app) => string.Join("/", e.GetXDataForApplication(app).AsArray().Skip(1).Select(v => v.Value));
+
+        static Type Class(string name) => typeof(ZenraRia.Hops).Assembly.GetType(name);
+
+        // Runs a command class by its (internal) constructor. Its last step erases the markers in a
+        // method that also names a WPF MessageBox, which Mono cannot load: only that is let pass.
+        static void Run(string type, params object[] args)
+        {
+            try { Activator.CreateInstance(Class(type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null); }
+            catch (TargetInvocationException e) when (e.InnerException is FileNotFoundException f && f.Message.Contains("PresentationFramework")) { }
+        }
+
+        // ARR and FEATH open their WPF dialog first: their drawing methods are called on an instance
+        // that has its lists but has not run the constructor.
+        static object Bare(string type)
+        {
+            object o = FormatterServices.GetUninitializedObject(Class(type));
+            foreach (FieldInfo f in Class(type).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType.IsGenericType))
+                f.SetValue(o, Activator.CreateInstance(f.FieldType));
+            return o;
+        }
+
+        static object Call(object o, string method, params object[] args) =>
+            o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
+
+        static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        [Fact]
+        public void BunchDrawsOneCablePerConnectorPairAlongTheDrawnGuide()
+        {
+            Document doc = TestHost.NewDrawing();
+            Device(doc, "A", "DEV1", 0, -6, 10, 5);
+            Device(doc, "B", "DEV2", 100, -6, 12, 4);
+            doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
+                new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None,
+                new Point3d(-6, 10, 0), new Point3d(50, 10, 0), new Point3d(50, 8, 0), new Point3d(94, 8, 0), PromptStatus.None);
+            Run("MarkCables.ab", "Draw");
+            Assert.Equal(new[] { "-6,10 50,10 50,12 94,12", "-6,5 50,5 50,4 94,4" }, All<Polyline>(doc).Select(Points));
+        }
+
+        [Fact]
+        public void BunchReversesASelectedGuideThatStartsAtTheSecondSide()
+        {
+            Document doc = TestHost.NewDrawing();
+            Device(doc, "A", "DEV1", 0, -6, 10, 5);
+            Device(doc, "B", "DEV2", 100, -6, 12, 4);
+            ObjectId guide = Pline(doc, 94, 8, 70, 8, 30, 10, -6, 10);
+            doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
+                new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None, guide);
+            Run("MarkCables.ab", "Select");
+            Assert.Equal(new[] { "-6,10 30,10 70,12 94,12", "-6,5 30,5 70,4 94,4" }, All<Polyline>(doc).Select(Points));
+        }
+
+        [Fact]
+        public void BreakLinePairGetsOneNumberAndBunchLeadsEveryCableToItsMarker()
+        {
+            Document doc = TestHost.NewDrawing();
+            doc.Editor.Queue(new Point3d(40, 8, 0), new Point3d(60, 8, 0));
+            Run("ZenraRia.BL");
+            Device(doc, "A", "DEV1", 0, -6, 10, 5);
+            doc.Editor.Queue(new Point3d(80, 8, 0), new Point3d(120, 8, 0));
+            Run("ZenraRia.BL");
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var tags = All<BlockReference>(doc).Where(b => b.Name.StartsWith("BreakLine_"))
+                    .Select(b => b.Name + ":" + string.Join(",", b.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).Select(a => a.Tag + "=" + a.TextString)));
+                Assert.Equal(new[] { "BreakLine_02:BL_UNIQUE_ID=01,CABLES=,SIDE=IN", "BreakLine_03:BL_UNIQUE_ID=01,CABLES=,SIDE=OUT",
+                    "BreakLine_04:BL_UNIQUE_ID=02,CABLES=,SIDE=IN", "BreakLine_05:BL_UNIQUE_ID=02,CABLES=,SIDE=OUT" }, tags);
+            }
+            doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
+                new Point3d(65, 5, 0), new Point3d(75, 10, 0), PromptStatus.None, new Point3d(-6, 10, 0), new Point3d(30, 10, 0), new Point3d(30, 8, 0), new Point3d(70, 8, 0), PromptStatus.None);
+            Run("MarkCables.ab", "Draw");
+            Assert.Equal(new[] { "-6,10 30,10 30,8 70,8", "-6,5 30,5 30,8 70,8" }, All<Polyline>(doc).Select(Points));
+        }
+
+        [Theory]
+        [InlineData("Square", 4, "8,5 8,7 12,7 12,5")]
+        [InlineData("Triangle", 3, "8,5 10,7 12,5")]
+        [InlineData("Circle", 182, "8,5 8,5.03")]
+        public void HopsGoInWhereTheLinesCrossAndRemoveHopsTakesThemOut(string shape, int added, string first)
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId over = Pline(doc, 10, 0, 10, 20), cable = Pline(doc, 0, 5, 20, 5);
+            doc.Editor.Queue(over, new[] { cable });
+            new ZenraRia.Hops(shape, 2);
+            var line = All<Polyline>(doc)[1];
+            Assert.Equal(2 + added, line.NumberOfVertices);
+            Assert.StartsWith("0,5 " + first, Points(line));
+            Assert.Equal(shape + "/1", XData(line, "GALRIRIOHops"));
+
+            doc.Editor.Queue(new[] { cable });
+            new ixsato.Advanced_Cabling.RemoveHops();
+            Assert.Equal("0,5 20,5", Points(All<Polyline>(doc)[1]));
+        }
+
+        [Fact]
+        public void HopsStopWhenTheFirstPickIsCancelled()
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId cable = Pline(doc, 0, 5, 20, 5);
+            doc.Editor.Queue(PromptStatus.Cancel, new[] { cable });
+            new ZenraRia.Hops("Square", 2);
+            Assert.Single(doc.Editor.Answers);
+        }
+
+        [Theory]
+        [InlineData("ZenraRia.FAS", false, "_.CHAMFER D 5 5 P")]
+        [InlineData("ZenraRia.FAS", true, "_.CHAMFER D 0 0 P")]
+        [InlineData("ZenraRia.ROU", false, "_.FILLET R 5 P")]
+        [InlineData("ZenraRia.ROU", true, "_.FILLET R 0 P")]
+        public void CornersAreQueuedPerPolylineAndClearingUsesZero(string type, bool clear, string command)
+        {
+            // Settings.Save() under Mono writes below XDG_DATA_HOME (else $HOME/.local/share).
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ixsato-settings"));
+            try
+            {
+                Document doc = TestHost.NewDrawing();
+                ObjectId a = Pline(doc, 0, 0, 10, 0, 10, 10), b = Pline(doc, 20, 0, 30, 0, 30, 10);
+                doc.Editor.Queue(new[] { a, b }, "5");
+                Run(type, clear);
+                Assert.Equal(new[] { a, b }.Select(id => $"{command} (handent \"{id.Handle}\")\n"), doc.SentStrings);
+                Assert.Equal(clear ? 1 : 0, doc.Editor.Answers.Count);
+            }
+            finally { Environment.SetEnvironmentVariable("XDG_DATA_HOME", data); }
+        }
+
+        [Theory]
+        [InlineData(new object[] { "None" }, "None")]
+        [InlineData(new object[] { "Cancel" }, "Cancel")]
+        [InlineData(new object[] { "1,2", "Cancel" }, "Cancel")]
+        [InlineData(new object[] { "1,2", "Rotation", "5,7" }, "")]
+        public void RectangleFrameEndsOnEnterAndStopsOnACancelledCorner(object[] answers, string result)
+        {
+            Document doc = TestHost.NewDrawing();
+            doc.Editor.Queue(answers.Select(a => Enum.TryParse((string)a, out PromptStatus s) ? (object)s : a).ToArray());
+            var frame = new RectangleJig.RectangleDraw();
+            Assert.Equal(result, frame.SelectRectangle("\nFrame"));
+            if (result == "") Assert.Equal(new Point3d(5, 7, 0), frame.GetSecondPoint());
+        }
+
+        [Fact]
+        public void ArrowNumberingMarksConnectorsAndKeepsBlocksInStepWhenOneIsFramedAgain()
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId a = Device(doc, "A", "DEV1", 0, -6, 10, 5);
+            ObjectId b = Device(doc, "B", "DEV2", 100, 6, 12);
+            object arr = Bare("ZenraRia.ARR");
+            doc.Editor.Queue(new Point3d(95, 0, 0), new Point3d(110, 20, 0), PromptStatus.None, new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None);
+            foreach (string side in new[] { "_firstSide", "_secondSide" })
+                Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, Field<List<ObjectId>>(arr, side), Field<List<ObjectId>>(arr, side + "BR"), "\nFrame"));
+            Assert.Equal(new[] { "-6,10", "-6,5", "106,12" }, All<Circle>(doc).Select(c => $"{c.Center.X},{c.Center.Y}").OrderBy(s => s, StringComparer.Ordinal));
+            Assert.Equal(new[] { b }, Field<List<ObjectId>>(arr, "_firstSideBR"));
+            Assert.Equal(new[] { a, a }, Field<List<ObjectId>>(arr, "_secondSideBR"));
+
+            // Framing a marked connector again takes its marker out of both parallel lists.
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var marker = All<Circle>(doc).Single(c => c.Center.Y == 5).ObjectId;
+                Assert.False((bool)Call(arr, "CheckExistedCircles", SelectionSet.FromObjectIds(new[] { marker }), tr, new Line(new Point3d(0, 5, 0), new Point3d(-6, 5, 0)), Matrix3d.Identity, Field<List<ObjectId>>(arr, "_secondSide")));
+                tr.Commit();
+            }
+            Assert.Single(Field<List<ObjectId>>(arr, "_secondSide"));
+            Assert.Equal(new[] { a }, Field<List<ObjectId>>(arr, "_secondSideBR"));
+
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                Call(arr, "CreateArrow", new Point3d(106, 12, 0), tr, doc.Database, "OUT", false, "W05");
+                tr.Commit();
+            }
+            Polyline arrow = All<Polyline>(doc).Single();
+            Assert.Equal("106,12 131,12 129.4,10.4 130.9,10.4 132.5,12 130.9,13.6 129.4,13.6 131,12", Points(arrow));
+            Assert.Equal("W05", XData(arrow, "BELDAVIOAdvancedCabling"));
+        }
+
+        [Fact]
+        public void LabelsAlreadyInTheDrawingAreFoundOverTheWholeRange()
+        {
+            Document doc = TestHost.NewDrawing();
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                ZenraRia.StaticGeometry.AddMText(Point3d.Origin, "W05A", tr, ms);
+                ZenraRia.StaticGeometry.AddMText(Point3d.Origin, "W12A", tr, ms);
+                tr.Commit();
+            }
+            Assert.Equal(" W05A,W12A", ZenraRia.StaticGeometry.GetDuplicates("W", 4, "A", 9));
+            Assert.Equal("", ZenraRia.StaticGeometry.GetDuplicates("W", 6, "A", 6));
+        }
+
+        [Fact]
+        public void FeatherTagCarriesTheFarEndAndTheCableNumber()
+        {
+            Document doc = TestHost.NewDrawing();
+            object feath = Bare("ZenraRia.FEATH");
+            var far = new ZenraRia.ConnectorInfo { Sysname = "DEV2", Description = "Port12" };
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                Call(feath, "CreateArrow", new Point3d(106, 12, 0), tr, doc.Database, "OUT", false, "W05", far, far);
+                tr.Commit();
+            }
+            MText text = All<MText>(doc).Single();
+            Assert.Contains("DEV2", text.Contents);
+            Assert.Contains("Port12", text.Contents);
+            Assert.Equal("W05", XData(text, "BELDAVIOAdvancedCabling"));
+            Assert.Equal("W05", XData(All<Polyline>(doc).Single(), "BELDAVIOAdvancedCabling"));
+        }
+
+        [Fact]
+        public void MarkCablesLabelsBothEndsAndTheCableListReadsTheLabels()
+        {
+            Document doc = TestHost.NewDrawing();
+            Device(doc, "A", "DEV1", 0, -6, 10, 5);
+            Device(doc, "B", "DEV2", 100, -6, 12, 4);
+            ObjectId from = Pline(doc, -6, 10, 30, 10), to = Pline(doc, 60, 12, 94, 12);
+            doc.Editor.Queue(from, to);
+            ZenraRia.Additional.MarkLines.MarkCables("W7", "");
+            var labels = All<MText>(doc);
+            Assert.Equal(new[] { "W7@-19,12", "W7@81,14" }, labels.Select(t => $"{t.Contents}@{t.Location.X},{t.Location.Y}"));
+            Assert.Equal("W7/DEV1|Port10|Port10|||/DEV2|Port12|Port12|||", XData(labels[0], "BELDAVIOMarkCablesReport"));
+
+            var cable = new Scheme_Manager.CableList.CableListViewModel().CableListsItems.Single();
+            Assert.Equal(new[] { "W7", "DEV1", "Port10", "DEV2", "Port12" }, new[] { cable.CableNumber, cable.SysnameOut, cable.ConnectorOut, cable.SysnameIn, cable.ConnectorIn });
+        }
+    }
+}
