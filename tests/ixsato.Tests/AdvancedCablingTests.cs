@@ -130,10 +130,10 @@ namespace ixsato.Tests
         public void BreakLinePairGetsOneNumberAndBunchLeadsEveryCableToItsMarker()
         {
             Document doc = TestHost.NewDrawing();
-            doc.Editor.Queue(new Point3d(40, 8, 0), new Point3d(60, 8, 0));
+            doc.Editor.Queue(new Point3d(300, 8, 0), new Point3d(320, 8, 0));
             Run("ZenraRia.BL");
             Device(doc, "A", "DEV1", 0, -6, 10, 5);
-            doc.Editor.Queue(new Point3d(80, 8, 0), new Point3d(120, 8, 0));
+            doc.Editor.Queue(new Point3d(80, 8, 0), new Point3d(200, 8, 0));
             Run("ZenraRia.BL");
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {

@@ -5,32 +5,37 @@ using Teigha.Geometry;
 namespace Scheme_Manager.Additional
 {
     /// <summary>
-    /// Drags an MText that the caller has already added to the drawing: its location follows the
-    /// cursor and stays at the picked point. Any other answer leaves it where it was.
+    /// Drags an MText that is already in the drawing: its Location follows the cursor.
     /// </summary>
     public class TextPlacementJig : EntityJig
     {
-        private Point3d _position;
+        private readonly Transaction _tr;
+        private readonly Database _db;
+        private Point3d _location;
 
         public TextPlacementJig(Transaction tr, Database db, MText mtext) : base(mtext)
         {
-            _position = mtext.Location;
+            _tr = tr;
+            _db = db;
+            _location = mtext.Location;
         }
 
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
-            PromptPointResult res = prompts.AcquirePoint(new JigPromptPointOptions("\nSpecify text location: "));
+            JigPromptPointOptions opts = new JigPromptPointOptions("\nPlace the text");
+            opts.UserInputControls = UserInputControls.NoZeroResponseAccepted;
+            PromptPointResult res = prompts.AcquirePoint(opts);
             if (res.Status != PromptStatus.OK)
                 return SamplerStatus.Cancel;
-            if (res.Value.IsEqualTo(_position))
+            if (_location == res.Value)
                 return SamplerStatus.NoChange;
-            _position = res.Value;
+            _location = res.Value;
             return SamplerStatus.OK;
         }
 
         protected override bool Update()
         {
-            ((MText)Entity).Location = _position;
+            ((MText)Entity).Location = _location;
             return true;
         }
     }

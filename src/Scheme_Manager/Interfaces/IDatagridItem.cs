@@ -1,7 +1,7 @@
 namespace Scheme_Manager.Interfaces
 {
     /// <summary>
-    /// A data grid row whose columns can be read by property name.
+    /// A grid row whose columns can be read by their property names.
     /// </summary>
     public interface IDatagridItem
     {
