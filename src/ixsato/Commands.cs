@@ -26,6 +26,11 @@ namespace ixsato
         [CommandMethod("GETRACKINFO")] public void GetRackInfo() => RunLicensed(() => Application.ShowModelessWindow(new GetRackInfoFinal.GetRackInfo_wpf()));
         [CommandMethod("FLOORPLANS")] public void Floorplans() => RunLicensed(() => Application.ShowModelessWindow(new raldadex.GUI.MainWindow()));
         [CommandMethod("EQUIPMENTASSIGNMENT")] public void EquipmentAssignment() => RunLicensed(() => Application.ShowModelessWindow(new equipment_assignment.EquipmentAssignment()));
+        [CommandMethod("ABOC")] public void Aboc() => RunLicensed(() => Application.ShowModelessWindow(new MarkCables.ABOC()));
+        [CommandMethod("ARR")] public void Arr() => RunLicensed(() => new ZenraRia.ARR());
+        [CommandMethod("FEATH")] public void Feath() => RunLicensed(() => new ZenraRia.FEATH());
+        [CommandMethod("MARKCABLES")] public void MarkCablesCommand() => RunLicensed(() => { var dialog = new ZenraRia.GUI.MarkCables(); if (Application.ShowModalWindow(dialog) == true) for (int i = 0; i < int.Parse(dialog.ReturnQuantity()); i++) ZenraRia.Additional.MarkLines.MarkCables(dialog.ReturnPrefix() + (int.Parse(dialog.ReturnStartNumber()) + i * int.Parse(dialog.ReturnStep())) + dialog.ReturnSuffix(), ""); });
+        [CommandMethod("BL")] public void Bl() => RunLicensed(() => new ZenraRia.BL());
 
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
