@@ -10,6 +10,7 @@ using Teigha.Geometry;
 using Teigha.Runtime;
 using System.Xml;
 using ixsato.CommonMethods;
+using Scheme_Manager.BELDAVIOLight.DrawFreeLight;
 
 namespace DrawRack
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using TeighaUtilities.Extensions;
 
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
@@ -13,6 +12,7 @@ using Application = Bricscad.ApplicationServices.Application;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Scheme_Manager.BELDAVIOLight.DrawFreeLight;
 
 namespace DrawRack
 {

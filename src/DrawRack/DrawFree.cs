@@ -6,6 +6,7 @@ using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
 using Application = Bricscad.ApplicationServices.Application;
+using Scheme_Manager.BELDAVIOLight.DrawFreeLight;
 
 
 namespace DrawRack

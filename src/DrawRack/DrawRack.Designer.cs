@@ -1,5 +1,4 @@
 using System;
-using static DrawRack.Tools;
 namespace DrawRack
 {
     partial class DrawRack

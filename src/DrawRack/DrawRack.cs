@@ -7,7 +7,6 @@ using Bricscad.EditorInput;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.Runtime;
-using static DrawRack.Tools;
 using Application = Bricscad.ApplicationServices.Application;
 
 namespace DrawRack

@@ -17,9 +17,18 @@ namespace DrawRack
 	// This Draws the Rack on the perspective side,  front view
 	internal class RackFront
 	{
+		// The view this block shows: FRONT here, SIDE or REAR in RackSide and RackRear.
+		private string _view;
+
 		public RackFront(double NumberOfUnits, string NameOfRack, double UnitSize, double RackWidth, double DepthOfRack,
-			bool? inches, string tempInches)
+			bool? inches, string tempInches) : this(NumberOfUnits, NameOfRack, UnitSize, RackWidth, DepthOfRack, inches, tempInches, "FRONT")
 		{
+		}
+
+		protected RackFront(double NumberOfUnits, string NameOfRack, double UnitSize, double RackWidth, double DepthOfRack,
+			bool? inches, string tempInches, string view)
+		{
+			_view = view;
 			// Writing to the drawing database from this code needs the document lock; it is
 			// released when this block ends.
 			using (Application.DocumentManager.MdiActiveDocument.LockDocument())
@@ -57,10 +66,10 @@ namespace DrawRack
 							// The part after the last '_' must parse as an integer, or
 							// Convert.ToInt32 throws. For example, if "Rack_1" is taken, the next
 							// try is "Rack_2", and so on until a free name is found. The new name
-							// keeps only the part before the first '_'.
+							// keeps everything before the last '_'.
 							int counter = Convert.ToInt32(lastword[lastword.GetUpperBound(0)]);
 							counter += 1;
-							sBlock = lastword[0] + "_" + counter;
+							sBlock = sBlock.Substring(0, sBlock.LastIndexOf('_')) + "_" + counter;
 							usethis = sBlock;
 						}
 						else
@@ -137,7 +146,7 @@ namespace DrawRack
 
 						// RACK VIEW
 						AttributeDefinition ad2 = new AttributeDefinition();
-						AttributeAdd ada2 = new AttributeAdd(ad2, 2, "RACKVIEW", "FRONT", "RackProperties",
+						AttributeAdd ada2 = new AttributeAdd(ad2, 2, "RACKVIEW", _view, "RackProperties",
 							new Point3d(0, -RackHeight - 2, 0), true, acBlkTblRec, acTrans, acBlkRef);
 
 						// SIZE
@@ -194,7 +203,7 @@ namespace DrawRack
 			mtext.Location = new Point3d(-5, -RackHeight - 1, 0);
 			mtext.TextHeight = 1.8;
 			mtext.Layer = "RackProperties";
-			mtext.Contents = "FRONT VIEW";
+			mtext.Contents = _view + " VIEW";
 			ents.Add(mtext);
 
 			return ents;

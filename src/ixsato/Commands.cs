@@ -3,6 +3,7 @@ using System.Linq;
 using Bricscad.ApplicationServices;
 using Teigha.Runtime;
 using BELDAVIO;
+using DrawRack;
 
 namespace ixsato
 {
@@ -20,6 +21,12 @@ namespace ixsato
         public void Terminate()
         {
         }
+
+        [CommandMethod("DRAWRACK")] public void DrawRack() => RunLicensed(() => Application.ShowModelessWindow(new DrawRack_wpf()));
+
+        [CommandMethod("FILLRACK")] public void FillRack() => RunLicensed(() => new FRack());
+
+        [CommandMethod("DRAWFREE")] public void DrawFree() => RunLicensed(() => new DrawFree());
 
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
