@@ -64,6 +64,8 @@ namespace DrawRack
             _location = location;
             TB_Sysname.Text = selectedSYSNAME;
             TB_Model.Text = selectedMODEL;
+            _options = options;
+            _hard_options = hard_options;
             GetViewForRack(_width, _height, _depth);
         }
 
@@ -121,10 +123,10 @@ namespace DrawRack
         // bring to initial position the rack view
         public void SetStartPositionOfCanvas()
         {
-            // Changing the view resets the rotation to 0°, so _vertical must also be false
-            // afterwards. Here only the radio button state is changed.
+            // Changing the view resets the rotation to 0°, so _vertical is false afterwards too.
             Main_Canvas.LayoutTransform = new RotateTransform(0);
             RB_Rotation_0.IsChecked = true;
+            _vertical = false;
         }
 
         private void RB_minus90_click(object sender, RoutedEventArgs e)

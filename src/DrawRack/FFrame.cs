@@ -338,6 +338,7 @@ namespace DrawRack
             Depth = 0;
 
             Power = null;
+            Ip_Address = null;
             FrameLocation = null;
         }
 

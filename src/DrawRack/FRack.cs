@@ -165,6 +165,8 @@ namespace DrawRack
             {
                 _hard_options.Clear();
                 _options.Clear();
+                Power = null;
+                Ip_Address = null;
                 attrBR(SelectedBR_ID.ElementAt(i));
                 // A name already drawn in this run is skipped, so duplicate blocks are drawn only
                 // once.
@@ -195,8 +197,7 @@ namespace DrawRack
                             new SQLiteParameter("@manufacturer", manufakture.ToUpper()), new SQLiteParameter("@model", FullModelName.ToUpper()));
                         Newmodel = info.Split('?');
                         // Power is looked up here only when checkTypeOfDevice did not already set
-                        // it from a POWER attribute. Once it is set, it carries over to later
-                        // devices in the same run and is cleared only after the loop.
+                        // it from this device's POWER attribute; it is cleared for every device.
                         if (Power == null)
                         {
                             String power = getInfoSQLite(manufakture, "SELECT Power from Full_Table WHERE upper(Manufacturer) =  @manufacturer AND upper(Model) = @model",

@@ -77,9 +77,10 @@ namespace DrawRack
                             Entity wentity = (Entity)transaction.GetObject(acEnRef, OpenMode.ForWrite);
                             wentity.TransformBy(matrix3D);
                             DisplacementJig jig = new DisplacementJig(wentity, promptEntityResult.PickedPoint);
-                            // The drag result is never checked, so the commit below keeps whatever
-                            // position the jig last applied, even after a cancel.
+                            // A cancelled drag leaves without the commit, so the attribute stays
+                            // where it was.
                             var res = editor.Drag(jig);
+                            if (res.Status != PromptStatus.OK) continue;
                         }
 
                         // Commits every time, even when nothing was moved.
