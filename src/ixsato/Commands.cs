@@ -3,7 +3,6 @@ using System.Linq;
 using Bricscad.ApplicationServices;
 using Teigha.Runtime;
 using BELDAVIO;
-using DrawRack;
 
 namespace ixsato
 {
@@ -22,11 +21,11 @@ namespace ixsato
         {
         }
 
-        [CommandMethod("DRAWRACK")] public void DrawRack() => RunLicensed(() => Application.ShowModelessWindow(new DrawRack_wpf()));
+        [CommandMethod("DRAWRACK")] public void DrawRack() => RunLicensed(() => Application.ShowModelessWindow(new global::DrawRack.DrawRack_wpf()));
 
-        [CommandMethod("FILLRACK")] public void FillRack() => RunLicensed(() => new FRack());
+        [CommandMethod("FILLRACK")] public void FillRack() => RunLicensed(() => new global::DrawRack.FRack());
 
-        [CommandMethod("DRAWFREE")] public void DrawFree() => RunLicensed(() => new DrawFree());
+        [CommandMethod("DRAWFREE")] public void DrawFree() => RunLicensed(() => new global::DrawRack.DrawFree());
 
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
