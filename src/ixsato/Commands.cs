@@ -31,6 +31,9 @@ namespace ixsato
         [CommandMethod("FEATH")] public void Feath() => RunLicensed(() => new ZenraRia.FEATH());
         [CommandMethod("MARKCABLES")] public void MarkCablesCommand() => RunLicensed(() => { var dialog = new ZenraRia.GUI.MarkCables(); if (Application.ShowModalWindow(dialog) == true) for (int i = 0; i < int.Parse(dialog.ReturnQuantity()); i++) ZenraRia.Additional.MarkLines.MarkCables(dialog.ReturnPrefix() + (int.Parse(dialog.ReturnStartNumber()) + i * int.Parse(dialog.ReturnStep())) + dialog.ReturnSuffix(), ""); });
         [CommandMethod("BL")] public void Bl() => RunLicensed(() => new ZenraRia.BL());
+        [CommandMethod("DRAWRACK")] public void DrawRack() => RunLicensed(() => Application.ShowModelessWindow(new global::DrawRack.DrawRack_wpf()));
+        [CommandMethod("FILLRACK")] public void FillRack() => RunLicensed(() => new global::DrawRack.FRack());
+        [CommandMethod("DRAWFREE")] public void DrawFree() => RunLicensed(() => new global::DrawRack.DrawFree());
 
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
