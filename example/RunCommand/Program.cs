@@ -20,9 +20,15 @@ static class Program
     {
         Assembly plugin = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ixsato.dll"));
         Type[] types;
-        // Types that derive from WPF classes do not load under Mono; the others are enough.
+        // Types that derive from WPF classes, or hold WPF fields, do not load under Mono; the
+        // host's part needs only the extension application and the command classes.
         try { types = plugin.GetTypes(); }
         catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+        types = types.Where(t =>
+        {
+            try { return typeof(IExtensionApplication).IsAssignableFrom(t) || t.GetMethods().Any(m => m.IsDefined(typeof(CommandMethodAttribute))); }
+            catch (System.Exception) { return false; }
+        }).ToArray();
         Type app = types.First(t => typeof(IExtensionApplication).IsAssignableFrom(t) && !t.IsAbstract);
         var extension = (IExtensionApplication)Activator.CreateInstance(app);
         extension.Initialize();
