@@ -1,5 +1,5 @@
 using ixsato.Properties;
-using SoftDatabase = raldadex.SQLite.SQLiteMethods;
+using SoftDatabase = Scheme_Manager.SoftDatabase;
 using DocumentFormat.OpenXml.Bibliography;
 using SpreadsheetLight;
 using System;
