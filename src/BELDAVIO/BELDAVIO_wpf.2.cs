@@ -1,9 +1,7 @@
 using BELDAVIO.Additional;
-using AutoFilter;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Bricscad.Runtime;
-using KtmX64;
 using System;
 using System.Data.OleDb;
 using System.Linq;
@@ -13,14 +11,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Application = System.Windows.Application;
-using GalririoCompare;
 using ixsato;
 using ixsato.BELDAVIO_ChF_ChK_BlockAlignment.BELDAVIO;
-using ixsato.License;
 using ixsato.SHARED;
 using System.Threading.Tasks;
 using ixsato.Containers;
-using ixsato.Register;
 using ixsato.BELDAVIO_ChF_ChK_BlockAlignment;
 
 

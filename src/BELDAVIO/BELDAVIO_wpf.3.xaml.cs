@@ -78,7 +78,7 @@ namespace BELDAVIO
 
 
                     //dodavanje XData u polilinije
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     // Tags the outline with the cable number so it can be matched to its cable
                     // later.
                     xData.AttachXDataToSelectionSetObjects(cableNumber, chamferedRectangle.ObjectId);
@@ -124,7 +124,7 @@ namespace BELDAVIO
 
 
                     //dodavanje XData u polilinije
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     // Same cable-number tag as on the OUT side, so both orientations can be found
                     // the same way.
                     xData.AttachXDataToSelectionSetObjects(cableNumber, chamferedRectangle.ObjectId);

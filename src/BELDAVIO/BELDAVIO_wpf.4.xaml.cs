@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using ixsato.Properties;
 using MessageBox = System.Windows.MessageBox;
@@ -8,7 +9,7 @@ using DirectoryInfo = System.IO.DirectoryInfo;
 
 namespace BELDAVIO
 {
-    public partial class BELDAVIO_wpf : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class BELDAVIO_wpf : System.Windows.Window
     {
         /// <summary>
         /// Each row of radio buttons (RB_Comm0_*, RB_Comm1_*, RB_Comm2_*) picks the label for slots
@@ -435,7 +436,9 @@ namespace BELDAVIO
 
         private void BTN_Move_Comments_Click(object sender, RoutedEventArgs e)
         {
-
+            this.Hide();
+            MoveComm.MoveComments(Settings.Default.GalririoBlockConfiguration.Cast<string>().ToList(), Settings.Default.GalririoBlockHidden.Cast<string>().ToList());
+            this.Show();
         }
         private void AddSpaceBTN_Click(object sender, RoutedEventArgs e)
         {

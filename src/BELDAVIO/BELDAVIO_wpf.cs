@@ -11,11 +11,8 @@ using System.Windows.Controls;
 using Newtonsoft.Json.Serialization;
 using System.ComponentModel;
 using System.Windows.Markup;
-using TD_PutCableE;
 using System.Runtime.InteropServices;
 using Application = Bricscad.ApplicationServices.Application;
-using FileHandler;
-using SpreadsheetLightFile;
 using System.Xml.Linq;
 
 namespace BELDAVIO
@@ -75,7 +72,7 @@ namespace BELDAVIO
                 btr.AppendEntity(mtext);
                 tr.AddNewlyCreatedDBObject(mtext, true);
 
-                MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                 xData.AttachXDataToSelectionSetObjects(cableNumber, mtext.ObjectId);
 
             }
@@ -146,7 +143,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
                 }
             }
@@ -193,7 +190,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
                 }
             }
@@ -253,7 +250,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
                 }
             }
@@ -295,7 +292,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
                 }
             }
@@ -352,7 +349,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
 
                 }
@@ -385,7 +382,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
 
                 }
@@ -445,7 +442,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
 
 
@@ -489,7 +486,7 @@ namespace BELDAVIO
                     btr.AppendEntity(polyRect);
                     tr.AddNewlyCreatedDBObject(polyRect, true);
 
-                    MarkCables.xDataClass xData = new MarkCables.xDataClass();
+                    ZenraRia.xDataClass xData = new ZenraRia.xDataClass();
                     xData.AttachXDataToSelectionSetObjects(cableNumber, polyRect.ObjectId);
 
                     //Handle fillet

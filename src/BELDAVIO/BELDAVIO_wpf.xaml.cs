@@ -1,6 +1,7 @@
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using ChangeFilters;
+using Scheme_Manager.BELDAVIOLight.Additional;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,11 +9,471 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
+using Change_In_Out = Scheme_Manager.Change_In_Out;
+using ChangeVariable = Scheme_Manager.ChangeVariable;
 
 namespace BELDAVIO
 {
     public partial class BELDAVIO_wpf : System.Windows.Window
     {
+        private Device _dv = new Device();
+        private List<string> _typeOfSignal = new List<string>();
+        private List<string> _tables = new List<string>();
+        private List<string> _models = new List<string>();
+        /// <summary>
+        /// Model to manufacturer, filled by the search through every library file.
+        /// </summary>
+        private Dictionary<string, string> _searchEverywhere = new Dictionary<string, string>();
+        /// <summary>
+        /// Group 2 is the layer, 4 the quantity, 6 the connector info and 10 the description.
+        /// </summary>
+        private readonly Regex _connectorsRegex = new Regex(@"((.[^:]+)(:)(\d+)(_)((^$)|([^(]*))?([(])(.[^\\]*)?([\\])?)");
+        private static int height;
+        private readonly double _formConstant = 0;
+        private readonly double blockWidthConstant = 22;
+        private MyBlockJig blockJig;
+        private static string manufacturer, model, Database;
+        private readonly double _opacity = 0.4;
+        private readonly string _sys = "SYSNAME", _pow = "POWER", _loc = "LOCATION", _ip = "IP-address";
+        /// <summary>
+        /// The Scheme Manager's selected equipment when the window replaces devices; null when it
+        /// places new ones.
+        /// </summary>
+        private readonly System.Collections.IList _selectedItems;
+        private string _excelPath, _excelSMPath;
+        private string[] _dwgPaths;
+
+        public BELDAVIO_wpf() : this(null)
+        {
+        }
+
+        public BELDAVIO_wpf(System.Collections.IList selectedItems)
+        {
+            InitializeComponent();
+            _selectedItems = selectedItems;
+
+            // Every .xml file in the shared library folder is a manufacturer's SQLite library.
+            if (System.IO.Directory.Exists(@"C:\Users\Public\SharedLibrary"))
+                foreach (string file in System.IO.Directory.GetFiles(@"C:\Users\Public\SharedLibrary", "*.xml"))
+                    ManufacturerComboBox.Items.Add(System.IO.Path.GetFileNameWithoutExtension(file));
+
+            // The custom layers are the lines of the layers file, one list per tab.
+            if (System.IO.File.Exists(_layersPath))
+                foreach (string line in System.IO.File.ReadAllLines(_layersPath).Where(x => x.Trim() != ""))
+                    foreach (ComboBox combo in new[] { CustomLayerComboBox, CustomLayerComboBox1, CustomLayerComboBox2, CustomLayerComboBox3 })
+                        combo.Items.Add(new CustomLayer { Layer = line.Trim() });
+
+            ixsato.SHARED.SharedData.Length = ixsato.Properties.Settings.Default.BlockWidth;
+            ixsato.SHARED.SharedData.Height = ixsato.Properties.Settings.Default.SpaceHeight;
+            ixsato.SHARED.SharedData.AddFLSpace = ixsato.Properties.Settings.Default.AddFirstLastSpace;
+            BlockWidthTextBox.Text = (ixsato.Properties.Settings.Default.BlockWidth * 2).ToString();
+            SpaceHeightTextBox.Text = ixsato.Properties.Settings.Default.SpaceHeight.ToString();
+            AddFirstLastSpaceCheckBox.IsChecked = ixsato.Properties.Settings.Default.AddFirstLastSpace;
+
+            // The saved comment order and hidden flags are shown on the Edit tab.
+            var order = ixsato.Properties.Settings.Default.GalririoBlockConfiguration;
+            var names = new Dictionary<string, string> { { "sys", _sys }, { "pow", _pow }, { "loc", _loc }, { "ip", _ip } };
+            TextBlock[] texts = { TB_COMM0, TB_COMM1, TB_COMM2, TB_COMM3 };
+            CheckBox[] hidden = { ChB_Comm0_Hidden, ChB_Comm1_Hidden, ChB_Comm2_Hidden, ChB_Comm3_Hidden };
+            for (int i = 0; i < 4; i++)
+            {
+                texts[i].Text = names.ContainsKey(order[i]) ? names[order[i]] : order[i];
+                hidden[i].IsChecked = ixsato.Properties.Settings.Default.GalririoBlockHidden[i] == "0";
+                texts[i].Opacity = hidden[i].IsChecked == true ? _opacity : 1;
+            }
+
+            VersionLabel.Content = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
+        //Block helpers
+        #region
+        private void BordersSquare(DBObjectCollection ents)
+        {
+            LinesAndText.BordersSquare(ents, length, height);
+        }
+
+        private void AddAttributeDefinition(string layer, double textSize, Point3d position, string side, string tag, string textString, string type, DBObjectCollection ents)
+        {
+            AttributeDefinition attInfo = new AttributeDefinition();
+            attInfo.Tag = tag;
+            try
+            {
+                attInfo.Layer = layer;
+            }
+            catch (Teigha.Runtime.Exception)
+            {
+            }
+            attInfo.TextString = textString;
+            attInfo.Height = textSize;
+            // The type sits right-aligned left of the border on the IN side, the description
+            // right-aligned inside the border on the OUT side.
+            if ((side == "IN") == (type == "Type"))
+            {
+                attInfo.HorizontalMode = TextHorizontalMode.TextRight;
+                attInfo.AlignmentPoint = position;
+            }
+            else
+            {
+                attInfo.Position = position;
+            }
+            attInfo.Constant = true;
+            attInfo.Verifiable = true;
+            ents.Add(attInfo);
+        }
+
+        /// <summary>
+        /// A 6-unit stub on row j of the ordinary block, shifted down by the first/last space as
+        /// the row's texts are.
+        /// </summary>
+        private void ConnectorLines(DBObjectCollection ents, string layer, string side, int j, int spaceH)
+        {
+            double space = AddFirstLastSpaceCheckBox.IsChecked.GetValueOrDefault() ? spaceH - 4 : 0;
+            ConnectorLines(ents, layer, side, 6 + j * spaceH + space, length);
+        }
+
+        /// <summary>
+        /// A 6-unit stub at the given distance below the block's origin, outside a border of the
+        /// given half width.
+        /// </summary>
+        private void ConnectorLines(DBObjectCollection ents, string layer, string side, double distance, double halfWidth)
+        {
+            double x = side == "IN" ? -halfWidth : halfWidth;
+            Line connLine = new Line(new Point3d(x, -distance, 0), new Point3d(side == "IN" ? x - 6 : x + 6, -distance, 0));
+            try
+            {
+                connLine.Layer = layer + "_Conn";
+            }
+            catch (Teigha.Runtime.Exception)
+            {
+            }
+            ents.Add(connLine);
+        }
+
+        private void mod_manuf_attribute(DBObjectCollection ents, Teigha.DatabaseServices.Database db)
+        {
+            LinesAndText.ModManufAttribute(ents, db, _dv.Model, _dv.Manufacturer);
+        }
+
+        private void Hard_Options_wpf(string manufacturer, string model, string Database, string Ins, string Outs)
+        {
+            // The dialog leaves the chosen connectors in Change_In_Out and their power in
+            // ChangeVariable.
+            new HardOptions_wpf(manufacturer, model, Database, Ins, Outs).ShowDialog();
+        }
+
+        private void Options_form(string manufacturer, string model, BlockTableRecord btr, Transaction tr, BlockReference insert, string Database)
+        {
+            new SoftOptions_wpf(_dv.Manufacturer, _dv.Model, btr, tr, insert, height, Database).ShowDialog();
+        }
+        #endregion
+
+        //Event handlers
+        #region
+        private void ManufacturerComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (ManufacturerComboBox.SelectedItem == null) return;
+            // The library file is named after the manufacturer.
+            Database = manufacturer = ManufacturerComboBox.SelectedItem.ToString();
+            GetTablesFromDatabase();
+        }
+
+        private void TablesComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (TablesComboBox.SelectedItem != null) GetModelsFromDatabase();
+        }
+
+        private void SearchDeviceTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (SearchEverywhereCheckBox.IsChecked == true) GetModelsFromAllDatabases(SearchDeviceTextBox.Text);
+            else if (ManufacturerComboBox.SelectedItem != null) GetModelsFromFull(SearchDeviceTextBox.Text);
+        }
+
+        private void DevicesListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DevicesListBox.SelectedItem == null) return;
+            model = DevicesListBox.SelectedItem.ToString();
+            // A model found by the search everywhere comes from its own manufacturer's library.
+            if (SearchEverywhereCheckBox.IsChecked == true && _searchEverywhere.ContainsKey(model))
+                Database = manufacturer = _searchEverywhere[model];
+            _dv = Additional.SQLite.GetDeviceInfo(Database, "Full_Table", manufacturer, model);
+            DescriptionTextBox.Text = _dv.Comment;
+            Preview();
+        }
+
+        /// <summary>
+        /// Redraws the preview of the chosen device with the checked signal types.
+        /// </summary>
+        private void Preview()
+        {
+            GetSelectedTypes();
+            if (_dv.INs != null) CanvasClass.CanvasDraw(_dv, BlockCanvas, _typeOfSignal);
+        }
+
+        /// <summary>
+        /// Places the chosen device: the new devices get the sysname, numbering and location of
+        /// the unique-name dialog; the Scheme Manager's selected devices are replaced one by one.
+        /// </summary>
+        private void SubmitBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (_dv.INs == null) return;
+            AutoCADLayers.AddLayers();
+            AutoCADLayers.AddLayers(GetConnectors(_dv.INs, "Full").Concat(GetConnectors(_dv.OUTs, "Full")).Select(x => x.Layer).Distinct().ToList());
+            GetSelectedTypes();
+            string filterType = _typeOfSignal.Count == 0 ? "Full" : "Chosen";
+            length = ixsato.SHARED.SharedData.Length;
+            Hide();
+            if (_selectedItems != null)
+            {
+                ReplaceDevices(filterType);
+                DialogResult = true;
+                return;
+            }
+            /* waits for issue 9
+            CheckUniqueNameMultiple dialog = new CheckUniqueNameMultiple(_dv.Sysname, Unique_Checkbox.IsChecked == true);
+            if (dialog.ShowDialog() == true)
+            {
+                string number = dialog.ReturnNumber();
+                for (int i = 0; i < Convert.ToInt32(dialog.ReturnQuantity()); i++)
+                {
+                    _dv.Sysname = dialog.ReturnSysname() + (string.IsNullOrEmpty(number) ? "" : (Convert.ToInt32(number) + i).ToString());
+                    _dv.Location = dialog.ReturnLocation();
+                    CreateBlock(_dv.FullName, filterType);
+                }
+            }
+            */
+            Show();
+        }
+
+        /// <summary>
+        /// Each selected device is placed anew with its sysname, location and IP, and its old
+        /// blocks (those with its SYSNAME) are erased.
+        /// </summary>
+        private void ReplaceDevices(string filterType)
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            foreach (Scheme_Manager.EquipmentList.EquipmentItems item in _selectedItems)
+            {
+                if (item.Type != "Device") continue;
+                List<ObjectId> old = new List<ObjectId>();
+                using (doc.LockDocument())
+                using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    BlockTable bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                    foreach (ObjectId id in (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead))
+                        if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br && br.AttributeCollection.Cast<ObjectId>()
+                            .Any(a => tr.GetObject(a, OpenMode.ForRead) is AttributeReference ar && ar.Tag == "SYSNAME" && ar.TextString == item.Sysname))
+                            old.Add(id);
+                    tr.Commit();
+                }
+                _dv.Sysname = item.Sysname;
+                _dv.Location = item.Location;
+                _dv.IP = item.IP;
+                CreateBlock(_dv.FullName, filterType);
+                using (doc.LockDocument())
+                using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    foreach (ObjectId id in old)
+                        tr.GetObject(id, OpenMode.ForWrite).Erase();
+                    tr.Commit();
+                }
+            }
+        }
+
+        private void SelectAllCheckBox_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            bool all = SelectAllCheckBox.IsChecked == true;
+            foreach (CheckBox box in new[] { VideoDigitalCheckBox, AudioDigitalCheckBox, VideoAnalogCheckBox, AudioAnalogCheckBox, NetworkCheckBox,
+                ControlCheckBox, FibreCheckBox, SyncCheckBox, PowerSupplyCheckBox, DataCheckBox, PoeCheckBox, RfCheckBox, HybridCheckBox, IntercomCheckBox })
+                box.IsChecked = all;
+            foreach (CustomLayer customLayer in CustomLayerComboBox.Items)
+                customLayer.IsSelected = all;
+            Preview();
+        }
+
+        private void VideoDigitalCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void VideoDigitalCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void VideoAnalogCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void VideoAnalogCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void AudioDigitalCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void AudioDigitalCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void AudioAnalogCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void AudioAnalogCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void NetworkCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void NetworkCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void ControlCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void ControlCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void SyncCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void SyncCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void FibreCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void FibreCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void DataCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void DataCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void PowerSupplyCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void PowerSupplyCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void PoeCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void PoeCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void RfCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void RfCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void HybridCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void HybridCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void IntercomCheckBox_Checked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+        private void IntercomCheckBox_Unchecked(object sender, System.Windows.RoutedEventArgs e) => Preview();
+
+        private void Rename_BTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Hide();
+            //new RenameSysnameAndIP_wpf().ShowDialog(); (waits for issue 9)
+            Show();
+        }
+
+        private void Move_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Hide();
+            new MoveComm();
+            Show();
+        }
+
+        private void ChangeFiltersBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Hide();
+            GetSelectedTypes();
+            new ChangeDeviceFilters(_typeOfSignal);
+            Show();
+        }
+
+        /// <summary>
+        /// Rebuilds the picked devices from their library records with every connector.
+        /// </summary>
+        private void ChangeConnectorsBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Hide();
+            new ChangeDeviceFilters(new List<string>());
+            Show();
+        }
+
+        private void GalririoBmBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Hide();
+            new BlocksAlign.GALRIRIOBlockAlign().ShowDialog();
+            Show();
+        }
+
+        private static string OpenFile(string filter)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = filter };
+            return dialog.ShowDialog() == true ? dialog.FileName : null;
+        }
+
+        /// <summary>
+        /// The signal codes of an import tab's check boxes, given in the order VideoDigital,
+        /// VideoAnalog, AudioDigital, AudioAnalog, Network, Control, Sync, Fibre, Data,
+        /// PowerSupply, PoE, RF, Hybrid, Intercom, and its ticked custom layers.
+        /// </summary>
+        private static List<string> GetImportTypes(ComboBox layers, params CheckBox[] boxes)
+        {
+            string[] codes = { "VideoD", "VideoA", "AudioD", "AudioA", "LAN", "CTRL", "Sync", "Fibre", "Data", "PWR", "PoE", "RF", "Hybrid", "Intercom" };
+            List<string> types = new List<string>();
+            for (int i = 0; i < boxes.Length; i++)
+                if (boxes[i].IsChecked == true) types.Add(codes[i]);
+            foreach (CustomLayer layer in layers.Items)
+                if (layer.IsSelected) types.Add(layer.Layer);
+            return types;
+        }
+
+        /// <summary>
+        /// Places a device named "Manufacturer Model" from its library, quantity times.
+        /// </summary>
+        private static void PlaceFromLibrary(string fullModel, string sysname, string location, string ip, string quantity, List<string> types, bool unique)
+        {
+            string manuf = fullModel.Split(' ')[0];
+            Device dv = Additional.SQLite.GetDeviceInfo(manuf, "Full_Table", manuf, string.Join(" ", fullModel.Split(' ').Skip(1)));
+            if (dv.INs == null) return;
+            if (!string.IsNullOrEmpty(sysname)) dv.Sysname = sysname;
+            dv.Location = location;
+            dv.IP = ip;
+            AutoCADLayers.AddLayers();
+            new ixsato.BELDAVIO_ChF_ChK_BlockAlignment.Kits.DrawDevice(types, dv, quantity, unique);
+        }
+
+        private void ExternalSourcesExcelTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            _excelPath = OpenFile("Excel (*.xlsx)|*.xlsx");
+            ExternalSourcesCheckExcelBTN_Click(sender, e);
+        }
+
+        private void ExternalSourcesCheckExcelBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (_excelPath != null) ImportExcelDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Excel.ExcelItemViewModel.GetExcelItems(_excelPath);
+        }
+
+        /// <summary>
+        /// The rows that the library holds and the drawing lacks (no state) are placed.
+        /// </summary>
+        private void SubmitImportExcelBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            List<string> types = GetImportTypes(CustomLayerComboBox1, VideoDigitalImportExcelCheckBox, VideoAnalogImportExcelCheckBox, AudioDigitalImportExcelCheckBox,
+                AudioAnalogImportExcelCheckBox, NetworkImportExcelCheckBox, ControlImportExcelCheckBox, SyncImportExcelCheckBox, FibreImportExcelCheckBox, DataImportExcelCheckBox,
+                PowerSupplyImportExcelCheckBox, PoeImportExcelCheckBox, RfImportExcelCheckBox, HybridImportExcelCheckBox, IntercomImportExcelCheckBox);
+            Hide();
+            foreach (var item in ImportExcelDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.ExcelItem>().Where(x => x.State == null).ToList())
+                PlaceFromLibrary(item.Model, null, null, null, item.Quantity, types, UniqueImportExcel_Checkbox.IsChecked == true);
+            Show();
+            ExternalSourcesCheckExcelBTN_Click(sender, e);
+        }
+
+        private void ExternalSourcesDWGBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Drawings (*.dwg)|*.dwg", Multiselect = true };
+            if (dialog.ShowDialog() == true) _dwgPaths = dialog.FileNames;
+            ExternalSourcesCheckDWGsBTN_Click(sender, e);
+        }
+
+        /// <summary>
+        /// Lists the devices of the chosen drawings, each checked against the library and the
+        /// active drawing as the Scheme Manager's Excel rows are.
+        /// </summary>
+        private void ExternalSourcesCheckDWGsBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (_dwgPaths != null) ImportDWGsDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Excel.DrawingDevices.Check(_dwgPaths, Application.DocumentManager.MdiActiveDocument.Database);
+        }
+
+        private void SubmitImportDWGsBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            List<string> types = GetImportTypes(CustomLayerComboBox2, VideoDigitalImportDWGsCheckBox, VideoAnalogImportDWGsCheckBox, AudioDigitalImportDWGsCheckBox,
+                AudioAnalogImportDWGsCheckBox, NetworkImportDWGsCheckBox, ControlImportDWGsCheckBox, SyncImportDWGsCheckBox, FibreImportDWGsCheckBox, DataImportDWGsCheckBox,
+                PowerSupplyImportDWGsCheckBox, PoeImportDWGsCheckBox, RfImportDWGsCheckBox, HybridImportDWGsCheckBox, IntercomImportDWGsCheckBox);
+            Hide();
+            foreach (var item in ImportDWGsDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.SMExcelItem>().Where(x => x.State == null).ToList())
+                PlaceFromLibrary(item.Model, item.Sysname, item.Location, item.IP, "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
+            Show();
+            ExternalSourcesCheckDWGsBTN_Click(sender, e);
+        }
+
+        private void ExternalSourcesExcelSMTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            _excelSMPath = OpenFile("Excel (*.xlsx)|*.xlsx");
+            if (_excelSMPath != null) ImportExcelSMDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Excel.SMExcelItemViewModel.GetSMExcelItems(_excelSMPath);
+        }
+
+        private void SubmitImportExcelSMBTN_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            List<string> types = GetImportTypes(CustomLayerComboBox3, VideoDigitalImportExcelSMCheckBox, VideoAnalogImportExcelSMCheckBox, AudioDigitalImportExcelSMCheckBox,
+                AudioAnalogImportExcelSMCheckBox, NetworkImportExcelSMCheckBox, ControlImportExcelSMCheckBox, SyncImportExcelSMCheckBox, FibreImportExcelSMCheckBox, DataImportExcelSMCheckBox,
+                PowerSupplyImportExcelSMCheckBox, PoeImportExcelSMCheckBox, RfImportExcelSMCheckBox, HybridImportExcelSMCheckBox, IntercomImportExcelSMCheckBox);
+            Hide();
+            foreach (var item in ImportExcelSMDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.SMExcelItem>().Where(x => x.State == null).ToList())
+                PlaceFromLibrary(item.Model, item.Sysname, item.Location, item.IP, item.Quantity.ToString(), types, UniqueImportExcelSM_Checkbox.IsChecked == true);
+            Show();
+            if (_excelSMPath != null) ImportExcelSMDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Excel.SMExcelItemViewModel.GetSMExcelItems(_excelSMPath);
+        }
+
+        private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+            e.Handled = true;
+        }
+        #endregion
+
         //Start functions
         #region
         //Function imports table names from database project
@@ -224,7 +685,7 @@ namespace BELDAVIO
             }
 
             //Creates block of Many type at the given point inside a running transaction
-            public void CreateBlock(Transaction tr, string block_name, double X, double Y, GalririoItemCoordinates avc, Additional.Device dv, List<string> hoList, List<string> soList)
+            public void CreateBlock(Transaction tr, string block_name, double X, double Y, GalririoItemCoordinates avc, Device dv, List<string> hoList, List<string> soList)
             {
                 Document doc = Application.DocumentManager.MdiActiveDocument;
                 if (doc == null) return;
@@ -317,7 +778,7 @@ namespace BELDAVIO
             //Crates block for inserting in drawing
             public void CreateBlock(string block_name, string filterType)
             {
-                LockDocument loc = Application.DocumentManager.MdiActiveDocument.LockDocument();
+                DocumentLock loc = Application.DocumentManager.MdiActiveDocument.LockDocument();
                 using (loc)
                 {
                     Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -485,8 +946,8 @@ namespace BELDAVIO
                     full_power = ChangeVariable.getValueDouble();
                 }
 
-                List<Additional.Connector> toInList = GetConnectors(_dv.INs, filterType);
-                List<Additional.Connector> toOutList = GetConnectors(_dv.OUTs, filterType);
+                List<Connector> toInList = GetConnectors(_dv.INs, filterType);
+                List<Connector> toOutList = GetConnectors(_dv.OUTs, filterType);
                 // A non-numeric row height throws here, before any entity is built.
                 var spaceH = Convert.ToInt32(SpaceHeightTextBox.Text);
                 // With first/last spacing on, every row shifts down by spaceH-4. With a pitch of
@@ -582,8 +1043,8 @@ namespace BELDAVIO
                 length = avc.BlockWidth / 2;
                 // The connector strings are joined with no separator before parsing, so each
                 // stored part must already be a complete regex match.
-                List<Additional.Connector> toInList = GetConnectors(string.Join("", avc.ConnectorsIn), "Full");
-                List<Additional.Connector> toOutList = GetConnectors(string.Join("", avc.ConnectorsOut), "Full");
+                List<Connector> toInList = GetConnectors(string.Join("", avc.ConnectorsIn), "Full");
+                List<Connector> toOutList = GetConnectors(string.Join("", avc.ConnectorsOut), "Full");
                 // Convert.ToInt32 rounds a fractional block height to the nearest integer.
                 height = Convert.ToInt32(avc.BlockHeight);
                 
@@ -628,9 +1089,9 @@ namespace BELDAVIO
             }
         
             //Imports connectors from DB to a list
-            private List<Additional.Connector> GetConnectors(string connectors, string filterType)
+            private List<Connector> GetConnectors(string connectors, string filterType)
             {
-                var connectorsList = new List<Additional.Connector>();
+                var connectorsList = new List<Connector>();
                 // Groups 2, 4, 6 and 10 of _connectorsRegex give the layer, quantity, type and
                 // description. Changing the pattern's groups shifts these indexes.
                 if (_connectorsRegex.IsMatch(connectors))
@@ -642,7 +1103,7 @@ namespace BELDAVIO
                         // groups.
                         var matches = _connectorsRegex.Match(match.Value);
 
-                        var connector = new Additional.Connector();
+                        var connector = new Connector();
 
                         connector.Layer = matches.Groups[2].Value;
                         connector.Quantity = matches.Groups[4].Value;
@@ -672,7 +1133,7 @@ namespace BELDAVIO
             }
 
             //Calculates block height for ordinary block type
-            private void BlockHeight(List<Additional.Connector> listIns, List<Additional.Connector> listOuts)
+            private void BlockHeight(List<Connector> listIns, List<Connector> listOuts)
             {
                 var spaceH = Convert.ToInt32(SpaceHeightTextBox.Text);
                 // Unlike the row offset in BlockEntities, the unchecked case here is -spaceH+4
