@@ -428,9 +428,9 @@ namespace BELDAVIO
             ExternalSourcesCheckExcelBTN.Click += ExternalSourcesCheckExcelBTN_Click;
 
             ImportExcelDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
-            ImportExcelModelColumn = new DataGridTextColumn { Header = "Model" };
-            ImportExcelQuantityColumn = new DataGridTextColumn { Header = "Quantity" };
-            ImportExceStateColumn = new DataGridTextColumn { Header = "State" };
+            ImportExcelModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
+            ImportExcelQuantityColumn = new DataGridTextColumn { Header = "Quantity", Binding = new Binding("Quantity") };
+            ImportExceStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportExcelDevicesDataGrid.Columns.Add(ImportExcelModelColumn);
             ImportExcelDevicesDataGrid.Columns.Add(ImportExcelQuantityColumn);
             ImportExcelDevicesDataGrid.Columns.Add(ImportExceStateColumn);
@@ -482,9 +482,9 @@ namespace BELDAVIO
             ExternalSourcesCheckDWGsBTN.Click += ExternalSourcesCheckDWGsBTN_Click;
 
             ImportDWGsDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
-            ImportDWGsSysnameColumn = new DataGridTextColumn { Header = "Sysname" };
-            ImportDWGsModelColumn = new DataGridTextColumn { Header = "Model" };
-            ImportDWGsStateColumn = new DataGridTextColumn { Header = "State" };
+            ImportDWGsSysnameColumn = new DataGridTextColumn { Header = "Sysname", Binding = new Binding("Sysname") };
+            ImportDWGsModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
+            ImportDWGsStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportDWGsDevicesDataGrid.Columns.Add(ImportDWGsSysnameColumn);
             ImportDWGsDevicesDataGrid.Columns.Add(ImportDWGsModelColumn);
             ImportDWGsDevicesDataGrid.Columns.Add(ImportDWGsStateColumn);
@@ -531,9 +531,9 @@ namespace BELDAVIO
             ExternalSourcesExcelSMBTN.Click += ExternalSourcesExcelSMTN_Click;
 
             ImportExcelSMDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
-            ImportExcelSMSysnameColumn = new DataGridTextColumn { Header = "Sysname" };
-            ImportExcelSMModelColumn = new DataGridTextColumn { Header = "Model" };
-            ImportExcelSMStateColumn = new DataGridTextColumn { Header = "State" };
+            ImportExcelSMSysnameColumn = new DataGridTextColumn { Header = "Sysname", Binding = new Binding("Sysname") };
+            ImportExcelSMModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
+            ImportExcelSMStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportExcelSMDevicesDataGrid.Columns.Add(ImportExcelSMSysnameColumn);
             ImportExcelSMDevicesDataGrid.Columns.Add(ImportExcelSMModelColumn);
             ImportExcelSMDevicesDataGrid.Columns.Add(ImportExcelSMStateColumn);
@@ -617,12 +617,12 @@ namespace BELDAVIO
         }
 
         /// <summary>
-        /// No NavigateUri is set, so all navigation for the About links is left to
-        /// Hyperlink_RequestNavigate.
+        /// WPF raises RequestNavigate only for a link with a NavigateUri; the site's address is
+        /// the one the update check uses.
         /// </summary>
         private TextBlock NewLinkBlock(string text)
         {
-            var link = new Hyperlink(new Run(text));
+            var link = new Hyperlink(new Run(text)) { NavigateUri = new System.Uri("https://support.example/") };
             link.RequestNavigate += Hyperlink_RequestNavigate;
             var block = new TextBlock { Margin = new Thickness(2) };
             block.Inlines.Add(link);

@@ -778,7 +778,7 @@ namespace BELDAVIO
             //Crates block for inserting in drawing
             public void CreateBlock(string block_name, string filterType)
             {
-                DocumentLock loc = Application.DocumentManager.MdiActiveDocument.LockDocument();
+                DocumentLock loc = Application.DocumentManager.MdiActiveDocument?.LockDocument();
                 using (loc)
                 {
                     Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -948,8 +948,8 @@ namespace BELDAVIO
 
                 List<Connector> toInList = GetConnectors(_dv.INs, filterType);
                 List<Connector> toOutList = GetConnectors(_dv.OUTs, filterType);
-                // A non-numeric row height throws here, before any entity is built.
-                var spaceH = Convert.ToInt32(SpaceHeightTextBox.Text);
+                // The row pitch is the one the Space height box saved, never below 4.
+                var spaceH = Convert.ToInt32(ixsato.SHARED.SharedData.Height);
                 // With first/last spacing on, every row shifts down by spaceH-4. With a pitch of
                 // 5, rows drop by 1 unit. With spacing off, rows start directly at y = -6.
                 var space = AddFirstLastSpaceCheckBox.IsChecked.GetValueOrDefault() ? spaceH - 4 : 0;
@@ -1135,7 +1135,7 @@ namespace BELDAVIO
             //Calculates block height for ordinary block type
             private void BlockHeight(List<Connector> listIns, List<Connector> listOuts)
             {
-                var spaceH = Convert.ToInt32(SpaceHeightTextBox.Text);
+                var spaceH = Convert.ToInt32(ixsato.SHARED.SharedData.Height);
                 // Unlike the row offset in BlockEntities, the unchecked case here is -spaceH+4
                 // rather than 0, so the height shrinks by the same margin that the checked case
                 // adds. With a pitch of 5 this is +1 or -1.
