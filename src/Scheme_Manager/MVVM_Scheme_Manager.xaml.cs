@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using static ixsato.Helpers.Constants;
 using Application = Bricscad.ApplicationServices.Application;
 using AttributeCollection = Teigha.DatabaseServices.AttributeCollection;
 using Exception = System.Exception;
@@ -22,40 +21,18 @@ using Teigha.Runtime;
 using Scheme_Manager.Excel;
 using Scheme_Manager.Floorplans;
 using Scheme_Manager.EquipmentList;
-using Scheme_Manager.Zoom;
-using Scheme_Manager.HermesPanelPaths;
 using System.Text.RegularExpressions;
-using Scheme_Manager.Buffers;
-using RTree;
 using System.Windows.Documents;
-using Scheme_Manager.TableCompare;
-using RestSharp;
-using ixsato.IO;
 using Newtonsoft.Json.Linq;
 using ixsato.Properties;
 using System.IO;
-using Scheme_Manager.EquipmentList.VM;
-using ixsato.Helpers;
-using RolloutOptions = ixsato.Catalog.RolloutOptions;
-using Scheme_Manager.EquipmentList.Commands.ShowLog;
-using Scheme_Manager.Mtext;
-using Scheme_Manager.TableCompare.SyncTables;
-using Scheme_Manager.FilterDiviation;
 using DataFormats = System.Windows.DataFormats;
-using ixsato.Keyword;
-using ixsato.Keyword.Models;
-using ixsato.Utilities.Enums;
 using Scheme_Manager.CableList;
 using ixsato.Containers;
-using Scheme_Manager.Excel.ExportData;
 using Scheme_Manager.Attributes.Static;
 using Newtonsoft.Json;
-using Scheme_Manager.FilterDiviation.External_Resources;
-using Scheme_Manager.Attributes.Models;
 using Scheme_Manager.Attributes.VM;
-using Scheme_Manager.Nominatim;
 using System.Windows.Threading;
-using static ixsato.Helpers.XDataParser;
 using System.Net.Http;
 
 namespace Scheme_Manager {
@@ -345,10 +322,28 @@ namespace Scheme_Manager {
             catch (Exception) { }
         }
         private void SubscribeToDoc(Database db) {
+            UnSubscribeToDoc(db);
+            if (acDoc == null || db == null) return;
+            acDoc.CommandWillStart += acDoc_CommandStarted;
+            acDoc.CommandEnded += acDoc_CommandEnded;
+            acDoc.CommandCancelled += acDoc_CommandCancelled;
+            db.InsertEnded += db_InsertEnded_Handler;
+            db.ObjectModified += db_ObjectModified_Handler;
+            db.ObjectAppended += db_ObjectAppended_Handler;
+            db.ObjectErased += db_ObjectErased_Handler;
         }
         private void UnSubscribeToDoc(Database db) {
+            if (acDoc == null || db == null) return;
+            acDoc.CommandWillStart -= acDoc_CommandStarted;
+            acDoc.CommandEnded -= acDoc_CommandEnded;
+            acDoc.CommandCancelled -= acDoc_CommandCancelled;
+            db.InsertEnded -= db_InsertEnded_Handler;
+            db.ObjectModified -= db_ObjectModified_Handler;
+            db.ObjectAppended -= db_ObjectAppended_Handler;
+            db.ObjectErased -= db_ObjectErased_Handler;
         }
         private void acDoc_CommandStarted(object sender, CommandEventArgs e) {
+            _commandName = e.GlobalCommandName;
         }
         // Objects created after command ends
         private void acDoc_CommandCancelled(object sender, CommandEventArgs e) {

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Scheme_Manager;
-using DataGridExtensions;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using System.Windows.Interop;

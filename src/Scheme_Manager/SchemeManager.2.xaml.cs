@@ -10,18 +10,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using AutocadProgramm;
 using BetterDataGrid;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
-using NewTables;
-using Scheme_Manager.CableBuilder;
 using Scheme_Manager.CableList;
 using Scheme_Manager.EquipmentList;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.Runtime;
-using ITCC.Filters;
 using Application = Bricscad.ApplicationServices.Application;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using DataGrid = System.Windows.Controls.DataGrid;
@@ -597,10 +593,11 @@ namespace Scheme_Manager
                             var outporttype = outSysnameLocation.Split('|').ElementAt(5);
 
                             //Найти новую локацию для устройства, если её там нет, то локация будет пустая
+                            if (outSysname == oldSysname) outSysname = newSysname;
                             string outlocation = "";
                             try
                             {
-                                // The location is looked up by the name stored before renaming. An
+                                // The location is looked up by the name after renaming. An
                                 // unknown device throws in First, and the empty location is kept.
                                 outlocation = (from x in list
                                     where x.Sysname == outSysname
@@ -611,7 +608,6 @@ namespace Scheme_Manager
                                 /*ignore*/
                             }
 
-                            if (outSysname == oldSysname) outSysname = newSysname;
                             //собираем локацию используя новый Sysname и новую локацию
                             outSysnameLocation = string.Format("{0}|{1}|{2}|" + "|" + "{3}|{4}",
                                                                outSysname, cableName, cableLength,
@@ -628,6 +624,7 @@ namespace Scheme_Manager
                             var intype = insysnameLocation.Split('|').ElementAt(5);
 
                             //Найти новую локацию для устройства, если её там нет, то локация будет пустая
+                            if (insysname == oldSysname) insysname = newSysname;
                             string inlocation = "";
                             try
                             {
@@ -640,7 +637,6 @@ namespace Scheme_Manager
                                 /*ignore*/
                             }
 
-                            if (insysname == oldSysname) insysname = newSysname;
                             //собираем локацию используя новый Sysname и новую локацию
                             insysnameLocation = string.Format("{0}|{1}|{2}|" + "|" + "{3}|{4}",
                                                                insysname, incableName, incableLength,
@@ -667,7 +663,7 @@ namespace Scheme_Manager
                         var t = (MText)acTrans.GetObject(id, OpenMode.ForWrite);
                         // Only labels that begin with the old name are rewritten, but Replace
                         // changes every occurrence of it in the text.
-                        if (t.Text.StartsWith(oldSysname))
+                        if (oldSysname != "" && t.Text.StartsWith(oldSysname))
                         {
                             t.Contents = t.Text.Replace(oldSysname, newSysname);
                         }

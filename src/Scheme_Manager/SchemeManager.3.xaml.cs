@@ -78,7 +78,7 @@ namespace Scheme_Manager
                 // The window is hidden while the modal BELDAVIO dialog runs. It is shown again on
                 // every path that leaves the else branch, including a cancel.
                 this.Hide();
-                BELDAVIO_wpf aD = new BELDAVIO_wpf(selectedItems);
+                global::BELDAVIO.BELDAVIO_wpf aD = new global::BELDAVIO.BELDAVIO_wpf(selectedItems);
                 aD.ShowDialog();
                 if (aD.DialogResult == true)
                 {
@@ -695,7 +695,7 @@ namespace Scheme_Manager
 
                                     if (ent.GetXDataForApplication("GALRIRIOAdditionalComponents") != null)
                                     {
-                                        List<AdditionalItem> cableRoutes = CableRoutes.GetXDataList("GALRIRIOAdditionalComponents", ent);
+                                        List<AdditionalItem> cableRoutes = raldadex.XData.CableRoutes.GetXDataList("GALRIRIOAdditionalComponents", ent);
                                         listAdd.AddRange(cableRoutes);
                                     }
                                 }

@@ -18,7 +18,6 @@ using BetterDataGrid;
 using ixsato;
 using ixsato.Properties;
 using Scheme_Manager.Notes;
-using Scheme_Manager.Draw;
 using Scheme_Manager.CableList;
 using Scheme_Manager.Excel;
 using Scheme_Manager.Floorplans;
@@ -573,7 +572,7 @@ namespace Scheme_Manager
             return result;
         }
 
-        private void GetConnectors(BlockReference br, GalririoItem avi, out List<string> leftSideConns, out List<string> rightSideConns, out List<Point3d> leftSideCoordinates, out List<Point3d> rightSideCoordinates, out Point3d topPoint, out double blockHeight, out double blockWidth)
+        private void GetConnectors(BlockReference br, AvcadItem avi, out List<string> leftSideConns, out List<string> rightSideConns, out List<Point3d> leftSideCoordinates, out List<Point3d> rightSideCoordinates, out Point3d topPoint, out double blockHeight, out double blockWidth)
         {
             leftSideConns = new List<string>();
             rightSideConns = new List<string>();

@@ -21,12 +21,12 @@ namespace Scheme_Manager
         {
             #region [Collect all devices]
 
-            List<GalririoItem> galririoItems = GalririoItemsMethods.GetAllItems();
+            List<AvcadItem> galririoItems = AvcadItemsMethods.GetAllItems();
             List<GalririoItemCoordinates> galririoItemCoordinates = new List<GalririoItemCoordinates>();
             Bricscad.ApplicationServices.Document acDoc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
             Editor acEd = acDoc.Editor;
-            List<GalririoItem> cables = new List<GalririoItem>();
+            List<AvcadItem> cables = new List<AvcadItem>();
             int cableCount = 1;
             Dictionary<string, string> hyperlinks = new Dictionary<string, string>();
             List<FeatherArrowInfo> features = new List<FeatherArrowInfo>();
@@ -42,7 +42,7 @@ namespace Scheme_Manager
                 acBlkTblRec = tr.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
 
 
-                foreach (GalririoItem item in galririoItems)
+                foreach (AvcadItem item in galririoItems)
                 {
                     try
                     {
@@ -223,7 +223,7 @@ namespace Scheme_Manager
                         List<string> hardOptionsData = GetHardOptionsData(caadBlockRef, tr);
                         foreach (string hardOption in hardOptionsData)
                         {
-                            GalririoItem hardOptionItem = new GalririoItem();
+                            AvcadItem hardOptionItem = new AvcadItem();
                             hardOptionItem.Description = "";
                             hardOptionItem.IP = "";
                             hardOptionItem.Location = "";
@@ -243,7 +243,7 @@ namespace Scheme_Manager
                         List<string> softOptionsData = GetSoftOptionsData(caadBlockRef, tr);
                         foreach (string softOption in softOptionsData)
                         {
-                            GalririoItem softOptionItem = new GalririoItem();
+                            AvcadItem softOptionItem = new AvcadItem();
                             softOptionItem.Description = "";
                             softOptionItem.IP = "";
                             softOptionItem.Location = "";
@@ -371,7 +371,7 @@ namespace Scheme_Manager
                             for (int i = 0; i < newCableLine.NumberOfVertices; i++)
                             {
                                 GalririoItemCoordinates coordinates = new GalririoItemCoordinates();
-                                GalririoItem item = new GalririoItem();
+                                AvcadItem item = new AvcadItem();
                                 item.Type = "Cable";
                                 // Cables are numbered in model-space iteration order. The number
                                 // is padded to three digits (7 → "007"), and each vertex index to
@@ -414,7 +414,7 @@ namespace Scheme_Manager
                         string part = cableNamePairBuffer.AsArray()[2].Value.ToString();
                         string description = cableNamePairBuffer.AsArray()[3].Value.ToString();
                         GalririoItemCoordinates coordinates = new GalririoItemCoordinates();
-                        GalririoItem item = new GalririoItem();
+                        AvcadItem item = new AvcadItem();
                         // The label type is taken from the first matching shape. A label with no
                         // shape gets the generic "Cable Label" type. Every matching shape is also
                         // written as its own row below, using the same Sysname.
@@ -444,7 +444,7 @@ namespace Scheme_Manager
                         for (int i = 0; i < featuresForThisCable.Count; i++)
                         {
                             GalririoItemCoordinates featureCoord = new GalririoItemCoordinates();
-                            GalririoItem featureItem = new GalririoItem();
+                            AvcadItem featureItem = new AvcadItem();
                             featureItem.Sysname = text.Contents;
                             featureItem.Type = "FeatherArrowInfo";
                             featureItem.Description = featuresForThisCable[i].Position;

@@ -9,16 +9,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RestSharp;
 using Scheme_Manager.CableList;
-using Scheme_Manager.CAD;
-using Scheme_Manager.ConduitNamespace;
-using Scheme_Manager.Device;
 using Scheme_Manager.EquipmentList;
-using Scheme_Manager.ExportData;
-using Scheme_Manager.EXSPRESS;
 using Scheme_Manager.Floorplans;
-using Scheme_Manager.Option;
 using SpreadsheetLight;
 using Point = System.Windows.Point;
 #endregion
@@ -39,7 +32,7 @@ namespace Scheme_Manager
             /// This holds drawing geometry for one device block. X and Y place it, and the widths
             /// and spacing size its connector column.
             /// </summary>
-            public GalririoItem Item { get; set; }
+            public AvcadItem Item { get; set; }
             public double X { get; set; }
             public double Y { get; set; }
             public List<string> Filters { get; set; }

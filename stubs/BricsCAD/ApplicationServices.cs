@@ -80,6 +80,9 @@ namespace Bricscad.ApplicationServices
 
         public DocumentLock LockDocument() => new DocumentLock();
 
+        // The host raises these around each command; the stand-in runs no commands.
+        public event CommandEventHandler CommandWillStart, CommandEnded, CommandCancelled;
+
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) => SentStrings.Add(command);
     }
 
@@ -89,6 +92,8 @@ namespace Bricscad.ApplicationServices
 
         public void Dispose() { }
     }
+
+    public delegate void CommandEventHandler(object sender, CommandEventArgs e);
 
     public class CommandEventArgs : EventArgs
     {

@@ -140,8 +140,11 @@ namespace Teigha.DatabaseServices
                 }
                 btr.AppendEntity(ent);
             }
+            InsertEnded?.Invoke(this, EventArgs.Empty);
             return id;
         }
+
+        public event EventHandler InsertEnded;
 
         public void Dispose() { }
     }

@@ -356,5 +356,75 @@ namespace Scheme_Manager.CableList
                 }
             }
         }
+
+        /// <summary>
+        /// The report label of the cable that lies nearest to a block named sysname (SYSNAME,
+        /// FRAMENAME, PATCHNAME, TERMNAME or RACKNAME): the label at that device's end.
+        /// </summary>
+        public static ObjectId FindLabel(string cableName, string sysname)
+        {
+            var db = Application.DocumentManager.MdiActiveDocument.Database;
+            ObjectId result = ObjectId.Null;
+            double best = double.MaxValue;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var devices = new List<Extents3d>();
+                BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
+                BlockTableRecord ms = tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
+                foreach (ObjectId id in ms)
+                {
+                    if (!(tr.GetObject(id, OpenMode.ForRead) is BlockReference br)) continue;
+                    foreach (ObjectId attId in br.AttributeCollection)
+                    {
+                        var att = (AttributeReference)tr.GetObject(attId, OpenMode.ForRead);
+                        if (att.Tag.EndsWith("NAME") && att.TextString == sysname) { devices.Add(br.GeometricExtents); break; }
+                    }
+                }
+                foreach (ObjectId id in GetAllCableLabels("BELDAVIOMarkCablesReport"))
+                {
+                    MText label = (MText)tr.GetObject(id, OpenMode.ForRead);
+                    if (label.Contents != cableName) continue;
+                    foreach (Extents3d e in devices)
+                    {
+                        double dx = System.Math.Max(0, System.Math.Max(e.MinPoint.X - label.Location.X, label.Location.X - e.MaxPoint.X));
+                        double dy = System.Math.Max(0, System.Math.Max(e.MinPoint.Y - label.Location.Y, label.Location.Y - e.MaxPoint.Y));
+                        if (dx * dx + dy * dy < best) { best = dx * dx + dy * dy; result = id; }
+                    }
+                }
+                tr.Commit();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Gives a cable a new number: the text of its report labels and the number entry [1] of
+        /// the XData that tie labels, device info, types and boxes to it.
+        /// </summary>
+        public static void RenameCable(string oldName, string newName)
+        {
+            var doc = Application.DocumentManager.MdiActiveDocument;
+            var db = doc.Database;
+            string[] apps = { "BELDAVIOMarkCablesReport", "BELDAVIOAdvancedCabling", "GALRIRIOCableTypes", "GALRIRIOLabelsBoundingBox" };
+            using (doc.LockDocument())
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
+                BlockTableRecord ms = tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead) as BlockTableRecord;
+                foreach (ObjectId id in ms)
+                {
+                    Entity ent = (Entity)tr.GetObject(id, OpenMode.ForWrite);
+                    foreach (string app in apps)
+                    {
+                        ResultBuffer rb = ent.GetXDataForApplication(app);
+                        if (rb == null || rb.AsArray().Length < 2 || rb.AsArray()[1].Value?.ToString() != oldName) continue;
+                        TypedValue[] values = rb.AsArray();
+                        values[1] = new TypedValue(values[1].TypeCode, newName);
+                        ent.XData = new ResultBuffer(values);
+                        if (app == "BELDAVIOMarkCablesReport" && ent is MText label && label.Contents == oldName) label.Contents = newName;
+                    }
+                }
+                tr.Commit();
+            }
+        }
     }
 }

@@ -126,5 +126,51 @@ namespace Scheme_Manager.Attributes.Excel
                 }
             }
         }
+
+        /// <summary>
+        /// Reads a sheet laid out as the export writes it (Sysname, Manufacturer, Model, then one
+        /// column per parameter) into the parameters database: new parameter names are added,
+        /// and each non-empty value replaces the device's stored value.
+        /// </summary>
+        public static void ImportFromExcelProjectAttributes(string xlsxPath, string drawingFilepath)
+        {
+            string connection = "Data Source=" + drawingFilepath + "\\GalririoParameters.sqlite3";
+            SoftDatabase.RunQuery(connection, "CREATE TABLE IF NOT EXISTS Parameters ( id INTEGER PRIMARY KEY AUTOINCREMENT, parameter VARCHAR(200))");
+            SoftDatabase.RunQuery(connection, "CREATE TABLE IF NOT EXISTS Devices ( id INTEGER PRIMARY KEY AUTOINCREMENT, sysname STRING, manufacturer STRING, model STRING, value STRING, parameter INTEGER, FOREIGN KEY(parameter) REFERENCES Parameters(id))");
+            using (SLDocument sl = new SLDocument(xlsxPath))
+            using (SQLiteConnection conn = new SQLiteConnection(connection))
+            {
+                sl.SelectWorksheet("Project Attributes");
+                conn.Open();
+                var stats = sl.GetWorksheetStatistics();
+                for (int col = 4; col <= stats.EndColumnIndex; col++)
+                {
+                    string parameter = sl.GetCellValueAsString(1, col);
+                    if (parameter == "") continue;
+                    Run(conn, "INSERT INTO Parameters(parameter) SELECT @p WHERE NOT EXISTS (SELECT 1 FROM Parameters WHERE parameter=@p)", "", "", "", "", parameter);
+                    for (int row = 2; row <= stats.EndRowIndex; row++)
+                    {
+                        string sysname = sl.GetCellValueAsString(row, 1), value = sl.GetCellValueAsString(row, col);
+                        if (sysname == "" || value == "") continue;
+                        Run(conn, "DELETE FROM Devices WHERE sysname=@s AND parameter=(SELECT id FROM Parameters WHERE parameter=@p)", sysname, "", "", "", parameter);
+                        Run(conn, "INSERT INTO Devices(sysname, manufacturer, model, value, parameter) VALUES (@s, @m, @mo, @v, (SELECT id FROM Parameters WHERE parameter=@p))",
+                            sysname, sl.GetCellValueAsString(row, 2), sl.GetCellValueAsString(row, 3), value, parameter);
+                    }
+                }
+            }
+        }
+
+        private static void Run(SQLiteConnection conn, string sql, string sysname, string manufacturer, string model, string value, string parameter)
+        {
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
+            {
+                cmd.Parameters.AddWithValue("@s", sysname);
+                cmd.Parameters.AddWithValue("@m", manufacturer);
+                cmd.Parameters.AddWithValue("@mo", model);
+                cmd.Parameters.AddWithValue("@v", value);
+                cmd.Parameters.AddWithValue("@p", parameter);
+                cmd.ExecuteNonQuery();
+            }
+        }
     }
 }
