@@ -228,7 +228,6 @@ namespace BELDAVIO
                 DialogResult = true;
                 return;
             }
-            /* waits for issue 9
             CheckUniqueNameMultiple dialog = new CheckUniqueNameMultiple(_dv.Sysname, Unique_Checkbox.IsChecked == true);
             if (dialog.ShowDialog() == true)
             {
@@ -240,7 +239,6 @@ namespace BELDAVIO
                     CreateBlock(_dv.FullName, filterType);
                 }
             }
-            */
             Show();
         }
 
@@ -322,7 +320,7 @@ namespace BELDAVIO
         private void Rename_BTN_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             Hide();
-            //new RenameSysnameAndIP_wpf().ShowDialog(); (waits for issue 9)
+            new RenameSysnameAndIP_wpf().ShowDialog();
             Show();
         }
 
