@@ -389,6 +389,8 @@ namespace BELDAVIO
             if (!string.IsNullOrEmpty(sysname)) dv.Sysname = sysname;
             dv.Location = location;
             dv.IP = ip;
+            dv.HardOptionsList = new List<string>();
+            dv.SoftOptionsList = new List<string>();
             AutoCADLayers.AddLayers();
             new ixsato.BELDAVIO_ChF_ChK_BlockAlignment.Kits.DrawDevice(types, dv, quantity, unique);
         }

@@ -77,7 +77,8 @@ namespace BELDAVIO
         }
 
         /// <summary>
-        /// Places each device of the kit that the library holds, with all its connectors.
+        /// Places each device of the kit that the library holds, with all its connectors and no
+        /// options.
         /// </summary>
         public static void Place(List<ExcelItem> kit, bool checkUnique)
         {
@@ -85,8 +86,18 @@ namespace BELDAVIO
             foreach (ExcelItem item in kit)
             {
                 string manufacturer = item.Model.Split(' ')[0];
-                Device dv = Additional.SQLite.GetDeviceInfo(manufacturer, "Full_Table", manufacturer, string.Join(" ", item.Model.Split(' ').Skip(1)));
+                Device dv;
+                try
+                {
+                    dv = Additional.SQLite.GetDeviceInfo(manufacturer, "Full_Table", manufacturer, string.Join(" ", item.Model.Split(' ').Skip(1)));
+                }
+                catch (NullReferenceException)
+                {
+                    continue; // the library does not hold the model
+                }
                 if (dv.INs == null) continue;
+                dv.HardOptionsList = new List<string>();
+                dv.SoftOptionsList = new List<string>();
                 new DrawDevice(new List<string>(), dv, item.Quantity, checkUnique);
             }
         }
