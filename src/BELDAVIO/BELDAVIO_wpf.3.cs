@@ -310,6 +310,11 @@ namespace BELDAVIO
             layerCheckBox.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(CheckBox_Checked));
             layerCheckBox.AddHandler(ToggleButton.UncheckedEvent, new RoutedEventHandler(CheckBox_Unchecked));
             CustomLayerComboBox.ItemTemplate = new DataTemplate { VisualTree = layerCheckBox };
+            // The import tabs tick their layers the same way, with no preview to redraw.
+            var importLayerCheckBox = new FrameworkElementFactory(typeof(CheckBox));
+            importLayerCheckBox.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(CustomLayer.IsSelected)));
+            importLayerCheckBox.SetBinding(ContentControl.ContentProperty, new Binding(nameof(CustomLayer.Layer)));
+            var importLayerTemplate = new DataTemplate { VisualTree = importLayerCheckBox };
 
             DescriptionTextBox = new TextBox { Margin = new Thickness(2), TextWrapping = TextWrapping.Wrap };
 
@@ -463,7 +468,7 @@ namespace BELDAVIO
                 PowerSupplyImportExcelCheckBox, PoeImportExcelCheckBox, RfImportExcelCheckBox,
                 HybridImportExcelCheckBox, IntercomImportExcelCheckBox);
 
-            CustomLayerComboBox1 = new ComboBox { Margin = new Thickness(2) };
+            CustomLayerComboBox1 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             VisioExcelBTN = NewButton("Visio Excel");
             //VisioExcelBTN.Click += VisioExcelBTN_Click; (wired by issue 8 with BELDAVIO_wpf.2.xaml.cs)
@@ -517,7 +522,7 @@ namespace BELDAVIO
                 PowerSupplyImportDWGsCheckBox, PoeImportDWGsCheckBox, RfImportDWGsCheckBox,
                 HybridImportDWGsCheckBox, IntercomImportDWGsCheckBox);
 
-            CustomLayerComboBox2 = new ComboBox { Margin = new Thickness(2) };
+            CustomLayerComboBox2 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             var dwgPanel = new StackPanel();
             AddAll(dwgPanel,
@@ -566,7 +571,7 @@ namespace BELDAVIO
                 PowerSupplyImportExcelSMCheckBox, PoeImportExcelSMCheckBox, RfImportExcelSMCheckBox,
                 HybridImportExcelSMCheckBox, IntercomImportExcelSMCheckBox);
 
-            CustomLayerComboBox3 = new ComboBox { Margin = new Thickness(2) };
+            CustomLayerComboBox3 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             var excelSMPanel = new StackPanel();
             AddAll(excelSMPanel,

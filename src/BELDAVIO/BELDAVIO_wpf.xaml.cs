@@ -221,13 +221,14 @@ namespace BELDAVIO
             GetSelectedTypes();
             string filterType = _typeOfSignal.Count == 0 ? "Full" : "Chosen";
             length = ixsato.SHARED.SharedData.Length;
-            Hide();
             if (_selectedItems != null)
             {
-                ReplaceDevices(filterType);
+                // The dialog closes first, as its WinForms twin does, so the picks go to the drawing.
                 DialogResult = true;
+                ReplaceDevices(filterType);
                 return;
             }
+            Hide();
             CheckUniqueNameMultiple dialog = new CheckUniqueNameMultiple(_dv.Sysname, Unique_Checkbox.IsChecked == true);
             if (dialog.ShowDialog() == true)
             {
