@@ -310,6 +310,11 @@ namespace BELDAVIO
             layerCheckBox.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler(CheckBox_Checked));
             layerCheckBox.AddHandler(ToggleButton.UncheckedEvent, new RoutedEventHandler(CheckBox_Unchecked));
             CustomLayerComboBox.ItemTemplate = new DataTemplate { VisualTree = layerCheckBox };
+            // The import tabs tick their layers the same way, with no preview to redraw.
+            var importLayerCheckBox = new FrameworkElementFactory(typeof(CheckBox));
+            importLayerCheckBox.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(CustomLayer.IsSelected)));
+            importLayerCheckBox.SetBinding(ContentControl.ContentProperty, new Binding(nameof(CustomLayer.Layer)));
+            var importLayerTemplate = new DataTemplate { VisualTree = importLayerCheckBox };
 
             DescriptionTextBox = new TextBox { Margin = new Thickness(2), TextWrapping = TextWrapping.Wrap };
 
@@ -428,9 +433,9 @@ namespace BELDAVIO
             ExternalSourcesCheckExcelBTN.Click += ExternalSourcesCheckExcelBTN_Click;
 
             ImportExcelDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
-            ImportExcelModelColumn = new DataGridTextColumn { Header = "Model" };
-            ImportExcelQuantityColumn = new DataGridTextColumn { Header = "Quantity" };
-            ImportExceStateColumn = new DataGridTextColumn { Header = "State" };
+            ImportExcelModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
+            ImportExcelQuantityColumn = new DataGridTextColumn { Header = "Quantity", Binding = new Binding("Quantity") };
+            ImportExceStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportExcelDevicesDataGrid.Columns.Add(ImportExcelModelColumn);
             ImportExcelDevicesDataGrid.Columns.Add(ImportExcelQuantityColumn);
             ImportExcelDevicesDataGrid.Columns.Add(ImportExceStateColumn);
@@ -463,10 +468,10 @@ namespace BELDAVIO
                 PowerSupplyImportExcelCheckBox, PoeImportExcelCheckBox, RfImportExcelCheckBox,
                 HybridImportExcelCheckBox, IntercomImportExcelCheckBox);
 
-            CustomLayerComboBox1 = new ComboBox { Margin = new Thickness(2) };
+            CustomLayerComboBox1 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             VisioExcelBTN = NewButton("Visio Excel");
-            VisioExcelBTN.Click += VisioExcelBTN_Click;
+            //VisioExcelBTN.Click += VisioExcelBTN_Click; (wired by issue 8 with BELDAVIO_wpf.2.xaml.cs)
 
             var excelPanel = new StackPanel();
             AddAll(excelPanel,
@@ -482,9 +487,9 @@ namespace BELDAVIO
             ExternalSourcesCheckDWGsBTN.Click += ExternalSourcesCheckDWGsBTN_Click;
 
             ImportDWGsDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
-            ImportDWGsSysnameColumn = new DataGridTextColumn { Header = "Sysname" };
-            ImportDWGsModelColumn = new DataGridTextColumn { Header = "Model" };
-            ImportDWGsStateColumn = new DataGridTextColumn { Header = "State" };
+            ImportDWGsSysnameColumn = new DataGridTextColumn { Header = "Sysname", Binding = new Binding("Sysname") };
+            ImportDWGsModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
+            ImportDWGsStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportDWGsDevicesDataGrid.Columns.Add(ImportDWGsSysnameColumn);
             ImportDWGsDevicesDataGrid.Columns.Add(ImportDWGsModelColumn);
             ImportDWGsDevicesDataGrid.Columns.Add(ImportDWGsStateColumn);
@@ -517,7 +522,7 @@ namespace BELDAVIO
                 PowerSupplyImportDWGsCheckBox, PoeImportDWGsCheckBox, RfImportDWGsCheckBox,
                 HybridImportDWGsCheckBox, IntercomImportDWGsCheckBox);
 
-            CustomLayerComboBox2 = new ComboBox { Margin = new Thickness(2) };
+            CustomLayerComboBox2 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             var dwgPanel = new StackPanel();
             AddAll(dwgPanel,
@@ -531,9 +536,9 @@ namespace BELDAVIO
             ExternalSourcesExcelSMBTN.Click += ExternalSourcesExcelSMTN_Click;
 
             ImportExcelSMDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
-            ImportExcelSMSysnameColumn = new DataGridTextColumn { Header = "Sysname" };
-            ImportExcelSMModelColumn = new DataGridTextColumn { Header = "Model" };
-            ImportExcelSMStateColumn = new DataGridTextColumn { Header = "State" };
+            ImportExcelSMSysnameColumn = new DataGridTextColumn { Header = "Sysname", Binding = new Binding("Sysname") };
+            ImportExcelSMModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
+            ImportExcelSMStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportExcelSMDevicesDataGrid.Columns.Add(ImportExcelSMSysnameColumn);
             ImportExcelSMDevicesDataGrid.Columns.Add(ImportExcelSMModelColumn);
             ImportExcelSMDevicesDataGrid.Columns.Add(ImportExcelSMStateColumn);
@@ -566,7 +571,7 @@ namespace BELDAVIO
                 PowerSupplyImportExcelSMCheckBox, PoeImportExcelSMCheckBox, RfImportExcelSMCheckBox,
                 HybridImportExcelSMCheckBox, IntercomImportExcelSMCheckBox);
 
-            CustomLayerComboBox3 = new ComboBox { Margin = new Thickness(2) };
+            CustomLayerComboBox3 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             var excelSMPanel = new StackPanel();
             AddAll(excelSMPanel,
@@ -617,12 +622,12 @@ namespace BELDAVIO
         }
 
         /// <summary>
-        /// No NavigateUri is set, so all navigation for the About links is left to
-        /// Hyperlink_RequestNavigate.
+        /// WPF raises RequestNavigate only for a link with a NavigateUri; the site's address is
+        /// the one the update check uses.
         /// </summary>
         private TextBlock NewLinkBlock(string text)
         {
-            var link = new Hyperlink(new Run(text));
+            var link = new Hyperlink(new Run(text)) { NavigateUri = new System.Uri("https://support.example/") };
             link.RequestNavigate += Hyperlink_RequestNavigate;
             var block = new TextBlock { Margin = new Thickness(2) };
             block.Inlines.Add(link);
