@@ -323,7 +323,9 @@ namespace Scheme_Manager {
         }
         private void SubscribeToDoc(Database db) {
             UnSubscribeToDoc(db);
-            if (acDoc == null || db == null) return;
+            // Only a shown window follows the drawing; the windows that build one to read its
+            // lists never show it.
+            if (acDoc == null || db == null || !IsVisible) return;
             acDoc.CommandWillStart += acDoc_CommandStarted;
             acDoc.CommandEnded += acDoc_CommandEnded;
             acDoc.CommandCancelled += acDoc_CommandCancelled;

@@ -356,8 +356,8 @@ namespace Scheme_Manager
             UseSelectedProjectAttributes.Click += UseSelectedProjectAttributes_Click;
             Button projectAttributesButton = NewButton(Button_Click);
             PathToProjectAttributesTextBlock = new TextBlock();
-            CableLeftOffsetTextBox = NewTextBox(CableLeftOffsetTextBox_TextChanged);
-            CableRightOffsetTextBox = NewTextBox(CableRightOffsetTextBox_TextChanged);
+            CableLeftOffsetTextBox = NewTextBox(LeftSideLabelTextBox_TextChanged);
+            CableRightOffsetTextBox = NewTextBox(RightSideLabelTextBox_TextChanged);
             FeatherLeftOffsetTextBox = NewTextBox(FeatherLeftOffsetTextBox_TextChanged);
             FeatherRightTextBox = NewTextBox(FeatherRightTextBox_TextChanged);
             BlockSettingsDefault = NewButton(BlockSettingsDefault_Click);
@@ -365,8 +365,8 @@ namespace Scheme_Manager
             VerticalOffsetSettingsDefault = NewButton(VerticalOffsetSettingsDefault_Click);
             PatchPanelSettingsDefault = NewButton(PatchPanelSettingsDefault_Click);
             TerminationPanelSettingsDefault = NewButton(TerminationPanelSettingsDefault_Click);
-            CableLeftOffsetSettingsDefault = NewButton(CableLeftOffsetSettingsDefault_Click);
-            CableRightOffsetSettingsDefault = NewButton(CableRightOffsetSettingsDefault_Click);
+            CableLeftOffsetSettingsDefault = NewButton(LabelsOffsetDefault_Click);
+            CableRightOffsetSettingsDefault = NewButton(LabelsOffsetDefault_Click);
             FeatherLeftOffsetSettingsDefault = NewButton(FeatherLeftOffsetSettingsDefault_Click);
             FeatherRightOffsetSettingsDefault = NewButton(FeatherRightOffsetSettingsDefault_Click);
             StackPanel settingsPanel = new StackPanel();
@@ -381,6 +381,57 @@ namespace Scheme_Manager
             settingsPanel.Children.Add(NewRow(FeatherLeftOffsetTextBox, FeatherLeftOffsetSettingsDefault));
             settingsPanel.Children.Add(NewRow(FeatherRightTextBox, FeatherRightOffsetSettingsDefault));
             tabControl.Items.Add(new TabItem { Content = settingsPanel });
+
+            // The grids show the collections of the view models that the constructor sets as
+            // their DataContext; a cable row takes the colour named by its CableColor.
+            CableList_Datagrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("CableListsItems"));
+            Assignment_Datagrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Assignments"));
+            NotesDatagrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("NotesItems"));
+            CableTracesDataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("CableTraceItems"));
+            ConduitsDataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("CableRouteItems"));
+            SymbolDatagrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("SmSymbolItems"));
+            ProjectAttributesDataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("ProjectAttributeItems"));
+            ParametersDataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("ParametersItems"));
+            Style cableRow = new Style(typeof(DataGridRow));
+            cableRow.Setters.Add(new Setter(BackgroundProperty, new Binding("CableColor")));
+            CableList_Datagrid.RowStyle = cableRow;
+
+            // Captions, in the order in which the controls were made.
+            Title = "Scheme Manager";
+            string[] tabs = { "Equipment", "Cables", "Assignments", "Notes", "Cable traces", "Conduits", "Frames", "Symbols",
+                "Project attributes", "Manufacturer", "Parameters", "Settings" };
+            for (int i = 0; i < tabs.Length; i++) ((TabItem)tabControl.Items[i]).Header = tabs[i];
+            Captions(Equipment_Datagrid.ContextMenu, "Go to", "Rack properties", "Show/hide model", "Delete from drawing", "Select in drawing",
+                "Change location", "Replace device", "Highlight connected devices", "Draw model", "Color legend");
+            Captions(CableList_Datagrid.ContextMenu, "Go to start", "Go to end", "Delete from drawing", "Renumber", "Set cable route", "Set cable type",
+                "Add cable type to drawing", "Box: none", "Box: rectangle", "Box: parallelogram", "Box: hexagon", "Add device info to drawing", "Color legend");
+            Captions(Assignment_Datagrid.ContextMenu, "Add text to drawing", "Add model text to drawing", "Delete assignment");
+            Captions(NotesDatagrid.ContextMenu, "Add note to drawing");
+            Captions(ProjectAttributesDataGrid.ContextMenu, "Draw table");
+            Captions((clearFiltersEquipment, "Clear filters"), (Scan_BTN, "Scan"), (ExportEquip_BTN, "Export"), (ExportToCadRevitEquipmentBTN, "Export coordinates"),
+                (SumCheckBox, "Sum of all rows"), (Autofocus_EQ, "Autofocus"), (CL_ScanAgain, "Scan"), (RescanLocations_BTN, "Rescan locations"),
+                (FindWrong_BTN, "Find wrong locations"), (FIndIncorrectConnectors_BTN, "Find duplicate connectors"), (ExportCab_BTN, "Export"),
+                (ImportCab_BTN, "Import cable types"), (CreateTableBTN, "Create table"), (Autofocus_CL, "Autofocus"), (clearFiltersCables, "Clear filters"),
+                (Assign_ScanAgain, "Scan"), (AssignmentSelected, "Assign selected"), (Autofocus_A, "Autofocus"), (LoadDWGsBTN, "Load floor plans"),
+                (SyncCableRoutesBTN, "Sync"), (ClearDWGsBTN, "Clear floor plans"), (ExportConduitsBTN, "Export conduits"), (Location_BTN, "Chassis / go to"),
+                (ExportSymbolsBTN, "Export symbols"), (ExportExcelBTN, "Export to Excel"), (ImportExcelBTN, "Import from Excel"),
+                (SaveParametersBTN, "Save parameters"), (ShowParametersBTN, "Edit parameter list"), (AddFirstLastSpaceCheckBox, "Space before first and after last connector"),
+                (UseSelectedProjectAttributes, "Use another project's attributes"), (projectAttributesButton, "Select file..."),
+                (BlockSettingsDefault, "Block width: default"), (ConnectorSettingsSettingsDefault, "Connector spacing: default"),
+                (VerticalOffsetSettingsDefault, "First/last space: default"), (PatchPanelSettingsDefault, "Patch panel width: default"),
+                (TerminationPanelSettingsDefault, "Termination panel width: default"), (CableLeftOffsetSettingsDefault, "Cable label left offset: default"),
+                (CableRightOffsetSettingsDefault, "Cable label right offset: default"), (FeatherLeftOffsetSettingsDefault, "Feather left offset: default"),
+                (FeatherRightOffsetSettingsDefault, "Feather right offset: default"));
+        }
+
+        private static void Captions(ContextMenu menu, params string[] headers)
+        {
+            for (int i = 0; i < headers.Length; i++) ((MenuItem)menu.Items[i]).Header = headers[i];
+        }
+
+        private static void Captions(params (ContentControl control, string caption)[] captions)
+        {
+            foreach (var (control, caption) in captions) control.Content = caption;
         }
 
         /// <summary>

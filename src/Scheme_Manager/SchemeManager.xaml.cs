@@ -74,6 +74,7 @@ namespace Scheme_Manager
         public SchemeManager()
         {
             InitializeComponent();
+            IsVisibleChanged += (s, e) => { if (IsVisible) SubscribeToDoc(acCurDb); };
             
             acDoc = Application.DocumentManager.MdiActiveDocument;
             // With no active drawing, every view model below stays null and no settings are loaded
