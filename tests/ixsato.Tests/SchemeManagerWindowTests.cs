@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bricscad.ApplicationServices;
+using Bricscad.EditorInput;
+using ixsato.Containers;
+using Scheme_Manager;
+using Scheme_Manager.CableList;
+using Scheme_Manager.EquipmentList;
+using Scheme_Manager.Excel;
+using Scheme_Manager.Notes;
+using Scheme_Manager.Parameters.VM;
+using SpreadsheetLight;
+using Teigha.DatabaseServices;
+using Teigha.Geometry;
+using Xunit;
+
+namespace ixsato.Tests
+{
+    /// <summary>The classes behind the Scheme Manager window (the window itself is WPF).</summary>
+    public class SchemeManagerWindowTests
+    {
+        // A block reference of a w x h rectangle at the point, with attributes and XData.
+        static ObjectId Block(Document doc, string name, Point3d at, double w, double h, (string Tag, string Text)[] attributes, params string[] xdata)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
+                var btr = new BlockTableRecord { Name = name };
+                bt.Add(btr);
+                tr.AddNewlyCreatedDBObject(btr, true);
+                foreach (Entity e in new Entity[] { new Line(Point3d.Origin, new Point3d(w, 0, 0)), new Line(new Point3d(0, h, 0), new Point3d(w, h, 0)) })
+                {
+                    btr.AppendEntity(e);
+                    tr.AddNewlyCreatedDBObject(e, true);
+                }
+                var br = new BlockReference(at, btr.ObjectId);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                ms.AppendEntity(br);
+                tr.AddNewlyCreatedDBObject(br, true);
+                foreach (var (tag, text) in attributes)
+                {
+                    var att = new AttributeReference { Tag = tag, TextString = text, Position = at };
+                    br.AttributeCollection.AppendAttribute(att);
+                    tr.AddNewlyCreatedDBObject(att, true);
+                }
+                if (xdata.Length > 0)
+                    br.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
+                tr.Commit();
+                return br.ObjectId;
+            }
+        }
+
+        static ObjectId Label(Document doc, string text, Point3d at, params string[] xdata)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                var m = new MText { Contents = text, Location = at, TextHeight = 1.5 };
+                ms.AppendEntity(m);
+                tr.AddNewlyCreatedDBObject(m, true);
+                m.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
+                tr.Commit();
+                return m.ObjectId;
+            }
+        }
+
+        static List<T> All<T>(Document doc) where T : Entity
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
+            }
+        }
+
+        static string[] XData(Entity e, string app) => e.GetXDataForApplication(app)?.AsArray().Select(v => v.Value.ToString()).ToArray();
+
+        static (string, string)[] Sys(string name) => new[] { ("SYSNAME", name), ("MODEL", "Acme X1") };
+
+        // --- Containers (the export's property columns) ----------------------------------------
+
+        [Fact]
+        public void AContainerLendsItsPropertiesToTheDevicesInsideIt()
+        {
+            var doc = TestHost.NewDrawing();
+            ObjectId room = Block(doc, "Room", Point3d.Origin, 100, 100, new (string, string)[0], "GALRIRIOContainer", "Devices, Cables", "Room", "101", "Floor", "1");
+            ObjectId inside = Block(doc, "Dev1", new Point3d(10, 10, 0), 20, 10, Sys("SW01"));
+            ObjectId outside = Block(doc, "Dev2", new Point3d(90, 10, 0), 20, 10, Sys("SW02"));
+
+            Assert.Equal(new[] { room }, GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var container = (BlockReference)tr.GetObject(room, OpenMode.ForRead);
+                Assert.True(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(inside, OpenMode.ForRead), container));
+                Assert.False(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(outside, OpenMode.ForRead), container));
+                GalririoContainer read = GalririoContainers.FromBlockReference(container, tr);
+                Assert.Equal(new[] { "Devices", "Cables" }, read.ApplyTo);
+                Assert.Equal("101", read.Properties["Room"]);
+                Assert.Equal("1", read.Properties["Floor"]);
+                Assert.Null(GalririoContainers.FromBlockReference((BlockReference)tr.GetObject(inside, OpenMode.ForRead), tr));
+            }
+        }
+
+        [Theory]
+        [InlineData(0, 0, 10, 10, true)]
+        [InlineData(-0.0000005, 0, 10, 10, true)]
+        [InlineData(-0.01, 0, 10, 10, false)]
+        [InlineData(0, 0, 10, 10.01, false)]
+        public void InsideMeansWithinTheOuterExtentsUpToTheTolerance(double x0, double y0, double x1, double y1, bool inside)
+        {
+            var outer = new Extents3d(Point3d.Origin, new Point3d(10, 10, 0));
+            Assert.Equal(inside, GalririoContainers.IsInside(new Extents3d(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)), outer, 1e-6));
+        }
+
+        // --- Equipment export: manufacturer aliases --------------------------------------------
+
+        [Fact]
+        public void TheExportWritesTheDefaultAliasOfAManufacturer()
+        {
+            using (var library = new LibraryFolder())
+            {
+                library.AddDatabase("Parameters.sqlite3");
+                Assert.Empty(WorkWithExcel.LoadManufacturerAliases());
+
+                library.AddDatabase("Parameters.sqlite3", "CREATE TABLE ManufacturerAliases (Name1 TEXT, Name2 TEXT, UseAsDefaultExport INTEGER)",
+                    "INSERT INTO ManufacturerAliases VALUES ('Acme', 'ACME Corp', 1), ('Blip', 'Blip Inc', 0)");
+                var aliases = WorkWithExcel.LoadManufacturerAliases();
+                Assert.Equal("ACME Corp", WorkWithExcel.ReplaceManufacturer("acme", aliases));
+                Assert.Equal("Blip", WorkWithExcel.ReplaceManufacturer("Blip", aliases));
+                Assert.Equal("Other", WorkWithExcel.ReplaceManufacturer("Other", aliases));
+            }
+        }
+
+        // --- Notes ---------------------------------------------------------------------------
+
+        [Fact]
+        public void NotesListEachSysnameOnceWithTheTextStoredOnItsBlock()
+        {
+            var doc = TestHost.NewDrawing();
+            Block(doc, "Dev1", Point3d.Origin, 20, 10, Sys("SW01"), "BELDAVIONote", "check power");
+            Block(doc, "Dev2", new Point3d(50, 0, 0), 20, 10, new[] { ("RACKNAME", "R1") });
+            var equipment = new List<EquipmentItems>
+            {
+                new EquipmentItems { Sysname = "SW01" }, new EquipmentItems { Sysname = "SW01" },
+                new EquipmentItems { Sysname = "R1" }, new EquipmentItems { Sysname = "" },
+            };
+
+            var notes = new NotesViewModel(equipment).NotesItems;
+
+            Assert.Equal(new[] { "SW01:check power", "R1:" }, notes.Select(n => n.Sysname + ":" + n.Text));
+        }
+
+        [Fact]
+        public void ANoteIsPlacedWhereTheUserDragsItAndACancelLeavesNothing()
+        {
+            var doc = TestHost.NewDrawing();
+            doc.Editor.Queue(new Point3d(30, 40, 0));
+            NoteMethods.AddNoteToDrawing("check power");
+            MText note = All<MText>(doc).Single();
+            Assert.Equal(("check power", "GALRIRIONotes", new Point3d(30, 40, 0)), (note.Contents, note.Layer, note.Location));
+
+            doc.Editor.Queue(PromptStatus.Cancel);
+            NoteMethods.AddNoteToDrawing("other");
+            Assert.Single(All<MText>(doc));
+        }
+
+        // --- Parameters tab ------------------------------------------------------------------
+
+        [Fact]
+        public void TheParametersTabListsEachModelOnce()
+        {
+            var vm = new ParametersVM(new List<EquipmentItems>
+            {
+                new EquipmentItems { Manufacturer = "Acme", Model = "X1" }, new EquipmentItems { Manufacturer = "Acme", Model = "X1" },
+                new EquipmentItems { Manufacturer = "Acme", Model = "X2" }, new EquipmentItems { Manufacturer = "", Model = "" },
+            });
+            Assert.Equal(new[] { "Acme X1", "Acme X2" }, vm.ParametersItems.Select(p => p.Manufacturer + " " + p.Model));
+        }
+
+        // --- Cables: device info at the right end, renumbering -------------------------------
+
+        static Document TwoDevicesAndACable(out ObjectId nearA, out ObjectId nearB)
+        {
+            var doc = TestHost.NewDrawing();
+            Block(doc, "DevA", Point3d.Origin, 20, 10, Sys("A"));
+            Block(doc, "DevB", new Point3d(100, 0, 0), 20, 10, Sys("B"));
+            string outEnd = "A|HDMI|1||Rack 1|Acme X1", inEnd = "B|HDMI|2||Rack 2|Acme X1";
+            nearA = Label(doc, "C1", new Point3d(22, 5, 0), "BELDAVIOMarkCablesReport", "C1", outEnd, inEnd);
+            nearB = Label(doc, "C1", new Point3d(95, 5, 0), "BELDAVIOMarkCablesReport", "C1", outEnd, inEnd);
+            Label(doc, "C10", new Point3d(22, 20, 0), "BELDAVIOMarkCablesReport", "C10", outEnd, inEnd);
+            return doc;
+        }
+
+        [Fact]
+        public void DeviceInfoGoesBesideTheLabelAtTheOtherDevicesEnd()
+        {
+            var doc = TwoDevicesAndACable(out ObjectId nearA, out ObjectId nearB);
+            Assert.Equal(nearA, CableLinesMethods.FindLabel("C1", "A"));
+            Assert.Equal(nearB, CableLinesMethods.FindLabel("C1", "B"));
+            Assert.True(CableLinesMethods.FindLabel("C1", "Z").IsNull);
+
+            // As AddDeviceInfoToDrawing: the label at the in end (B) names the out device (A).
+            CableLinesMethods.AddDeviceInfo("C1", CableLinesMethods.FindLabel("C1", "B"), "A", "IN");
+
+            MText info = All<MText>(doc).Single(m => m.Layer == "GALRIRIODeviceInfo");
+            Assert.Equal(("A", new Point3d(82, 5, 0)), (info.Contents, info.Location));
+            Assert.Equal(new[] { "BELDAVIOAdvancedCabling", "C1" }, XData(info, "BELDAVIOAdvancedCabling"));
+        }
+
+        [Fact]
+        public void RenumberingACableRenamesItsLabelsAndLinkedDataOnly()
+        {
+            var doc = TwoDevicesAndACable(out _, out _);
+            Label(doc, "A", new Point3d(30, 5, 0), "BELDAVIOAdvancedCabling", "C1");
+
+            CableLinesMethods.RenameCable("C1", "W5");
+
+            var texts = All<MText>(doc);
+            Assert.Equal(new[] { "C10", "W5", "W5" }, texts.Where(t => XData(t, "BELDAVIOMarkCablesReport") != null).Select(t => t.Contents).OrderBy(s => s));
+            Assert.Equal("W5", XData(texts.Single(t => t.Contents == "A"), "BELDAVIOAdvancedCabling")[1]);
+            Assert.Equal(new[] { "C10", "W5" }, CableListModel.SetSourceToCableList().Select(c => c.CableNumber).OrderBy(s => s));
+        }
+
+        // --- Project attributes: import from a spreadsheet -----------------------------------
+
+        [Fact]
+        public void ImportedProjectAttributesReplaceTheStoredValues()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ixsato-smw-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string xlsx = Path.Combine(folder, "attributes.xlsx");
+            void Sheet(string height)
+            {
+                using (var sl = new SLDocument())
+                {
+                    sl.AddWorksheet("Project Attributes");
+                    string[][] rows = { new[] { "Sysname", "Manufacturer", "Model", "Height", "Color" }, new[] { "SW01", "Acme", "X1", height, "" } };
+                    for (int r = 0; r < rows.Length; r++)
+                        for (int c = 0; c < rows[r].Length; c++)
+                            sl.SetCellValue(r + 1, c + 1, rows[r][c]);
+                    sl.SaveAs(xlsx);
+                }
+            }
+            string cs = "Data Source=" + folder + "\\GalririoParameters.sqlite3";
+            try
+            {
+                Sheet("2U");
+                Scheme_Manager.Attributes.Excel.ProjectAttributesExcel.ImportFromExcelProjectAttributes(xlsx, folder);
+                Sheet("3U");
+                Scheme_Manager.Attributes.Excel.ProjectAttributesExcel.ImportFromExcelProjectAttributes(xlsx, folder);
+
+                Assert.Equal(new[] { "Height", "Color" }, SoftDatabase.ReturnList(cs, "SELECT * FROM Parameters", "parameter"));
+                var values = SoftDatabase.ReturnProjectAttributes(cs, "SELECT * FROM Devices");
+                Assert.Equal("SW01 Acme X1 Height 3U", string.Join("|", values.Select(v => $"{v.Sysname} {v.Manufacturer} {v.Model} {v.ParameterForeign} {v.Value}")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                File.Delete(folder + "\\GalririoParameters.sqlite3");
+            }
+        }
+    }
+}
