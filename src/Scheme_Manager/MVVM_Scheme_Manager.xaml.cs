@@ -490,10 +490,8 @@ namespace Scheme_Manager {
                         if (entXData != null) {
                             var enumerator = entXData.GetEnumerator();
                             while (enumerator.MoveNext()) {
-                                // Here a substring match is used, so any cable number containing
-                                // the given one, e.g. "C1" inside "C10", also causes its cabling
-                                // to be erased.
-                                if (enumerator.Current.Value.ToString().Contains(Sysname)) {
+                                // Only the cabling of this very cable number is erased.
+                                if (enumerator.Current.Value.ToString() == Sysname) {
                                     // UpgradeOpen on an entity already erased within this loop is
                                     // not guarded; an entity with several matching values is
                                     // erased again.
