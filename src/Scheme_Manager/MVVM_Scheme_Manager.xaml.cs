@@ -323,7 +323,9 @@ namespace Scheme_Manager {
         }
         private void SubscribeToDoc(Database db) {
             UnSubscribeToDoc(db);
-            if (acDoc == null || db == null) return;
+            // Only a shown window follows the drawing; the windows that build one to read its
+            // lists never show it.
+            if (acDoc == null || db == null || !IsVisible) return;
             acDoc.CommandWillStart += acDoc_CommandStarted;
             acDoc.CommandEnded += acDoc_CommandEnded;
             acDoc.CommandCancelled += acDoc_CommandCancelled;
@@ -488,10 +490,8 @@ namespace Scheme_Manager {
                         if (entXData != null) {
                             var enumerator = entXData.GetEnumerator();
                             while (enumerator.MoveNext()) {
-                                // Here a substring match is used, so any cable number containing
-                                // the given one, e.g. "C1" inside "C10", also causes its cabling
-                                // to be erased.
-                                if (enumerator.Current.Value.ToString().Contains(Sysname)) {
+                                // Only the cabling of this very cable number is erased.
+                                if (enumerator.Current.Value.ToString() == Sysname) {
                                     // UpgradeOpen on an entity already erased within this loop is
                                     // not guarded; an entity with several matching values is
                                     // erased again.
