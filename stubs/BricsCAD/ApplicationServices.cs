@@ -10,16 +10,9 @@ namespace Bricscad.ApplicationServices
 {
     public static class Application
     {
-        static readonly Dictionary<string, object> systemVariables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
         public static void ShowAlertDialog(string message) => Console.WriteLine(message);
-
-        // Null for a variable that was never set.
-        public static object GetSystemVariable(string name) => systemVariables.TryGetValue(name, out object value) ? value : null;
-
-        public static void SetSystemVariable(string name, object value) => systemVariables[name] = value;
 
         public static void UpdateScreen() { }
 

@@ -3,8 +3,8 @@
 // The input queue (the stand-in's own API, for tests and the example):
 // - Editor.Queue(params object[] answers) appends answers; Editor.Answers is the Queue<object> under it.
 //   Every prompt takes the next answer. An empty queue answers Cancel, so nothing ever waits.
-// - An answer is a Point3d (a pick), a string (typed text: GetDouble / GetInteger / GetDistance /
-//   GetKeywords parse it, GetPoint parses "x,y" or "x,y,z"), a double or an int, an ObjectId (a picked
+// - An answer is a Point3d (a pick), a string (typed text: GetDouble parses it, GetPoint parses
+//   "x,y" or "x,y,z"), a double or an int, an ObjectId (a picked
 //   entity), an ObjectId[] (a picked selection), PromptStatus.None (Enter) or PromptStatus.Cancel
 //   (Escape); a PromptStatus answer comes back as that status. An answer that the prompt cannot use is
 //   passed over, as the host asks again, and the next one is taken.
@@ -15,18 +15,18 @@
 //   reject message is written) and the next answer is taken.
 // - GetSelection: an ObjectId[] is taken; two Point3d in a row make a crossing window (one alone picks
 //   as GetEntity does); Enter gives Error (nothing selected). The filter is then applied.
-//   SelectCrossingWindow / SelectWindow / SelectAll / SelectLast evaluate the drawing by extents and
+//   SelectCrossingWindow / SelectAll / SelectLast evaluate the drawing by extents and
 //   SelectionFilter: DxfCode 0 type name (INSERT, LINE, LWPOLYLINE, MTEXT, TEXT, CIRCLE, ARC, HATCH,
 //   IMAGE, ...), 8 layer, 2 block name, 1001 xdata application, 1000 xdata text (of the application
 //   named before it in the filter); patterns take * and comma lists, in any case. SelectAll covers
 //   model and paper space, the others the current space. An empty selection has status Error and Value
-//   null. SelectImplied returns what SetImpliedSelection set (Error when empty).
+//   null.
 // - Drag(jig): the next answer goes to the jig's Sampler through JigPrompts.AcquirePoint (a Point3d or
 //   "x,y") or AcquireAngle (a Point3d seen from the base point, or a number in degrees); then Update
 //   (EntityJig) or WorldDraw (DrawJig) runs and the result is OK with the value. None, Cancel and
 //   Keyword come back as that status.
 // - Keywords: a string answer matching a keyword (global or local name, any case) gives StringResult =
-//   the global name, with status OK on GetKeywords and Keyword on the other prompts and in jigs.
+//   the global name, with status Keyword on the prompts and in jigs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -58,7 +58,6 @@ namespace Bricscad.EditorInput
     public class Editor
     {
         readonly Document document;
-        ObjectId[] implied = new ObjectId[0];
 
         internal Editor(Document document) => this.document = document;
 
@@ -95,32 +94,11 @@ namespace Bricscad.EditorInput
             return new PromptResult(status, text);
         }
 
-        public PromptResult GetKeywords(PromptKeywordOptions options)
-        {
-            string keyword = null;
-            PromptStatus status = Ask(null, a => (keyword = options.Keywords.Match(a as string)) != null, out _);
-            return new PromptResult(status, keyword);
-        }
-
         public PromptDoubleResult GetDouble(PromptDoubleOptions options)
         {
             double value = 0;
             PromptStatus status = Ask(options.Keywords, a => ReadNumber(a, out value), out string keyword);
             return new PromptDoubleResult(status, keyword, value);
-        }
-
-        public PromptDoubleResult GetDistance(PromptDistanceOptions options)
-        {
-            double value = 0;
-            PromptStatus status = Ask(options.Keywords, a => ReadNumber(a, out value), out string keyword);
-            return new PromptDoubleResult(status, keyword, value);
-        }
-
-        public PromptIntegerResult GetInteger(PromptIntegerOptions options)
-        {
-            int value = 0;
-            PromptStatus status = Ask(options.Keywords, a => ReadInteger(a, out value), out string keyword);
-            return new PromptIntegerResult(status, keyword, value);
         }
 
         public PromptEntityResult GetEntity(PromptEntityOptions options)
@@ -165,8 +143,6 @@ namespace Bricscad.EditorInput
 
         public PromptSelectionResult SelectCrossingWindow(Point3d pt1, Point3d pt2) => SelectCrossingWindow(pt1, pt2, null);
         public PromptSelectionResult SelectCrossingWindow(Point3d pt1, Point3d pt2, SelectionFilter filter) => Selected(InWindow(pt1, pt2, true, filter));
-        public PromptSelectionResult SelectWindow(Point3d pt1, Point3d pt2) => SelectWindow(pt1, pt2, null);
-        public PromptSelectionResult SelectWindow(Point3d pt1, Point3d pt2, SelectionFilter filter) => Selected(InWindow(pt1, pt2, false, filter));
         public PromptSelectionResult SelectAll() => SelectAll(null);
         public PromptSelectionResult SelectAll(SelectionFilter filter) => Selected(Entities(true, e => Matches(e, filter)).ToArray());
 
@@ -176,9 +152,8 @@ namespace Bricscad.EditorInput
             return Selected(id.IsNull ? new ObjectId[0] : new[] { id });
         }
 
-        public PromptSelectionResult SelectImplied() => Selected(implied);
 
-        public void SetImpliedSelection(ObjectId[] selectedObjects) => implied = selectedObjects;
+        public void SetImpliedSelection(ObjectId[] selectedObjects) { } // shown only, like a highlight
 
         public PromptResult Drag(Jig jig)
         {
@@ -232,17 +207,6 @@ namespace Bricscad.EditorInput
                 case double d: value = d; return true;
                 case int i: value = i; return true;
                 case string text: return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
-                default: return false;
-            }
-        }
-
-        static bool ReadInteger(object answer, out int value)
-        {
-            value = 0;
-            switch (answer)
-            {
-                case int i: value = i; return true;
-                case string text: return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
                 default: return false;
             }
         }
@@ -417,27 +381,12 @@ namespace Bricscad.EditorInput
         public PromptStringOptions(string message) : base(message) { }
     }
 
-    public class PromptKeywordOptions : PromptOptions
-    {
-        public PromptKeywordOptions(string message) : base(message) { }
-    }
-
     public class PromptDoubleOptions : PromptOptions
     {
         public PromptDoubleOptions(string message) : base(message) { }
 
         // As at the host, it is offered only with UseDefaultValue, which src does not set: Enter gives None.
         public double DefaultValue { get; set; }
-    }
-
-    public class PromptDistanceOptions : PromptOptions
-    {
-        public PromptDistanceOptions(string message) : base(message) { }
-    }
-
-    public class PromptIntegerOptions : PromptOptions
-    {
-        public PromptIntegerOptions(string message) : base(message) { }
     }
 
     public class PromptEntityOptions : PromptOptions
@@ -491,13 +440,6 @@ namespace Bricscad.EditorInput
         internal PromptDoubleResult(PromptStatus status, string stringResult, double value) : base(status, stringResult) => Value = value;
 
         public double Value { get; }
-    }
-
-    public class PromptIntegerResult : PromptResult
-    {
-        internal PromptIntegerResult(PromptStatus status, string stringResult, int value) : base(status, stringResult) => Value = value;
-
-        public int Value { get; }
     }
 
     public class PromptEntityResult : PromptResult
