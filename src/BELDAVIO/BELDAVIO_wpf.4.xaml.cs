@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using ixsato.Properties;
 using MessageBox = System.Windows.MessageBox;
@@ -437,7 +436,25 @@ namespace BELDAVIO
         private void BTN_Move_Comments_Click(object sender, RoutedEventArgs e)
         {
             this.Hide();
-            MoveComm.MoveComments(Settings.Default.GalririoBlockConfiguration.Cast<string>().ToList(), Settings.Default.GalririoBlockHidden.Cast<string>().ToList());
+            // MoveCommGUI realigns the picked devices' comments, given this window's saved order
+            // and hidden flags in place of its own choices.
+            Bricscad.EditorInput.Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
+            Bricscad.EditorInput.PromptSelectionResult psr = ed.GetSelection(new Bricscad.EditorInput.SelectionFilter(new[] { new Teigha.DatabaseServices.TypedValue(0, "INSERT") }));
+            if (psr.Status == Bricscad.EditorInput.PromptStatus.OK)
+            {
+                MoveCommGUI gui = new MoveCommGUI(new Teigha.DatabaseServices.ObjectIdCollection(psr.Value.GetObjectIds()));
+                string[] codes = { "sys", "pow", "loc", "ip" };
+                System.Windows.Controls.RadioButton[][] rows = { new[] { gui.RB_Comm0_Sysname, gui.RB_Comm0_Power, gui.RB_Comm0_Location, gui.RB_Comm0_IP },
+                    new[] { gui.RB_Comm1_Sysname, gui.RB_Comm1_Power, gui.RB_Comm1_Location, gui.RB_Comm1_IP },
+                    new[] { gui.RB_Comm2_Sysname, gui.RB_Comm2_Power, gui.RB_Comm2_Location, gui.RB_Comm2_IP } };
+                System.Windows.Controls.CheckBox[] hidden = { gui.ChB_Comm0_Hidden, gui.ChB_Comm1_Hidden, gui.ChB_Comm2_Hidden, gui.ChB_Comm3_Hidden };
+                for (int i = 0; i < 4; i++)
+                {
+                    if (i < 3) rows[i][Array.IndexOf(codes, Settings.Default.GalririoBlockConfiguration[i])].IsChecked = true;
+                    hidden[i].IsChecked = Settings.Default.GalririoBlockHidden[i] == "0";
+                }
+                gui.BTN_Move_Comments.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+            }
             this.Show();
         }
         private void AddSpaceBTN_Click(object sender, RoutedEventArgs e)

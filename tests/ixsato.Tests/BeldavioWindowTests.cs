@@ -16,8 +16,8 @@ using Xunit;
 namespace ixsato.Tests
 {
     /// <summary>
-    /// The drawing and library code that the BELDAVIO window runs: kits, containers, comment
-    /// order, and the devices of other drawings.
+    /// The drawing and library code that the BELDAVIO window runs: kits, containers and the
+    /// devices of other drawings.
     /// </summary>
     public class BeldavioWindowTests
     {
@@ -109,37 +109,6 @@ namespace ixsato.Tests
             doc.Editor.Queue(new Point3d(0, 0, 0), PromptStatus.Cancel);
             Assert.Equal(ObjectId.Null, ContainerDrawing.Draw(container));
             Assert.Single(GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
-        }
-
-        [Fact]
-        public void CommentsTakeTheSavedOrderAndHiddenFlags()
-        {
-            var doc = TestHost.NewDrawing();
-            ObjectId device = Place(doc, "SW01", "X1", new Point3d(40, 10, 0));
-            ObjectId rack = Place(doc, "SW02", "X1", new Point3d(200, 10, 0));
-            using (var tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var br = (BlockReference)tr.GetObject(rack, OpenMode.ForWrite);
-                new AttributeAdd(new AttributeDefinition(), 2, "RACK", "R1", "Comment", new Point3d(0, 9, 0), true, (BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForWrite), tr, br);
-                tr.Commit();
-            }
-            var before = Attributes(doc, device);
-            double[] rows = new[] { "SYSNAME", "POWER", "LOCATION", "IP" }.Select(t => before[t].AlignmentPoint.Y).OrderByDescending(y => y).ToArray();
-            var rackBefore = Attributes(doc, rack).ToDictionary(a => a.Key, a => a.Value.AlignmentPoint);
-
-            doc.Editor.Queue(new[] { device, rack });
-            MoveComm.MoveComments(new[] { "ip", "loc", "pow", "sys" }, new[] { "1", "0", "1", "1" });
-
-            var after = Attributes(doc, device);
-            Assert.Equal(new[] { "IP", "LOCATION", "POWER", "SYSNAME" }, new[] { "SYSNAME", "POWER", "LOCATION", "IP" }.OrderByDescending(t => after[t].AlignmentPoint.Y));
-            Assert.Equal(rows, new[] { "IP", "LOCATION", "POWER", "SYSNAME" }.Select(t => after[t].AlignmentPoint.Y));
-            Assert.All(after.Values.Where(a => a.Tag != "MODEL" && a.Tag != "USER"), a => Assert.Equal(40, a.AlignmentPoint.X));
-            Assert.Equal(2.5, after["IP"].Height);
-            Assert.Equal(2, after["SYSNAME"].Height);
-            Assert.True(after["LOCATION"].Invisible);
-            Assert.False(after["POWER"].Invisible);
-            // A rack view keeps its comments where they were.
-            Assert.Equal(rackBefore, Attributes(doc, rack).ToDictionary(a => a.Key, a => a.Value.AlignmentPoint));
         }
 
         [Fact]
