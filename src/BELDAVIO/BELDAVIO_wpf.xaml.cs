@@ -94,31 +94,7 @@ namespace BELDAVIO
 
         private void AddAttributeDefinition(string layer, double textSize, Point3d position, string side, string tag, string textString, string type, DBObjectCollection ents)
         {
-            AttributeDefinition attInfo = new AttributeDefinition();
-            attInfo.Tag = tag;
-            try
-            {
-                attInfo.Layer = layer;
-            }
-            catch (Teigha.Runtime.Exception)
-            {
-            }
-            attInfo.TextString = textString;
-            attInfo.Height = textSize;
-            // The type sits right-aligned left of the border on the IN side, the description
-            // right-aligned inside the border on the OUT side.
-            if ((side == "IN") == (type == "Type"))
-            {
-                attInfo.HorizontalMode = TextHorizontalMode.TextRight;
-                attInfo.AlignmentPoint = position;
-            }
-            else
-            {
-                attInfo.Position = position;
-            }
-            attInfo.Constant = true;
-            attInfo.Verifiable = true;
-            ents.Add(attInfo);
+            BlockCreator.AddAttributeDefinition(layer, textSize, position, side, tag, textString, type, ents);
         }
 
         /// <summary>
@@ -379,23 +355,6 @@ namespace BELDAVIO
             return types;
         }
 
-        /// <summary>
-        /// Places a device named "Manufacturer Model" from its library, quantity times.
-        /// </summary>
-        private static void PlaceFromLibrary(string fullModel, string sysname, string location, string ip, string quantity, List<string> types, bool unique)
-        {
-            string manuf = fullModel.Split(' ')[0];
-            Device dv = Additional.SQLite.GetDeviceInfo(manuf, "Full_Table", manuf, string.Join(" ", fullModel.Split(' ').Skip(1)));
-            if (dv.INs == null) return;
-            if (!string.IsNullOrEmpty(sysname)) dv.Sysname = sysname;
-            dv.Location = location;
-            dv.IP = ip;
-            dv.HardOptionsList = new List<string>();
-            dv.SoftOptionsList = new List<string>();
-            AutoCADLayers.AddLayers();
-            new ixsato.BELDAVIO_ChF_ChK_BlockAlignment.Kits.DrawDevice(types, dv, quantity, unique);
-        }
-
         private void ExternalSourcesExcelTN_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             _excelPath = OpenFile("Excel (*.xlsx)|*.xlsx");
@@ -417,7 +376,7 @@ namespace BELDAVIO
                 PowerSupplyImportExcelCheckBox, PoeImportExcelCheckBox, RfImportExcelCheckBox, HybridImportExcelCheckBox, IntercomImportExcelCheckBox);
             Hide();
             foreach (var item in ImportExcelDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.ExcelItem>().Where(x => x.State == null).ToList())
-                PlaceFromLibrary(item.Model, null, null, null, item.Quantity, types, UniqueImportExcel_Checkbox.IsChecked == true);
+                KitList.Place(item.Model, null, null, null, item.Quantity, types, UniqueImportExcel_Checkbox.IsChecked == true);
             Show();
             ExternalSourcesCheckExcelBTN_Click(sender, e);
         }
@@ -445,7 +404,7 @@ namespace BELDAVIO
                 PowerSupplyImportDWGsCheckBox, PoeImportDWGsCheckBox, RfImportDWGsCheckBox, HybridImportDWGsCheckBox, IntercomImportDWGsCheckBox);
             Hide();
             foreach (var item in ImportDWGsDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.SMExcelItem>().Where(x => x.State == null).ToList())
-                PlaceFromLibrary(item.Model, item.Sysname, item.Location, item.IP, "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
+                KitList.Place(item.Model, item.Sysname, item.Location, item.IP, "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
             Show();
             ExternalSourcesCheckDWGsBTN_Click(sender, e);
         }
@@ -463,7 +422,7 @@ namespace BELDAVIO
                 PowerSupplyImportExcelSMCheckBox, PoeImportExcelSMCheckBox, RfImportExcelSMCheckBox, HybridImportExcelSMCheckBox, IntercomImportExcelSMCheckBox);
             Hide();
             foreach (var item in ImportExcelSMDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.SMExcelItem>().Where(x => x.State == null).ToList())
-                PlaceFromLibrary(item.Model, item.Sysname, item.Location, item.IP, item.Quantity.ToString(), types, UniqueImportExcelSM_Checkbox.IsChecked == true);
+                KitList.Place(item.Model, item.Sysname, item.Location, item.IP, item.Quantity.ToString(), types, UniqueImportExcelSM_Checkbox.IsChecked == true);
             Show();
             if (_excelSMPath != null) ImportExcelSMDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Excel.SMExcelItemViewModel.GetSMExcelItems(_excelSMPath);
         }

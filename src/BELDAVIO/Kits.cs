@@ -82,24 +82,37 @@ namespace BELDAVIO
         /// </summary>
         public static void Place(List<ExcelItem> kit, bool checkUnique)
         {
-            AutoCADLayers.AddLayers();
             foreach (ExcelItem item in kit)
+                Place(item.Model, null, null, null, item.Quantity, new List<string>(), checkUnique);
+        }
+
+        /// <summary>
+        /// Places a device named "Manufacturer Model" from its library, quantity times, with the
+        /// connectors of the given types and no options; a model the library lacks is passed over.
+        /// </summary>
+        public static void Place(string fullModel, string sysname, string location, string ip, string quantity, List<string> types, bool checkUnique)
+        {
+            string manufacturer = fullModel.Split(' ')[0];
+            Device dv;
+            try
             {
-                string manufacturer = item.Model.Split(' ')[0];
-                Device dv;
-                try
-                {
-                    dv = Additional.SQLite.GetDeviceInfo(manufacturer, "Full_Table", manufacturer, string.Join(" ", item.Model.Split(' ').Skip(1)));
-                }
-                catch (NullReferenceException)
-                {
-                    continue; // the library does not hold the model
-                }
-                if (dv.INs == null) continue;
-                dv.HardOptionsList = new List<string>();
-                dv.SoftOptionsList = new List<string>();
-                new DrawDevice(new List<string>(), dv, item.Quantity, checkUnique);
+                dv = Additional.SQLite.GetDeviceInfo(manufacturer, "Full_Table", manufacturer, string.Join(" ", fullModel.Split(' ').Skip(1)));
             }
+            catch (NullReferenceException)
+            {
+                return; // the library does not hold the model
+            }
+            if (dv.INs == null) return;
+            if (!string.IsNullOrEmpty(sysname)) dv.Sysname = sysname;
+            if (location != null)
+            {
+                dv.Location = location;
+                dv.IP = ip;
+            }
+            dv.HardOptionsList = new List<string>();
+            dv.SoftOptionsList = new List<string>();
+            AutoCADLayers.AddLayers();
+            new DrawDevice(types, dv, quantity, checkUnique);
         }
     }
 }

@@ -258,7 +258,7 @@ namespace ChangeFilters
         /// Adds a constant attribute definition. Type labels sit outside the border and
         /// descriptions inside, each aligned against the border edge.
         /// </summary>
-        private void AddAttributeDefinition(string layer, double textSize, Point3d position, string side, string tag, string textString, string type, DBObjectCollection ents)
+        internal static void AddAttributeDefinition(string layer, double textSize, Point3d position, string side, string tag, string textString, string type, DBObjectCollection ents)
         {
             AttributeDefinition AttDef = new AttributeDefinition();
             AttDef.Tag = tag;
