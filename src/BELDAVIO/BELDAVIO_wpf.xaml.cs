@@ -43,10 +43,6 @@ namespace BELDAVIO
         private string _excelPath, _excelSMPath;
         private string[] _dwgPaths;
 
-        public BELDAVIO_wpf() : this(null)
-        {
-        }
-
         public BELDAVIO_wpf(System.Collections.IList selectedItems)
         {
             InitializeComponent();

@@ -63,6 +63,6 @@ namespace ixsato
         [CommandMethod("CREATETERM")] public void CreateTerm() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel { Tabs = { SelectedIndex = 1 } }));
         [CommandMethod("CHANGEFILTERS")] public void ChangeFilters() => RunLicensed(() => new global::ChangeFilters.ChangeDeviceFilters());
         [CommandMethod("SCHEMEMANAGER")] public void SchemeManager() => RunLicensed(() => Application.ShowModelessWindow(new Scheme_Manager.SchemeManager()));
-        [CommandMethod("BELDAVIO")] public void Beldavio() => RunLicensed(() => Application.ShowModelessWindow(new BELDAVIO_wpf()));
+        [CommandMethod("BELDAVIO")] public void Beldavio() => RunLicensed(() => Application.ShowModelessWindow(new BELDAVIO_wpf(null)));
     }
 }
