@@ -424,13 +424,9 @@ namespace BELDAVIO
                             int currint = abcList.IndexOf(first_letter);
                             first_letter = abcList.ElementAt(currint + 1);
                         }
-                        else
-                        {
-                            // In letter mode only the letter moves, so the step does not change
-                            // current_iterator. The IP octet then keeps the same value across
-                            // picks.
-                            current_iterator += Convert.ToInt16(Iterator.Text);
-                        }
+                        // The step moves the number and the IP octet in either mode; in letter
+                        // mode the name takes the letter instead of the number.
+                        current_iterator += Convert.ToInt16(Iterator.Text);
 
                         // total_iterator grows by the step on every successful pick, in either
                         // mode.
@@ -857,6 +853,9 @@ namespace BELDAVIO
                             string locationtLeftTextMark = curBuffer1.Split('|').ElementAt(4);
                             string reserve = curBuffer1.Split('|').ElementAt(5);
 
+                            // The equipment list was read after the blocks were renamed, so the
+                            // location is looked up by the new name.
+                            if (outSysname == oldSysname) outSysname = newSysname;
                             string outLocation = "";
                             try
                             {
@@ -869,10 +868,6 @@ namespace BELDAVIO
 
                             }
 
-                            // The location is looked up before the rename, using the old name,
-                            // because the equipment list was read before any change here.
-                            if (outSysname == oldSysname) outSysname = newSysname;
-
                             curBuffer1 = $"{outSysname}|{markingleftupper}|{markingleftdown}||{outLocation}|{reserve}";
 
                             string curBuffer2 = buffer.AsArray()[3].Value.ToString();
@@ -883,6 +878,7 @@ namespace BELDAVIO
                             string locationtRightTextMark = curBuffer2.Split('|').ElementAt(4);
                             string reserve2 = curBuffer2.Split('|').ElementAt(5);
 
+                            if (inSysname == oldSysname) inSysname = newSysname;
                             string inLocation = "";
                             try
                             {
@@ -892,8 +888,6 @@ namespace BELDAVIO
                             {
 
                             }
-
-                            if (inSysname == oldSysname) inSysname = newSysname;
 
                             curBuffer2 = $"{inSysname}|{markingrightupper}|{markingrightdown}||{inLocation}|{reserve2}";
 
