@@ -13,7 +13,8 @@ namespace BELDAVIO
     /// <summary>
     /// Draws a device's block preview on a canvas: the border with manufacturer and model, and one
     /// row per connector with its stub and text, inputs on the left and outputs on the right.
-    /// Rows are 15 px apart, the pitch of the Add Space row buttons beside the preview.
+    /// Rows are 15 px apart and start 30 px down, below the header, as the Add Space row buttons
+    /// beside the preview do.
     /// </summary>
     public static class CanvasClass
     {
