@@ -113,7 +113,7 @@ namespace ixsato.Tests
             Assert.Equal(-184.8, entities.OfType<Line>().Min(l => l.StartPoint.Y), 6);
 
             // Filling the rack finds it by these attributes.
-            Rack found = ixsato.CommonMethods.CommonMethods.FindRacks().Single();
+            var found = ixsato.CommonMethods.CommonMethods.FindRacks().Single();
             Assert.Equal((view, 42, depthMm, rack.ObjectId), (found.View, found.Size, found.Depth, found.Obj));
         }
 

@@ -1,6 +1,7 @@
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using DrawRack;
+using Scheme_Manager.BELDAVIOLight.DrawFreeLight;
 using Scheme_Manager.CableList;
 using System;
 using System.Collections.Generic;

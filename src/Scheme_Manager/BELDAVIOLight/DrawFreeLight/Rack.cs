@@ -13,6 +13,8 @@ namespace Scheme_Manager.BELDAVIOLight.DrawFreeLight
 
         public string View { get; set; }
 
+        public int Size { get; set; }
+
         public double Depth { get; set; }
 
         public bool Inches { get; set; }
