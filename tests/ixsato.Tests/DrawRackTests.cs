@@ -136,39 +136,37 @@ namespace ixsato.Tests
             DrawRackView(doc, "Side", new Point3d(100, 0, 0));
             DrawSymbol(doc, "DSP1");
 
-            // As FRack draws a device for the views Front and Side, from unit 10.
+            // As FRack draws a second device, two units above the first, for the views Front and Side, from unit 10.
             var options = new List<string> { "Dante card" };
-            New("BlockItself", 4.4, 48.3, 30.0, "Acme DSP 400", "DSP1", "10.0.0.5", "50 W", "FRONT", "R1", "", 0.0, 10, "SIDE", "Device", false, options, None);
-            New("BlockItself", 4.4, 48.3, 30.0, "Acme DSP 400", "DSP1", "10.0.0.5", "50 W", "SIDE", "R1", "", 0.0, 10, "FRONT", "Device", false, options, None);
+            New("BlockItself", 4.4, 48.3, 30.0, "Acme DSP 400", "DSP1", "10.0.0.5", "50 W", "FRONT", "R1", "", 2.0, 10, "SIDE", "Device", false, options, None);
+            New("BlockItself", 4.4, 48.3, 30.0, "Acme DSP 400", "DSP1", "10.0.0.5", "50 W", "SIDE", "R1", "", 2.0, 10, "FRONT", "Device", false, options, None);
 
             var devices = Refs(doc).Where(r => Atts(r).ContainsKey("RACK")).ToList();
             Assert.Equal(2, devices.Count);
-            // Unit 10 of 42 starts 33 units below the top of the rack.
-            AssertAt(-24.15, -145.2, devices[0].Position);
-            AssertAt(60, -145.2, devices[1].Position);
+            // Unit 12 of 42 starts 31 units below the top of the rack.
+            AssertAt(-24.15, -136.4, devices[0].Position);
+            AssertAt(60, -136.4, devices[1].Position);
             AssertAt(30, 4.4, Definition(devices[1]).OfType<Polyline>().Single().GeometricExtents.MaxPoint);
             var front = Atts(devices[0]);
             Assert.Equal(("DSP1", false), (front["SYSNAME"].TextString, front["SYSNAME"].Invisible));
             Assert.Equal(("Acme DSP 400", "10.0.0.5", "50 W", "Dante card"), (front["MODEL"].TextString, front["IP"].TextString, front["POWER"].TextString, front["OPTION 1"].TextString));
-            Assert.Equal("R1, Unit 10, FRONT", front["LOCATION"].TextString);
-            Assert.Equal("R1, Unit 10, FRONT", Atts(Symbol(doc))["LOCATION"].TextString);
+            Assert.Equal("R1, Unit 12, FRONT", front["LOCATION"].TextString);
+            Assert.Equal("R1, Unit 12, FRONT", Atts(Symbol(doc))["LOCATION"].TextString);
         }
 
         [Theory]
-        // The next device of a fill starts where the one before ends.
-        [InlineData("FRONT", "SIDE", "Device", 2.0, "SYSNAME", -24.15, -136.4, "R1, Unit 12, FRONT")]
-        [InlineData("REAR", "SIDE", "Term", 0.0, "TERMNAME", -24.15, -145.2, "R1, Unit 10, REAR")]
+        [InlineData("REAR", "SIDE", "Term", "TERMNAME", -24.15, "R1, Unit 10, REAR")]
         // Devices mounted from the rear stand at the rear edge of the side view, with no location there.
-        [InlineData("SIDE", "REAR", "Patch", 0.0, "PATCHNAME", 110, -145.2, "")]
-        public void ADeviceInARackTakesItsViewUnitAndType(string view, string otherView, string type, double currentUnit, string nameTag, double x, double y, string location)
+        [InlineData("SIDE", "REAR", "Patch", "PATCHNAME", 110, "")]
+        public void ADeviceInARackTakesItsViewUnitAndType(string view, string otherView, string type, string nameTag, double x, string location)
         {
             var doc = TestHost.NewDrawing();
-            DrawRackView(doc, view == "SIDE" ? "Side" : view == "REAR" ? "Rear" : "Front", view == "SIDE" ? new Point3d(100, 0, 0) : Point3d.Origin);
+            DrawRackView(doc, view == "SIDE" ? "Side" : "Rear", view == "SIDE" ? new Point3d(100, 0, 0) : Point3d.Origin);
 
-            New("BlockItself", 4.4, 48.3, 30.0, "Acme P24", "P1", null, "", view, "R1", "", currentUnit, 10, otherView, type, true, None, None);
+            New("BlockItself", 4.4, 48.3, 30.0, "Acme P24", "P1", null, "", view, "R1", "", 0.0, 10, otherView, type, true, None, None);
 
             BlockReference device = Refs(doc).Single(r => Atts(r).ContainsKey("RACK"));
-            AssertAt(x, y, device.Position);
+            AssertAt(x, -145.2, device.Position);
             var atts = Atts(device);
             Assert.Equal("P1", atts[nameTag].TextString);
             Assert.Equal(location, atts["LOCATION"].TextString);
