@@ -57,7 +57,7 @@ namespace ZenraRia
             markProp.ShowDialog();
 
             string FirstPart = markProp.ReturnFirstPart();
-            double StartNumber = Convert.ToDouble(markProp.ReturnStartNumber());
+            double.TryParse(markProp.ReturnStartNumber(), out double StartNumber);
             string Suffix = markProp.ReturnSuffix();
 
             if (FirstPart == null)

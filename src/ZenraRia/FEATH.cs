@@ -38,7 +38,7 @@ namespace ZenraRia
             MarkingProperties properties = new MarkingProperties();
             properties.ShowDialog();
             string q1 = properties.ReturnFirstPart();
-            double q2 = Convert.ToDouble(properties.ReturnStartNumber());
+            double.TryParse(properties.ReturnStartNumber(), out double q2);
             string q3 = properties.ReturnSuffix();
             if (q1 == null)
             {
@@ -509,7 +509,6 @@ namespace ZenraRia
         /// Repeats rectangle picks until the user ends with "None", which returns true, or cancels
         /// or selects nothing, which returns false. Every pick adds to or toggles markers in list.
         /// listBR gets one block id per marker drawn, so the two lists stay the same length.
-        /// Removing a marker through the toggle does not remove its block id.
         /// </summary>
         private bool Main(Document acDoc, Database acCurDb, Editor ed, Matrix3d ucs2wcs, byte Red, byte Green, List<ObjectId> list, List<ObjectId> listBR, string message)
         {
