@@ -249,6 +249,32 @@ namespace ixsato.Tests
         }
 
         [Fact]
+        public void FramingAMarkedPanelConnectorAgainTakesItsMarkerOutOfBothLists()
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId panel = Device(doc, "P", "PP1", 0, -6, 15, 5);
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var br = (BlockReference)tr.GetObject(panel, OpenMode.ForRead);
+                ((AttributeReference)tr.GetObject(br.AttributeCollection[0], OpenMode.ForWrite)).Tag = "PATCHNAME";
+                tr.Commit();
+            }
+            object arr = Bare("ZenraRia.ARR");
+            List<ObjectId> list = Field<List<ObjectId>>(arr, "_firstSide"), blocks = Field<List<ObjectId>>(arr, "_firstSideBR");
+            doc.Editor.Queue(new Point3d(-1, 0, 0), new Point3d(1, 20, 0), PromptStatus.None);
+            Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, list, blocks, "\nFrame"));
+            Circle marker = All<Circle>(doc).Single();
+            Assert.Equal(new Point3d(0, 10, 0), marker.Center);
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                Assert.False((bool)Call(arr, "CheckExistedCircles", SelectionSet.FromObjectIds(new[] { marker.ObjectId }), tr, new Line(new Point3d(0, 0, 0), new Point3d(0, 20, 0)), Matrix3d.Identity, list));
+                tr.Commit();
+            }
+            Assert.Empty(list);
+            Assert.Empty(blocks);
+        }
+
+        [Fact]
         public void LabelsAlreadyInTheDrawingAreFoundOverTheWholeRange()
         {
             Document doc = TestHost.NewDrawing();
