@@ -208,10 +208,14 @@ namespace ixsato.Tests
         public void RectangleFrameEndsOnEnterAndStopsOnACancelledCorner(object[] answers, string result)
         {
             Document doc = TestHost.NewDrawing();
-            doc.Editor.Queue(answers.Select(a => Enum.TryParse((string)a, out PromptStatus s) ? (object)s : a).ToArray());
+            object[] queued = answers.Select(a => Enum.TryParse((string)a, out PromptStatus s) ? (object)s : a).ToArray();
+            doc.Editor.Queue(queued);
             var frame = new RectangleJig.RectangleDraw();
             Assert.Equal(result, frame.SelectRectangle("\nFrame"));
             if (result == "") Assert.Equal(new Point3d(5, 7, 0), frame.GetSecondPoint());
+            // ARR and FEATH frame with ZenraRia's copy of the class.
+            doc.Editor.Queue(queued);
+            Assert.Equal(result, new ZenraRia.RectangleJig.RectangleDraw().SelectRectangle("\nFrame"));
         }
 
         [Fact]
