@@ -208,10 +208,14 @@ namespace ixsato.Tests
         public void RectangleFrameEndsOnEnterAndStopsOnACancelledCorner(object[] answers, string result)
         {
             Document doc = TestHost.NewDrawing();
-            doc.Editor.Queue(answers.Select(a => Enum.TryParse((string)a, out PromptStatus s) ? (object)s : a).ToArray());
+            object[] queued = answers.Select(a => Enum.TryParse((string)a, out PromptStatus s) ? (object)s : a).ToArray();
+            doc.Editor.Queue(queued);
             var frame = new RectangleJig.RectangleDraw();
             Assert.Equal(result, frame.SelectRectangle("\nFrame"));
             if (result == "") Assert.Equal(new Point3d(5, 7, 0), frame.GetSecondPoint());
+            // ARR and FEATH frame with ZenraRia's copy of the class.
+            doc.Editor.Queue(queued);
+            Assert.Equal(result, new ZenraRia.RectangleJig.RectangleDraw().SelectRectangle("\nFrame"));
         }
 
         [Fact]
@@ -246,6 +250,32 @@ namespace ixsato.Tests
             Polyline arrow = All<Polyline>(doc).Single();
             Assert.Equal("106,12 131,12 129.4,10.4 130.9,10.4 132.5,12 130.9,13.6 129.4,13.6 131,12", Points(arrow));
             Assert.Equal("W05", XData(arrow, "BELDAVIOAdvancedCabling"));
+        }
+
+        [Fact]
+        public void FramingAMarkedPanelConnectorAgainTakesItsMarkerOutOfBothLists()
+        {
+            Document doc = TestHost.NewDrawing();
+            ObjectId panel = Device(doc, "P", "PP1", 0, -6, 15, 5);
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var br = (BlockReference)tr.GetObject(panel, OpenMode.ForRead);
+                ((AttributeReference)tr.GetObject(br.AttributeCollection[0], OpenMode.ForWrite)).Tag = "PATCHNAME";
+                tr.Commit();
+            }
+            object arr = Bare("ZenraRia.ARR");
+            List<ObjectId> list = Field<List<ObjectId>>(arr, "_firstSide"), blocks = Field<List<ObjectId>>(arr, "_firstSideBR");
+            doc.Editor.Queue(new Point3d(-1, 0, 0), new Point3d(1, 20, 0), PromptStatus.None);
+            Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, list, blocks, "\nFrame"));
+            Circle marker = All<Circle>(doc).Single();
+            Assert.Equal(new Point3d(0, 10, 0), marker.Center);
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                Assert.False((bool)Call(arr, "CheckExistedCircles", SelectionSet.FromObjectIds(new[] { marker.ObjectId }), tr, new Line(new Point3d(0, 0, 0), new Point3d(0, 20, 0)), Matrix3d.Identity, list));
+                tr.Commit();
+            }
+            Assert.Empty(list);
+            Assert.Empty(blocks);
         }
 
         [Fact]
