@@ -267,7 +267,7 @@ namespace Teigha.DatabaseServices
     static class TextBox
     {
         // A character is taken as 0.6 of the text height wide.
-        internal static double Width(string text, double height, double widthFactor) => text.Length * height * 0.6 * widthFactor;
+        internal static double Width(string text, double height, double widthFactor) => (text?.Length ?? 0) * height * 0.6 * widthFactor;
 
         // The corners of a w by h box whose anchor sits at fraction (fx, fy) of it, turned by rotation about the anchor.
         internal static IEnumerable<Point3d> Corners(Point3d anchor, double w, double h, double fx, double fy, double rotation)
@@ -289,7 +289,14 @@ namespace Teigha.DatabaseServices
     public class DBText : Entity
     {
         internal int verticalMode; // 0 base, 1 bottom, 2 middle, 3 top
-        public Point3d Position { get; set; }
+        Point3d position;
+        // Text aligned other than left on the base line sits at AlignmentPoint; Position is then
+        // its lower left corner, as the CAD works it out.
+        public Point3d Position
+        {
+            get => HorizontalMode == TextHorizontalMode.TextLeft && verticalMode == 0 ? position : ExtentPoints.First();
+            set => position = value;
+        }
         public Point3d AlignmentPoint { get; set; }
         public double Height { get; set; } = 2.5;
         public double Rotation { get; set; }
