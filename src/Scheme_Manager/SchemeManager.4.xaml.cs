@@ -68,7 +68,7 @@ namespace Scheme_Manager
             // The palette is hidden while the user picks in the drawing and shown again afterward.
             // Show() isn't reached if AddNoteToDrawing throws.
             Hide();
-            NoteMethods.AddNoteToDrawing(dev.Text);
+            raldadex.Classes.SymbolsMethods.AddNoteToDrawing(dev.Text);
             Show();
         }
 

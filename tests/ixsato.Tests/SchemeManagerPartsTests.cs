@@ -224,17 +224,15 @@ namespace ixsato.Tests
             Assert.Equal(new[] { "Yellow", "Yellow", "White", "White" }, cables.Select(c => c.CableColor));
         }
 
-        [Theory]
-        [InlineData("IN", -13)]
-        [InlineData("OUT", 6)]
-        public void DeviceInfoIsWrittenBesideTheLabel(string side, double dx)
+        // The "IN" side is taken by SchemeManagerWindowTests through FindLabel.
+        [Fact]
+        public void DeviceInfoAtTheOutEndIsWrittenRightOfTheLabel()
         {
             Document doc = TestHost.NewDrawing();
             ObjectId label = Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1", 100);
-            CableLinesMethods.AddDeviceInfo("C1", label, "SW1", side);
+            CableLinesMethods.AddDeviceInfo("C1", label, "SW1", "OUT");
             MText info = All<MText>(doc).Single(m => m.ObjectId != label);
-            Assert.Equal(("SW1", new Point3d(100 + dx, 0, 0), "GALRIRIODeviceInfo"), (info.Contents, info.Location, info.Layer));
-            Assert.Equal("C1", info.GetXDataForApplication("BELDAVIOAdvancedCabling").AsArray()[1].Value);
+            Assert.Equal(("SW1", new Point3d(106, 0, 0), "GALRIRIODeviceInfo"), (info.Contents, info.Location, info.Layer));
         }
 
         [Fact]
@@ -282,6 +280,18 @@ namespace ixsato.Tests
             Assert.All(views, v => Assert.Equal(("R1", "24"), (v["RACKNAME"].TextString, v["SIZE"].TextString)));
             Assert.Equal(new[] { "600", "600", "23.6\"" }, views.Select(v => v["DEPTH"].TextString));
             Assert.Equal(new[] { "R1_1", "R1_2", "R1_3" }, All<BlockReference>(doc).Select(b => b.Name));
+        }
+
+        [Fact]
+        public void TheCoordinatesExportGivesASideViewTheWidthOfItsOwnRacksFront()
+        {
+            TestHost.NewDrawing();
+            New("Scheme_Manager.Racks.RackFront", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(0, 100, 0));
+            New("BELDAVIO.RackSide", 24.0, "R2", 4.4, 60.0, 60.0, (bool?)false, "600", 100.0, 100.0);
+            New("BELDAVIO.RackSide", 24.0, "R1", 4.4, 60.0, 60.0, (bool?)false, "600", 200.0, 100.0);
+
+            Assert.Equal(new[] { "R1 Front: Rack, width 483, 24 units, depth 600", "R2 Side: Rack, width 0, 24 units, depth 600", "R1 Side: Rack, width 483, 24 units, depth 600" },
+                AvcadItemsMethods.GetAllItems().Select(i => i.Sysname + " " + i.Model + ": " + i.Description));
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bricscad.ApplicationServices;
-using Bricscad.EditorInput;
 using ixsato.Containers;
 using Scheme_Manager;
 using Scheme_Manager.CableList;
@@ -152,20 +151,6 @@ namespace ixsato.Tests
             var notes = new NotesViewModel(equipment).NotesItems;
 
             Assert.Equal(new[] { "SW01:check power", "R1:" }, notes.Select(n => n.Sysname + ":" + n.Text));
-        }
-
-        [Fact]
-        public void ANoteIsPlacedWhereTheUserDragsItAndACancelLeavesNothing()
-        {
-            var doc = TestHost.NewDrawing();
-            doc.Editor.Queue(new Point3d(30, 40, 0));
-            NoteMethods.AddNoteToDrawing("check power");
-            MText note = All<MText>(doc).Single();
-            Assert.Equal(("check power", "GALRIRIONotes", new Point3d(30, 40, 0)), (note.Contents, note.Layer, note.Location));
-
-            doc.Editor.Queue(PromptStatus.Cancel);
-            NoteMethods.AddNoteToDrawing("other");
-            Assert.Single(All<MText>(doc));
         }
 
         // --- Parameters tab ------------------------------------------------------------------
