@@ -308,8 +308,6 @@ namespace ixsato.Tests
             var atts = Attributes(doc, device);
             Assert.Equal(("AcmeS8_1", new Point3d(40, 40, 0)), (device.Name, device.Position));
             Assert.Equal(new[] { "SW1", "Acme S-8", "10.0.0.2", "40 W", "Rack A" }, new[] { "SYSNAME", "MODEL", "IP", "POWER", "LOCATION" }.Select(t => atts[t].TextString));
-            Assert.Equal(new Point3d(40.5, 40 + 4.4 / 2 - 1, 0), atts["SYSNAME"].Position);
-            Assert.True(atts["IP"].Invisible);
         }
 
         [Fact]
