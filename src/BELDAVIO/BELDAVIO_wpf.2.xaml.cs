@@ -7,21 +7,17 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml;
-using BELDAVIO.AutoCADLayers;
+using static BELDAVIO.AutoCADLayers;
 using System.Data.SQLite;
 using Bricscad.Windows;
 using System.Windows.Forms;
 using Application = Bricscad.ApplicationServices.Application;
 using raldadex.XML;
 using raldadex.SQLite;
-using raldadex.Tables;
-using raldadex.Raster;
 using System.Windows.Ink;
 using System.Windows.Controls.Primitives;
 using ITCC.ItemsFilter;
-using RestSharp;
 using WinForms = System.Windows.Forms;
-using static BELDAVIO.Additional.Parameters;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 
@@ -135,7 +131,7 @@ namespace BELDAVIO
                                     }
                                     catch (Exception e1)
                                     {
-                                        _dv = new Additional.Device();
+                                        _dv = new Scheme_Manager.BELDAVIOLight.Additional.Device();
                                     }
 
                                     _dv.Sysname = galririoItemCoordinatese.Sysname;

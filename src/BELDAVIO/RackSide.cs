@@ -144,8 +144,17 @@ namespace BELDAVIO
         /// lock or commit; the caller must do both.
         /// </summary>
         public RackSide(Transaction tr, double NumberOfUnits, string NameOfRack, double UnitSize, double RackWidth, double DepthOfRack, bool? inches,
-            string tempInches, double X, double Y)
+            string tempInches, double X, double Y) : this(tr, NumberOfUnits, NameOfRack, UnitSize, RackWidth, DepthOfRack, inches, tempInches, X, Y, "SIDE")
         {
+        }
+
+        // The view this block shows: SIDE here, FRONT or REAR in RackFront and RackRear.
+        private string _view = "SIDE";
+
+        protected RackSide(Transaction tr, double NumberOfUnits, string NameOfRack, double UnitSize, double RackWidth, double DepthOfRack, bool? inches,
+            string tempInches, double X, double Y, string view)
+        {
+            _view = view;
             // set things before starting to create new block
             double RackHeight = (NumberOfUnits * UnitSize);
 
@@ -217,7 +226,7 @@ namespace BELDAVIO
             AttributeAdd RNAME = new AttributeAdd(rackname, 3.5, "RACKNAME", NameOfRack, "RackName", new Point3d(0, 3, 0), false, record, tr, acBlkRef);
 
             AttributeDefinition rackview = new AttributeDefinition();
-            AttributeAdd RVIEW = new AttributeAdd(rackview, 2.0, "RACKVIEW", "SIDE", "RackProperties", new Point3d(0, -RackHeight - 2, 0), true, record, tr, acBlkRef);
+            AttributeAdd RVIEW = new AttributeAdd(rackview, 2.0, "RACKVIEW", _view, "RackProperties", new Point3d(0, -RackHeight - 2, 0), true, record, tr, acBlkRef);
 
             AttributeDefinition rackheight = new AttributeDefinition();
             AttributeAdd RHEIGHT = new AttributeAdd(rackheight, 2.0, "SIZE", NumberOfUnits.ToString(), "RackProperties", new Point3d(0, -RackHeight - 2, 0), true, record, tr, acBlkRef);
@@ -252,7 +261,7 @@ namespace BELDAVIO
             MText mt = new MText(); // Add Labels to each separate drawing in rack 
             mt.Location = new Point3d(-5, -RackHeight-1, 0);
             mt.TextHeight = 1.8; mt.Layer = "RackProperties";
-            mt.Contents = "SIDE VIEW"; ents.Add(mt); return ents;
+            mt.Contents = _view + " VIEW"; ents.Add(mt); return ents;
         }
         /// <summary>
         /// Adds one short tick for every unit boundary to the left of the rack, NumberOfUnits + 1

@@ -450,7 +450,7 @@ namespace CreatePanel
         /// Same geometry as OneConnector, shifted down by position. The printed number is k+1, not
         /// StartNumber.
         /// </summary>
-        private DBObjectCollection MultipleConnector(string NameOfPatch, double RackWidth, DBObjectCollection ents, double position, int k, string Direction, string _A, string _B)
+        internal static DBObjectCollection MultipleConnector(string NameOfPatch, double RackWidth, DBObjectCollection ents, double position, int k, string Direction, string _A, string _B)
         {
             Point3d[] pts1 =
                  {

@@ -515,7 +515,7 @@ namespace CreatePanel
         /// StartNumber. The only caller passes position 0, because the row offset is applied
         /// through the reference's insertion point instead.
         /// </summary>
-        private DBObjectCollection MultipleConnector(string NameOfPatch, double RackWidth, DBObjectCollection ents, double position, int k, string Direction, string _A, string _B)
+        internal static DBObjectCollection MultipleConnector(string NameOfPatch, double RackWidth, DBObjectCollection ents, double position, int k, string Direction, string _A, string _B)
         {
             Point3d[] points =
             {
