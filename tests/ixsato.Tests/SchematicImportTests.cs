@@ -187,5 +187,83 @@ namespace ixsato.Tests
                 Assert.Equal("CH1, Row 01, Slots 02-03", Atts(Named(doc, "SYSNAME", "CARD1", "FRAME"))["LOCATION"]);
             }
         }
+        static void DrawRack(Document doc, Transaction trans, string face, double x) =>
+            New("BELDAVIO.Rack" + face, trans, 42.0, "R1", 4.4, face == "Side" ? 80.0 : 48.3, 800.0, (bool?)false, "800", x, 0.0);
+
+        [Theory]
+        [InlineData("Front", "FRONT")]
+        [InlineData("Rear", "REAR")]
+        [InlineData("Side", "SIDE")]
+        public void ARackViewIsDrawnInTheImportsTransactionAndGoesWithIt(string face, string view)
+        {
+            var doc = TestHost.NewDrawing();
+            using (doc.LockDocument())
+            {
+                using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
+                {
+                    DrawRack(doc, trans, face, 10);
+                    trans.Commit();
+                }
+                // Without the import's commit nothing of the view stays.
+                using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
+                    DrawRack(doc, trans, face, 200);
+            }
+
+            BlockReference rack = Refs(doc).Single();
+            Assert.Equal((new Point3d(10, 0, 0), view), (rack.Position, Atts(rack)["RACKVIEW"]));
+            Assert.Contains(Definition(rack).OfType<MText>(), t => t.Contents == view + " VIEW");
+        }
+
+        [Theory]
+        [InlineData("Device", "Front", "SYSNAME", "R1, Unit 5, FRONT")]
+        [InlineData("Patch Panel", "Rear", "PATCHNAME", "R1, Unit 5, REAR")]
+        [InlineData("Termination Panel", "Side", "TERMNAME", "")]
+        public void AnItemStandsInTheRackViewOfItsFaceUnderTheTagOfItsType(string type, string face, string tag, string location)
+        {
+            var doc = TestHost.NewDrawing();
+            using (doc.LockDocument())
+            using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
+            {
+                DrawRack(doc, trans, face, 0);
+                DrawRack(doc, trans, face == "Front" ? "Rear" : "Front", 100);
+                trans.Commit();
+            }
+            var item = new GalririoItemCoordinates { Type = type, Sysname = "X1", Manufacturer = "Acme", Model = "Box", IP = "", Power = "" };
+
+            New("BELDAVIO.BlockItself", 4.4, 48.3, 30.0, item, "R1", 5.0, face, type, None, None);
+
+            BlockReference view = Named(doc, tag, "X1", "RACK");
+            Assert.Equal(-(42 - 5 + 1) * 4.4, view.Position.Y, 6);
+            Assert.Equal(location, Atts(view)["LOCATION"]);
+        }
+
+        [Theory]
+        // A panel's third row; its first row is already drawn, so the row gets the next block name.
+        [InlineData("Patch Panel", "QUANTITY", "Size is 24, connectors type LC", "24")]
+        [InlineData("Termination Panel", "FULL DESCRIPTION", "Connectors: RJ45, LC", "RJ45,LC,")]
+        public void APanelRowIsDrawnAtItsPointWithItsNumber(string type, string sizeTag, string description, string size)
+        {
+            var doc = TestHost.NewDrawing();
+            string prefix = type == "Patch Panel" ? "PATCH" : "TERM";
+            var row = new GalririoItemCoordinates { Type = type, Sysname = "P1|||1|||LC", Model = "Width 483, Depth 100, Height 88", Description = description, Location = "", X = 5, Y = 5 };
+            using (doc.LockDocument())
+            using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
+            {
+                Action<GalririoItemCoordinates> draw = type == "Patch Panel"
+                    ? (Action<GalririoItemCoordinates>)(r => BELDAVIO.Visio.Visio.CreatePatch(trans, r, "A", "B"))
+                    : r => BELDAVIO.Visio.Visio.CreateTerm(trans, r, "A", "B");
+                draw(row);
+                row.Sysname = "P1|||3|||LC";
+                row.Y = -3;
+                draw(row);
+                trans.Commit();
+            }
+
+            BlockReference third = Refs(doc).Single(r => r.Position == new Point3d(5, -3, 0));
+            Assert.Equal("P1_2", third.Name);
+            var atts = Atts(third);
+            Assert.Equal(("P1", "LC", size, "2", "483", "100"), (atts[prefix + "NAME"], atts["TYPE"], atts[sizeTag], atts[prefix + "HEIGHT"], atts[prefix + "WIDTH"], atts[prefix + "DEPTH"]));
+            Assert.Equal(new[] { "3", "3", "A", "B" }, Definition(third).OfType<MText>().Select(t => t.Contents));
+        }
     }
 }
