@@ -466,7 +466,7 @@ namespace BELDAVIO
             CustomLayerComboBox1 = new ComboBox { Margin = new Thickness(2) };
 
             VisioExcelBTN = NewButton("Visio Excel");
-            //VisioExcelBTN.Click += VisioExcelBTN_Click; (wired by issue 8 with BELDAVIO_wpf.2.xaml.cs)
+            VisioExcelBTN.Click += VisioExcelBTN_Click;
 
             var excelPanel = new StackPanel();
             AddAll(excelPanel,
