@@ -228,7 +228,7 @@ namespace ixsato.Tests
                 DrawRack(doc, trans, face == "Front" ? "Rear" : "Front", 100);
                 trans.Commit();
             }
-            var item = new GalririoItemCoordinates { Type = type, Sysname = "X1", Manufacturer = "Acme", Model = "Box", IP = "", Power = "" };
+            var item = new GalririoItemCoordinates { Type = type, Sysname = "X1", Manufacturer = "Acme", Model = "Box" };
 
             New("BELDAVIO.BlockItself", 4.4, 48.3, 30.0, item, "R1", 5.0, face, type, None, None);
 

@@ -45,6 +45,10 @@ namespace BELDAVIO.Visio
                         X = Number(sl.GetCellValueAsString(r, 8)),
                         Y = Number(sl.GetCellValueAsString(r, 9)),
                         Location = sl.GetCellValueAsString(r, 10),
+                        // The export writes no IP or power: they are empty, and the import takes
+                        // a device's power from the library.
+                        IP = "",
+                        Power = "",
                         BlockWidth = Number(sl.GetCellValueAsString(r, 11)),
                         PanelWidth = Number(sl.GetCellValueAsString(r, 12)),
                         ConnectorsIn = Split(sl.GetCellValueAsString(r, 13), "----"),
