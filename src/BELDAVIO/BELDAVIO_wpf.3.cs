@@ -471,7 +471,7 @@ namespace BELDAVIO
             CustomLayerComboBox1 = new ComboBox { Margin = new Thickness(2), ItemTemplate = importLayerTemplate };
 
             VisioExcelBTN = NewButton("Visio Excel");
-            //VisioExcelBTN.Click += VisioExcelBTN_Click; (wired by issue 8 with BELDAVIO_wpf.2.xaml.cs)
+            VisioExcelBTN.Click += VisioExcelBTN_Click;
 
             var excelPanel = new StackPanel();
             AddAll(excelPanel,
