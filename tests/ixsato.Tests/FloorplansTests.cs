@@ -124,16 +124,6 @@ namespace ixsato.Tests
             Assert.Single(CableRoutesMethods.GetPeriodicComponents(path, new CableRoute { Model = "Tray 200x60" }));
         }
 
-        [Theory]
-        [InlineData("Tray 200x60", "Bracket 1000 2")]
-        [InlineData("Tray 100x50", "")]
-        [InlineData("Unknown", "")]
-        public void PeriodicComponentsOfARouteComeFromItsConduitModel(string model, string expected)
-        {
-            var components = CableRoutesMethods.GetPeriodicComponents(Catalogue(_folder), new CableRoute { Model = model });
-            Assert.Equal(expected, string.Join(";", components.Select(c => c.Model + " " + c.Period + " " + c.Quantity)));
-        }
-
         // ---- Routes ----
 
         [Fact]

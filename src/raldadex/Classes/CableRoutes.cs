@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml;
 using Bricscad.ApplicationServices;
-using raldadex.GUI;
 using raldadex.XML;
 using Teigha.DatabaseServices;
 
@@ -15,24 +14,12 @@ namespace raldadex.Classes
     /// A route polyline of the active drawing with its XData: UniqueId is the hex handle of its
     /// outline, Length the route length rounded up, as text.
     /// </summary>
-    public class CableRoute
-    {
-        public ObjectId ObjectId { get; set; }
-        public string UniqueId { get; set; }
-        public string Model { get; set; }
-        public string Length { get; set; }
-    }
+    public class CableRoute : Scheme_Manager.Floorplans.CableRoute { }
 
     /// <summary>
     /// A polyline of the active drawing that carries a trace title (Model) in its XData.
     /// </summary>
-    public class CableTrace
-    {
-        public ObjectId ObjectId { get; set; }
-        public string UniqueId { get; set; }
-        public string Model { get; set; }
-        public string Length { get; set; }
-    }
+    public class CableTrace : Scheme_Manager.Floorplans.CableTrace { }
 
     public class CableRouteViewModel : INotifyPropertyChanged
     {
@@ -177,28 +164,8 @@ namespace raldadex.Classes
             return null;
         }
 
-        /// <summary>
-        /// The PeriodicComponent entries of the route's conduit model, empty when the catalogue has
-        /// no such conduit.
-        /// </summary>
-        public static List<PeriodicComponentClass> GetPeriodicComponents(string xmlPath, CableRoute cr)
-        {
-            List<PeriodicComponentClass> periodicComponents = new List<PeriodicComponentClass>();
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.Load(xmlPath);
-            XmlElement components = FindConduit(xmlDoc, cr.Model)?["PeriodicComponents"];
-            if (components == null) return periodicComponents;
-            foreach (XmlElement component in components.GetElementsByTagName("PeriodicComponent"))
-            {
-                periodicComponents.Add(new PeriodicComponentClass
-                {
-                    Model = component["Model"]?.InnerText,
-                    Period = component["Period"]?.InnerText,
-                    Quantity = component["Quantity"]?.InnerText
-                });
-            }
-            return periodicComponents;
-        }
+        public static List<Scheme_Manager.Floorplans.PeriodicComponentClass> GetPeriodicComponents(string xmlPath, CableRoute cr) =>
+            Scheme_Manager.Floorplans.CableRoutesMethods.GetPeriodicComponents(xmlPath, cr);
 
         /// <summary>
         /// The conduit's AdditionalComponent entries (Model, Quantity), empty when it has none.

@@ -12,16 +12,7 @@ namespace raldadex.Classes
     /// A symbol block of the active drawing (its definition named GALRIRIOSymbols_...) with its
     /// attribute values; a missing attribute gives "".
     /// </summary>
-    public class Symbol
-    {
-        public ObjectId ObjectId { get; set; }
-        public string DWGName { get; set; }
-        public string Sysname { get; set; }
-        public string Model { get; set; }
-        public string Note { get; set; }
-        public string Location { get; set; }
-        public string Scale { get; set; }
-    }
+    public class Symbol : Scheme_Manager.Symbol.Symbol { }
 
     public class SymbolViewModel : INotifyPropertyChanged
     {
