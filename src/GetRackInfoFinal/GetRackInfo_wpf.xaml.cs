@@ -357,8 +357,7 @@ namespace GetRackInfoFinal
             
             //get DistinctedBR_ID list
             List<Teigha.DatabaseServices.ObjectId> tempDistinctHighlight = ListofCardLocations.OrderBy(x => System.Text.RegularExpressions.Regex.Replace(x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(1), @"\d+", m => m.Value.PadLeft(9, '0'))).ThenBy(x => System.Text.RegularExpressions.Regex.Replace(x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(2).Split(' ').ElementAt(1), @"\d+", m => m.Value.PadLeft(9, '0'))).Select(x => x.Obj).ToList();
-            // CardLocationList has the same order as the returned ids, but only the ids are
-            // returned.
+            // CardLocationList, sorted as text, is not returned; only the ids are.
             List<string> CardLocationList = ListofCardLocations.OrderBy(x => x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(1)).ThenBy(x => x.Location.Split(new string[] { ", " }, StringSplitOptions.None).ElementAt(2).Split(' ').ElementAt(1)).Select(x => x.Location).ToList();
 
             return tempDistinctHighlight;

@@ -114,7 +114,7 @@ namespace cysaria.GUI
 
         /// <summary>
         /// With initial true, a saved folder that still exists is used without asking. Otherwise
-        /// the folder dialog opens; cancelling returns before Show, so the window stays hidden.
+        /// the folder dialog opens; cancelling returns before Show, and Change folder shows it again.
         /// </summary>
         private void GetInitialForTreeView(bool initial)
         {
@@ -483,6 +483,7 @@ namespace cysaria.GUI
         private void ChangeFolderBTN_Click(object sender, RoutedEventArgs e)
         {
             GetInitialForTreeView(false);
+            Show();
         }
 
         public bool IsImageNotNull()
