@@ -12,6 +12,7 @@ using Teigha.Geometry;
 using Color = System.Windows.Media.Color;
 using Teigha.DatabaseServices;
 using Teigha.Colors;
+using CreatePanel;
 using Microsoft.Win32;
 using System.Windows.Controls.Primitives;
 using System.Drawing.Printing;
