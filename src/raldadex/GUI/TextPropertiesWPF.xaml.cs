@@ -37,12 +37,10 @@ namespace raldadex.GUI
         }
     }
 
-    public class AvcadTextProperty
+    public class AvcadTextProperty : DrawRack.GalririoTextProperty
     {
         public bool Sysname { get; set; }
         public bool Connector { get; set; }
-        public double TextSize { get; set; }
-        public double WidthFactor { get; set; }
         public double Rotation { get; set; }
 
         /// <summary>
