@@ -9,31 +9,21 @@ namespace ixsato.Tests
     public class StartTests
     {
         [Fact]
-        public void WithoutAValidLicenceNothingRuns()
+        public void WithoutAValidLicenceNoCommandRuns()
         {
             TestHost.NewDrawing();
             bool ran = false;
-            string output = TestHost.Output(() => Commands.RunLicensed(() => ran = true));
+            Assert.Contains("No valid licence was found.", TestHost.Output(() => Commands.RunLicensed(() => ran = true)));
             Assert.False(ran);
-            Assert.Contains("No valid licence was found.", output);
-        }
 
-        [Fact]
-        public void EveryCommandGoesThroughTheLicenceCheck()
-        {
-            var commands = typeof(Commands).GetMethods()
-                .Where(m => m.GetCustomAttribute<CommandMethodAttribute>() != null).ToList();
-            foreach (MethodInfo command in commands)
+            // Each command of the start goes through the check and draws nothing.
+            foreach (MethodInfo command in typeof(Commands).GetMethods().Where(m => m.GetCustomAttribute<CommandMethodAttribute>() != null))
             {
                 var doc = TestHost.NewDrawing();
-                string output = TestHost.Output(() => command.Invoke(new Commands(), null));
-                Assert.Contains("No valid licence was found.", output);
+                Assert.Contains("No valid licence was found.", TestHost.Output(() => command.Invoke(new Commands(), null)));
+                Assert.Empty(TestHost.All<Entity>(doc));
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-                {
-                    var blocks = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                    Assert.Equal(2, blocks.Cast<ObjectId>().Count());
-                    Assert.Empty(((BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForRead)).Cast<ObjectId>());
-                }
+                    Assert.Equal(2, ((BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead)).Cast<ObjectId>().Count());
             }
         }
     }
