@@ -1,14 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BELDAVIO;
 using BELDAVIO.BELDAVIO.Excel;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
-using ixsato.BELDAVIO_ChF_ChK_BlockAlignment.Kits;
 using ixsato.Containers;
-using Scheme_Manager.BELDAVIOLight.Additional;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Xunit;
@@ -23,35 +20,6 @@ namespace ixsato.Tests
     {
         private const string Row = "INSERT INTO Full_Table VALUES ('Acme', '{0}', 'Acme', '{0}', 'SW', 'VideoD:2_HDMI(In', 'LAN:1_RJ45(Net', '5', 'No', 'Square', 'No', 'No', '', '', '', '')";
 
-        private static ObjectId Place(Document doc, string sysname, string model, Point3d at)
-        {
-            var dv = new Device
-            {
-                Manufacturer = "Acme", Model = model, BlockName = "Acme" + model + "_1", Sysname = sysname, INs = "VideoD:1_HDMI(In", OUTs = "No",
-                Location = "R1", IP = "10.0.0.1", Power = 5, User = "No", HardOptionsList = new List<string>(), SoftOptionsList = new List<string>()
-            };
-            doc.Editor.Queue(at);
-            new DrawDevice(new List<string>(), dv, "1", checkUnique: false);
-            return References(doc).Last();
-        }
-
-        private static List<ObjectId> References(Document doc)
-        {
-            using (var tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                return ((BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead)).Cast<ObjectId>()
-                    .Where(id => tr.GetObject(id, OpenMode.ForRead) is BlockReference).ToList();
-            }
-        }
-
-        private static Dictionary<string, AttributeReference> Attributes(Document doc, ObjectId id)
-        {
-            using (var tr = doc.Database.TransactionManager.StartTransaction())
-                return ((BlockReference)tr.GetObject(id, OpenMode.ForRead)).AttributeCollection.Cast<ObjectId>()
-                    .Select(a => (AttributeReference)tr.GetObject(a, OpenMode.ForRead)).ToDictionary(a => a.Tag);
-        }
-
         [Fact]
         public void KitsOfASheetArePlacedFromTheLibrary()
         {
@@ -60,13 +28,8 @@ namespace ixsato.Tests
                 var doc = TestHost.NewDrawing();
                 lib.AddDatabase("Acme.xml", LibraryFolder.FullTable, string.Format(Row, "X1"));
                 string file = Path.Combine(lib.Folder, "kits.xlsx");
-                var sheet = new SpreadsheetLight.SLDocument();
-                string[][] rows = { new[] { "Maker", "Model", "Qty" }, new[] { "Studio kit", "", "" }, new[] { "Acme", "X1", "2" }, new[] { "Acme Z9", "", "1" },
-                    new[] { "Desk kit", "", "" }, new[] { "Acme", "X1", "1" } };
-                for (int r = 0; r < rows.Length; r++)
-                    for (int c = 0; c < 3; c++)
-                        sheet.SetCellValue(r + 1, c + 1, rows[r][c]);
-                sheet.SaveAs(file);
+                TestHost.Sheet(file, null, new[] { "Maker", "Model", "Qty" }, new[] { "Studio kit", "", "" }, new[] { "Acme", "X1", "2" }, new[] { "Acme Z9", "", "1" },
+                    new[] { "Desk kit", "", "" }, new[] { "Acme", "X1", "1" });
 
                 var kits = KitList.Read(file);
 
@@ -77,9 +40,9 @@ namespace ixsato.Tests
                 doc.Editor.Queue(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
                 KitList.Place(kits["Studio kit"], false);
 
-                var placed = References(doc);
+                var placed = TestHost.All<BlockReference>(doc);
                 Assert.Equal(2, placed.Count);
-                Assert.All(placed, id => Assert.Equal("Acme X1", Attributes(doc, id)["MODEL"].TextString));
+                Assert.All(placed, br => Assert.Equal("Acme X1", TestHost.Atts(br.ObjectId)["MODEL"].TextString));
             }
         }
 
@@ -87,7 +50,7 @@ namespace ixsato.Tests
         public void AContainerIsDrawnAroundThePickedAreaWithItsProperties()
         {
             var doc = TestHost.NewDrawing();
-            ObjectId device = Place(doc, "SW01", "X1", new Point3d(50, 50, 0));
+            ObjectId device = TestHost.PlaceDevice(doc, "SW01", new Point3d(50, 50, 0));
             var container = new GalririoContainer { ApplyTo = { "Devices", "Cables" }, Properties = { { "Room", "101" }, { "Floor", "1" } } };
 
             doc.Editor.Queue(new Point3d(200, 200, 0), new Point3d(-50, -100, 0));
@@ -103,12 +66,24 @@ namespace ixsato.Tests
                 Assert.Equal("1", read.Properties["Floor"]);
                 Assert.Equal(new Point3d(-50, -100, 0), br.GeometricExtents.MinPoint);
                 Assert.True(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(device, OpenMode.ForRead), br));
+                Assert.Null(GalririoContainers.FromBlockReference((BlockReference)tr.GetObject(device, OpenMode.ForRead), tr));
             }
 
             // A cancelled corner draws nothing.
             doc.Editor.Queue(new Point3d(0, 0, 0), PromptStatus.Cancel);
             Assert.Equal(ObjectId.Null, ContainerDrawing.Draw(container));
             Assert.Single(GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
+        }
+
+        [Theory]
+        [InlineData(0, 0, 10, 10, true)]
+        [InlineData(-0.0000005, 0, 10, 10, true)]
+        [InlineData(-0.01, 0, 10, 10, false)]
+        [InlineData(0, 0, 10, 10.01, false)]
+        public void InsideMeansWithinTheOuterExtentsUpToTheTolerance(double x0, double y0, double x1, double y1, bool inside)
+        {
+            var outer = new Extents3d(Point3d.Origin, new Point3d(10, 10, 0));
+            Assert.Equal(inside, GalririoContainers.IsInside(new Extents3d(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)), outer, 1e-6));
         }
 
         [Fact]
@@ -118,16 +93,16 @@ namespace ixsato.Tests
             {
                 lib.AddDatabase("Acme.xml", LibraryFolder.FullTable, string.Format(Row, "X1"), string.Format(Row, "X2"));
                 var source = TestHost.NewDrawing();
-                Place(source, "SW01", "X1", new Point3d(0, 0, 0));
-                Place(source, "SW02", "X1", new Point3d(100, 0, 0));
-                Place(source, "SW03", "Z9", new Point3d(200, 0, 0));
-                Place(source, "SW04", "X2", new Point3d(300, 0, 0));
+                TestHost.PlaceDevice(source, "SW01", new Point3d(0, 0, 0));
+                TestHost.PlaceDevice(source, "SW02", new Point3d(100, 0, 0));
+                TestHost.PlaceDevice(source, "SW03", new Point3d(200, 0, 0), "Z9");
+                TestHost.PlaceDevice(source, "SW04", new Point3d(300, 0, 0), "X2");
                 string path = Path.Combine(lib.Folder, "other.dwg");
                 source.Database.SaveAs(path, DwgVersion.Current);
 
                 var doc = TestHost.NewDrawing();
-                Place(doc, "SW01", "X1", new Point3d(0, 0, 0));
-                Place(doc, "SW02", "X2", new Point3d(100, 0, 0));
+                TestHost.PlaceDevice(doc, "SW01", new Point3d(0, 0, 0));
+                TestHost.PlaceDevice(doc, "SW02", new Point3d(100, 0, 0), "X2");
 
                 var rows = DrawingDevices.Check(new[] { path }, doc.Database);
 

@@ -80,41 +80,6 @@ namespace ixsato.Tests
 
         static (string, string)[] Sys(string name) => new[] { ("SYSNAME", name), ("MODEL", "Acme X1") };
 
-        // --- Containers (the export's property columns) ----------------------------------------
-
-        [Fact]
-        public void AContainerLendsItsPropertiesToTheDevicesInsideIt()
-        {
-            var doc = TestHost.NewDrawing();
-            ObjectId room = Block(doc, "Room", Point3d.Origin, 100, 100, new (string, string)[0], "GALRIRIOContainer", "Devices, Cables", "Room", "101", "Floor", "1");
-            ObjectId inside = Block(doc, "Dev1", new Point3d(10, 10, 0), 20, 10, Sys("SW01"));
-            ObjectId outside = Block(doc, "Dev2", new Point3d(90, 10, 0), 20, 10, Sys("SW02"));
-
-            Assert.Equal(new[] { room }, GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var container = (BlockReference)tr.GetObject(room, OpenMode.ForRead);
-                Assert.True(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(inside, OpenMode.ForRead), container));
-                Assert.False(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(outside, OpenMode.ForRead), container));
-                GalririoContainer read = GalririoContainers.FromBlockReference(container, tr);
-                Assert.Equal(new[] { "Devices", "Cables" }, read.ApplyTo);
-                Assert.Equal("101", read.Properties["Room"]);
-                Assert.Equal("1", read.Properties["Floor"]);
-                Assert.Null(GalririoContainers.FromBlockReference((BlockReference)tr.GetObject(inside, OpenMode.ForRead), tr));
-            }
-        }
-
-        [Theory]
-        [InlineData(0, 0, 10, 10, true)]
-        [InlineData(-0.0000005, 0, 10, 10, true)]
-        [InlineData(-0.01, 0, 10, 10, false)]
-        [InlineData(0, 0, 10, 10.01, false)]
-        public void InsideMeansWithinTheOuterExtentsUpToTheTolerance(double x0, double y0, double x1, double y1, bool inside)
-        {
-            var outer = new Extents3d(Point3d.Origin, new Point3d(10, 10, 0));
-            Assert.Equal(inside, GalririoContainers.IsInside(new Extents3d(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)), outer, 1e-6));
-        }
-
         // --- Equipment export: manufacturer aliases --------------------------------------------
 
         [Fact]
