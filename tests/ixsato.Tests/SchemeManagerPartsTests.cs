@@ -19,48 +19,6 @@ namespace ixsato.Tests
 {
     public class SchemeManagerPartsTests
     {
-        static object New(string type, params object[] args) =>
-            Activator.CreateInstance(typeof(SoftDatabase).Assembly.GetType(type, true),
-                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
-
-        static ObjectId Add(Document doc, Entity ent, params string[] xdata)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                ms.AppendEntity(ent);
-                tr.AddNewlyCreatedDBObject(ent, true);
-                if (xdata.Length > 0)
-                    ent.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
-                tr.Commit();
-                return ent.ObjectId;
-            }
-        }
-
-        static List<T> All<T>(Document doc) where T : Entity
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
-            }
-        }
-
-        static Dictionary<string, AttributeReference> Attributes(Document doc, BlockReference br)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).ToDictionary(a => a.Tag);
-        }
-
-        static string TempFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "ixsato-sm-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         // --- Project parameters -------------------------------------------------------------
 
         static string ParametersDb(string folder, params (string Sysname, string Parameter, string Value)[] values)
@@ -78,7 +36,7 @@ namespace ixsato.Tests
         [Fact]
         public void ProjectParametersAreStoredPerDeviceAndFollowARename()
         {
-            string folder = TempFolder();
+            string folder = TestHost.TempFolder();
             string cs = ParametersDb(folder, ("CAM1", "Room", "101"), ("CAM1", "Floor", "1"), ("CAM2", "Room", "102"));
 
             Assert.Equal(new[] { "Room", "Floor" }, SoftDatabase.ReturnList(cs, "SELECT * FROM Parameters", "parameter"));
@@ -102,14 +60,14 @@ namespace ixsato.Tests
         [Fact]
         public void ATableOfDevicesAndParametersIsPlacedWhereTheUserPicks()
         {
-            string folder = TempFolder();
+            string folder = TestHost.TempFolder();
             ParametersDb(folder, ("CAM1", "Room", "101"), ("CAM2", "Floor", "2"));
             Document doc = TestHost.NewDrawing();
             doc.Editor.Queue(new Point3d(50, 20, 0));
 
             Scheme_Manager.Attributes.Drawing.Table.DrawTable(new List<string> { "Room", "Floor" }, new List<string> { "CAM1", "CAM2" }, folder);
 
-            Table table = All<Table>(doc).Single();
+            Table table = TestHost.All<Table>(doc).Single();
             Assert.Equal(new Point3d(50, 20, 0), table.Position);
             Assert.Equal(new[] { "", "Room", "Floor", "CAM1", "101", "", "CAM2", "", "2" },
                 from r in Enumerable.Range(0, 3) from c in Enumerable.Range(0, 3) select table.Cells[r, c].TextString);
@@ -123,8 +81,8 @@ namespace ixsato.Tests
 
             new ixsato.Customization.DrawRectangleWithText("101", "ProjectAttributeLayer");
 
-            Polyline frame = All<Polyline>(doc).Single();
-            MText text = All<MText>(doc).Single();
+            Polyline frame = TestHost.All<Polyline>(doc).Single();
+            MText text = TestHost.All<MText>(doc).Single();
             Assert.Equal(new Point3d(20, 6, 0), frame.GetPoint3dAt(2));
             Assert.Equal(("101", new Point3d(10, 3, 0), "ProjectAttributeLayer"), (text.Contents, text.Location, text.Layer));
         }
@@ -134,7 +92,7 @@ namespace ixsato.Tests
         [Fact]
         public void RoutesAreReadFromOtherDrawingsWithTheirConduitParts()
         {
-            string folder = TempFolder();
+            string folder = TestHost.TempFolder();
             string plan = Path.Combine(folder, "plan.dwg");
             using (var db = new Database(true, true))
             {
@@ -167,7 +125,7 @@ namespace ixsato.Tests
         // --- Equipment assignments ------------------------------------------------------------
 
         static ObjectId Host(Document doc) =>
-            Add(doc, new Circle(new Point3d(10, 10, 0), Vector3d.ZAxis, 2), "GALRIRIOEquipmentAssignment", "Cameras", "Dome camera", "2", "Mounts", "Wall mount", "1");
+            TestHost.Add(doc, new Circle(new Point3d(10, 10, 0), Vector3d.ZAxis, 2), "GALRIRIOEquipmentAssignment", "Cameras", "Dome camera", "2", "Mounts", "Wall mount", "1");
 
         [Fact]
         public void AssignmentsAreListedLabelledAndDeleted()
@@ -180,13 +138,13 @@ namespace ixsato.Tests
 
             doc.Editor.Queue(new Point3d(30, 5, 0));
             AssignmentMethods.AddTextToDrawing(assignments[0], "GALRIRIOEquipmentAssignment");
-            MText label = All<MText>(doc).Single();
+            MText label = TestHost.All<MText>(doc).Single();
             Assert.Equal(("Dome camera", new Point3d(30, 5, 0), "GALRIRIOAssignmentText"), (label.Contents, label.Location, label.Layer));
             Assert.Equal(host.ToString(), label.GetXDataForApplication("GALRIRIOAssignmentText").AsArray()[1].Value);
 
             AssignmentMethods.DeleteAssignment(assignments[0], "GALRIRIOEquipmentAssignment");
             Assert.Equal(new[] { "Wall mount" }, new AssignmentVM().Assignments.Select(a => a.Description));
-            Assert.Empty(All<MText>(doc));
+            Assert.Empty(TestHost.All<MText>(doc));
         }
 
         [Fact]
@@ -196,13 +154,13 @@ namespace ixsato.Tests
             Host(doc);
             doc.Editor.Queue(PromptStatus.Cancel);
             AssignmentMethods.AddModelTextToDrawing(new AssignmentVM().Assignments[1], "GALRIRIOEquipmentAssignment");
-            Assert.Empty(All<MText>(doc));
+            Assert.Empty(TestHost.All<MText>(doc));
         }
 
         // --- Cable labels and the cable list ------------------------------------------------
 
         static ObjectId Label(Document doc, string number, string outEnd, string inEnd, double x = 0) =>
-            Add(doc, new MText { Contents = number, Location = new Point3d(x, 0, 0), TextHeight = 1 }, "BELDAVIOMarkCablesReport", number, outEnd, inEnd);
+            TestHost.Add(doc, new MText { Contents = number, Location = new Point3d(x, 0, 0), TextHeight = 1 }, "BELDAVIOMarkCablesReport", number, outEnd, inEnd);
 
         [Fact]
         public void TheCableListIsBuiltFromTheLabelsAndMarksSharedPorts()
@@ -213,7 +171,7 @@ namespace ixsato.Tests
             Label(doc, "C1", "SW1|LAN|1|x|Rack A|Acme S8", "CAM2|LAN|1|y|Hall|Acme D1|Cat6|30", 20);
             Label(doc, "C3", "|||x||", "|||y|||Cat6|5");
             Label(doc, "C4", "|||x||", "|||y|||Cat6|5");
-            Add(doc, new MText { Contents = "C1" }, "BELDAVIOMarkCablesType", "Cat7");
+            TestHost.Add(doc, new MText { Contents = "C1" }, "BELDAVIOMarkCablesType", "Cat7");
 
             List<CableListItem> cables = CableListModel.SetSourceToCableList().ToList();
 
@@ -222,17 +180,6 @@ namespace ixsato.Tests
             Assert.Equal(("SW1", "LAN", "1", "Rack A", "Acme S8", "CAM2", "Hall", "Cat7", "30"),
                 (c1.SysnameOut, c1.ConnectorOut, c1.PortOut, c1.LocationOut, c1.ModelOut, c1.SysnameIn, c1.LocationIn, c1.CableType, c1.CableLength));
             Assert.Equal(new[] { "Yellow", "Yellow", "White", "White" }, cables.Select(c => c.CableColor));
-        }
-
-        // The "IN" side is taken by SchemeManagerWindowTests through FindLabel.
-        [Fact]
-        public void DeviceInfoAtTheOutEndIsWrittenRightOfTheLabel()
-        {
-            Document doc = TestHost.NewDrawing();
-            ObjectId label = Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1", 100);
-            CableLinesMethods.AddDeviceInfo("C1", label, "SW1", "OUT");
-            MText info = All<MText>(doc).Single(m => m.ObjectId != label);
-            Assert.Equal(("SW1", new Point3d(106, 0, 0), "GALRIRIODeviceInfo"), (info.Contents, info.Location, info.Layer));
         }
 
         [Fact]
@@ -245,7 +192,7 @@ namespace ixsato.Tests
 
             CableLinesMethods.AddCableTypeToDrawing(new CableListItem { CableNumber = "C1", CableType = "Cat6" }, "GALRIRIOCableTypes");
 
-            MText type = All<MText>(doc).Single(m => m.Layer == "GALRIRIOCableTypes");
+            MText type = TestHost.All<MText>(doc).Single(m => m.Layer == "GALRIRIOCableTypes");
             Assert.Equal(("Cat6", new Point3d(5, -3, 0)), (type.Contents, type.Location));
             Assert.Equal("C1", type.GetXDataForApplication("GALRIRIOCableTypes").AsArray()[1].Value);
         }
@@ -259,10 +206,10 @@ namespace ixsato.Tests
             Label(doc, "C1", "SW1|LAN|1|x|A|M", "CAM1|LAN|1|y|B|M|Cat6|1");
             CableLinesMethods.SetBoundingBox("Parallelogram", "C1");
             CableLinesMethods.SetBoundingBox(shape, "C1");
-            Polyline box = All<Polyline>(doc).Single();
+            Polyline box = TestHost.All<Polyline>(doc).Single();
             Assert.Equal((vertices, "GALRIRIOLabelsBoundingBox"), (box.NumberOfVertices, box.Layer));
             CableLinesMethods.SetBoundingBox("None", "C1");
-            Assert.Empty(All<Polyline>(doc));
+            Assert.Empty(TestHost.All<Polyline>(doc));
         }
 
         // --- Racks and free devices ---------------------------------------------------------
@@ -271,24 +218,24 @@ namespace ixsato.Tests
         public void EveryViewOfARackIsRedrawnWithTheNewSize()
         {
             Document doc = TestHost.NewDrawing();
-            New("Scheme_Manager.Racks.RackFront", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(0, 100, 0));
-            New("Scheme_Manager.Racks.RackRear", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(100, 100, 0));
-            New("BELDAVIO.RackSide", 24.0, "R1", 4.4, 60.0, 60.0, (bool?)true, "23.6", 200.0, 100.0);
+            TestHost.New("Scheme_Manager.Racks.RackFront", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(0, 100, 0));
+            TestHost.New("Scheme_Manager.Racks.RackRear", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(100, 100, 0));
+            TestHost.New("BELDAVIO.RackSide", 24.0, "R1", 4.4, 60.0, 60.0, (bool?)true, "23.6", 200.0, 100.0);
 
-            var views = All<BlockReference>(doc).Select(b => Attributes(doc, b)).ToList();
+            var views = TestHost.All<BlockReference>(doc).Select(b => TestHost.Atts(b.ObjectId)).ToList();
             Assert.Equal(new[] { "FRONT", "REAR", "SIDE" }, views.Select(v => v["RACKVIEW"].TextString));
             Assert.All(views, v => Assert.Equal(("R1", "24"), (v["RACKNAME"].TextString, v["SIZE"].TextString)));
             Assert.Equal(new[] { "600", "600", "23.6\"" }, views.Select(v => v["DEPTH"].TextString));
-            Assert.Equal(new[] { "R1_1", "R1_2", "R1_3" }, All<BlockReference>(doc).Select(b => b.Name));
+            Assert.Equal(new[] { "R1_1", "R1_2", "R1_3" }, TestHost.All<BlockReference>(doc).Select(b => b.Name));
         }
 
         [Fact]
         public void TheCoordinatesExportGivesASideViewTheWidthOfItsOwnRacksFront()
         {
             TestHost.NewDrawing();
-            New("Scheme_Manager.Racks.RackFront", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(0, 100, 0));
-            New("BELDAVIO.RackSide", 24.0, "R2", 4.4, 60.0, 60.0, (bool?)false, "600", 100.0, 100.0);
-            New("BELDAVIO.RackSide", 24.0, "R1", 4.4, 60.0, 60.0, (bool?)false, "600", 200.0, 100.0);
+            TestHost.New("Scheme_Manager.Racks.RackFront", 24.0, "R1", 4.4, 48.3, 60.0, false, "600", new Point3d(0, 100, 0));
+            TestHost.New("BELDAVIO.RackSide", 24.0, "R2", 4.4, 60.0, 60.0, (bool?)false, "600", 100.0, 100.0);
+            TestHost.New("BELDAVIO.RackSide", 24.0, "R1", 4.4, 60.0, 60.0, (bool?)false, "600", 200.0, 100.0);
 
             Assert.Equal(new[] { "R1 Front: Rack, width 483, 24 units, depth 600", "R2 Side: Rack, width 0, 24 units, depth 600", "R1 Side: Rack, width 483, 24 units, depth 600" },
                 AvcadItemsMethods.GetAllItems().Select(i => i.Sysname + " " + i.Model + ": " + i.Description));
@@ -301,11 +248,11 @@ namespace ixsato.Tests
             doc.Editor.Queue(new Point3d(40, 40, 0));
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                New("Scheme_Manager.BELDAVIOLight.DrawFreeLight.BlockItself", 48.26, 4.4, 60.0, "Acme S-8", "SW1", "10.0.0.2", "40 W", "Rack A", tr, doc);
+                TestHost.New("Scheme_Manager.BELDAVIOLight.DrawFreeLight.BlockItself", 48.26, 4.4, 60.0, "Acme S-8", "SW1", "10.0.0.2", "40 W", "Rack A", tr, doc);
                 tr.Commit();
             }
-            BlockReference device = All<BlockReference>(doc).Single();
-            var atts = Attributes(doc, device);
+            BlockReference device = TestHost.All<BlockReference>(doc).Single();
+            var atts = TestHost.Atts(device.ObjectId);
             Assert.Equal(("AcmeS8_1", new Point3d(40, 40, 0)), (device.Name, device.Position));
             Assert.Equal(new[] { "SW1", "Acme S-8", "10.0.0.2", "40 W", "Rack A" }, new[] { "SYSNAME", "MODEL", "IP", "POWER", "LOCATION" }.Select(t => atts[t].TextString));
         }
@@ -317,10 +264,10 @@ namespace ixsato.Tests
             doc.Editor.Queue(PromptStatus.Cancel);
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                New("Scheme_Manager.BELDAVIOLight.DrawFreeLight.BlockItself", 10.0, 4.4, 60.0, "M", "SW1", "", "", tr, doc);
+                TestHost.New("Scheme_Manager.BELDAVIOLight.DrawFreeLight.BlockItself", 10.0, 4.4, 60.0, "M", "SW1", "", "", tr, doc);
                 tr.Commit();
             }
-            Assert.Empty(All<BlockReference>(doc));
+            Assert.Empty(TestHost.All<BlockReference>(doc));
         }
     }
 }

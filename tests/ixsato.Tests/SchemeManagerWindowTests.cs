@@ -51,32 +51,8 @@ namespace ixsato.Tests
             }
         }
 
-        static ObjectId Label(Document doc, string text, Point3d at, params string[] xdata)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                var m = new MText { Contents = text, Location = at, TextHeight = 1.5 };
-                ms.AppendEntity(m);
-                tr.AddNewlyCreatedDBObject(m, true);
-                m.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
-                tr.Commit();
-                return m.ObjectId;
-            }
-        }
-
-        static List<T> All<T>(Document doc) where T : Entity
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
-            }
-        }
-
-        static string[] XData(Entity e, string app) => e.GetXDataForApplication(app)?.AsArray().Select(v => v.Value.ToString()).ToArray();
+        static ObjectId Label(Document doc, string text, Point3d at, params string[] xdata) =>
+            TestHost.Add(doc, new MText { Contents = text, Location = at, TextHeight = 1.5 }, xdata);
 
         static (string, string)[] Sys(string name) => new[] { ("SYSNAME", name), ("MODEL", "Acme X1") };
 
@@ -153,12 +129,14 @@ namespace ixsato.Tests
             Assert.Equal(nearB, CableLinesMethods.FindLabel("C1", "B"));
             Assert.True(CableLinesMethods.FindLabel("C1", "Z").IsNull);
 
-            // As AddDeviceInfoToDrawing: the label at the in end (B) names the out device (A).
+            // As AddDeviceInfoToDrawing: the label at the in end (B) names the out device (A) on its
+            // left, the label at the out end names the in device on its right.
             CableLinesMethods.AddDeviceInfo("C1", CableLinesMethods.FindLabel("C1", "B"), "A", "IN");
+            CableLinesMethods.AddDeviceInfo("C1", CableLinesMethods.FindLabel("C1", "A"), "B", "OUT");
 
-            MText info = All<MText>(doc).Single(m => m.Layer == "GALRIRIODeviceInfo");
-            Assert.Equal(("A", new Point3d(82, 5, 0)), (info.Contents, info.Location));
-            Assert.Equal(new[] { "BELDAVIOAdvancedCabling", "C1" }, XData(info, "BELDAVIOAdvancedCabling"));
+            var info = TestHost.All<MText>(doc).Where(m => m.Layer == "GALRIRIODeviceInfo").ToList();
+            Assert.Equal(new[] { ("A", new Point3d(82, 5, 0)), ("B", new Point3d(28, 5, 0)) }, info.Select(m => (m.Contents, m.Location)));
+            Assert.All(info, m => Assert.Equal(new[] { "C1" }, TestHost.XData(m, "BELDAVIOAdvancedCabling")));
         }
 
         [Fact]
@@ -169,9 +147,9 @@ namespace ixsato.Tests
 
             CableLinesMethods.RenameCable("C1", "W5");
 
-            var texts = All<MText>(doc);
-            Assert.Equal(new[] { "C10", "W5", "W5" }, texts.Where(t => XData(t, "BELDAVIOMarkCablesReport") != null).Select(t => t.Contents).OrderBy(s => s));
-            Assert.Equal("W5", XData(texts.Single(t => t.Contents == "A"), "BELDAVIOAdvancedCabling")[1]);
+            var texts = TestHost.All<MText>(doc);
+            Assert.Equal(new[] { "C10", "W5", "W5" }, texts.Where(t => TestHost.XData(t, "BELDAVIOMarkCablesReport") != null).Select(t => t.Contents).OrderBy(s => s));
+            Assert.Equal("W5", TestHost.XData(texts.Single(t => t.Contents == "A"), "BELDAVIOAdvancedCabling")[0]);
             Assert.Equal(new[] { "C10", "W5" }, CableListModel.SetSourceToCableList().Select(c => c.CableNumber).OrderBy(s => s));
         }
 
@@ -180,21 +158,10 @@ namespace ixsato.Tests
         [Fact]
         public void ImportedProjectAttributesReplaceTheStoredValues()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ixsato-smw-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = TestHost.TempFolder();
             string xlsx = Path.Combine(folder, "attributes.xlsx");
-            void Sheet(string height)
-            {
-                using (var sl = new SLDocument())
-                {
-                    sl.AddWorksheet("Project Attributes");
-                    string[][] rows = { new[] { "Sysname", "Manufacturer", "Model", "Height", "Color" }, new[] { "SW01", "Acme", "X1", height, "" } };
-                    for (int r = 0; r < rows.Length; r++)
-                        for (int c = 0; c < rows[r].Length; c++)
-                            sl.SetCellValue(r + 1, c + 1, rows[r][c]);
-                    sl.SaveAs(xlsx);
-                }
-            }
+            void Sheet(string height) =>
+                TestHost.Sheet(xlsx, "Project Attributes", new[] { "Sysname", "Manufacturer", "Model", "Height", "Color" }, new[] { "SW01", "Acme", "X1", height, "" });
             string cs = "Data Source=" + folder + "\\GalririoParameters.sqlite3";
             try
             {
