@@ -21,35 +21,11 @@ namespace ixsato.Tests
         static readonly List<string> None = new List<string>();
 
         // The drawing classes are internal: they are made the way their callers make them.
-        static void New(string type, params object[] args)
-        {
-            try { Activator.CreateInstance(typeof(Commands).Assembly.GetType("DrawRack." + type, true), args); }
-            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-        }
+        static void New(string type, params object[] args) => TestHost.New("DrawRack." + type, args);
 
-        static List<BlockReference> Refs(Document doc)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>().ToList();
-            }
-        }
+        static List<BlockReference> Refs(Document doc) => TestHost.All<BlockReference>(doc);
 
-        static Dictionary<string, AttributeReference> Atts(BlockReference br)
-        {
-            using (Transaction tr = br.Database.TransactionManager.StartTransaction())
-                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead))
-                    .ToDictionary(a => a.Tag);
-        }
-
-        static List<Entity> Definition(BlockReference br)
-        {
-            using (Transaction tr = br.Database.TransactionManager.StartTransaction())
-                return ((BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>()
-                    .Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
-        }
+        static Dictionary<string, AttributeReference> Atts(BlockReference br) => TestHost.Atts(br.ObjectId);
 
         static void AssertAt(double x, double y, Point3d actual)
         {
@@ -107,7 +83,7 @@ namespace ixsato.Tests
             Assert.Equal(view, atts["RACKVIEW"].TextString);
             Assert.Equal("42", atts["SIZE"].TextString);
             Assert.Equal(depth, atts["DEPTH"].TextString);
-            var entities = Definition(rack);
+            var entities = TestHost.Definition(rack);
             Assert.Contains(entities.OfType<MText>(), m => m.Contents == view + " VIEW");
             Assert.Equal(42, entities.OfType<AttributeDefinition>().Count(a => a.Tag == "Units" && a.Constant));
             Assert.Equal(-184.8, entities.OfType<Line>().Min(l => l.StartPoint.Y), 6);
@@ -146,7 +122,7 @@ namespace ixsato.Tests
             // Unit 12 of 42 starts 31 units below the top of the rack.
             AssertAt(-24.15, -136.4, devices[0].Position);
             AssertAt(60, -136.4, devices[1].Position);
-            AssertAt(30, 4.4, Definition(devices[1]).OfType<Polyline>().Single().GeometricExtents.MaxPoint);
+            AssertAt(30, 4.4, TestHost.Definition(devices[1]).OfType<Polyline>().Single().GeometricExtents.MaxPoint);
             var front = Atts(devices[0]);
             Assert.Equal(("DSP1", false), (front["SYSNAME"].TextString, front["SYSNAME"].Invisible));
             Assert.Equal(("Acme DSP 400", "10.0.0.5", "50 W", "Dante card"), (front["MODEL"].TextString, front["IP"].TextString, front["POWER"].TextString, front["OPTION 1"].TextString));
@@ -200,7 +176,7 @@ namespace ixsato.Tests
 
             BlockReference view = Refs(doc).Single();
             Assert.Equal(new Point3d(50, 20, 0), view.Position);
-            AssertAt(48.3, 8.8, Definition(view).OfType<Polyline>().Single().GeometricExtents.MaxPoint);
+            AssertAt(48.3, 8.8, TestHost.Definition(view).OfType<Polyline>().Single().GeometricExtents.MaxPoint);
             var atts = Atts(view);
             Assert.Equal(("DSP1", location ?? "", "PSU"), (atts["SYSNAME"].TextString, atts["LOCATION"].TextString, atts["HARD OPTION 1"].TextString));
             Assert.True(atts.ContainsKey("RACK"));
@@ -254,7 +230,7 @@ namespace ixsato.Tests
 
             var atts = Atts(chassis);
             Assert.Equal(("8", "3", "V", "FACE", "R1, Unit 5, FRONT"), (atts["SLOTS"].TextString, atts["ROWS"].TextString, atts["SA"].TextString, atts["FRAMEVIEW"].TextString, atts["LOCATION"].TextString));
-            var numbers = Definition(chassis).OfType<AttributeDefinition>().ToList();
+            var numbers = TestHost.Definition(chassis).OfType<AttributeDefinition>().ToList();
             Assert.Equal(3, numbers.Count(a => a.Tag == "Row"));
             Assert.Equal(24, numbers.Count(a => a.Tag == "Slot"));
         }
@@ -287,7 +263,7 @@ namespace ixsato.Tests
         {
             var doc = TestHost.NewDrawing();
             BlockReference chassis = DrawChassis(doc, "H");
-            var numbers = Definition(chassis).OfType<AttributeDefinition>().Where(a => a.Tag == "Row" || a.Tag == "Slot").ToList();
+            var numbers = TestHost.Definition(chassis).OfType<AttributeDefinition>().Where(a => a.Tag == "Row" || a.Tag == "Slot").ToList();
 
             doc.Editor.Queue(new[] { chassis.ObjectId });
             New("HUH_Slots");

@@ -27,35 +27,11 @@ namespace ixsato.Tests
     {
         static readonly List<string> None = new List<string>();
 
-        static void New(string type, params object[] args)
-        {
-            try { Activator.CreateInstance(typeof(Commands).Assembly.GetType(type, true), args); }
-            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-        }
+        static void New(string type, params object[] args) => TestHost.New(type, args);
 
-        static List<BlockReference> Refs(Document doc)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>().ToList();
-            }
-        }
+        static List<BlockReference> Refs(Document doc) => TestHost.All<BlockReference>(doc);
 
-        static Dictionary<string, string> Atts(BlockReference br)
-        {
-            using (Transaction tr = br.Database.TransactionManager.StartTransaction())
-                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead))
-                    .ToDictionary(a => a.Tag, a => a.TextString);
-        }
-
-        static List<Entity> Definition(BlockReference br)
-        {
-            using (Transaction tr = br.Database.TransactionManager.StartTransaction())
-                return ((BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>()
-                    .Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
-        }
+        static Dictionary<string, string> Atts(BlockReference br) => TestHost.Atts(br.ObjectId).ToDictionary(a => a.Key, a => a.Value.TextString);
 
         // The block whose tag has the value; a rack or chassis view carries the RACK or FRAME marker.
         static BlockReference Named(Document doc, string tag, string value, string marker = null) =>
@@ -152,9 +128,9 @@ namespace ixsato.Tests
 
                 BlockReference front = Named(doc, "RACKVIEW", "FRONT"), side = Named(doc, "RACKVIEW", "SIDE");
                 Assert.Equal((new Point3d(0, 0, 0), "R1", "42", "800"), (front.Position, Atts(front)["RACKNAME"], Atts(front)["SIZE"], Atts(front)["DEPTH"]));
-                Assert.Contains(Definition(front).OfType<MText>(), t => t.Contents == "FRONT VIEW");
+                Assert.Contains(TestHost.Definition(front).OfType<MText>(), t => t.Contents == "FRONT VIEW");
                 Assert.Equal(new Point3d(100, 0, 0), side.Position);
-                Assert.Equal(80, Definition(side).OfType<Line>().Where(l => l.StartPoint.Y == l.EndPoint.Y).Max(l => l.Length), 6);
+                Assert.Equal(80, TestHost.Definition(side).OfType<Line>().Where(l => l.StartPoint.Y == l.EndPoint.Y).Max(l => l.Length), 6);
                 BlockReference panelRow = Named(doc, "PATCHNAME", "PP1");
                 Assert.Equal(new Point3d(300, -50, 0), panelRow.Position);
                 Assert.Equal(("RJ45", "24", "1", "483", "100"), (Atts(panelRow)["TYPE"], Atts(panelRow)["QUANTITY"], Atts(panelRow)["PATCHHEIGHT"], Atts(panelRow)["PATCHWIDTH"], Atts(panelRow)["PATCHDEPTH"]));
@@ -211,7 +187,7 @@ namespace ixsato.Tests
 
             BlockReference rack = Refs(doc).Single();
             Assert.Equal((new Point3d(10, 0, 0), view), (rack.Position, Atts(rack)["RACKVIEW"]));
-            Assert.Contains(Definition(rack).OfType<MText>(), t => t.Contents == view + " VIEW");
+            Assert.Contains(TestHost.Definition(rack).OfType<MText>(), t => t.Contents == view + " VIEW");
         }
 
         [Theory]
@@ -263,7 +239,7 @@ namespace ixsato.Tests
             Assert.Equal("P1_2", third.Name);
             var atts = Atts(third);
             Assert.Equal(("P1", "LC", size, "2", "483", "100"), (atts[prefix + "NAME"], atts["TYPE"], atts[sizeTag], atts[prefix + "HEIGHT"], atts[prefix + "WIDTH"], atts[prefix + "DEPTH"]));
-            Assert.Equal(new[] { "3", "3", "A", "B" }, Definition(third).OfType<MText>().Select(t => t.Contents));
+            Assert.Equal(new[] { "3", "3", "A", "B" }, TestHost.Definition(third).OfType<MText>().Select(t => t.Contents));
         }
     }
 }
