@@ -49,31 +49,9 @@ namespace ixsato.Tests
             return e.ObjectId;
         }
 
-        static ObjectId Pline(Document doc, params double[] xy)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var p = new Polyline();
-                for (int i = 0; i < xy.Length; i += 2) p.AddVertexAt(i / 2, new Point2d(xy[i], xy[i + 1]), 0, 0, 0);
-                ObjectId id = AddToModel(tr, doc, p);
-                tr.Commit();
-                return id;
-            }
-        }
-
-        static List<T> All<T>(Document doc) where T : Entity
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
-            }
-        }
-
         static string Points(Polyline p) => string.Join(" ", Enumerable.Range(0, p.NumberOfVertices).Select(i => $"{p.GetPoint2dAt(i).X:0.##},{p.GetPoint2dAt(i).Y:0.##}"));
 
-        static string XData(Entity e, string app) => string.Join("/", e.GetXDataForApplication(app).AsArray().Skip(1).Select(v => v.Value));
+        static string XData(Entity e, string app) => string.Join("/", TestHost.XData(e, app));
 
         static Type Class(string name) => typeof(ZenraRia.Hops).Assembly.GetType(name);
 
@@ -110,7 +88,7 @@ namespace ixsato.Tests
                 new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None,
                 new Point3d(-6, 10, 0), new Point3d(50, 10, 0), new Point3d(50, 8, 0), new Point3d(94, 8, 0), PromptStatus.None);
             Run("MarkCables.ab", "Draw");
-            Assert.Equal(new[] { "-6,10 50,10 50,12 94,12", "-6,5 50,5 50,4 94,4" }, All<Polyline>(doc).Select(Points));
+            Assert.Equal(new[] { "-6,10 50,10 50,12 94,12", "-6,5 50,5 50,4 94,4" }, TestHost.All<Polyline>(doc).Select(Points));
         }
 
         [Fact]
@@ -119,11 +97,11 @@ namespace ixsato.Tests
             Document doc = TestHost.NewDrawing();
             Device(doc, "A", "DEV1", 0, -6, 10, 5);
             Device(doc, "B", "DEV2", 100, -6, 12, 4);
-            ObjectId guide = Pline(doc, 94, 8, 70, 8, 30, 10, -6, 10);
+            ObjectId guide = TestHost.Pline(doc, 94, 8, 70, 8, 30, 10, -6, 10);
             doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
                 new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None, guide);
             Run("MarkCables.ab", "Select");
-            Assert.Equal(new[] { "-6,10 30,10 70,12 94,12", "-6,5 30,5 70,4 94,4" }, All<Polyline>(doc).Select(Points));
+            Assert.Equal(new[] { "-6,10 30,10 70,12 94,12", "-6,5 30,5 70,4 94,4" }, TestHost.All<Polyline>(doc).Select(Points));
         }
 
         [Fact]
@@ -137,7 +115,7 @@ namespace ixsato.Tests
             Run("ZenraRia.BL");
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var tags = All<BlockReference>(doc).Where(b => b.Name.StartsWith("BreakLine_"))
+                var tags = TestHost.All<BlockReference>(doc).Where(b => b.Name.StartsWith("BreakLine_"))
                     .Select(b => b.Name + ":" + string.Join(",", b.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).Select(a => a.Tag + "=" + a.TextString)));
                 Assert.Equal(new[] { "BreakLine_02:BL_UNIQUE_ID=01,CABLES=,SIDE=IN", "BreakLine_03:BL_UNIQUE_ID=01,CABLES=,SIDE=OUT",
                     "BreakLine_04:BL_UNIQUE_ID=02,CABLES=,SIDE=IN", "BreakLine_05:BL_UNIQUE_ID=02,CABLES=,SIDE=OUT" }, tags);
@@ -145,7 +123,7 @@ namespace ixsato.Tests
             doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
                 new Point3d(65, 5, 0), new Point3d(75, 10, 0), PromptStatus.None, new Point3d(-6, 10, 0), new Point3d(30, 10, 0), new Point3d(30, 8, 0), new Point3d(70, 8, 0), PromptStatus.None);
             Run("MarkCables.ab", "Draw");
-            Assert.Equal(new[] { "-6,10 30,10 30,8 70,8", "-6,5 30,5 30,8 70,8" }, All<Polyline>(doc).Select(Points));
+            Assert.Equal(new[] { "-6,10 30,10 30,8 70,8", "-6,5 30,5 30,8 70,8" }, TestHost.All<Polyline>(doc).Select(Points));
         }
 
         [Theory]
@@ -155,24 +133,24 @@ namespace ixsato.Tests
         public void HopsGoInWhereTheLinesCrossAndRemoveHopsTakesThemOut(string shape, int added, string first)
         {
             Document doc = TestHost.NewDrawing();
-            ObjectId over = Pline(doc, 10, 0, 10, 20), cable = Pline(doc, 0, 5, 20, 5);
+            ObjectId over = TestHost.Pline(doc, 10, 0, 10, 20), cable = TestHost.Pline(doc, 0, 5, 20, 5);
             doc.Editor.Queue(over, new[] { cable });
             new ZenraRia.Hops(shape, 2);
-            var line = All<Polyline>(doc)[1];
+            var line = TestHost.All<Polyline>(doc)[1];
             Assert.Equal(2 + added, line.NumberOfVertices);
             Assert.StartsWith("0,5 " + first, Points(line));
             Assert.Equal(shape + "/1", XData(line, "GALRIRIOHops"));
 
             doc.Editor.Queue(new[] { cable });
             new ixsato.Advanced_Cabling.RemoveHops();
-            Assert.Equal("0,5 20,5", Points(All<Polyline>(doc)[1]));
+            Assert.Equal("0,5 20,5", Points(TestHost.All<Polyline>(doc)[1]));
         }
 
         [Fact]
         public void HopsStopWhenTheFirstPickIsCancelled()
         {
             Document doc = TestHost.NewDrawing();
-            ObjectId cable = Pline(doc, 0, 5, 20, 5);
+            ObjectId cable = TestHost.Pline(doc, 0, 5, 20, 5);
             doc.Editor.Queue(PromptStatus.Cancel, new[] { cable });
             new ZenraRia.Hops("Square", 2);
             Assert.Single(doc.Editor.Answers);
@@ -191,7 +169,7 @@ namespace ixsato.Tests
             try
             {
                 Document doc = TestHost.NewDrawing();
-                ObjectId a = Pline(doc, 0, 0, 10, 0, 10, 10), b = Pline(doc, 20, 0, 30, 0, 30, 10);
+                ObjectId a = TestHost.Pline(doc, 0, 0, 10, 0, 10, 10), b = TestHost.Pline(doc, 20, 0, 30, 0, 30, 10);
                 doc.Editor.Queue(new[] { a, b }, "5");
                 Run(type, clear);
                 Assert.Equal(new[] { a, b }.Select(id => $"{command} (handent \"{id.Handle}\")\n"), doc.SentStrings);
@@ -228,14 +206,14 @@ namespace ixsato.Tests
             doc.Editor.Queue(new Point3d(95, 0, 0), new Point3d(110, 20, 0), PromptStatus.None, new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None);
             foreach (string side in new[] { "_firstSide", "_secondSide" })
                 Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, Field<List<ObjectId>>(arr, side), Field<List<ObjectId>>(arr, side + "BR"), "\nFrame"));
-            Assert.Equal(new[] { "-6,10", "-6,5", "106,12" }, All<Circle>(doc).Select(c => $"{c.Center.X},{c.Center.Y}").OrderBy(s => s, StringComparer.Ordinal));
+            Assert.Equal(new[] { "-6,10", "-6,5", "106,12" }, TestHost.All<Circle>(doc).Select(c => $"{c.Center.X},{c.Center.Y}").OrderBy(s => s, StringComparer.Ordinal));
             Assert.Equal(new[] { b }, Field<List<ObjectId>>(arr, "_firstSideBR"));
             Assert.Equal(new[] { a, a }, Field<List<ObjectId>>(arr, "_secondSideBR"));
 
             // Framing a marked connector again takes its marker out of both parallel lists.
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var marker = All<Circle>(doc).Single(c => c.Center.Y == 5).ObjectId;
+                var marker = TestHost.All<Circle>(doc).Single(c => c.Center.Y == 5).ObjectId;
                 Assert.False((bool)Call(arr, "CheckExistedCircles", SelectionSet.FromObjectIds(new[] { marker }), tr, new Line(new Point3d(0, 5, 0), new Point3d(-6, 5, 0)), Matrix3d.Identity, Field<List<ObjectId>>(arr, "_secondSide")));
                 tr.Commit();
             }
@@ -247,7 +225,7 @@ namespace ixsato.Tests
                 Call(arr, "CreateArrow", new Point3d(106, 12, 0), tr, doc.Database, "OUT", false, "W05");
                 tr.Commit();
             }
-            Polyline arrow = All<Polyline>(doc).Single();
+            Polyline arrow = TestHost.All<Polyline>(doc).Single();
             Assert.Equal("106,12 131,12 129.4,10.4 130.9,10.4 132.5,12 130.9,13.6 129.4,13.6 131,12", Points(arrow));
             Assert.Equal("W05", XData(arrow, "BELDAVIOAdvancedCabling"));
         }
@@ -267,7 +245,7 @@ namespace ixsato.Tests
             List<ObjectId> list = Field<List<ObjectId>>(arr, "_firstSide"), blocks = Field<List<ObjectId>>(arr, "_firstSideBR");
             doc.Editor.Queue(new Point3d(-1, 0, 0), new Point3d(1, 20, 0), PromptStatus.None);
             Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, list, blocks, "\nFrame"));
-            Circle marker = All<Circle>(doc).Single();
+            Circle marker = TestHost.All<Circle>(doc).Single();
             Assert.Equal(new Point3d(0, 10, 0), marker.Center);
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
@@ -305,11 +283,11 @@ namespace ixsato.Tests
                 Call(feath, "CreateArrow", new Point3d(106, 12, 0), tr, doc.Database, "OUT", false, "W05", far, far);
                 tr.Commit();
             }
-            MText text = All<MText>(doc).Single();
+            MText text = TestHost.All<MText>(doc).Single();
             Assert.Contains("DEV2", text.Contents);
             Assert.Contains("Port12", text.Contents);
             Assert.Equal("W05", XData(text, "BELDAVIOAdvancedCabling"));
-            Assert.Equal("W05", XData(All<Polyline>(doc).Single(), "BELDAVIOAdvancedCabling"));
+            Assert.Equal("W05", XData(TestHost.All<Polyline>(doc).Single(), "BELDAVIOAdvancedCabling"));
         }
 
         [Fact]
@@ -318,10 +296,10 @@ namespace ixsato.Tests
             Document doc = TestHost.NewDrawing();
             Device(doc, "A", "DEV1", 0, -6, 10, 5);
             Device(doc, "B", "DEV2", 100, -6, 12, 4);
-            ObjectId from = Pline(doc, -6, 10, 30, 10), to = Pline(doc, 60, 12, 94, 12);
+            ObjectId from = TestHost.Pline(doc, -6, 10, 30, 10), to = TestHost.Pline(doc, 60, 12, 94, 12);
             doc.Editor.Queue(from, to);
             ZenraRia.Additional.MarkLines.MarkCables("W7", "");
-            var labels = All<MText>(doc);
+            var labels = TestHost.All<MText>(doc);
             Assert.Equal(new[] { "W7@-19,12", "W7@81,14" }, labels.Select(t => $"{t.Contents}@{t.Location.X},{t.Location.Y}"));
             Assert.Equal("W7/DEV1|Port10|Port10|||/DEV2|Port12|Port12|||", XData(labels[0], "BELDAVIOMarkCablesReport"));
 

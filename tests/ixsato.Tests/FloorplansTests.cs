@@ -19,36 +19,9 @@ namespace ixsato.Tests
     /// <summary>Floor plans (conduits, symbols, cable traces, equipment table) and equipment assignment.</summary>
     public class FloorplansTests : IDisposable
     {
-        readonly string _folder = Path.Combine(Path.GetTempPath(), "ixsato-fp-" + Guid.NewGuid().ToString("N"));
-
-        public FloorplansTests() => Directory.CreateDirectory(_folder);
+        readonly string _folder = TestHost.TempFolder();
 
         public void Dispose() => Directory.Delete(_folder, true);
-
-        /// <summary>Sets a setting in memory (the Settings class is internal to the plug-in).</summary>
-        static void Setting(string name, string value) =>
-            ((System.Configuration.ApplicationSettingsBase)typeof(Commands).Assembly.GetType("ixsato.Properties.Settings")
-                .GetProperty("Default", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null))[name] = value;
-
-        static ObjectId Append(Document doc, Entity entity)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                ms.AppendEntity(entity);
-                tr.AddNewlyCreatedDBObject(entity, true);
-                tr.Commit();
-            }
-            return entity.ObjectId;
-        }
-
-        static ObjectId AddPolyline(Document doc, params double[] xy)
-        {
-            var pl = new Polyline();
-            for (int i = 0; i < xy.Length; i += 2) pl.AddVertexAt(i / 2, new Point2d(xy[i], xy[i + 1]), 0, 0, 0);
-            return Append(doc, pl);
-        }
 
         static void Write(Document doc, Action<Transaction> action)
         {
@@ -65,13 +38,6 @@ namespace ixsato.Tests
                 return (T)tr.GetObject(id, OpenMode.ForRead);
         }
 
-        static Dictionary<string, AttributeReference> Attributes(ObjectId blockId)
-        {
-            using (Transaction tr = blockId.Database.TransactionManager.StartTransaction())
-                return ((BlockReference)tr.GetObject(blockId, OpenMode.ForRead)).AttributeCollection.Cast<ObjectId>()
-                    .Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).ToDictionary(a => a.Tag);
-        }
-
         // ---- Conduit catalogue ----
 
         [Fact]
@@ -79,7 +45,7 @@ namespace ixsato.Tests
         {
             string path = Path.Combine(_folder, "conduits.xml");
             XML.CreateXMLFile(path);
-            Setting("PathToXMLRoutes", path);
+            TestHost.Settings["PathToXMLRoutes"] = path;
 
             XML.AddNodeToXML(new XMLItem { Model = "Tray 200x60", Type = "Tray", Width = 200.5, Height = 60, System = "Power" });
             XML.AddNodeToXML(new XMLItem { Model = "Tray 100x50", Type = "Tray", Width = 100, Height = 50, System = "Data" });
@@ -140,9 +106,9 @@ namespace ixsato.Tests
         public void RoutesOfTheDrawingAreListedWithOutlineModelLengthAndParts()
         {
             Document doc = TestHost.NewDrawing();
-            ObjectId route = AddPolyline(doc, 0, 0, 1000.4, 0);
-            ObjectId outline = AddPolyline(doc, 0, -100, 1000, -100, 1000, 100, 0, 100);
-            ObjectId other = AddPolyline(doc, 0, 500, 10, 500);
+            ObjectId route = TestHost.Pline(doc, 0, 0, 1000.4, 0);
+            ObjectId outline = TestHost.Pline(doc, 0, -100, 1000, -100, 1000, 100, 0, 100);
+            ObjectId other = TestHost.Pline(doc, 0, 500, 10, 500);
             // The XData as CT writes it.
             Write(doc, tr =>
             {
@@ -172,8 +138,8 @@ namespace ixsato.Tests
         public void CableTracesAreCreatedOnPickedPolylinesAndListedByTitle()
         {
             Document doc = TestHost.NewDrawing();
-            ObjectId first = AddPolyline(doc, 0, 0, 10.2, 0);
-            ObjectId second = AddPolyline(doc, 0, 50, 0, 70);
+            ObjectId first = TestHost.Pline(doc, 0, 0, 10.2, 0);
+            ObjectId second = TestHost.Pline(doc, 0, 50, 0, 70);
             // A route polyline: its own XData comes first and must not be read as the trace's.
             Write(doc, tr =>
             {
@@ -237,8 +203,8 @@ namespace ixsato.Tests
             var first = Open<BlockReference>(symbols[0].ObjectId);
             Assert.Equal(new Point3d(100, 100, 0), first.Position);
             Assert.Equal(0.5, first.ScaleFactors.X, 6);
-            Assert.True(Attributes(symbols[0].ObjectId)["NOTE"].Invisible);
-            Assert.False(Attributes(symbols[0].ObjectId)["SYSNAME"].Invisible);
+            Assert.True(TestHost.Atts(symbols[0].ObjectId)["NOTE"].Invisible);
+            Assert.False(TestHost.Atts(symbols[0].ObjectId)["SYSNAME"].Invisible);
         }
 
         [Theory]
@@ -269,7 +235,7 @@ namespace ixsato.Tests
             symbol = new SymbolViewModel().SymbolItems.Single();
             Assert.Equal("Acme C9 Roof CAM-1", $"{symbol.Model} {symbol.Location} {symbol.Sysname}");
             Assert.Equal(0.25, Open<BlockReference>(symbol.ObjectId).ScaleFactors.X, 6);
-            AttributeReference sysname = Attributes(symbol.ObjectId)["SYSNAME"];
+            AttributeReference sysname = TestHost.Atts(symbol.ObjectId)["SYSNAME"];
             Assert.Equal(3, sysname.Height);
             Assert.Equal(Math.PI / 2, sysname.Rotation, 6);
             Assert.Equal(0.8, sysname.WidthFactor);
@@ -281,7 +247,7 @@ namespace ixsato.Tests
             Document doc = TestHost.NewDrawing();
             ImportBlocks.SetBlock(doc, doc.Database, doc.Editor, SymbolFile(), "cam", Point3d.Origin, "1:1", "Acme C1", "CAM-1", "CAM", "", "");
             Symbol symbol = new SymbolViewModel().SymbolItems.Single();
-            AttributeReference sysname = Attributes(symbol.ObjectId)["SYSNAME"];
+            AttributeReference sysname = TestHost.Atts(symbol.ObjectId)["SYSNAME"];
             Point3d before = sysname.Position;
 
             doc.Editor.Queue(new Point3d(40, 40, 0));
@@ -291,15 +257,10 @@ namespace ixsato.Tests
             doc.Editor.Queue(sysname.ObjectId, new Point3d(5, 7, 0), PromptStatus.Cancel);
             MoveAttributes.MoveAttribute();
 
-            MText note;
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var ms = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                note = ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<MText>().Single();
-            }
+            MText note = TestHost.All<MText>(doc).Single();
             Assert.Equal("Check the ceiling", note.Contents);
             Assert.Equal(new Point3d(40, 40, 0), note.Location);
-            Assert.Equal(before + new Vector3d(5, 7, 0), Attributes(symbol.ObjectId)["SYSNAME"].Position);
+            Assert.Equal(before + new Vector3d(5, 7, 0), TestHost.Atts(symbol.ObjectId)["SYSNAME"].Position);
         }
 
         // ---- Equipment table ----
@@ -328,7 +289,7 @@ namespace ixsato.Tests
                     tr.AddNewlyCreatedDBObject(att, true);
                 }
             });
-            AddPolyline(doc, 0, 0, 100, 0);
+            TestHost.Pline(doc, 0, 0, 100, 0);
 
             var table = new raldadex.GUI.BrivoTo();
             var item = Assert.Single(table.GalririoItems);
@@ -342,7 +303,7 @@ namespace ixsato.Tests
         public void CatalogueEntriesAreAddedFilteredAndRemoved()
         {
             string path = Path.Combine(_folder, "Assignments.xml");
-            Setting("AssignmentFile", path);
+            TestHost.Settings["AssignmentFile"] = path;
             Assert.Empty(new equipment_assignment.EquipmentAssignmentViewModel().EquipAssigns);
             equipment_assignment.XML.WriteToXML(path, new equipment_assignment.EquipmentAssignmentClass { Family = "Cameras", Description = "Dome camera", Quantity = "2" });
             equipment_assignment.XML.WriteToXML(path, new equipment_assignment.EquipmentAssignmentClass { Family = "Cameras", Description = "Bullet camera", Quantity = "1" });
@@ -361,7 +322,7 @@ namespace ixsato.Tests
         public void TheEquipmentListIsFilteredByFamilyAndDescription(string family, string search, string expected)
         {
             string path = Path.Combine(_folder, "Assignments.xml");
-            Setting("AssignmentFile", path);
+            TestHost.Settings["AssignmentFile"] = path;
             foreach (var (f, d) in new[] { ("Cameras", "Dome camera"), ("Cameras", "Bullet camera"), ("Speakers", "Ceiling speaker") })
                 equipment_assignment.XML.WriteToXML(path, new equipment_assignment.EquipmentAssignmentClass { Family = f, Description = d, Quantity = "1" });
             var vm = new equipment_assignment.EquipmentAssignmentViewModel();
@@ -373,7 +334,7 @@ namespace ixsato.Tests
         public void AssignmentsAreAddedToAnEntitysXDataBesideOtherApplications()
         {
             Document doc = TestHost.NewDrawing();
-            ObjectId route = AddPolyline(doc, 0, 0, 10, 0);
+            ObjectId route = TestHost.Pline(doc, 0, 0, 10, 0);
             Write(doc, tr =>
             {
                 RouteXData.CheckRegApp("AVCADCableRoutes", tr, doc.Database);
