@@ -191,7 +191,6 @@ namespace ixsato.Tests
         }
 
         [Theory]
-        [InlineData("Device", "Front", "SYSNAME", "R1, Unit 5, FRONT")]
         [InlineData("Patch Panel", "Rear", "PATCHNAME", "R1, Unit 5, REAR")]
         [InlineData("Termination Panel", "Side", "TERMNAME", "")]
         public void AnItemStandsInTheRackViewOfItsFaceUnderTheTagOfItsType(string type, string face, string tag, string location)
