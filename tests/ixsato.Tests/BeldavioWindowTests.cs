@@ -1,9 +1,7 @@
-using System;
 using System.IO;
 using System.Linq;
 using BELDAVIO;
 using BELDAVIO.BELDAVIO.Excel;
-using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using ixsato.Containers;
 using Teigha.DatabaseServices;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using DrawRack;

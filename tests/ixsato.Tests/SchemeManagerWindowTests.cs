@@ -1,16 +1,13 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bricscad.ApplicationServices;
-using ixsato.Containers;
 using Scheme_Manager;
 using Scheme_Manager.CableList;
 using Scheme_Manager.EquipmentList;
 using Scheme_Manager.Excel;
 using Scheme_Manager.Notes;
 using Scheme_Manager.Parameters.VM;
-using SpreadsheetLight;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Xunit;
