@@ -20,33 +20,16 @@ namespace ixsato.Tests
         {
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
-                var btr = new BlockTableRecord { Name = name };
-                bt.Add(btr);
-                tr.AddNewlyCreatedDBObject(btr, true);
                 var parts = new List<Entity> { new Line(new Point3d(bodyX, 0, 0), new Point3d(bodyX, 20, 0)) };
                 foreach (double y in ys)
                 {
                     parts.Add(new Line(new Point3d(bodyX, y, 0), new Point3d(bodyX + dx, y, 0)));
                     parts.Add(new AttributeDefinition { Tag = "C" + y, TextString = "Port" + y, Position = new Point3d(bodyX - Math.Sign(dx) * 2, y, 0), Height = 1 });
                 }
-                foreach (Entity part in parts) { btr.AppendEntity(part); tr.AddNewlyCreatedDBObject(part, true); }
-                var br = new BlockReference(Point3d.Origin, btr.ObjectId);
-                AddToModel(tr, doc, br);
-                var att = new AttributeReference { Tag = "SYSNAME", TextString = sysname, Position = new Point3d(bodyX, 21, 0), Height = 1 };
-                br.AttributeCollection.AppendAttribute(att);
-                tr.AddNewlyCreatedDBObject(att, true);
+                BlockReference br = TestHost.Insert(tr, doc.Database, name, Point3d.Origin, parts.ToArray(), ("SYSNAME", sysname));
                 tr.Commit();
                 return br.ObjectId;
             }
-        }
-
-        static ObjectId AddToModel(Transaction tr, Document doc, Entity e)
-        {
-            var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-            ((BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite)).AppendEntity(e);
-            tr.AddNewlyCreatedDBObject(e, true);
-            return e.ObjectId;
         }
 
         static string Points(Polyline p) => string.Join(" ", Enumerable.Range(0, p.NumberOfVertices).Select(i => $"{p.GetPoint2dAt(i).X:0.##},{p.GetPoint2dAt(i).Y:0.##}"));
@@ -262,8 +245,7 @@ namespace ixsato.Tests
             Document doc = TestHost.NewDrawing();
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+                var ms = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForRead);
                 ZenraRia.StaticGeometry.AddMText(Point3d.Origin, "W05A", tr, ms);
                 ZenraRia.StaticGeometry.AddMText(Point3d.Origin, "W12A", tr, ms);
                 tr.Commit();

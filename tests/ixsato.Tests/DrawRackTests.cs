@@ -49,14 +49,8 @@ namespace ixsato.Tests
             using (doc.LockDocument())
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
-                var btr = new BlockTableRecord { Name = sysname + "_symbol" };
-                bt.Add(btr);
-                tr.AddNewlyCreatedDBObject(btr, true);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                var br = new BlockReference(new Point3d(500, 500, 0), btr.ObjectId);
-                ms.AppendEntity(br);
-                tr.AddNewlyCreatedDBObject(br, true);
+                BlockReference br = TestHost.Insert(tr, doc.Database, sysname + "_symbol", new Point3d(500, 500, 0), new Entity[0]);
+                var btr = (BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForWrite);
                 new AttributeAdd(new AttributeDefinition(), 2.5, "SYSNAME", sysname, "0", new Point3d(0, 0, 0), false, btr, tr, br);
                 new AttributeAdd(new AttributeDefinition(), 2, "MODEL", "Acme DSP 400", "0", new Point3d(0, -3, 0), true, btr, tr, br);
                 new AttributeAdd(new AttributeDefinition(), 2, "LOCATION", "", "0", new Point3d(0, -6, 0), true, btr, tr, br);

@@ -268,26 +268,8 @@ namespace ixsato.Tests
         public void TheTableListsTheDrawingsEquipmentAndItsHeight()
         {
             Document doc = TestHost.NewDrawing();
-            Write(doc, tr =>
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
-                var btr = new BlockTableRecord { Name = "DEV" };
-                bt.Add(btr);
-                tr.AddNewlyCreatedDBObject(btr, true);
-                var circle = new Circle(Point3d.Origin, Vector3d.ZAxis, 5);
-                btr.AppendEntity(circle);
-                tr.AddNewlyCreatedDBObject(circle, true);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                var br = new BlockReference(new Point3d(0, 200, 0), btr.ObjectId);
-                ms.AppendEntity(br);
-                tr.AddNewlyCreatedDBObject(br, true);
-                foreach (var (tag, text) in new[] { ("SYSNAME", "SW-1"), ("MODEL", "Acme Switch 24"), ("POWER", "40 W"), ("LOCATION", "Rack A") })
-                {
-                    var att = new AttributeReference { Tag = tag, TextString = text, Position = new Point3d(0, 200, 0), Height = 1 };
-                    br.AttributeCollection.AppendAttribute(att);
-                    tr.AddNewlyCreatedDBObject(att, true);
-                }
-            });
+            Write(doc, tr => TestHost.Insert(tr, doc.Database, "DEV", new Point3d(0, 200, 0), new Entity[] { new Circle(Point3d.Origin, Vector3d.ZAxis, 5) },
+                ("SYSNAME", "SW-1"), ("MODEL", "Acme Switch 24"), ("POWER", "40 W"), ("LOCATION", "Rack A")));
             TestHost.Pline(doc, 0, 0, 100, 0);
 
             var table = new raldadex.GUI.BrivoTo();

@@ -22,25 +22,8 @@ namespace ixsato.Tests
         {
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
-                var btr = new BlockTableRecord { Name = name };
-                bt.Add(btr);
-                tr.AddNewlyCreatedDBObject(btr, true);
-                foreach (Entity e in new Entity[] { new Line(Point3d.Origin, new Point3d(w, 0, 0)), new Line(new Point3d(0, h, 0), new Point3d(w, h, 0)) })
-                {
-                    btr.AppendEntity(e);
-                    tr.AddNewlyCreatedDBObject(e, true);
-                }
-                var br = new BlockReference(at, btr.ObjectId);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                ms.AppendEntity(br);
-                tr.AddNewlyCreatedDBObject(br, true);
-                foreach (var (tag, text) in attributes)
-                {
-                    var att = new AttributeReference { Tag = tag, TextString = text, Position = at };
-                    br.AttributeCollection.AppendAttribute(att);
-                    tr.AddNewlyCreatedDBObject(att, true);
-                }
+                BlockReference br = TestHost.Insert(tr, doc.Database, name, at,
+                    new Entity[] { new Line(Point3d.Origin, new Point3d(w, 0, 0)), new Line(new Point3d(0, h, 0), new Point3d(w, h, 0)) }, attributes);
                 if (xdata.Length > 0)
                     br.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
                 tr.Commit();
