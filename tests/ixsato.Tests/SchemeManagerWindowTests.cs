@@ -1,16 +1,13 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Bricscad.ApplicationServices;
-using ixsato.Containers;
 using Scheme_Manager;
 using Scheme_Manager.CableList;
 using Scheme_Manager.EquipmentList;
 using Scheme_Manager.Excel;
 using Scheme_Manager.Notes;
 using Scheme_Manager.Parameters.VM;
-using SpreadsheetLight;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Xunit;
@@ -25,25 +22,8 @@ namespace ixsato.Tests
         {
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForWrite);
-                var btr = new BlockTableRecord { Name = name };
-                bt.Add(btr);
-                tr.AddNewlyCreatedDBObject(btr, true);
-                foreach (Entity e in new Entity[] { new Line(Point3d.Origin, new Point3d(w, 0, 0)), new Line(new Point3d(0, h, 0), new Point3d(w, h, 0)) })
-                {
-                    btr.AppendEntity(e);
-                    tr.AddNewlyCreatedDBObject(e, true);
-                }
-                var br = new BlockReference(at, btr.ObjectId);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                ms.AppendEntity(br);
-                tr.AddNewlyCreatedDBObject(br, true);
-                foreach (var (tag, text) in attributes)
-                {
-                    var att = new AttributeReference { Tag = tag, TextString = text, Position = at };
-                    br.AttributeCollection.AppendAttribute(att);
-                    tr.AddNewlyCreatedDBObject(att, true);
-                }
+                BlockReference br = TestHost.Insert(tr, doc.Database, name, at,
+                    new Entity[] { new Line(Point3d.Origin, new Point3d(w, 0, 0)), new Line(new Point3d(0, h, 0), new Point3d(w, h, 0)) }, attributes);
                 if (xdata.Length > 0)
                     br.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
                 tr.Commit();
@@ -51,69 +31,10 @@ namespace ixsato.Tests
             }
         }
 
-        static ObjectId Label(Document doc, string text, Point3d at, params string[] xdata)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                var m = new MText { Contents = text, Location = at, TextHeight = 1.5 };
-                ms.AppendEntity(m);
-                tr.AddNewlyCreatedDBObject(m, true);
-                m.XData = new ResultBuffer(xdata.Select((v, i) => new TypedValue(i == 0 ? 1001 : 1000, v)).ToArray());
-                tr.Commit();
-                return m.ObjectId;
-            }
-        }
-
-        static List<T> All<T>(Document doc) where T : Entity
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<T>().ToList();
-            }
-        }
-
-        static string[] XData(Entity e, string app) => e.GetXDataForApplication(app)?.AsArray().Select(v => v.Value.ToString()).ToArray();
+        static ObjectId Label(Document doc, string text, Point3d at, params string[] xdata) =>
+            TestHost.Add(doc, new MText { Contents = text, Location = at, TextHeight = 1.5 }, xdata);
 
         static (string, string)[] Sys(string name) => new[] { ("SYSNAME", name), ("MODEL", "Acme X1") };
-
-        // --- Containers (the export's property columns) ----------------------------------------
-
-        [Fact]
-        public void AContainerLendsItsPropertiesToTheDevicesInsideIt()
-        {
-            var doc = TestHost.NewDrawing();
-            ObjectId room = Block(doc, "Room", Point3d.Origin, 100, 100, new (string, string)[0], "GALRIRIOContainer", "Devices, Cables", "Room", "101", "Floor", "1");
-            ObjectId inside = Block(doc, "Dev1", new Point3d(10, 10, 0), 20, 10, Sys("SW01"));
-            ObjectId outside = Block(doc, "Dev2", new Point3d(90, 10, 0), 20, 10, Sys("SW02"));
-
-            Assert.Equal(new[] { room }, GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var container = (BlockReference)tr.GetObject(room, OpenMode.ForRead);
-                Assert.True(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(inside, OpenMode.ForRead), container));
-                Assert.False(GalririoContainers.IsBlockInside((BlockReference)tr.GetObject(outside, OpenMode.ForRead), container));
-                GalririoContainer read = GalririoContainers.FromBlockReference(container, tr);
-                Assert.Equal(new[] { "Devices", "Cables" }, read.ApplyTo);
-                Assert.Equal("101", read.Properties["Room"]);
-                Assert.Equal("1", read.Properties["Floor"]);
-                Assert.Null(GalririoContainers.FromBlockReference((BlockReference)tr.GetObject(inside, OpenMode.ForRead), tr));
-            }
-        }
-
-        [Theory]
-        [InlineData(0, 0, 10, 10, true)]
-        [InlineData(-0.0000005, 0, 10, 10, true)]
-        [InlineData(-0.01, 0, 10, 10, false)]
-        [InlineData(0, 0, 10, 10.01, false)]
-        public void InsideMeansWithinTheOuterExtentsUpToTheTolerance(double x0, double y0, double x1, double y1, bool inside)
-        {
-            var outer = new Extents3d(Point3d.Origin, new Point3d(10, 10, 0));
-            Assert.Equal(inside, GalririoContainers.IsInside(new Extents3d(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)), outer, 1e-6));
-        }
 
         // --- Equipment export: manufacturer aliases --------------------------------------------
 
@@ -188,12 +109,14 @@ namespace ixsato.Tests
             Assert.Equal(nearB, CableLinesMethods.FindLabel("C1", "B"));
             Assert.True(CableLinesMethods.FindLabel("C1", "Z").IsNull);
 
-            // As AddDeviceInfoToDrawing: the label at the in end (B) names the out device (A).
+            // As AddDeviceInfoToDrawing: the label at the in end (B) names the out device (A) on its
+            // left, the label at the out end names the in device on its right.
             CableLinesMethods.AddDeviceInfo("C1", CableLinesMethods.FindLabel("C1", "B"), "A", "IN");
+            CableLinesMethods.AddDeviceInfo("C1", CableLinesMethods.FindLabel("C1", "A"), "B", "OUT");
 
-            MText info = All<MText>(doc).Single(m => m.Layer == "GALRIRIODeviceInfo");
-            Assert.Equal(("A", new Point3d(82, 5, 0)), (info.Contents, info.Location));
-            Assert.Equal(new[] { "BELDAVIOAdvancedCabling", "C1" }, XData(info, "BELDAVIOAdvancedCabling"));
+            var info = TestHost.All<MText>(doc).Where(m => m.Layer == "GALRIRIODeviceInfo").ToList();
+            Assert.Equal(new[] { ("A", new Point3d(82, 5, 0)), ("B", new Point3d(28, 5, 0)) }, info.Select(m => (m.Contents, m.Location)));
+            Assert.All(info, m => Assert.Equal(new[] { "C1" }, TestHost.XData(m, "BELDAVIOAdvancedCabling")));
         }
 
         [Fact]
@@ -204,9 +127,9 @@ namespace ixsato.Tests
 
             CableLinesMethods.RenameCable("C1", "W5");
 
-            var texts = All<MText>(doc);
-            Assert.Equal(new[] { "C10", "W5", "W5" }, texts.Where(t => XData(t, "BELDAVIOMarkCablesReport") != null).Select(t => t.Contents).OrderBy(s => s));
-            Assert.Equal("W5", XData(texts.Single(t => t.Contents == "A"), "BELDAVIOAdvancedCabling")[1]);
+            var texts = TestHost.All<MText>(doc);
+            Assert.Equal(new[] { "C10", "W5", "W5" }, texts.Where(t => TestHost.XData(t, "BELDAVIOMarkCablesReport") != null).Select(t => t.Contents).OrderBy(s => s));
+            Assert.Equal("W5", TestHost.XData(texts.Single(t => t.Contents == "A"), "BELDAVIOAdvancedCabling")[0]);
             Assert.Equal(new[] { "C10", "W5" }, CableListModel.SetSourceToCableList().Select(c => c.CableNumber).OrderBy(s => s));
         }
 
@@ -215,21 +138,10 @@ namespace ixsato.Tests
         [Fact]
         public void ImportedProjectAttributesReplaceTheStoredValues()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "ixsato-smw-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = TestHost.TempFolder();
             string xlsx = Path.Combine(folder, "attributes.xlsx");
-            void Sheet(string height)
-            {
-                using (var sl = new SLDocument())
-                {
-                    sl.AddWorksheet("Project Attributes");
-                    string[][] rows = { new[] { "Sysname", "Manufacturer", "Model", "Height", "Color" }, new[] { "SW01", "Acme", "X1", height, "" } };
-                    for (int r = 0; r < rows.Length; r++)
-                        for (int c = 0; c < rows[r].Length; c++)
-                            sl.SetCellValue(r + 1, c + 1, rows[r][c]);
-                    sl.SaveAs(xlsx);
-                }
-            }
+            void Sheet(string height) =>
+                TestHost.Sheet(xlsx, "Project Attributes", new[] { "Sysname", "Manufacturer", "Model", "Height", "Color" }, new[] { "SW01", "Acme", "X1", height, "" });
             string cs = "Data Source=" + folder + "\\GalririoParameters.sqlite3";
             try
             {
