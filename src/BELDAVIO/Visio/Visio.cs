@@ -42,23 +42,22 @@ namespace BELDAVIO.Visio
                         Model = sl.GetCellValueAsString(r, 5),
                         Description = sl.GetCellValueAsString(r, 6),
                         Filters = Split(sl.GetCellValueAsString(r, 7), ", "),
-                        X = Number(sl.GetCellValueAsString(r, 8)),
-                        Y = Number(sl.GetCellValueAsString(r, 9)),
+                        X = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 8)),
+                        Y = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 9)),
                         Location = sl.GetCellValueAsString(r, 10),
                         // The export writes no IP or power: they are empty, and the import takes
                         // a device's power from the library.
                         IP = "",
                         Power = "",
-                        BlockWidth = Number(sl.GetCellValueAsString(r, 11)),
-                        PanelWidth = Number(sl.GetCellValueAsString(r, 12)),
+                        BlockWidth = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 11)),
+                        PanelWidth = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 12)),
                         ConnectorsIn = Split(sl.GetCellValueAsString(r, 13), "----"),
-                        ConnectorsInDistances = Split(sl.GetCellValueAsString(r, 14), "----").Select(Number).ToList(),
+                        ConnectorsInDistances = Split(sl.GetCellValueAsString(r, 14), "----").Select(XmlConvert.ToDouble).ToList(),
                         ConnectorsOut = Split(sl.GetCellValueAsString(r, 15), "----"),
-                        ConnectorsOutDistances = Split(sl.GetCellValueAsString(r, 16), "----").Select(Number).ToList(),
-                        BlockHeight = Number(sl.GetCellValueAsString(r, 17)),
+                        ConnectorsOutDistances = Split(sl.GetCellValueAsString(r, 16), "----").Select(XmlConvert.ToDouble).ToList(),
+                        BlockHeight = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 17)),
                         // The export writes a cable end's connector, "sysname description", as
                         // the note of its row.
-                        Note = sl.GetCellValueAsString(r, 18),
                         FeatherNote = sl.GetCellValueAsString(r, 18)
                     });
                 }
@@ -68,8 +67,6 @@ namespace BELDAVIO.Visio
 
         private static List<string> Split(string text, string separator) =>
             text == "" ? new List<string>() : text.Split(new[] { separator }, StringSplitOptions.None).ToList();
-
-        private static double Number(string text) => text == "" ? 0 : XmlConvert.ToDouble(text);
 
         /// <summary>
         /// Draws one connector row of a patch panel with its reference at the item's point, as
@@ -104,11 +101,7 @@ namespace BELDAVIO.Visio
         /// <summary>
         /// The panel's name, the row's connector number and its connector type.
         /// </summary>
-        private static string[] PanelName(GalririoItemCoordinates item)
-        {
-            string[] parts = item.Sysname.Split(new[] { "|||" }, StringSplitOptions.None);
-            return new[] { parts[0], parts.Length > 1 ? parts[1] : "1", parts.Length > 2 ? parts[2] : "" };
-        }
+        private static string[] PanelName(GalririoItemCoordinates item) => item.Sysname.Split(new[] { "|||" }, StringSplitOptions.None);
 
         private static void Panel(Transaction tr, GalririoItemCoordinates item, string[] name, double width, DBObjectCollection ents,
             string tag, string layer, string sizeTag, string sizeText)
@@ -135,7 +128,7 @@ namespace BELDAVIO.Visio
             BlockTableRecord btr = new BlockTableRecord();
             btr.Name = blockName;
             btr.Explodable = true;
-            ObjectId btrId = bt.Add(btr);
+            bt.Add(btr);
             tr.AddNewlyCreatedDBObject(btr, true);
             foreach (Entity ent in ents)
             {
@@ -143,18 +136,14 @@ namespace BELDAVIO.Visio
                 tr.AddNewlyCreatedDBObject(ent, true);
             }
 
-            BlockTableRecord ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-            BlockReference br = new BlockReference(new Point3d(item.X, item.Y, 0), btrId);
-            ms.AppendEntity(br);
-            br.BlockUnit = UnitsValue.Millimeters;
-            tr.AddNewlyCreatedDBObject(br, true);
+            BlockReference br = DrawRack.BlockItself.Insert(tr, db, btr, new Point3d(item.X, item.Y, 0));
 
             Match size = Regex.Match(item.Model, "Width (.*), Depth (.*), Height (\\d+)", RegexOptions.IgnoreCase);
             new AttributeAdd(new AttributeDefinition(), 1.8, tag + "NAME", name[0], layer + "Name", new Point3d(-1, -1.8, 0), false, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, "LOCATION", item.Location, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, sizeTag, sizeText, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAddFront(new AttributeDefinition(), 1.5, "TYPE", name[2], layer + "Conn", new Point3d(-(width / 2) - 1.7, -4, 0), false, btr, tr, br);
-            new AttributeAdd(new AttributeDefinition(), 1.8, tag + "HEIGHT", size.Success ? (Convert.ToInt32(size.Groups[3].Value) / 44).ToString() : "1",
+            new AttributeAdd(new AttributeDefinition(), 1.8, tag + "HEIGHT", (Convert.ToInt32(size.Groups[3].Value) / 44).ToString(),
                 layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, tag + "WIDTH", size.Groups[1].Value, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, tag + "DEPTH", size.Groups[2].Value, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
