@@ -27,7 +27,7 @@ namespace ixsato.Tests
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
 
-        static List<BlockReference> Refs(Document doc)
+        internal static List<BlockReference> Refs(Document doc)
         {
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
@@ -37,14 +37,14 @@ namespace ixsato.Tests
             }
         }
 
-        static Dictionary<string, AttributeReference> Atts(BlockReference br)
+        internal static Dictionary<string, AttributeReference> Atts(BlockReference br)
         {
             using (Transaction tr = br.Database.TransactionManager.StartTransaction())
                 return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead))
                     .ToDictionary(a => a.Tag);
         }
 
-        static List<Entity> Definition(BlockReference br)
+        internal static List<Entity> Definition(BlockReference br)
         {
             using (Transaction tr = br.Database.TransactionManager.StartTransaction())
                 return ((BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>()

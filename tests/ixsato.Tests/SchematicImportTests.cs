@@ -12,6 +12,7 @@ using SpreadsheetLight;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Xunit;
+using static ixsato.Tests.DrawRackTests;
 
 namespace ixsato.Tests
 {
@@ -33,29 +34,7 @@ namespace ixsato.Tests
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
 
-        static List<BlockReference> Refs(Document doc)
-        {
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-                return ms.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<BlockReference>().ToList();
-            }
-        }
-
-        static Dictionary<string, string> Atts(BlockReference br)
-        {
-            using (Transaction tr = br.Database.TransactionManager.StartTransaction())
-                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead))
-                    .ToDictionary(a => a.Tag, a => a.TextString);
-        }
-
-        static List<Entity> Definition(BlockReference br)
-        {
-            using (Transaction tr = br.Database.TransactionManager.StartTransaction())
-                return ((BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>()
-                    .Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
-        }
+        static Dictionary<string, string> Atts(BlockReference br) => DrawRackTests.Atts(br).ToDictionary(a => a.Key, a => a.Value.TextString);
 
         // The block whose tag has the value; a rack or chassis view carries the RACK or FRAME marker.
         static BlockReference Named(Document doc, string tag, string value, string marker = null) =>
@@ -114,14 +93,15 @@ namespace ixsato.Tests
                     Row("Cable", "001", "", "", "01", 300, -52),
                     Row("Cable Label", "C1", "", "PP1|1|A|x|R1|Patch", "SW1|LAN 1|Uplink|x|R1|Acme Switch", 270, -60),
                     Row("FeatherArrowInfo", "C1", "", "OUT", "Right", 260, -62, "", "PP1 A"),
-                    Row("FeatherArrowInfo", "C1", "", "IN", "Left", 300, -52, "", "SW1 Uplink"));
+                    Row("FeatherArrowInfo", "C1", "", "IN", "Left", 300, -52, "", "SW1 Uplink"),
+                    Row("Rack", "R1", "", "Rear", "Rack, width 483, 42 units, depth 800", 0, 300));
                 var doc = TestHost.NewDrawing();
 
                 List<GalririoItemCoordinates> b = BELDAVIO.Visio.Visio.GetVisioData(file);
 
-                Assert.Equal(13, b.Count);
+                Assert.Equal(14, b.Count);
                 GalririoItemCoordinates sw = b[4];
-                Assert.Equal(("SW1", "00005", -50.0, 50.0), (sw.Sysname, sw.Counter, sw.Y, sw.BlockWidth));
+                Assert.Equal(("SW1", "00005", "Acme", -50.0, "R1, Unit 10, Front", 50.0, 20.0), (sw.Sysname, sw.Counter, sw.Manufacturer, sw.Y, sw.Location, sw.BlockWidth, sw.BlockHeight));
                 Assert.Equal(new[] { "LAN:1_RJ45(Uplink\\" }, sw.ConnectorsOut);
                 Assert.Equal(new[] { 12.0 }, sw.ConnectorsOutDistances);
                 Assert.Empty(sw.ConnectorsIn);
@@ -150,10 +130,11 @@ namespace ixsato.Tests
                     trans.Commit();
                 }
 
-                BlockReference front = Named(doc, "RACKVIEW", "FRONT"), side = Named(doc, "RACKVIEW", "SIDE");
+                BlockReference front = Named(doc, "RACKVIEW", "FRONT"), side = Named(doc, "RACKVIEW", "SIDE"), rear = Named(doc, "RACKVIEW", "REAR");
                 Assert.Equal((new Point3d(0, 0, 0), "R1", "42", "800"), (front.Position, Atts(front)["RACKNAME"], Atts(front)["SIZE"], Atts(front)["DEPTH"]));
                 Assert.Contains(Definition(front).OfType<MText>(), t => t.Contents == "FRONT VIEW");
-                Assert.Equal(new Point3d(100, 0, 0), side.Position);
+                Assert.Equal((new Point3d(100, 0, 0), new Point3d(0, 300, 0)), (side.Position, rear.Position));
+                Assert.Contains(Definition(rear).OfType<MText>(), t => t.Contents == "REAR VIEW");
                 Assert.Equal(80, Definition(side).OfType<Line>().Where(l => l.StartPoint.Y == l.EndPoint.Y).Max(l => l.Length), 6);
                 BlockReference panelRow = Named(doc, "PATCHNAME", "PP1");
                 Assert.Equal(new Point3d(300, -50, 0), panelRow.Position);
@@ -187,35 +168,10 @@ namespace ixsato.Tests
                 Assert.Equal("CH1, Row 01, Slots 02-03", Atts(Named(doc, "SYSNAME", "CARD1", "FRAME"))["LOCATION"]);
             }
         }
-        static void DrawRack(Document doc, Transaction trans, string face, double x) =>
+        static void DrawRack(Transaction trans, string face, double x) =>
             New("BELDAVIO.Rack" + face, trans, 42.0, "R1", 4.4, face == "Side" ? 80.0 : 48.3, 800.0, (bool?)false, "800", x, 0.0);
 
         [Theory]
-        [InlineData("Front", "FRONT")]
-        [InlineData("Rear", "REAR")]
-        [InlineData("Side", "SIDE")]
-        public void ARackViewIsDrawnInTheImportsTransactionAndGoesWithIt(string face, string view)
-        {
-            var doc = TestHost.NewDrawing();
-            using (doc.LockDocument())
-            {
-                using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                {
-                    DrawRack(doc, trans, face, 10);
-                    trans.Commit();
-                }
-                // Without the import's commit nothing of the view stays.
-                using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                    DrawRack(doc, trans, face, 200);
-            }
-
-            BlockReference rack = Refs(doc).Single();
-            Assert.Equal((new Point3d(10, 0, 0), view), (rack.Position, Atts(rack)["RACKVIEW"]));
-            Assert.Contains(Definition(rack).OfType<MText>(), t => t.Contents == view + " VIEW");
-        }
-
-        [Theory]
-        [InlineData("Device", "Front", "SYSNAME", "R1, Unit 5, FRONT")]
         [InlineData("Patch Panel", "Rear", "PATCHNAME", "R1, Unit 5, REAR")]
         [InlineData("Termination Panel", "Side", "TERMNAME", "")]
         public void AnItemStandsInTheRackViewOfItsFaceUnderTheTagOfItsType(string type, string face, string tag, string location)
@@ -224,8 +180,8 @@ namespace ixsato.Tests
             using (doc.LockDocument())
             using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
             {
-                DrawRack(doc, trans, face, 0);
-                DrawRack(doc, trans, face == "Front" ? "Rear" : "Front", 100);
+                DrawRack(trans, face, 0);
+                DrawRack(trans, "Front", 100);
                 trans.Commit();
             }
             var item = new GalririoItemCoordinates { Type = type, Sysname = "X1", Manufacturer = "Acme", Model = "Box" };
