@@ -74,39 +74,29 @@ namespace BELDAVIO.Visio
         /// Sysname as "name|||number|||type", its Model as "Width w, Depth d, Height h" (h in mm,
         /// 44 a unit) and its Description as "Size is n, connectors type t".
         /// </summary>
-        public static void CreatePatch(Transaction tr, GalririoItemCoordinates item, string A, string B)
-        {
-            double width = ixsato.Properties.Settings.Default.PatchPanelWidth;
-            string[] name = PanelName(item);
-            DBObjectCollection ents = global::CreatePanel.CreatePatch.MultipleConnector(name[0], width, new DBObjectCollection(), 0,
-                Convert.ToInt32(name[1]) - 1, "F", A, B);
-            Panel(tr, item, name, width, ents, "PATCH", "Patch", "QUANTITY",
-                Regex.Match(item.Description, @"Size is (\d+)").Groups[1].Value);
-        }
+        public static void CreatePatch(Transaction tr, GalririoItemCoordinates item, string A, string B) =>
+            Panel(tr, item, ixsato.Properties.Settings.Default.PatchPanelWidth, global::CreatePanel.CreatePatch.MultipleConnector, A, B,
+                "PATCH", "Patch", "QUANTITY", Regex.Match(item.Description, @"Size is (\d+)").Groups[1].Value);
 
         /// <summary>
         /// Draws one connector row of a termination panel as CreatePanel.CreateTerm draws a row;
         /// the Description is "Connectors: t1, t2, ...".
         /// </summary>
-        public static void CreateTerm(Transaction tr, GalririoItemCoordinates item, string A, string B)
-        {
-            double width = ixsato.Properties.Settings.Default.TerminationPanelWidth;
-            string[] name = PanelName(item);
-            DBObjectCollection ents = global::CreatePanel.CreateTerm.MultipleConnector(name[0], width, new DBObjectCollection(), 0,
-                Convert.ToInt32(name[1]) - 1, "F", A, B);
-            Panel(tr, item, name, width, ents, "TERM", "Term", "FULL DESCRIPTION",
-                item.Description.Replace("Connectors: ", "").Replace(", ", ",") + ",");
-        }
+        public static void CreateTerm(Transaction tr, GalririoItemCoordinates item, string A, string B) =>
+            Panel(tr, item, ixsato.Properties.Settings.Default.TerminationPanelWidth, global::CreatePanel.CreateTerm.MultipleConnector, A, B,
+                "TERM", "Term", "FULL DESCRIPTION", item.Description.Replace("Connectors: ", "").Replace(", ", ",") + ",");
 
         /// <summary>
-        /// The panel's name, the row's connector number and its connector type.
+        /// A block for the row holding the connector that rows (the panel's MultipleConnector)
+        /// draws for the row's number; the Sysname gives the panel's name, that number and the
+        /// connector type.
         /// </summary>
-        private static string[] PanelName(GalririoItemCoordinates item) => item.Sysname.Split(new[] { "|||" }, StringSplitOptions.None);
-
-        private static void Panel(Transaction tr, GalririoItemCoordinates item, string[] name, double width, DBObjectCollection ents,
+        private static void Panel(Transaction tr, GalririoItemCoordinates item, double width,
+            Func<string, double, DBObjectCollection, double, int, string, string, string, DBObjectCollection> rows, string A, string B,
             string tag, string layer, string sizeTag, string sizeText)
         {
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            string[] name = item.Sysname.Split(new[] { "|||" }, StringSplitOptions.None);
             LayerTable lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);
             foreach (string suffix in new[] { "Name", "Number", "Conn", "Border", "Direction" })
             {
@@ -130,7 +120,7 @@ namespace BELDAVIO.Visio
             btr.Explodable = true;
             bt.Add(btr);
             tr.AddNewlyCreatedDBObject(btr, true);
-            foreach (Entity ent in ents)
+            foreach (Entity ent in rows(name[0], width, new DBObjectCollection(), 0, Convert.ToInt32(name[1]) - 1, "F", A, B))
             {
                 btr.AppendEntity(ent);
                 tr.AddNewlyCreatedDBObject(ent, true);
