@@ -42,23 +42,22 @@ namespace BELDAVIO.Visio
                         Model = sl.GetCellValueAsString(r, 5),
                         Description = sl.GetCellValueAsString(r, 6),
                         Filters = Split(sl.GetCellValueAsString(r, 7), ", "),
-                        X = Number(sl.GetCellValueAsString(r, 8)),
-                        Y = Number(sl.GetCellValueAsString(r, 9)),
+                        X = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 8)),
+                        Y = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 9)),
                         Location = sl.GetCellValueAsString(r, 10),
                         // The export writes no IP or power: they are empty, and the import takes
                         // a device's power from the library.
                         IP = "",
                         Power = "",
-                        BlockWidth = Number(sl.GetCellValueAsString(r, 11)),
-                        PanelWidth = Number(sl.GetCellValueAsString(r, 12)),
+                        BlockWidth = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 11)),
+                        PanelWidth = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 12)),
                         ConnectorsIn = Split(sl.GetCellValueAsString(r, 13), "----"),
-                        ConnectorsInDistances = Split(sl.GetCellValueAsString(r, 14), "----").Select(Number).ToList(),
+                        ConnectorsInDistances = Split(sl.GetCellValueAsString(r, 14), "----").Select(XmlConvert.ToDouble).ToList(),
                         ConnectorsOut = Split(sl.GetCellValueAsString(r, 15), "----"),
-                        ConnectorsOutDistances = Split(sl.GetCellValueAsString(r, 16), "----").Select(Number).ToList(),
-                        BlockHeight = Number(sl.GetCellValueAsString(r, 17)),
+                        ConnectorsOutDistances = Split(sl.GetCellValueAsString(r, 16), "----").Select(XmlConvert.ToDouble).ToList(),
+                        BlockHeight = XmlConvert.ToDouble(sl.GetCellValueAsString(r, 17)),
                         // The export writes a cable end's connector, "sysname description", as
                         // the note of its row.
-                        Note = sl.GetCellValueAsString(r, 18),
                         FeatherNote = sl.GetCellValueAsString(r, 18)
                     });
                 }
@@ -69,51 +68,35 @@ namespace BELDAVIO.Visio
         private static List<string> Split(string text, string separator) =>
             text == "" ? new List<string>() : text.Split(new[] { separator }, StringSplitOptions.None).ToList();
 
-        private static double Number(string text) => text == "" ? 0 : XmlConvert.ToDouble(text);
-
         /// <summary>
         /// Draws one connector row of a patch panel with its reference at the item's point, as
         /// CreatePanel.CreatePatch draws a row: the export writes one row per connector, its
         /// Sysname as "name|||number|||type", its Model as "Width w, Depth d, Height h" (h in mm,
         /// 44 a unit) and its Description as "Size is n, connectors type t".
         /// </summary>
-        public static void CreatePatch(Transaction tr, GalririoItemCoordinates item, string A, string B)
-        {
-            double width = ixsato.Properties.Settings.Default.PatchPanelWidth;
-            string[] name = PanelName(item);
-            DBObjectCollection ents = global::CreatePanel.CreatePatch.MultipleConnector(name[0], width, new DBObjectCollection(), 0,
-                Convert.ToInt32(name[1]) - 1, "F", A, B);
-            Panel(tr, item, name, width, ents, "PATCH", "Patch", "QUANTITY",
-                Regex.Match(item.Description, @"Size is (\d+)").Groups[1].Value);
-        }
+        public static void CreatePatch(Transaction tr, GalririoItemCoordinates item, string A, string B) =>
+            Panel(tr, item, ixsato.Properties.Settings.Default.PatchPanelWidth, global::CreatePanel.CreatePatch.MultipleConnector, A, B,
+                "PATCH", "Patch", "QUANTITY", Regex.Match(item.Description, @"Size is (\d+)").Groups[1].Value);
 
         /// <summary>
         /// Draws one connector row of a termination panel as CreatePanel.CreateTerm draws a row;
         /// the Description is "Connectors: t1, t2, ...".
         /// </summary>
-        public static void CreateTerm(Transaction tr, GalririoItemCoordinates item, string A, string B)
-        {
-            double width = ixsato.Properties.Settings.Default.TerminationPanelWidth;
-            string[] name = PanelName(item);
-            DBObjectCollection ents = global::CreatePanel.CreateTerm.MultipleConnector(name[0], width, new DBObjectCollection(), 0,
-                Convert.ToInt32(name[1]) - 1, "F", A, B);
-            Panel(tr, item, name, width, ents, "TERM", "Term", "FULL DESCRIPTION",
-                item.Description.Replace("Connectors: ", "").Replace(", ", ",") + ",");
-        }
+        public static void CreateTerm(Transaction tr, GalririoItemCoordinates item, string A, string B) =>
+            Panel(tr, item, ixsato.Properties.Settings.Default.TerminationPanelWidth, global::CreatePanel.CreateTerm.MultipleConnector, A, B,
+                "TERM", "Term", "FULL DESCRIPTION", item.Description.Replace("Connectors: ", "").Replace(", ", ",") + ",");
 
         /// <summary>
-        /// The panel's name, the row's connector number and its connector type.
+        /// A block for the row holding the connector that rows (the panel's MultipleConnector)
+        /// draws for the row's number; the Sysname gives the panel's name, that number and the
+        /// connector type.
         /// </summary>
-        private static string[] PanelName(GalririoItemCoordinates item)
-        {
-            string[] parts = item.Sysname.Split(new[] { "|||" }, StringSplitOptions.None);
-            return new[] { parts[0], parts.Length > 1 ? parts[1] : "1", parts.Length > 2 ? parts[2] : "" };
-        }
-
-        private static void Panel(Transaction tr, GalririoItemCoordinates item, string[] name, double width, DBObjectCollection ents,
+        private static void Panel(Transaction tr, GalririoItemCoordinates item, double width,
+            Func<string, double, DBObjectCollection, double, int, string, string, string, DBObjectCollection> rows, string A, string B,
             string tag, string layer, string sizeTag, string sizeText)
         {
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            string[] name = item.Sysname.Split(new[] { "|||" }, StringSplitOptions.None);
             LayerTable lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);
             foreach (string suffix in new[] { "Name", "Number", "Conn", "Border", "Direction" })
             {
@@ -135,26 +118,22 @@ namespace BELDAVIO.Visio
             BlockTableRecord btr = new BlockTableRecord();
             btr.Name = blockName;
             btr.Explodable = true;
-            ObjectId btrId = bt.Add(btr);
+            bt.Add(btr);
             tr.AddNewlyCreatedDBObject(btr, true);
-            foreach (Entity ent in ents)
+            foreach (Entity ent in rows(name[0], width, new DBObjectCollection(), 0, Convert.ToInt32(name[1]) - 1, "F", A, B))
             {
                 btr.AppendEntity(ent);
                 tr.AddNewlyCreatedDBObject(ent, true);
             }
 
-            BlockTableRecord ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-            BlockReference br = new BlockReference(new Point3d(item.X, item.Y, 0), btrId);
-            ms.AppendEntity(br);
-            br.BlockUnit = UnitsValue.Millimeters;
-            tr.AddNewlyCreatedDBObject(br, true);
+            BlockReference br = DrawRack.BlockItself.Insert(tr, db, btr, new Point3d(item.X, item.Y, 0));
 
             Match size = Regex.Match(item.Model, "Width (.*), Depth (.*), Height (\\d+)", RegexOptions.IgnoreCase);
             new AttributeAdd(new AttributeDefinition(), 1.8, tag + "NAME", name[0], layer + "Name", new Point3d(-1, -1.8, 0), false, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, "LOCATION", item.Location, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, sizeTag, sizeText, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAddFront(new AttributeDefinition(), 1.5, "TYPE", name[2], layer + "Conn", new Point3d(-(width / 2) - 1.7, -4, 0), false, btr, tr, br);
-            new AttributeAdd(new AttributeDefinition(), 1.8, tag + "HEIGHT", size.Success ? (Convert.ToInt32(size.Groups[3].Value) / 44).ToString() : "1",
+            new AttributeAdd(new AttributeDefinition(), 1.8, tag + "HEIGHT", (Convert.ToInt32(size.Groups[3].Value) / 44).ToString(),
                 layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, tag + "WIDTH", size.Groups[1].Value, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
             new AttributeAdd(new AttributeDefinition(), 1.8, tag + "DEPTH", size.Groups[2].Value, layer + "Name", new Point3d(-1, -1.8, 0), true, btr, tr, br);
