@@ -49,7 +49,9 @@ static class Program
             return 1;
         }
 
-        Document doc = args.Length > 1 ? Application.DocumentManager.Open(args[1]) : Application.DocumentManager.MdiActiveDocument;
+        Document doc = Application.DocumentManager.MdiActiveDocument;
+        if (args.Length > 1)
+            doc.Database.ReadDwgFile(args[1], FileShare.Read, true, null);
         if (!Console.IsInputRedirected)
             Console.WriteLine("(no answers on standard input: every prompt is cancelled)");
         else
@@ -79,6 +81,8 @@ static class Program
         return line;
     }
 
+    static string Text(Point3d p) => $"({p.X},{p.Y},{p.Z})";
+
     static void Print(Database db)
     {
         using (Transaction tr = db.TransactionManager.StartTransaction())
@@ -93,7 +97,7 @@ static class Program
                 foreach (ObjectId entId in btr)
                 {
                     var ent = (Entity)tr.GetObject(entId, OpenMode.ForRead);
-                    Console.WriteLine($"  {ent.GetType().Name} #{ent.Handle} layer {ent.Layer} at {ent.GeometricExtents.MinPoint}-{ent.GeometricExtents.MaxPoint}");
+                    Console.WriteLine($"  {ent.GetType().Name} #{ent.Handle} layer {ent.Layer} at {Text(ent.GeometricExtents.MinPoint)}-{Text(ent.GeometricExtents.MaxPoint)}");
                     if (ent is BlockReference br)
                         foreach (ObjectId attId in br.AttributeCollection)
                         {

@@ -1,7 +1,6 @@
 // Stand-in for Bricscad.ApplicationServices (the host application, its open drawings and their locks).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Bricscad.EditorInput;
 using Bricscad.Windows;
 using Teigha.DatabaseServices;
@@ -32,23 +31,11 @@ namespace Bricscad.ApplicationServices
         public Document MdiActiveDocument { get; private set; }
 
         // A new empty drawing, made active; the template is not read.
-        public Document Add(string templateFileName) =>
-            Activate(new Document(new Database(true, true), "Drawing" + (documents.Count + 1) + ".dwg"));
-
-        // A drawing file that the stand-in wrote (Database.SaveAs), made active.
-        public Document Open(string fileName)
+        public Document Add(string templateFileName)
         {
-            var db = new Database(false, true);
-            db.ReadDwgFile(fileName, FileShare.Read, true, null);
-            return Activate(new Document(db, fileName));
-        }
-
-        Document Activate(Document document)
-        {
-            documents.Add(document);
-            MdiActiveDocument = document;
-            HostApplicationServices.WorkingDatabase = document.Database;
-            return document;
+            MdiActiveDocument = new Document(new Database(true, true), "Drawing" + (documents.Count + 1) + ".dwg");
+            documents.Add(MdiActiveDocument);
+            return MdiActiveDocument;
         }
     }
 
@@ -90,8 +77,6 @@ namespace Bricscad.ApplicationServices
 
     public class CommandEventArgs : EventArgs
     {
-        public CommandEventArgs(string globalCommandName) => GlobalCommandName = globalCommandName;
-
         public string GlobalCommandName { get; }
     }
 }

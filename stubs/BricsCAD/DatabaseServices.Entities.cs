@@ -13,7 +13,7 @@ namespace Teigha.DatabaseServices
 {
     public enum Intersect { OnBothOperands = 0, ExtendBoth = 3 }
     public enum TextHorizontalMode { TextLeft = 0, TextCenter = 1, TextRight = 2 }
-    public enum AttachmentPoint { TopLeft = 1, TopCenter, TopRight, MiddleLeft, MiddleCenter, MiddleRight, BottomLeft, BottomCenter, BottomRight }
+    public enum AttachmentPoint { TopLeft = 1, MiddleCenter = 5, BottomLeft = 7 }
 
     public abstract partial class DBObject : Drawable, IDisposable
     {
@@ -57,7 +57,7 @@ namespace Teigha.DatabaseServices
     public abstract class Entity : DBObject
     {
         public string Layer { get; set; } = "0";
-        public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
+        public Color Color { get; set; } // null: by layer
         public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
         public bool Visible { get; set; } = true;
         // The name of the block (or space) that holds the entity.
@@ -306,7 +306,6 @@ namespace Teigha.DatabaseServices
         public TextHorizontalMode HorizontalMode { get; set; }
         public AttachmentPoint Justify
         {
-            get => (AttachmentPoint)((verticalMode == 3 ? 0 : verticalMode == 2 ? 3 : 6) + (int)HorizontalMode + 1);
             set { int v = (int)value - 1; HorizontalMode = (TextHorizontalMode)(v % 3); verticalMode = 3 - v / 3; }
         }
 
@@ -338,8 +337,6 @@ namespace Teigha.DatabaseServices
     {
         public string Tag { get; set; } = "";
         public bool Invisible { get; set; }
-        public bool Constant { get; set; }
-        public bool LockPositionInBlock { get; set; }
 
         // Takes the definition's text, tag and settings, placed by the block reference's transform.
         public void SetAttributeFromBlock(AttributeDefinition attributeDefinition, Matrix3d blockTransform)
@@ -347,8 +344,7 @@ namespace Teigha.DatabaseServices
             AttributeDefinition d = attributeDefinition;
             Position = d.Position; AlignmentPoint = d.AlignmentPoint; Height = d.Height; Rotation = d.Rotation; WidthFactor = d.WidthFactor;
             TextString = d.TextString; TextStyleId = d.TextStyleId; HorizontalMode = d.HorizontalMode; verticalMode = d.verticalMode;
-            Layer = d.Layer; Color = d.Color; LineWeight = d.LineWeight; Tag = d.Tag; Invisible = d.Invisible; Constant = d.Constant;
-            LockPositionInBlock = d.LockPositionInBlock;
+            Layer = d.Layer; Color = d.Color; LineWeight = d.LineWeight; Tag = d.Tag; Invisible = d.Invisible;
             TransformBy(blockTransform);
         }
     }
@@ -363,7 +359,6 @@ namespace Teigha.DatabaseServices
         public double Width { get; set; }
         public double Rotation { get; set; }
         public AttachmentPoint Attachment { get; set; } = AttachmentPoint.TopLeft;
-        public ObjectId TextStyleId { get; set; }
 
         internal override IEnumerable<Point3d> ExtentPoints
         {
@@ -396,7 +391,7 @@ namespace Teigha.DatabaseServices
         public Point3d Position { get; set; }
         public double Rotation { get; set; }
         public Scale3d ScaleFactors { get; set; } = new Scale3d(1);
-        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
+        public Vector3d Normal { get; } = Vector3d.ZAxis;
         public ObjectId BlockTableRecord { get; set; }
         public UnitsValue BlockUnit { get; set; }
         public string Name => ((BlockTableRecord)BlockTableRecord.Object).Name;

@@ -64,7 +64,6 @@ namespace Teigha.DatabaseServices
             BlockTableId = objects.Values.OfType<BlockTable>().First().ObjectId;
             LayerTableId = objects.Values.OfType<LayerTable>().First().ObjectId;
             RegAppTableId = objects.Values.OfType<RegAppTable>().First().ObjectId;
-            TextStyleTableId = objects.Values.OfType<TextStyleTable>().First().ObjectId;
             Filename = fileName;
         }
     }

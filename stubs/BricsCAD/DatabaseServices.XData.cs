@@ -16,10 +16,8 @@ namespace Teigha.DatabaseServices
     public struct TypedValue
     {
         public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
-        public TypedValue(int typeCode) : this(typeCode, null) { }
         public short TypeCode { get; }
         public object Value { get; }
-        public override string ToString() => "(" + TypeCode + "," + Value + ")";
     }
 
     public class ResultBuffer : IEnumerable, IDisposable

@@ -9,7 +9,7 @@ using Teigha.Runtime;
 namespace Teigha.DatabaseServices
 {
     public enum OpenMode { ForRead = 0, ForWrite = 1 }
-    public enum UnitsValue { Undefined = 0, Millimeters = 4, Centimeters = 5 }
+    public enum UnitsValue { Millimeters = 4, Centimeters = 5 }
     public enum LineWeight { LineWeight030 = 30, ByLayer = -1 }
 
     public delegate void ObjectEventHandler(object sender, ObjectEventArgs e);
@@ -73,7 +73,7 @@ namespace Teigha.DatabaseServices
             lt.Add(new LayerTableRecord { Name = "0" });
             var rt = new RegAppTable(); Add(rt, null); RegAppTableId = rt.ObjectId;
             rt.Add(new RegAppTableRecord { Name = "ACAD" });
-            var st = new TextStyleTable(); Add(st, null); TextStyleTableId = st.ObjectId;
+            var st = new TextStyleTable(); Add(st, null);
             Textstyle = st.Add(new TextStyleTableRecord { Name = "Standard" });
         }
 
@@ -81,7 +81,6 @@ namespace Teigha.DatabaseServices
         public ObjectId BlockTableId { get; private set; }
         public ObjectId LayerTableId { get; private set; }
         public ObjectId RegAppTableId { get; private set; }
-        internal ObjectId TextStyleTableId { get; private set; }
         public ObjectId Textstyle { get; set; }
         public ObjectId Tablestyle { get; set; }
         public ObjectId CurrentSpaceId => ((BlockTable)BlockTableId.Object)[BlockTableRecord.ModelSpace];
@@ -152,7 +151,6 @@ namespace Teigha.DatabaseServices
     public class HostApplicationServices
     {
         public static HostApplicationServices Current { get; } = new HostApplicationServices();
-        public static Database WorkingDatabase { get; set; }
     }
 
     public static class SymbolUtilityServices
@@ -172,7 +170,6 @@ namespace Teigha.DatabaseServices
         ObjectId Find(string name) => Live.FirstOrDefault(id => string.Equals(((SymbolTableRecord)id.Object).Name, name, StringComparison.OrdinalIgnoreCase));
         public ObjectId this[string name] => Find(name) is var id && !id.IsNull ? id : throw new Runtime.Exception(Runtime.ErrorStatus.KeyNotFound);
         public bool Has(string name) => !Find(name).IsNull;
-        public bool Has(ObjectId id) => Live.Contains(id);
         public ObjectId Add(SymbolTableRecord record)
         {
             ObjectId id = database.Add(record, this);
@@ -227,21 +224,20 @@ namespace Teigha.DatabaseServices
     public class ViewTableRecord : SymbolTableRecord
     {
         public Point2d CenterPoint { get; set; }
-        public double Height { get; set; } = 300;
-        public double Width { get; set; } = 400;
-        public Point3d Target { get; set; }
-        public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
-        public double ViewTwist { get; set; }
+        public double Height { get; set; }
+        public double Width { get; set; }
+        public Point3d Target { get; }
+        public Vector3d ViewDirection { get; } = Vector3d.ZAxis;
+        public double ViewTwist { get; }
     }
 
-    public class DBObjectCollection : IEnumerable, IDisposable
+    public class DBObjectCollection : IEnumerable
     {
         readonly List<DBObject> items = new List<DBObject>();
         public int Count => items.Count;
         public DBObject this[int index] => items[index];
         public int Add(DBObject obj) { items.Add(obj); return items.Count - 1; }
         public IEnumerator GetEnumerator() => items.GetEnumerator();
-        public void Dispose() { }
     }
 
     public class ObjectIdCollection : IEnumerable<ObjectId>
@@ -250,7 +246,6 @@ namespace Teigha.DatabaseServices
         public ObjectIdCollection() { }
         public ObjectIdCollection(ObjectId[] ids) { items.AddRange(ids); }
         public int Count => items.Count;
-        public ObjectId this[int index] => items[index];
         public int Add(ObjectId id) { items.Add(id); return items.Count - 1; }
         public IEnumerator<ObjectId> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

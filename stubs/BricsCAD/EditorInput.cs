@@ -25,8 +25,8 @@
 //   "x,y") or AcquireAngle (a Point3d seen from the base point, or a number in degrees); then Update
 //   (EntityJig) or WorldDraw (DrawJig) runs and the result is OK with the value. None, Cancel and
 //   Keyword come back as that status.
-// - Keywords: a string answer matching a keyword (global or local name, any case) gives StringResult =
-//   the global name, with status Keyword on the prompts and in jigs.
+// - Keywords (of a jig's point prompt): a string answer matching a keyword (any case) gives StringResult =
+//   the keyword and status Keyword.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,7 +39,7 @@ using Teigha.Geometry;
 
 namespace Bricscad.EditorInput
 {
-    public enum PromptStatus { None = 5000, Modeless = 5027, Other = 5028, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
+    public enum PromptStatus { None = 5000, Other = 5028, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
 
     public enum SamplerStatus { OK, NoChange, Cancel }
 
@@ -69,7 +69,7 @@ namespace Bricscad.EditorInput
             foreach (object answer in answers) Answers.Enqueue(answer);
         }
 
-        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
+        public Matrix3d CurrentUserCoordinateSystem { get; } = Matrix3d.Identity;
 
         public void WriteMessage(string message, params object[] parameter) =>
             Console.Write(parameter.Length == 0 ? message : string.Format(message, parameter));
@@ -83,7 +83,7 @@ namespace Bricscad.EditorInput
         public PromptPointResult GetPoint(PromptPointOptions options)
         {
             Point3d point = default;
-            PromptStatus status = Ask(options.Keywords, a => ReadPoint(a, out point), out string keyword);
+            PromptStatus status = Ask(null, a => ReadPoint(a, out point), out string keyword);
             return new PromptPointResult(status, keyword, point);
         }
 
@@ -97,7 +97,7 @@ namespace Bricscad.EditorInput
         public PromptDoubleResult GetDouble(PromptDoubleOptions options)
         {
             double value = 0;
-            PromptStatus status = Ask(options.Keywords, a => ReadNumber(a, out value), out string keyword);
+            PromptStatus status = Ask(null, a => ReadNumber(a, out value), out string keyword);
             return new PromptDoubleResult(status, keyword, value);
         }
 
@@ -105,7 +105,7 @@ namespace Bricscad.EditorInput
         {
             ObjectId id = ObjectId.Null;
             Point3d picked = default;
-            PromptStatus status = Ask(options.Keywords, a => ReadEntity(a, false, options, out id, out picked), out string keyword);
+            PromptStatus status = Ask(null, a => ReadEntity(a, false, options, out id, out picked), out string keyword);
             return new PromptEntityResult(status, keyword, id, picked);
         }
 
@@ -113,7 +113,7 @@ namespace Bricscad.EditorInput
         {
             ObjectId id = ObjectId.Null;
             Point3d picked = default;
-            PromptStatus status = Ask(options.Keywords, a => ReadEntity(a, true, null, out id, out picked), out string keyword);
+            PromptStatus status = Ask(null, a => ReadEntity(a, true, null, out id, out picked), out string keyword);
             return new PromptNestedEntityResult(status, keyword, id, picked);
         }
 
@@ -143,7 +143,6 @@ namespace Bricscad.EditorInput
 
         public PromptSelectionResult SelectCrossingWindow(Point3d pt1, Point3d pt2) => SelectCrossingWindow(pt1, pt2, null);
         public PromptSelectionResult SelectCrossingWindow(Point3d pt1, Point3d pt2, SelectionFilter filter) => Selected(InWindow(pt1, pt2, true, filter));
-        public PromptSelectionResult SelectAll() => SelectAll(null);
         public PromptSelectionResult SelectAll(SelectionFilter filter) => Selected(Entities(true, e => Matches(e, filter)).ToArray());
 
         public PromptSelectionResult SelectLast()
@@ -295,7 +294,7 @@ namespace Bricscad.EditorInput
                 string pattern = Convert.ToString(item.Value, CultureInfo.InvariantCulture);
                 switch ((int)item.TypeCode)
                 {
-                    case 0: if (!WcMatch(DxfName(e), pattern)) return false; break;
+                    case 0: if (!WcMatch(e.GetRXClass().DxfName, pattern)) return false; break;
                     case 8: if (!WcMatch(e.Layer, pattern)) return false; break;
                     case 2: if (!(e is BlockReference reference && WcMatch(reference.Name, pattern))) return false; break;
                     case 1001:
@@ -324,38 +323,20 @@ namespace Bricscad.EditorInput
             return items;
         }
 
-        static string DxfName(Entity e)
-        {
-            switch (e.GetType().Name)
-            {
-                case "BlockReference": return "INSERT";
-                case "Polyline": return "LWPOLYLINE";
-                case "DBText": return "TEXT";
-                case "RasterImage": return "IMAGE";
-                case "Table": return "ACAD_TABLE";
-                case "AttributeDefinition": return "ATTDEF";
-                case "AttributeReference": return "ATTRIB";
-                case "DBPoint": return "POINT";
-                default: return e.GetType().Name.ToUpperInvariant();
-            }
-        }
 
         // The host's wildcard match as the filters use it: * for any text, commas between alternatives, any case.
         internal static bool WcMatch(string value, string pattern) => value != null && pattern.Split(',').Any(p =>
             Regex.IsMatch(value, "^" + Regex.Escape(p).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline));
     }
 
-    public class KeywordCollection
+    class KeywordCollection
     {
-        readonly List<string[]> keywords = new List<string[]>();
+        readonly List<string> keywords = new List<string>();
 
-        public void Add(string globalName) => Add(globalName, globalName);
-        public void Add(string globalName, string localName) => keywords.Add(new[] { globalName, localName });
+        internal void Add(string globalName) => keywords.Add(globalName);
 
-        // The global name of the keyword that the text names (global or local name, any case), else null.
-        internal string Match(string text) => text == null ? null : keywords.Where(k =>
-            string.Equals(k[0], text, StringComparison.OrdinalIgnoreCase) || string.Equals(k[1], text, StringComparison.OrdinalIgnoreCase))
-            .Select(k => k[0]).FirstOrDefault();
+        // The keyword that the text names (any case), else null.
+        internal string Match(string text) => keywords.FirstOrDefault(k => string.Equals(k, text, StringComparison.OrdinalIgnoreCase));
     }
 
     public abstract class PromptOptions
@@ -363,8 +344,6 @@ namespace Bricscad.EditorInput
         protected PromptOptions(string message) => Message = message;
 
         public string Message { get; set; }
-        public KeywordCollection Keywords { get; } = new KeywordCollection();
-        public bool AppendKeywordsToMessage { get; set; }
     }
 
     public class PromptPointOptions : PromptOptions
@@ -372,8 +351,6 @@ namespace Bricscad.EditorInput
         public PromptPointOptions(string message) : base(message) { }
 
         public bool AllowNone { get; set; }
-        public Point3d BasePoint { get; set; }
-        public bool UseBasePoint { get; set; }
     }
 
     public class PromptStringOptions : PromptOptions
@@ -484,8 +461,6 @@ namespace Bricscad.EditorInput
 
         public static SelectionSet FromObjectIds(ObjectId[] ids) => new SelectionSet(ids);
 
-        public int Count => ids.Length;
-        public SelectedObject this[int index] => new SelectedObject(ids[index]);
         public ObjectId[] GetObjectIds() => (ObjectId[])ids.Clone();
         public IEnumerator<SelectedObject> GetEnumerator() => ids.Select(id => new SelectedObject(id)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -572,7 +547,7 @@ namespace Bricscad.EditorInput
         internal JigPromptOptions() { }
 
         public string Message { get; set; }
-        public KeywordCollection Keywords { get; } = new KeywordCollection();
+        internal KeywordCollection Keywords { get; } = new KeywordCollection();
         public bool AppendKeywordsToMessage { get; set; }
         public UserInputControls UserInputControls { get; set; }
         public CursorType Cursor { get; set; }

@@ -14,11 +14,6 @@ namespace Teigha.Geometry
         public Vector2d GetVectorTo(Point2d p) => p - this;
         public static Point2d operator +(Point2d p, Vector2d v) => new Point2d(p.X + v.X, p.Y + v.Y);
         public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static bool operator ==(Point2d a, Point2d b) => a.X == b.X && a.Y == b.Y;
-        public static bool operator !=(Point2d a, Point2d b) => !(a == b);
-        public override bool Equals(object o) => o is Point2d p && p == this;
-        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31);
-        public override string ToString() => $"({X},{Y})";
     }
 
     public struct Vector2d
@@ -56,7 +51,6 @@ namespace Teigha.Geometry
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
         public override bool Equals(object o) => o is Point3d p && p == this;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31) ^ (Z.GetHashCode() * 961);
-        public override string ToString() => $"({X},{Y},{Z})";
     }
 
     public struct Vector3d
@@ -87,17 +81,10 @@ namespace Teigha.Geometry
             return w.CrossProduct(n).GetNormal();
         }
         public Vector3d TransformBy(Matrix3d m) => m.Apply(this);
-        public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
         public static Vector3d operator *(Vector3d a, double s) => new Vector3d(a.X * s, a.Y * s, a.Z * s);
         public static Vector3d operator *(double s, Vector3d a) => a * s;
         public static Vector3d operator /(Vector3d a, double s) => new Vector3d(a.X / s, a.Y / s, a.Z / s);
-        public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
-        public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
-        public override bool Equals(object o) => o is Vector3d v && v == this;
-        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31) ^ (Z.GetHashCode() * 961);
-        public override string ToString() => $"({X},{Y},{Z})";
     }
 
     public struct Scale3d

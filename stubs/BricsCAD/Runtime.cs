@@ -45,11 +45,9 @@ namespace Teigha.Runtime
             }
             return c;
         }
-
-        public override string ToString() => Name;
     }
 
-    public enum ErrorStatus { OK = 0, InvalidInput, KeyNotFound, NullObjectId, WasErased, UnknownHandle, NullExtents, NotApplicable, NotTopTransaction, FilerError }
+    public enum ErrorStatus { InvalidInput, KeyNotFound, NullObjectId, WasErased, UnknownHandle, NullExtents, NotApplicable, NotTopTransaction, FilerError }
 
     public class Exception : System.Exception
     {
