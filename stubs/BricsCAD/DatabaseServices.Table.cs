@@ -50,7 +50,6 @@ namespace Teigha.DatabaseServices
         int At(int row, int column) => row * NumColumns + column;
         internal string GetText(int row, int column) => texts[At(row, column)];
         internal void SetText(int row, int column, string text) => texts[At(row, column)] = text;
-        internal double GetTextHeight(int row, int column) => textHeights[At(row, column)];
 
         public void InsertRows(int row, double height, int rows)
         {
@@ -119,7 +118,7 @@ namespace Teigha.DatabaseServices
     {
         internal Cell(Table table, int row, int column) : base(table, row, column, row, column) { }
         public string TextString { get => table.GetText(TopRow, LeftColumn); set => table.SetText(TopRow, LeftColumn, value); }
-        public double TextHeight { get => table.GetTextHeight(TopRow, LeftColumn); set => table.SetTextHeight(TopRow, LeftColumn, value); }
+        public double TextHeight { set => table.SetTextHeight(TopRow, LeftColumn, value); }
     }
 
     public class Row : CellRange

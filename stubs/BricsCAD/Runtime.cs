@@ -51,7 +51,6 @@ namespace Teigha.Runtime
 
     public class Exception : System.Exception
     {
-        public Exception(ErrorStatus errorStatus) : base("e" + errorStatus) { ErrorStatus = errorStatus; }
-        public ErrorStatus ErrorStatus { get; }
+        public Exception(ErrorStatus errorStatus) : base("e" + errorStatus) { }
     }
 }
