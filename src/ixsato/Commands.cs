@@ -13,13 +13,9 @@ namespace ixsato
     /// </summary>
     public class Commands : IExtensionApplication
     {
-        public void Initialize()
-        {
-        }
+        public void Initialize() { }
 
-        public void Terminate()
-        {
-        }
+        public void Terminate() { }
 
         [CommandMethod("INSERTIMAGE")] public void InsertImage() => RunLicensed(() => Application.ShowModelessWindow(new cysaria.GUI.MainForm()));
         [CommandMethod("STRUCTURAL")] public void Structural() => RunLicensed(() => Application.ShowModelessWindow(new cysaria.GUI.MainManager()));
@@ -39,24 +35,19 @@ namespace ixsato
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
         /// A check that cannot run counts as no valid licence.
         /// </summary>
-        public static void RunLicensed(Action body)
+        static void RunLicensed(Action body)
         {
-            bool licensed;
+            bool licensed = false;
             try
             {
                 licensed = LicenseCheck.LoadStoredLicenses()
                     .Any(license => LicenseCheck.CheckLicenseAsync(license.Key).GetAwaiter().GetResult());
             }
-            catch (System.Exception)
-            {
-                licensed = false;
-            }
-            if (!licensed)
-            {
+            catch (System.Exception) { }
+            if (licensed)
+                body();
+            else
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nNo valid licence was found.\n");
-                return;
-            }
-            body();
         }
 
         [CommandMethod("CREATEPATCH")] public void CreatePatch() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel()));

@@ -28,8 +28,6 @@ public class MyBlockJig : EntityJig
         PromptPointResult res = prompts.AcquirePoint(new JigPromptPointOptions("\nInsertion point:"));
         if (res.Status != PromptStatus.OK)
             return SamplerStatus.Cancel;
-        if (res.Value.IsEqualTo(_position))
-            return SamplerStatus.NoChange;
         _position = res.Value;
         return SamplerStatus.OK;
     }

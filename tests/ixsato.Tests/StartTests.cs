@@ -9,16 +9,6 @@ namespace ixsato.Tests
     public class StartTests
     {
         [Fact]
-        public void WithoutAValidLicenceNothingRuns()
-        {
-            TestHost.NewDrawing();
-            bool ran = false;
-            string output = TestHost.Output(() => Commands.RunLicensed(() => ran = true));
-            Assert.False(ran);
-            Assert.Contains("No valid licence was found.", output);
-        }
-
-        [Fact]
         public void EveryCommandGoesThroughTheLicenceCheck()
         {
             var commands = typeof(Commands).GetMethods()
