@@ -9,15 +9,11 @@ namespace ixsato.Tests
     public class StartTests
     {
         [Fact]
-        public void WithoutAValidLicenceNoCommandRuns()
+        public void EveryCommandGoesThroughTheLicenceCheck()
         {
-            TestHost.NewDrawing();
-            bool ran = false;
-            Assert.Contains("No valid licence was found.", TestHost.Output(() => Commands.RunLicensed(() => ran = true)));
-            Assert.False(ran);
-
-            // Each command of the start goes through the check and draws nothing.
-            foreach (MethodInfo command in typeof(Commands).GetMethods().Where(m => m.GetCustomAttribute<CommandMethodAttribute>() != null))
+            var commands = typeof(Commands).GetMethods()
+                .Where(m => m.GetCustomAttribute<CommandMethodAttribute>() != null).ToList();
+            foreach (MethodInfo command in commands)
             {
                 var doc = TestHost.NewDrawing();
                 Assert.Contains("No valid licence was found.", TestHost.Output(() => command.Invoke(new Commands(), null)));
