@@ -30,6 +30,11 @@ namespace ixsato
         [CommandMethod("DRAWRACK")] public void DrawRack() => RunLicensed(() => Application.ShowModelessWindow(new global::DrawRack.DrawRack_wpf()));
         [CommandMethod("FILLRACK")] public void FillRack() => RunLicensed(() => new global::DrawRack.FRack());
         [CommandMethod("DRAWFREE")] public void DrawFree() => RunLicensed(() => new global::DrawRack.DrawFree());
+        [CommandMethod("CREATEPATCH")] public void CreatePatch() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel()));
+        [CommandMethod("CREATETERM")] public void CreateTerm() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel { Tabs = { SelectedIndex = 1 } }));
+        [CommandMethod("CHANGEFILTERS")] public void ChangeFilters() => RunLicensed(() => new global::ChangeFilters.ChangeDeviceFilters());
+        [CommandMethod("SCHEMEMANAGER")] public void SchemeManager() => RunLicensed(() => Application.ShowModelessWindow(new Scheme_Manager.SchemeManager()));
+        [CommandMethod("BELDAVIO")] public void Beldavio() => RunLicensed(() => Application.ShowModelessWindow(new BELDAVIO_wpf(null)));
 
         /// <summary>
         /// Runs the command's body when a stored key is valid; otherwise says so and does nothing.
@@ -49,11 +54,5 @@ namespace ixsato
             else
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nNo valid licence was found.\n");
         }
-
-        [CommandMethod("CREATEPATCH")] public void CreatePatch() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel()));
-        [CommandMethod("CREATETERM")] public void CreateTerm() => RunLicensed(() => Application.ShowModelessWindow(new CreatePanel.Create_Panel { Tabs = { SelectedIndex = 1 } }));
-        [CommandMethod("CHANGEFILTERS")] public void ChangeFilters() => RunLicensed(() => new global::ChangeFilters.ChangeDeviceFilters());
-        [CommandMethod("SCHEMEMANAGER")] public void SchemeManager() => RunLicensed(() => Application.ShowModelessWindow(new Scheme_Manager.SchemeManager()));
-        [CommandMethod("BELDAVIO")] public void Beldavio() => RunLicensed(() => Application.ShowModelessWindow(new BELDAVIO_wpf(null)));
     }
 }
