@@ -734,7 +734,7 @@ namespace BELDAVIO
             //Crates block for inserting in drawing
             public void CreateBlock(string block_name, string filterType)
             {
-                DocumentLock loc = Application.DocumentManager.MdiActiveDocument?.LockDocument();
+                DocumentLock loc = Application.DocumentManager.MdiActiveDocument.LockDocument();
                 using (loc)
                 {
                     Document doc = Application.DocumentManager.MdiActiveDocument;

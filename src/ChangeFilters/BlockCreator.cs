@@ -62,7 +62,7 @@ namespace ChangeFilters
             connHeight = SharedData.Height;
             addSpace = SharedData.AddFLSpace;
             // Writing to the drawing from outside a command context needs a document lock.
-            using (Application.DocumentManager.MdiActiveDocument?.LockDocument())
+            using (Application.DocumentManager.MdiActiveDocument.LockDocument())
             {
                 _dv = dv;
                 // Must be set before BlockEntities runs, because the connector filter reads it.

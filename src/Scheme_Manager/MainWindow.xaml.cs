@@ -291,9 +291,10 @@ namespace Scheme_Manager
                                         newModel += parts.ElementAt(i) + " ";
                                     }
 
-                                    // This removes the trailing space that the loop leaves; a
-                                    // single-word model leaves an empty model.
-                                    newModel = newModel.Remove(Math.Max(0, newModel.Length - 1));
+                                    // This removes the trailing space that the loop leaves. When
+                                    // the model has a single word, newModel is empty and
+                                    // Remove(-1) throws; the catch below then ends the whole scan.
+                                    newModel = newModel.Remove(newModel.Length - 1);
                                     d.ParentModel = newModel;
                                     d.Manufacturer = _fullModel.Split(' ').ElementAt(0);
                                     d.OptionName = attRef.TextString;
@@ -314,7 +315,7 @@ namespace Scheme_Manager
                                         newModel += parts.ElementAt(i) + " ";
                                     }
 
-                                    newModel = newModel.Remove(Math.Max(0, newModel.Length - 1));
+                                    newModel = newModel.Remove(newModel.Length - 1);
                                     d.ParentModel = newModel;
                                     d.Manufacturer = _fullModel.Split(' ').ElementAt(0);
                                     d.OptionName = attRef.TextString;
@@ -334,7 +335,7 @@ namespace Scheme_Manager
                                 newModel += parts.ElementAt(i) + " ";
                             }
 
-                            newModel = newModel.Remove(Math.Max(0, newModel.Length - 1));
+                            newModel = newModel.Remove(newModel.Length - 1);
 
                             EquipmentList.EquipmentItems eq = AddEquipmentItemToList("Device", _sysname, _fullModel.Split(' ').ElementAt(0), newModel, _location, _power, _ip, "1", true);
                             result.Add(eq);

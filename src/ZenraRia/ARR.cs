@@ -57,7 +57,7 @@ namespace ZenraRia
             markProp.ShowDialog();
 
             string FirstPart = markProp.ReturnFirstPart();
-            double.TryParse(markProp.ReturnStartNumber(), out double StartNumber);
+            double StartNumber = Convert.ToDouble(markProp.ReturnStartNumber());
             string Suffix = markProp.ReturnSuffix();
 
             if (FirstPart == null)

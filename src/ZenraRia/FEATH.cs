@@ -38,7 +38,7 @@ namespace ZenraRia
             MarkingProperties properties = new MarkingProperties();
             properties.ShowDialog();
             string q1 = properties.ReturnFirstPart();
-            double.TryParse(properties.ReturnStartNumber(), out double q2);
+            double q2 = Convert.ToDouble(properties.ReturnStartNumber());
             string q3 = properties.ReturnSuffix();
             if (q1 == null)
             {

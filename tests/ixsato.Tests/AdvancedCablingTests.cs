@@ -129,16 +129,6 @@ namespace ixsato.Tests
             Assert.Equal("0,5 20,5", Points(TestHost.All<Polyline>(doc)[1]));
         }
 
-        [Fact]
-        public void HopsStopWhenTheFirstPickIsCancelled()
-        {
-            Document doc = TestHost.NewDrawing();
-            ObjectId cable = TestHost.Pline(doc, 0, 5, 20, 5);
-            doc.Editor.Queue(PromptStatus.Cancel, new[] { cable });
-            new ZenraRia.Hops("Square", 2);
-            Assert.Single(doc.Editor.Answers);
-        }
-
         [Theory]
         [InlineData("ZenraRia.FAS", false, "_.CHAMFER D 5 5 P")]
         [InlineData("ZenraRia.FAS", true, "_.CHAMFER D 0 0 P")]

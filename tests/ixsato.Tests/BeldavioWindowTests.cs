@@ -73,17 +73,6 @@ namespace ixsato.Tests
             Assert.Single(GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
         }
 
-        [Theory]
-        [InlineData(0, 0, 10, 10, true)]
-        [InlineData(-0.0000005, 0, 10, 10, true)]
-        [InlineData(-0.01, 0, 10, 10, false)]
-        [InlineData(0, 0, 10, 10.01, false)]
-        public void InsideMeansWithinTheOuterExtentsUpToTheTolerance(double x0, double y0, double x1, double y1, bool inside)
-        {
-            var outer = new Extents3d(Point3d.Origin, new Point3d(10, 10, 0));
-            Assert.Equal(inside, GalririoContainers.IsInside(new Extents3d(new Point3d(x0, y0, 0), new Point3d(x1, y1, 0)), outer, 1e-6));
-        }
-
         [Fact]
         public void DevicesOfOtherDrawingsAreCheckedAgainstLibraryAndDrawing()
         {

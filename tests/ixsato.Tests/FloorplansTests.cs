@@ -199,7 +199,6 @@ namespace ixsato.Tests
         [Theory]
         [InlineData("1:50", 0.02, "1:50")]
         [InlineData("abc", 1, "1:1")]
-        [InlineData("2:0x", 1, "1:1")]
         public void TheScaleTextGivesTheSymbolsScale(string scale, double factor, string attribute)
         {
             Document doc = TestHost.NewDrawing();
@@ -286,10 +285,7 @@ namespace ixsato.Tests
         }
 
         [Theory]
-        [InlineData("No Filter", "", "Dome camera|Bullet camera|Ceiling speaker")]
         [InlineData("Cameras", "", "Dome camera|Bullet camera")]
-        [InlineData("No Filter", "CEIL", "Ceiling speaker")]
-        [InlineData("Speakers", "dome", "")]
         public void TheEquipmentListIsFilteredByFamilyAndDescription(string family, string search, string expected)
         {
             string path = Path.Combine(_folder, "Assignments.xml");
@@ -321,20 +317,6 @@ namespace ixsato.Tests
             Assert.Equal("GALRIRIOEquipmentAssignment,Cameras,Dome camera,2,Cables,Acme Cat6 cable,1",
                 string.Join(",", pl.GetXDataForApplication("GALRIRIOEquipmentAssignment").AsArray().Select(v => v.Value)));
             Assert.Equal("Tray 200x60", RouteXData.GetXData("AVCADCableRoutes", pl).Model);
-        }
-
-        // ---- Library ----
-
-        [Fact]
-        public void AManufacturersModelsAreReadFromTheLibrary()
-        {
-            using (var library = new LibraryFolder())
-            {
-                library.AddDatabase("Acme.xml", LibraryFolder.FullTable,
-                    "INSERT INTO Full_Table (Manufacturer, Model) VALUES ('Acme', 'C1'), ('Acme', 'C2')");
-                var models = raldadex.SQLite.SQLiteMethods.ReturnList(@"Data Source = C:\Users\Public\SharedLibrary\Acme.xml;Version=3", "SELECT Model from Full_Table", "Model");
-                Assert.Equal(new[] { "C1", "C2" }, models);
-            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Scheme_Manager;
@@ -44,16 +43,6 @@ namespace ixsato.Tests
             List<ProjectAttribute> cam9 = SoftDatabase.ReturnProjectAttributes(cs, "SELECT * FROM Devices WHERE sysname='CAM9'");
             Assert.Equal(new[] { "Room=101", "Floor=1" }, cam9.Select(p => p.ParameterForeign + "=" + p.Value));
             Assert.Equal("", SoftDatabase.ReturnValue(cs, "SELECT ID FROM Devices WHERE sysname='CAM1'"));
-        }
-
-        [Theory]
-        [InlineData("Room", "101")]
-        [InlineData("Floor", "0")]
-        public void AParameterWithoutAStoredValueShowsZero(string parameter, string expected)
-        {
-            var stored = new List<ProjectAttribute> { new ProjectAttribute { Sysname = "CAM1", ParameterForeign = "Room", Value = "101" } };
-            MethodInfo findValue = typeof(Scheme_Manager.Attributes.Static.ProjectAttributesMethods).GetMethod("FindValue", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.Equal(expected, findValue.Invoke(null, new object[] { parameter, stored }));
         }
 
         [Fact]

@@ -142,6 +142,7 @@ namespace ZenraRia.Additional
                 ConnectorInfo info2 = StaticGeometry.GetConnectorInfo(big2, point2);
 
 
+                ed.WriteMessage("5");
 
 
                 xDataClass xd = new xDataClass();
