@@ -18,9 +18,8 @@ namespace BELDAVIO
     public static class SurroundingClass
     {
         /// <summary>
-        /// Computes a fillet between two lines by trimming each back by the tangent distance and
-        /// locating the arc centre. Both lines are modified in place, yet nothing is appended to
-        /// the drawing.
+        /// Fillets two lines: each is trimmed back from the corner by the tangent distance and the
+        /// arc between the two tangent points is appended to btr.
         /// </summary>
         public static bool FilletTwoLines(Line oLine1, Line oLine2, double oFilletRadius, Database oDataBase, BlockTableRecord btr, Transaction tr)
         {
@@ -30,14 +29,16 @@ namespace BELDAVIO
             if (intersectCollection.Count > 0)
             {
                 Point3d intersectPt = intersectCollection[0];
+                // A line whose end point meets the corner is turned round, so that its start point does.
+                if (oLine1.EndPoint.DistanceTo(intersectPt) < oLine1.StartPoint.DistanceTo(intersectPt)) oLine1.ReverseCurve();
+                if (oLine2.EndPoint.DistanceTo(intersectPt) < oLine2.StartPoint.DistanceTo(intersectPt)) oLine2.ReverseCurve();
                 Vector3d oLine1Delta = oLine1.Delta;
                 Vector3d oLine2Delta = oLine2.Delta;
                 double angBetween = oLine1Delta.GetAngleTo(oLine2Delta);
                 // Tangent length from the corner is r / tan(θ/2); for r = 2 and θ = 90°, tan(45°)
                 // = 1, so each line is trimmed 2 units.
                 double distTan = oFilletRadius / Math.Tan(angBetween / 2);
-                // The distance is measured from the start point, so the start point is assumed to
-                // be the end nearest the corner.
+                // The distance is measured from the start point, the end nearest the corner.
                 Point3d pt1On1 = oLine1.GetPointAtDist(distTan);
                 oLine1.StartPoint = pt1On1;
                 Point3d pt1On2 = oLine2.GetPointAtDist(distTan);
@@ -49,6 +50,10 @@ namespace BELDAVIO
                 // plane parallel to XY.
                 CircularArc3d cArc = new CircularArc3d(intersectionbetweenPerpendicular[0], new Vector3d(0, 0, 1), oFilletRadius);
                 var pt1OnArc = cArc.IntersectWith(new LineSegment3d(intersectPt, intersectionbetweenPerpendicular[0]));
+                // The arc runs counterclockwise the short way round, from the tangent point that lies clockwise of the other.
+                double angle1 = Vector3d.XAxis.GetAngleTo(pt1On1 - cArc.Center, Vector3d.ZAxis), angle2 = Vector3d.XAxis.GetAngleTo(pt1On2 - cArc.Center, Vector3d.ZAxis);
+                bool firstIsClockwise = (pt1On1 - cArc.Center).CrossProduct(pt1On2 - cArc.Center).Z > 0;
+                AddToBtr(btr, tr, new Arc(cArc.Center, cArc.Radius, firstIsClockwise ? angle1 : angle2, firstIsClockwise ? angle2 : angle1));
             }
 
             // Returns true even when the lines never intersect and nothing was changed.

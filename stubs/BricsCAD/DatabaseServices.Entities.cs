@@ -1,4 +1,4 @@
-// Stand-in for the host's Teigha.DatabaseServices objects and entities: DBObject, Entity, Line, Polyline, Circle, texts, block references and attributes, raster images.
+// Stand-in for the host's Teigha.DatabaseServices objects and entities: DBObject, Entity, Line, Polyline, Circle, Arc, texts, block references and attributes, raster images.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -130,6 +130,7 @@ namespace Teigha.DatabaseServices
         public override Point3d StartPoint { get => start; set => start = value; }
         public override Point3d EndPoint { get => end; set => end = value; }
         public Vector3d Delta => end - start;
+        public void ReverseCurve() { Point3d s = start; start = end; end = s; }
         internal override List<Point3d> Chain => new List<Point3d> { start, end };
         public override void TransformBy(Matrix3d transform) { start = start.TransformBy(transform); end = end.TransformBy(transform); }
     }
@@ -261,6 +262,27 @@ namespace Teigha.DatabaseServices
         {
             Radius *= new Vector3d(1, 0, 0).TransformBy(transform).Length;
             Center = Center.TransformBy(transform);
+        }
+    }
+
+    public class Arc : Curve
+    {
+        public Arc() { }
+        public Arc(Point3d center, double radius, double startAngle, double endAngle) { Center = center; Radius = radius; StartAngle = startAngle; EndAngle = endAngle; }
+        public Point3d Center { get; set; }
+        public double Radius { get; set; }
+        // Counterclockwise from the start angle to the end angle.
+        public double StartAngle { get; set; }
+        public double EndAngle { get; set; }
+        double Sweep => ((EndAngle - StartAngle) % (2 * Math.PI) + 2 * Math.PI) % (2 * Math.PI);
+        internal override IEnumerable<Point3d> ExtentPoints => Enumerable.Range(0, 65).Select(i => Center + new Vector3d(Math.Cos(StartAngle + Sweep * i / 64), Math.Sin(StartAngle + Sweep * i / 64), 0) * Radius);
+        public override void TransformBy(Matrix3d transform)
+        {
+            double turn = Vector3d.XAxis.GetAngleTo(Vector3d.XAxis.TransformBy(transform), Vector3d.ZAxis);
+            Radius *= Vector3d.XAxis.TransformBy(transform).Length;
+            Center = Center.TransformBy(transform);
+            StartAngle += turn;
+            EndAngle += turn;
         }
     }
 

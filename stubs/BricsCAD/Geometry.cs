@@ -253,6 +253,8 @@ namespace Teigha.Geometry
         readonly Point3d center;
         readonly Vector3d normal;
         readonly double radius;
+        public Point3d Center => center;
+        public double Radius => radius;
 
         // The points where the line meets the circle, or null when there are none.
         public Point3d[] IntersectWith(LinearEntity3d line)
