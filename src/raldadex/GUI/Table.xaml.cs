@@ -127,10 +127,10 @@ namespace raldadex.GUI
         private List<string> GetWhatToExport()
         {
             List<string> l = new List<string>();
-            // Returns the type names of the ticked categories; the patch panel box contributes no
-            // entry here.
+            // Returns the type names of the ticked categories.
             if (RacksShowCheckBoxes.IsChecked.GetValueOrDefault()) l.Add("Rack");
             if (DevicesShowCheckBoxes.IsChecked.GetValueOrDefault()) l.Add("Device");
+            if (PatchPanelsShowCheckBoxes.IsChecked.GetValueOrDefault()) l.Add("Patch Panel");
             if (TerminationPanelsShowCheckBoxes.IsChecked.GetValueOrDefault()) l.Add("Termination Panel");
             if (HardOptionsShowCheckBoxes.IsChecked.GetValueOrDefault()) l.Add("Hard Option");
             if (SoftOptionsShowCheckBoxes.IsChecked.GetValueOrDefault()) l.Add("Soft Option");
@@ -210,7 +210,7 @@ namespace raldadex.GUI
             // Only columns whose header box is ticked reach the drawing; with none ticked the
             // table has zero columns.
             List<GalririoItemHeader> headers = _headers.Where(x => x.HeaderUsage).ToList();
-            ObservableCollection<GalririoItem> itemsToExport = vm.GalririoItems;
+            ObservableCollection<GalririoItem> itemsToExport = new ObservableCollection<GalririoItem>(vm.GalririoItems.Where(x => GetWhatToExport().Contains(x.Type)));
 
             Teigha.DatabaseServices.Table tab = new Teigha.DatabaseServices.Table();
             tab.TableStyle = db.Tablestyle;
