@@ -336,5 +336,16 @@ namespace ixsato.Tests
                 Assert.Equal(new[] { "C1", "C2" }, models);
             }
         }
+
+        [Fact]
+        public void APanelsRowInTheTableNamesThePanelAlone()
+        {
+            Document doc = TestHost.NewDrawing();
+            Write(doc, tr => TestHost.Insert(tr, doc.Database, "PP", Point3d.Origin, new Entity[] { new MText { Contents = "24", TextHeight = 1.5 } },
+                ("PATCHNAME", "PP-1"), ("TYPE", "RJ45"), ("PATCHHEIGHT", "1")));
+
+            var item = Assert.Single(new raldadex.GUI.BrivoTo().GalririoItems);
+            Assert.Equal("Patch Panel PP-1", $"{item.Type} {item.Sysname}");
+        }
     }
 }

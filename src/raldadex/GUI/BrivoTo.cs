@@ -21,7 +21,7 @@ namespace raldadex.GUI
             GalririoItems = new ObservableCollection<GalririoItem>(AvcadItemsMethods.GetAllItems().Select(x => new GalririoItem
             {
                 Type = x.Type,
-                Sysname = x.Sysname,
+                Sysname = x.Sysname.Split(new string[] { "|||" }, StringSplitOptions.None).ElementAt(0),
                 Description = x.Description,
                 Model = (x.Manufacturer + " " + x.Model).Trim(),
                 Location = x.Location,
