@@ -203,7 +203,7 @@ namespace Teigha.DatabaseServices
         public bool Explodable { get; set; } = true;
         public bool IsLayout => Name == ModelSpace || Name == PaperSpace;
         public bool HasAttributeDefinitions => this.Any(id => id.Object is AttributeDefinition);
-        public System.Drawing.Bitmap PreviewIcon => null;
+        public System.Drawing.Bitmap PreviewIcon => new System.Drawing.Bitmap(32, 32);
 
         public ObjectId AppendEntity(Entity entity)
         {
