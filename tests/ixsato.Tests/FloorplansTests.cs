@@ -318,5 +318,16 @@ namespace ixsato.Tests
                 string.Join(",", pl.GetXDataForApplication("GALRIRIOEquipmentAssignment").AsArray().Select(v => v.Value)));
             Assert.Equal("Tray 200x60", RouteXData.GetXData("AVCADCableRoutes", pl).Model);
         }
+
+        [Fact]
+        public void APanelsRowInTheTableNamesThePanelAlone()
+        {
+            Document doc = TestHost.NewDrawing();
+            Write(doc, tr => TestHost.Insert(tr, doc.Database, "PP", Point3d.Origin, new Entity[] { new MText { Contents = "24", TextHeight = 1.5 } },
+                ("PATCHNAME", "PP-1"), ("TYPE", "RJ45"), ("PATCHHEIGHT", "1")));
+
+            var item = Assert.Single(new raldadex.GUI.BrivoTo().GalririoItems);
+            Assert.Equal("Patch Panel PP-1", $"{item.Type} {item.Sysname}");
+        }
     }
 }
