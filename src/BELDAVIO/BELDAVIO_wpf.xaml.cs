@@ -385,12 +385,12 @@ namespace BELDAVIO
         }
 
         /// <summary>
-        /// Lists the devices of the chosen drawings, each checked against the library and the
-        /// active drawing as the Scheme Manager's Excel rows are.
+        /// Lists the floor-plan symbols of the chosen drawings, each checked against the library
+        /// and the active drawing.
         /// </summary>
         private void ExternalSourcesCheckDWGsBTN_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (_dwgPaths != null) ImportDWGsDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Excel.DrawingDevices.Check(_dwgPaths, Application.DocumentManager.MdiActiveDocument.Database);
+            if (_dwgPaths != null) ImportDWGsDevicesDataGrid.ItemsSource = global::BELDAVIO.BELDAVIO.Floorplans.Floorplans.GetAllFpSymbols(_dwgPaths.ToList());
         }
 
         private void SubmitImportDWGsBTN_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -399,8 +399,8 @@ namespace BELDAVIO
                 AudioAnalogImportDWGsCheckBox, NetworkImportDWGsCheckBox, ControlImportDWGsCheckBox, SyncImportDWGsCheckBox, FibreImportDWGsCheckBox, DataImportDWGsCheckBox,
                 PowerSupplyImportDWGsCheckBox, PoeImportDWGsCheckBox, RfImportDWGsCheckBox, HybridImportDWGsCheckBox, IntercomImportDWGsCheckBox);
             Hide();
-            foreach (var item in ImportDWGsDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.SMExcelItem>().Where(x => x.State == null).ToList())
-                KitList.Place(item.Model, item.Sysname, item.Location, item.IP, "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
+            foreach (var item in ImportDWGsDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Floorplans.Symbol>().Where(x => x.State == null).ToList())
+                KitList.Place(item.Model, item.Sysname, item.Location, null, "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
             Show();
             ExternalSourcesCheckDWGsBTN_Click(sender, e);
         }

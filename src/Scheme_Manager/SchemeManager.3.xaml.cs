@@ -643,7 +643,7 @@ namespace Scheme_Manager
         }
 
         /// <summary>
-        /// Collects GALRIRIOAdditionalComponents xdata from the model space of every saved floor
+        /// Collects AVCADAdditionalComponents xdata from the model space of every saved floor
         /// plan, then exports the conduit grid rows, the chosen XML files and those components to a
         /// spreadsheet. Nothing is exported when the XML dialog is cancelled.
         /// </summary>
@@ -693,9 +693,9 @@ namespace Scheme_Manager
                                 {
                                     Teigha.DatabaseServices.Entity ent = (Teigha.DatabaseServices.Entity)acTrans.GetObject(acObjId, OpenMode.ForRead);
 
-                                    if (ent.GetXDataForApplication("GALRIRIOAdditionalComponents") != null)
+                                    if (ent.GetXDataForApplication("AVCADAdditionalComponents") != null)
                                     {
-                                        List<AdditionalItem> cableRoutes = raldadex.XData.CableRoutes.GetXDataList("GALRIRIOAdditionalComponents", ent);
+                                        List<AdditionalItem> cableRoutes = raldadex.XData.CableRoutes.GetXDataList("AVCADAdditionalComponents", ent);
                                         listAdd.AddRange(cableRoutes);
                                     }
                                 }

@@ -38,14 +38,6 @@ namespace ixsato.Tests
 
         static Type Class(string name) => typeof(ZenraRia.Hops).Assembly.GetType(name);
 
-        // Runs a command class by its (internal) constructor. Its last step erases the markers in a
-        // method that also names a WPF MessageBox, which Mono cannot load: only that is let pass.
-        static void Run(string type, params object[] args)
-        {
-            try { Activator.CreateInstance(Class(type), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null); }
-            catch (TargetInvocationException e) when (e.InnerException is FileNotFoundException f && f.Message.Contains("PresentationFramework")) { }
-        }
-
         // ARR and FEATH open their WPF dialog first: their drawing methods are called on an instance
         // that has its lists but has not run the constructor.
         static object Bare(string type)
@@ -70,7 +62,7 @@ namespace ixsato.Tests
             doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
                 new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None,
                 new Point3d(-6, 10, 0), new Point3d(50, 10, 0), new Point3d(50, 8, 0), new Point3d(94, 8, 0), PromptStatus.None);
-            Run("MarkCables.ab", "Draw");
+            TestHost.New("MarkCables.ab", "Draw");
             Assert.Equal(new[] { "-6,10 50,10 50,12 94,12", "-6,5 50,5 50,4 94,4" }, TestHost.All<Polyline>(doc).Select(Points));
         }
 
@@ -83,7 +75,7 @@ namespace ixsato.Tests
             ObjectId guide = TestHost.Pline(doc, 94, 8, 70, 8, 30, 10, -6, 10);
             doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
                 new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None, guide);
-            Run("MarkCables.ab", "Select");
+            TestHost.New("MarkCables.ab", "Select");
             Assert.Equal(new[] { "-6,10 30,10 70,12 94,12", "-6,5 30,5 70,4 94,4" }, TestHost.All<Polyline>(doc).Select(Points));
         }
 
@@ -92,10 +84,10 @@ namespace ixsato.Tests
         {
             Document doc = TestHost.NewDrawing();
             doc.Editor.Queue(new Point3d(300, 8, 0), new Point3d(320, 8, 0));
-            Run("ZenraRia.BL");
+            TestHost.New("ZenraRia.BL");
             Device(doc, "A", "DEV1", 0, -6, 10, 5);
             doc.Editor.Queue(new Point3d(80, 8, 0), new Point3d(200, 8, 0));
-            Run("ZenraRia.BL");
+            TestHost.New("ZenraRia.BL");
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
                 var tags = TestHost.All<BlockReference>(doc).Where(b => b.Name.StartsWith("BreakLine_"))
@@ -105,7 +97,7 @@ namespace ixsato.Tests
             }
             doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
                 new Point3d(65, 5, 0), new Point3d(75, 10, 0), PromptStatus.None, new Point3d(-6, 10, 0), new Point3d(30, 10, 0), new Point3d(30, 8, 0), new Point3d(70, 8, 0), PromptStatus.None);
-            Run("MarkCables.ab", "Draw");
+            TestHost.New("MarkCables.ab", "Draw");
             Assert.Equal(new[] { "-6,10 30,10 30,8 70,8", "-6,5 30,5 30,8 70,8" }, TestHost.All<Polyline>(doc).Select(Points));
         }
 
@@ -144,7 +136,7 @@ namespace ixsato.Tests
                 Document doc = TestHost.NewDrawing();
                 ObjectId a = TestHost.Pline(doc, 0, 0, 10, 0, 10, 10), b = TestHost.Pline(doc, 20, 0, 30, 0, 30, 10);
                 doc.Editor.Queue(new[] { a, b }, "5");
-                Run(type, clear);
+                TestHost.New(type, clear);
                 Assert.Equal(new[] { a, b }.Select(id => $"{command} (handent \"{id.Handle}\")\n"), doc.SentStrings);
                 Assert.Equal(clear ? 1 : 0, doc.Editor.Answers.Count);
             }

@@ -72,31 +72,5 @@ namespace ixsato.Tests
             Assert.Equal(ObjectId.Null, ContainerDrawing.Draw(container));
             Assert.Single(GalririoContainers.GetGALRIRIOContainersIds(doc.Database));
         }
-
-        [Fact]
-        public void DevicesOfOtherDrawingsAreCheckedAgainstLibraryAndDrawing()
-        {
-            using (var lib = new LibraryFolder())
-            {
-                lib.AddDatabase("Acme.xml", LibraryFolder.FullTable, string.Format(Row, "X1"), string.Format(Row, "X2"));
-                var source = TestHost.NewDrawing();
-                TestHost.PlaceDevice(source, "SW01", new Point3d(0, 0, 0));
-                TestHost.PlaceDevice(source, "SW02", new Point3d(100, 0, 0));
-                TestHost.PlaceDevice(source, "SW03", new Point3d(200, 0, 0), "Z9");
-                TestHost.PlaceDevice(source, "SW04", new Point3d(300, 0, 0), "X2");
-                string path = Path.Combine(lib.Folder, "other.dwg");
-                source.Database.SaveAs(path, DwgVersion.Current);
-
-                var doc = TestHost.NewDrawing();
-                TestHost.PlaceDevice(doc, "SW01", new Point3d(0, 0, 0));
-                TestHost.PlaceDevice(doc, "SW02", new Point3d(100, 0, 0), "X2");
-
-                var rows = DrawingDevices.Check(new[] { path }, doc.Database);
-
-                Assert.Equal(new[] { "SW01 Acme X1 OK", "SW02 Acme X1 Different Model", "SW03 Acme Z9 Not In Database", "SW04 Acme X2 " },
-                    rows.Select(r => r.Sysname + " " + r.Model + " " + r.State));
-                Assert.All(rows, r => Assert.Equal("R1", r.Location));
-            }
-        }
     }
 }

@@ -196,6 +196,31 @@ namespace ixsato.Tests
             Assert.False(TestHost.Atts(symbols[0].ObjectId)["SYSNAME"].Invisible);
         }
 
+        [Fact]
+        public void TheDwgTabListsTheSymbolsOfOtherDrawingsAgainstLibraryAndDrawing()
+        {
+            using (var lib = new LibraryFolder())
+            {
+                lib.AddDatabase("Acme.xml", LibraryFolder.FullTable, "INSERT INTO Full_Table (Manufacturer, Model) VALUES ('Acme', 'X1'), ('Acme', 'X2')");
+                Document plan = TestHost.NewDrawing();
+                string file = SymbolFile();
+                foreach (var (sysname, model) in new[] { ("CAM-1", "Acme X1"), ("CAM-2", "Acme X1"), ("CAM-3", "Acme Z9"), ("CAM-4", "Acme X2") })
+                    ImportBlocks.SetBlock(plan, plan.Database, plan.Editor, file, "cam", Point3d.Origin, "1:1", model, sysname, "CAM", "", "Hall");
+                string path = Path.Combine(_folder, "plan.dwg"), missing = Path.Combine(_folder, "missing.dwg");
+                plan.Database.SaveAs(path, DwgVersion.Current);
+
+                Document doc = TestHost.NewDrawing();
+                TestHost.PlaceDevice(doc, "CAM-1", Point3d.Origin, "X1");
+                TestHost.PlaceDevice(doc, "CAM-2", new Point3d(100, 0, 0), "X2");
+                List<BELDAVIO.BELDAVIO.Floorplans.Symbol> symbols = null;
+                string output = TestHost.Output(() => symbols = BELDAVIO.BELDAVIO.Floorplans.Floorplans.GetAllFpSymbols(new List<string> { path, missing }).ToList());
+
+                Assert.Equal("CAM-1 Acme X1 Hall OK|CAM-2 Acme X1 Hall Different Model|CAM-3 Acme Z9 Hall Not In Database|CAM-4 Acme X2 Hall ",
+                    string.Join("|", symbols.Select(s => $"{s.Sysname} {s.Model} {s.Location} {s.State}")));
+                Assert.Contains($"File {missing} was not found", output);
+            }
+        }
+
         [Theory]
         [InlineData("1:50", 0.02, "1:50")]
         [InlineData("abc", 1, "1:1")]

@@ -82,29 +82,19 @@ namespace ixsato.Tests
         {
             string folder = TestHost.TempFolder();
             string plan = Path.Combine(folder, "plan.dwg");
-            using (var db = new Database(true, true))
-            {
-                using (Transaction tr = db.TransactionManager.StartTransaction())
-                {
-                    var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-                    var ms = (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
-                    var route = new Polyline();
-                    route.AddVertexAt(0, new Point2d(0, 0), 0, 0, 0);
-                    route.AddVertexAt(1, new Point2d(25.2, 0), 0, 0, 0);
-                    ms.AppendEntity(route);
-                    tr.AddNewlyCreatedDBObject(route, true);
-                    route.XData = new ResultBuffer(new TypedValue(1001, "GALRIRIOCableRoutes"), new TypedValue(1000, "R1"), new TypedValue(1000, "Tray 100"), new TypedValue(1000, "0"));
-                    tr.Commit();
-                }
-                db.SaveAs(plan, DwgVersion.Current);
-            }
+            // The route as the floor plans window draws it.
+            Document drawn = TestHost.NewDrawing();
+            drawn.Editor.Queue(TestHost.Pline(drawn, 0, 0, 25.2, 0));
+            TestHost.New("raldadex.CT", new raldadex.XML.XMLItem { Model = "Tray 100", Width = 10 }, new List<raldadex.XML.AdditionalItem>());
+            drawn.Database.SaveAs(plan, DwgVersion.Current);
+            string outline = TestHost.All<Polyline>(drawn).Single(p => p.Layer == "AVCADCableRoutes").Handle.ToString();
             string xml = Path.Combine(folder, "conduits.xml");
             File.WriteAllText(xml, "<Conduits><Conduit Model=\"Tray 100\"><PeriodicComponents><PeriodicComponent><Model>Clip</Model><Period>10</Period><Quantity>2</Quantity></PeriodicComponent></PeriodicComponents></Conduit></Conduits>");
             TestHost.NewDrawing();
 
             CableRoute found = new CableRouteViewModel(new List<string> { plan, Path.Combine(folder, "missing.dwg") }).CableRouteItems.Single();
 
-            Assert.Equal(("R1", "Tray 100", "26", plan), (found.UniqueId, found.Model, found.Length, found.File));
+            Assert.Equal((outline, "Tray 100", "26", plan), (found.UniqueId, found.Model, found.Length, found.File));
             PeriodicComponentClass part = CableRoutesMethods.GetPeriodicComponents(xml, found).Single();
             Assert.Equal(("Clip", "10", "2"), (part.Model, part.Period, part.Quantity));
             Assert.Empty(CableRoutesMethods.GetPeriodicComponents(xml, new CableRoute { Model = "Other" }));

@@ -70,7 +70,7 @@ namespace Scheme_Manager.Floorplans
         /// <summary>
         /// Only polylines with xdata registered under this name are read as routes.
         /// </summary>
-        static string _appName = "GALRIRIOCableRoutes";
+        static string _appName = "AVCADCableRoutes";
 
         /// <summary>
         /// Reads one drawing into a separate database. On any exception it returns the routes read

@@ -136,7 +136,7 @@ namespace BELDAVIO.BELDAVIO.Floorplans
                             {
                                 BlockReference blockReference = (BlockReference)extDbTransaction.GetObject(objectId, OpenMode.ForRead);
                                 
-                                if (blockReference.BlockName.StartsWith("AVCADSymbols") || blockReference.Name.StartsWith("AVCADSymbols"))
+                                if (blockReference.BlockName.StartsWith("GALRIRIOSymbols") || blockReference.Name.StartsWith("GALRIRIOSymbols"))
                                 {
                                     Symbol item = new Symbol();
                                     item.ObjectId = objectId;
