@@ -140,6 +140,8 @@ namespace ixsato.Tests
             Assert.Equal(location, atts["LOCATION"].TextString);
             if (type != "Device")
                 Assert.Equal(("1", "483", "11.8\""), (atts[type.ToUpper() + "HEIGHT"].TextString, atts[type.ToUpper() + "WIDTH"].TextString, atts[type.ToUpper() + "DEPTH"].TextString));
+            // Fill Rack hands a panel the model it read last, another device's: the panel's view is named after it and has none.
+            Assert.Equal(("P1_1", ""), (device.Name, atts["MODEL"].TextString));
         }
 
         [Fact]
