@@ -172,7 +172,8 @@ namespace Scheme_Manager
             if (acDoc == null) return;
             // Toggles the model caption on each selected row. Any failure stops the loop without a
             // message, so rows after the failing one are left unchanged.
-            IList selectedList = Equipment_Datagrid.SelectedItems;
+            // A copy of the selection, which the rescan after the first change clears.
+            IList selectedList = Equipment_Datagrid.SelectedItems.Cast<object>().ToList();
             try
             {
                 foreach (EquipmentItems item in selectedList)

@@ -395,6 +395,10 @@ namespace Scheme_Manager
             Style cableRow = new Style(typeof(DataGridRow));
             cableRow.Setters.Add(new Setter(BackgroundProperty, new Binding("CableColor")));
             CableList_Datagrid.RowStyle = cableRow;
+            // The grids hold their view models' items only, with no row for a new item.
+            foreach (DataGrid grid in new DataGrid[] { Equipment_Datagrid, CableList_Datagrid, Assignment_Datagrid, NotesDatagrid, CableTracesDataGrid,
+                ConduitsDataGrid, SymbolDatagrid, ProjectAttributesDataGrid, ParametersDataGrid })
+                grid.CanUserAddRows = false;
 
             // Captions, in the order in which the controls were made.
             Title = "Scheme Manager";

@@ -194,7 +194,18 @@ namespace Scheme_Manager
         {
             if (Frames_ListBox.SelectedItem is string frame)
             {
-                var blocks = ScanDrawingToFindBlock(frame);
+                // A chassis is named by its FRAMENAME.
+                var blocks = new Dictionary<ObjectId, Extents3d>();
+                Database db = Application.DocumentManager.MdiActiveDocument.Database;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    BlockTable bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                    foreach (ObjectId id in (BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead))
+                        if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br && br.AttributeCollection.Cast<ObjectId>()
+                            .Any(a => tr.GetObject(a, OpenMode.ForRead) is AttributeReference ar && ar.Tag == "FRAMENAME" && ar.TextString == frame))
+                            blocks.Add(id, br.GeometricExtents);
+                    tr.Commit();
+                }
                 new SelectFilter(blocks, FindVersionsOfBlock(blocks), frame).ShowDialog();
                 return;
             }
