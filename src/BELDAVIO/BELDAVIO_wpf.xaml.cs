@@ -46,7 +46,8 @@ namespace BELDAVIO
         public BELDAVIO_wpf(System.Collections.IList selectedItems)
         {
             InitializeComponent();
-            _selectedItems = selectedItems;
+            // A copy: replacing a device rescans the Scheme Manager's list, which clears its selection.
+            _selectedItems = selectedItems?.Cast<object>().ToList();
 
             // Every .xml file in the shared library folder is a manufacturer's SQLite library.
             if (System.IO.Directory.Exists(@"C:\Users\Public\SharedLibrary"))
@@ -164,12 +165,23 @@ namespace BELDAVIO
         {
             if (DevicesListBox.SelectedItem == null) return;
             model = DevicesListBox.SelectedItem.ToString();
+            // The hard options chosen for the previous device are not this one's.
+            ToList.purgeList();
             // A model found by the search everywhere comes from its own manufacturer's library.
             if (SearchEverywhereCheckBox.IsChecked == true && _searchEverywhere.ContainsKey(model))
                 Database = manufacturer = _searchEverywhere[model];
-            _dv = Additional.SQLite.GetDeviceInfo(Database, "Full_Table", manufacturer, model);
-            DescriptionTextBox.Text = _dv.Comment;
-            Preview();
+            try
+            {
+                _dv = Additional.SQLite.GetDeviceInfo(Database, "Full_Table", manufacturer, model);
+                DescriptionTextBox.Text = _dv.Comment;
+                Preview();
+            }
+            catch (Exception)
+            {
+                // A model left in the list from the previous manufacturer is not in this library:
+                // nothing is placed until a model of it is chosen.
+                _dv = new Device();
+            }
         }
 
         /// <summary>
@@ -363,16 +375,22 @@ namespace BELDAVIO
         }
 
         /// <summary>
-        /// The rows that the library holds and the drawing lacks (no state) are placed.
+        /// The models of the rows that the library holds and the drawing lacks (no state) are
+        /// placed, as many of each as the drawing lacks.
         /// </summary>
         private void SubmitImportExcelBTN_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             List<string> types = GetImportTypes(CustomLayerComboBox1, VideoDigitalImportExcelCheckBox, VideoAnalogImportExcelCheckBox, AudioDigitalImportExcelCheckBox,
                 AudioAnalogImportExcelCheckBox, NetworkImportExcelCheckBox, ControlImportExcelCheckBox, SyncImportExcelCheckBox, FibreImportExcelCheckBox, DataImportExcelCheckBox,
                 PowerSupplyImportExcelCheckBox, PoeImportExcelCheckBox, RfImportExcelCheckBox, HybridImportExcelCheckBox, IntercomImportExcelCheckBox);
+            // The rows counted against the drawing, and the devices that it holds.
+            var rows = ImportExcelDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.ExcelItem>().Where(x => x.State == null || x.State == "OK").ToList();
+            var inDrawing = global::BELDAVIO.BELDAVIO.Excel.DrawingDevices.Read(Application.DocumentManager.MdiActiveDocument.Database);
             Hide();
-            foreach (var item in ImportExcelDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Excel.ExcelItem>().Where(x => x.State == null).ToList())
-                KitList.Place(item.Model, null, null, null, item.Quantity, types, UniqueImportExcel_Checkbox.IsChecked == true);
+            // The sheet's quantity of the model less the devices of it that the drawing holds.
+            foreach (string fullModel in rows.Where(x => x.State == null).Select(x => x.Model).Distinct())
+                KitList.Place(fullModel, null, null, null, (rows.Where(x => x.Model == fullModel).Sum(x => Convert.ToInt32(x.Quantity))
+                    - inDrawing.Where(x => x.Model == fullModel).Select(x => x.Sysname).Distinct().Count()).ToString(), types, UniqueImportExcel_Checkbox.IsChecked == true);
             Show();
             ExternalSourcesCheckExcelBTN_Click(sender, e);
         }
