@@ -418,7 +418,7 @@ namespace BELDAVIO
                 PowerSupplyImportDWGsCheckBox, PoeImportDWGsCheckBox, RfImportDWGsCheckBox, HybridImportDWGsCheckBox, IntercomImportDWGsCheckBox);
             Hide();
             foreach (var item in ImportDWGsDevicesDataGrid.Items.OfType<global::BELDAVIO.BELDAVIO.Floorplans.Symbol>().Where(x => x.State == null).ToList())
-                KitList.Place(item.Model, item.Sysname, item.Location, null, "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
+                KitList.Place(item.Model, item.Sysname, item.Location, "", "1", types, UniqueImportDWGs_Checkbox.IsChecked == true);
             Show();
             ExternalSourcesCheckDWGsBTN_Click(sender, e);
         }
