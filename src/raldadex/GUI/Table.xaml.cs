@@ -210,7 +210,8 @@ namespace raldadex.GUI
             // Only columns whose header box is ticked reach the drawing; with none ticked the
             // table has zero columns.
             List<GalririoItemHeader> headers = _headers.Where(x => x.HeaderUsage).ToList();
-            ObservableCollection<GalririoItem> itemsToExport = new ObservableCollection<GalririoItem>(vm.GalririoItems.Where(x => GetWhatToExport().Contains(x.Type)));
+            List<string> categories = GetWhatToExport();
+            ObservableCollection<GalririoItem> itemsToExport = new ObservableCollection<GalririoItem>(vm.GalririoItems.Where(x => categories.Contains(x.Type)));
 
             Teigha.DatabaseServices.Table tab = new Teigha.DatabaseServices.Table();
             tab.TableStyle = db.Tablestyle;
