@@ -233,10 +233,10 @@ namespace AddSpace
                     // The old reference is erased only after the new one and its attributes are
                     // added, in the same transaction.
                     br.Erase();
-                }
 
-                //commit the transaction
-                tr.Commit();
+                    //commit the transaction
+                    tr.Commit();
+                }
             }
 
             ed.UpdateScreen();
@@ -849,7 +849,7 @@ namespace AddSpace
             };
 
 
-            var attributesDict = new Dictionary<string, string>();
+            var attributesDict = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             foreach (ObjectId attId in blkRef.AttributeCollection)
             {
@@ -859,7 +859,7 @@ namespace AddSpace
 
                 // Filter by tag: we only want certain tags.
                 // Adjust the logic as needed.
-                if (requiredTags.Contains(attRef.Tag))
+                if (requiredTags.Contains(attRef.Tag, StringComparer.OrdinalIgnoreCase))
                 {
                     // If a tag appears more than once, the last value read is kept.
                     attributesDict[attRef.Tag] = attRef.TextString;
@@ -890,18 +890,24 @@ namespace AddSpace
         }
 
 
+        private static string GetAttributeValue(Dictionary<string, string> attributes, string tag)
+        {
+            string value;
+            return attributes.TryGetValue(tag, out value) ? value : string.Empty;
+        }
+
         private void AddAttributes(BlockReference insert, BlockTableRecord btr, Transaction tr, Dictionary<string, string> attributes)
         {
             AttributeDefinition attdef1 = new AttributeDefinition();
-            AttributeAdd attadd1 = new AttributeAdd(attdef1, 2.5, "SYSNAME", attributes["SYSNAME"], "Device_Sysname",
+            AttributeAdd attadd1 = new AttributeAdd(attdef1, 2.5, "SYSNAME", GetAttributeValue(attributes, "SYSNAME"), "Device_Sysname",
                 new Point3d(0, 3, 0), false, btr, tr, insert);
 
             AttributeDefinition attdef2 = new AttributeDefinition();
-            AttributeAdd attadd2 = new AttributeAdd(attdef2, 2, "LOCATION", attributes["LOCATION"], "Comment",
+            AttributeAdd attadd2 = new AttributeAdd(attdef2, 2, "LOCATION", GetAttributeValue(attributes, "LOCATION"), "Comment",
                 new Point3d(0, -height - 1 - _formConstant, 0), false, btr, tr, insert);
 
             AttributeDefinition attdef3 = new AttributeDefinition();
-            AttributeAdd attadd3 = new AttributeAdd(attdef3, 2, "IP", attributes["IP"], "Comment",
+            AttributeAdd attadd3 = new AttributeAdd(attdef3, 2, "IP", GetAttributeValue(attributes, "IP"), "Comment",
                 new Point3d(0, -height - 4 - _formConstant, 0), false, btr, tr, insert);
 
 
