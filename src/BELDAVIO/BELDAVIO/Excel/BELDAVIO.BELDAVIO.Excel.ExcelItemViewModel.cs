@@ -62,7 +62,10 @@ namespace BELDAVIO.BELDAVIO.Excel
                     sysnames.Add(item.Sysname);
                 }
                 else if (dict.ContainsKey(item.Model) && !sysnames.Contains(item.Sysname))
+                {
                     dict[item.Model] += 1;
+                    sysnames.Add(item.Sysname);
+                }
             }
             return dict;
         }
