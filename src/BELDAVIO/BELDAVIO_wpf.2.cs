@@ -218,9 +218,9 @@ namespace BELDAVIO
                                         {
                                             if (copyEnt != null)
                                             {
-                                                // A block reference is appended before its
-                                                // attributes are read, so the clone is in the
-                                                // database when its AttributeCollection is walked.
+                                                // A block reference is appended before the
+                                                // source's attributes are cloned onto it, so the
+                                                // clone is in the database when they are appended.
                                                 // It is moved only after the name attributes are
                                                 // rewritten.
                                                 if(copyEnt is Teigha.DatabaseServices.BlockReference blockRef)
@@ -232,13 +232,17 @@ namespace BELDAVIO
 
                                                     // The prefix and suffix go onto the clone's
                                                     // attributes, while the source block keeps its
-                                                    // names. blockOldRef is never read.
-                                                    foreach (Teigha.DatabaseServices.ObjectId attId in blockRef.AttributeCollection)
+                                                    // names. Each attribute of blockOldRef is cloned
+                                                    // onto the copy first.
+                                                    foreach (Teigha.DatabaseServices.ObjectId attId in blockOldRef.AttributeCollection)
                                                     {
-                                                        Teigha.DatabaseServices.AttributeReference attRef = tr.GetObject(attId, Teigha.DatabaseServices.OpenMode.ForWrite) as Teigha.DatabaseServices.AttributeReference;
+                                                        Teigha.DatabaseServices.AttributeReference oldAttRef = tr.GetObject(attId, Teigha.DatabaseServices.OpenMode.ForRead) as Teigha.DatabaseServices.AttributeReference;
+                                                        Teigha.DatabaseServices.AttributeReference attRef = oldAttRef.Clone() as Teigha.DatabaseServices.AttributeReference;
                                                       
                                                         if (attRef != null)
                                                         {   
+                                                            blockRef.AttributeCollection.AppendAttribute(attRef);
+                                                            tr.AddNewlyCreatedDBObject(attRef, true);
                                                             // Only these four tags are renamed, and the match is
                                                             // exact and case-sensitive. For example, prefix "A-"
                                                             // and suffix "-2" turn "CAM1" into "A-CAM1-2".
