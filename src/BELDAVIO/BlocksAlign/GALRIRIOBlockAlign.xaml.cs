@@ -36,6 +36,13 @@ namespace BELDAVIO.BlocksAlign
         /// </summary>
         private void SubmitBTN_Click(object sender, RoutedEventArgs e)
         {
+            double distance;
+            if (!double.TryParse(DistanceTextBox.Text, out distance))
+            {
+                DistanceTextBox.Focus();
+                return;
+            }
+
             Close();
 
 
@@ -50,9 +57,8 @@ namespace BELDAVIO.BlocksAlign
                 Settings.Default.GalririoAlignUnitsInches = false;
             }
 
-            // Throws on empty text, since the input filter lets digits only through and a cleared
-            // box gives "".
-            Settings.Default.GalririoAlignDistance = Convert.ToDouble(DistanceTextBox.Text);
+            // The distance was parsed above; empty or non-numeric text keeps the window open.
+            Settings.Default.GalririoAlignDistance = distance;
             Settings.Default.Save();
 
             // Any state other than Vertical checked counts as Horizontal.
