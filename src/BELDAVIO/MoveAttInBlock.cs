@@ -38,6 +38,8 @@ namespace BELDAVIO
             opts.BasePoint = _pos;
             opts.UserInputControls = UserInputControls.NoZeroResponseAccepted;
             PromptPointResult res = prompts.AcquirePoint(opts);
+            if (res.Status != PromptStatus.OK)
+                return SamplerStatus.Cancel;
             // Reporting no change for a repeated point keeps Update from applying a zero move.
             if (_pos == res.Value)
                 return SamplerStatus.NoChange;
@@ -107,9 +109,14 @@ namespace BELDAVIO
                             ent2.TransformBy(ucs);
                             DisplacementJig jigger = new DisplacementJig(ent2, insEnt.PickedPoint);
                             PromptResult res = ed.Drag(jigger);
+                            if (res.Status != PromptStatus.OK)
+                            {
+                                tr.Abort();
+                                continue;
+                            }
                         }
-                        // Commits even when the drag is cancelled; whatever movement the jig has
-                        // already applied stays in the drawing.
+                        // Commits the completed move; a cancelled drag is aborted above, so the
+                        // attribute returns to its original position.
                         tr.Commit();
                         tr.Dispose();
                     }

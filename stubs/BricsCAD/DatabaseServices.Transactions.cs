@@ -52,7 +52,7 @@ namespace Teigha.DatabaseServices
             foreach (DBObject obj in written.Where(o => o.Database != null)) obj.Database.RaiseModified(obj);
         }
 
-        void Abort()
+        public void Abort()
         {
             Close();
             foreach (DBObject obj in Enumerable.Reverse(added).Where(o => o.Database != null)) obj.Database.Drop(obj);
