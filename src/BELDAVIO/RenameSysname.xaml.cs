@@ -32,6 +32,7 @@ namespace BELDAVIO
             InitializeComponent();
             SysnameTextBox.Text = ex_sysname;
             _check = check;
+            _quantity = "";
         }
         /// <summary>  
         /// Initializes a new instance of the <see cref="RenameSysname"/> class.  
@@ -65,8 +66,8 @@ namespace BELDAVIO
             int number = 1;
             try
             {
-                // A null quantity (first constructor) converts to 0, so the loop runs zero times
-                // and OK succeeds without any check.
+                // The two-argument constructor leaves the quantity empty, so Convert throws, the
+                // default of 1 stands and one name is checked.
                 number = Convert.ToInt32(_quantity);
             }
             catch (Exception)
