@@ -65,6 +65,7 @@ namespace BELDAVIO
         private void PossibleOptionsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Looks up by name; if two options share a name, the first one's comment is shown.
+            if (PossibleOptionsListBox.SelectedItem == null) { DescriptionTextBox.Text = string.Empty; return; }
             DescriptionTextBox.Text = _sol.Where(x => x.OptName == PossibleOptionsListBox.SelectedItem.ToString()).Select(x => x.Comment).FirstOrDefault();
         }   
 
