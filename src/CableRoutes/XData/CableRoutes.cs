@@ -53,9 +53,17 @@ namespace CableRoutes.XData
         public static CableRoute GetXData(string appName, Entity ent)
         {
             CableRoute cableTraceLocal = new CableRoute();
-            // This reads all of the entity's extended data, so the positions assume only this
-            // application's entries are present.
-            TypedValue[] typedValue = ent.XData.AsArray();
+            // This reads only this application's extended data, so the positions match SetXData.
+            TypedValue[] typedValue;
+            using (ResultBuffer rb = ent.GetXDataForApplication(appName))
+            {
+                if (rb == null)
+                {
+                    return cableTraceLocal;
+                }
+
+                typedValue = rb.AsArray();
+            }
             for (int i = 0; i < typedValue.Count(); i++)
             {
                 if (i == 1)
