@@ -58,8 +58,14 @@ namespace CableTraces.XData
         public static CableTrace GetXData(string appName, Entity ent)
         {
             CableTrace cableTrace = new CableTrace();
-            // XData is read from every application on the entity, not only appName.
-            TypedValue[] typedValue = ent.XData.AsArray();
+            // XData is read only for appName.
+            ResultBuffer rb = ent.GetXDataForApplication(appName);
+            if (rb == null)
+            {
+                return cableTrace;
+            }
+
+            TypedValue[] typedValue = rb.AsArray();
             for (int i = 0; i < typedValue.Count(); i++)
             {
                 if (i == 1)
