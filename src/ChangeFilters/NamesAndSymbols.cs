@@ -44,9 +44,14 @@ namespace ChangeFilters
                    
                     // The existence check uses the sanitized name, but the split uses the raw
                     // name, so the numeric suffix must survive after the last underscore. A name
-                    // with no underscore or a non-numeric tail makes Convert.ToInt32 throw.
+                    // with no underscore or a non-numeric tail is kept whole and numbered from 1.
                     string[] strarr = blockName.Split('_');
-                    int lastInteger = Convert.ToInt32(strarr[strarr.Count() - 1]);
+                    int lastInteger;
+                    if (!int.TryParse(strarr[strarr.Count() - 1], out lastInteger))
+                    {
+                        strarr = new[] { blockName, "0" };
+                        lastInteger = 0;
+                    }
                     lastInteger++;
                     // Every segment but the counter is kept, so "Rack_Main_3" becomes
                     // "Rack_Main_4"; the loop repeats until the sanitized form is free, giving the
