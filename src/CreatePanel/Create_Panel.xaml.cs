@@ -59,8 +59,15 @@ namespace CreatePanel
             else
             {
                 string PatchName = PatchName_TextBox.Text.ToString();
-                // Convert.ToInt32 throws on an empty box; the input filters block letters and
-                // spaces but do not stop the field from being cleared.
+                // An empty box is refused here: the input filters block letters and spaces but do
+                // not stop the field from being cleared.
+                int parsedValue;
+                if (!int.TryParse(StartNumber_TextBox.Text, out parsedValue) || !int.TryParse(Quantity_TextBox.Text, out parsedValue) || !int.TryParse(NumberOfUnits_TextBox.tbValue.Text, out parsedValue))
+                {
+                    MessageBox.Show("Please, enter a number.", "Attention!", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    Show();
+                    return;
+                }
                 int startNumber = Convert.ToInt32(StartNumber_TextBox.Text);
                 string ConnectorType = ConnectorType_TextBox.Text;
                 double RackWidth = getRackWidth();
@@ -140,6 +147,13 @@ namespace CreatePanel
                 else
                 {
                     string NameOfTerminationPanel = NameOfPanel_TextBox.Text.ToString();
+                    int parsedValue;
+                    if (!int.TryParse(StartNumber_Term_TextBox.Text, out parsedValue) || !int.TryParse(Units_Term.tbValue.Text, out parsedValue))
+                    {
+                        MessageBox.Show("Please, enter a number.", "Attention!", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        Show();
+                        return;
+                    }
                     var startNumber = Convert.ToInt32(StartNumber_Term_TextBox.Text);
 
                     double RackWidth = getRackWidthTerm();
@@ -503,12 +517,12 @@ namespace CreatePanel
             if (dialog1.ShowDialog() == true)
             {
                 string fileName1 = dialog1.FileName;
-                // The saved list is emptied and saved before the file is read, so if reading fails
-                // the saved list stays empty.
+                // The file is read before the saved list is emptied and saved, so if reading fails
+                // the saved list is kept.
+                string[] connFromTxt = File.ReadAllLines(fileName1);
+
                 Settings.Default.Connectors_collection = new System.Collections.Specialized.StringCollection { };
                 Settings.Default.Save();
-
-                string[] connFromTxt = File.ReadAllLines(fileName1);
 
                 // Every line is added as it is, blank lines included.
                 foreach (string conn1 in connFromTxt.ToList())
@@ -539,6 +553,13 @@ namespace CreatePanel
             else
             {
                 string NameOfTerminationPanel = NameOfPanel_TextBox.Text.ToString();
+                int parsedValue;
+                if (!int.TryParse(StartNumber_Term_TextBox.Text, out parsedValue) || !int.TryParse(Units_Term.tbValue.Text, out parsedValue))
+                {
+                    MessageBox.Show("Please, enter a number.", "Attention!", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    Show();
+                    return;
+                }
                 var startNumber = Convert.ToInt32(StartNumber_Term_TextBox.Text);
 
                 double RackWidth = getRackWidthTerm();
