@@ -98,8 +98,9 @@ namespace CreatePanel
                             }
                             // rvs counts matched tags, so exactly 7 means every slot was filled
                             // once; a block with a repeated tag or a missing one skips the flip.
-                            if (this.rvs == 7 && this.tagInfo[0, 0] == "TERMNAME")
+                            if (this.rvs == 7 && locAttribRef != null && this.tagInfo[0, 0] == "TERMNAME")
                             {
+                                ent2.UpgradeOpen();
                                 ObjectId btrId = ent2.BlockTableRecord;
                                 BlockTableRecord btr = (BlockTableRecord)trns.GetObject(btrId, OpenMode.ForWrite);
                                 List<MTextData> textList = new List<MTextData>();
@@ -245,8 +246,9 @@ namespace CreatePanel
                                     }
                                 }
                             }
-                            if (rvs == 7 && this.tagInfo[0, 0] == "PATCHNAME")
+                            if (rvs == 7 && locAttribRef != null && this.tagInfo[0, 0] == "PATCHNAME")
                             {
+                                ent2.UpgradeOpen();
                                 ObjectId btrId = ent2.BlockTableRecord;
                                 BlockTableRecord btr = (BlockTableRecord)trns.GetObject(btrId, OpenMode.ForWrite);
                                 List<MTextData> textList = new List<MTextData>();
