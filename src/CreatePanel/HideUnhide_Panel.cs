@@ -44,6 +44,7 @@ namespace CreatePanel
                                 attRef_temp = obj as AttributeReference;
                                 if (attRef_temp.Tag.Equals("TERMNAME") || attRef_temp.Tag.Equals("PATCHNAME"))
                                 {
+                                    attRef_temp.UpgradeOpen();
                                     if (attRef_temp.Visible)
                                     {
                                         attRef_temp.Visible = false;
