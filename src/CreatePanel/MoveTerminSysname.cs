@@ -44,10 +44,14 @@ namespace CreatePanel
                                 // is.
                                 ent2.TransformBy(ucs);
                                 DisplacementJig entJig = new DisplacementJig(ent2, acSSPrompt.PickedPoint);
-                                // The drag result is not checked and the transaction is always
-                                // committed, so a cancelled drag keeps any displacement already
-                                // applied by Update.
+                                // A drag that does not end with OK aborts the transaction, which
+                                // undoes any displacement already applied by Update.
                                 PromptResult pr = ed.Drag(entJig);
+                                if (pr.Status != PromptStatus.OK)
+                                {
+                                    acTrans.Abort();
+                                    return;
+                                }
                             }
                         }
                         acTrans.Commit();
@@ -89,6 +93,11 @@ namespace CreatePanel
                                 ent2.TransformBy(ucs);
                                 DisplacementJig entJig = new DisplacementJig(ent2, acSSPrompt.PickedPoint);
                                 PromptResult pr = ed.Drag(entJig);
+                                if (pr.Status != PromptStatus.OK)
+                                {
+                                    acTrans.Abort();
+                                    return;
+                                }
                             }
                         }
                         acTrans.Commit();
@@ -132,6 +141,8 @@ namespace CreatePanel
             jo.BasePoint = _pos;
             jo.UserInputControls = UserInputControls.NoZeroResponseAccepted;
             PromptPointResult ppr = prompts.AcquirePoint(jo);
+            if (ppr.Status != PromptStatus.OK)
+                return SamplerStatus.Cancel;
             // Returning NoChange for a repeated point avoids a zero-length update and a redraw.
             if (_pos == ppr.Value)
                 return SamplerStatus.NoChange;
