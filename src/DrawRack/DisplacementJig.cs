@@ -41,6 +41,8 @@ namespace DrawRack
             jigOpts.UserInputControls = UserInputControls.NoZeroResponseAccepted;
 
             PromptPointResult res = prompts.AcquirePoint(jigOpts);
+            if (res.Status != PromptStatus.OK)
+                return SamplerStatus.Cancel;
 
             // An unchanged point skips Update and avoids redrawing.
             if (_pos == res.Value)
