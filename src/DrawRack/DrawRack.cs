@@ -331,6 +331,9 @@ namespace DrawRack
             var doc = Application.DocumentManager.MdiActiveDocument;
             if (doc == null)
                 return;
+            double checkedDepth;
+            if (!double.TryParse(RackDepth_Textbox.Text, out checkedDepth))
+                return;
             // The form is TopMost, so it is hidden while the view is drawn and shown again
             // afterwards.
             Hide();
@@ -389,6 +392,9 @@ namespace DrawRack
             var doc = Application.DocumentManager.MdiActiveDocument;
             if (doc == null)
                 return;
+            double checkedDepth;
+            if (!double.TryParse(RackDepth_Textbox.Text, out checkedDepth))
+                return;
             Hide();
             bool isInches = inches_RBTN.Checked;
             string NameOfRack = RackName_Textbox.Text;
@@ -435,6 +441,9 @@ namespace DrawRack
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             if (doc == null)
+                return;
+            double checkedDepth;
+            if (!double.TryParse(RackDepth_Textbox.Text, out checkedDepth))
                 return;
             Hide();
             bool isInches = inches_RBTN.Checked;
