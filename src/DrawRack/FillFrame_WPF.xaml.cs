@@ -233,8 +233,13 @@ namespace DrawRack
         {
             CB_Row.Items.Clear();
             CB_Slot.Items.Clear();
-            // Clearing and refilling here relies on a frame always being selected; deselecting
-            // would make SelectedItem null.
+            // Deselecting leaves SelectedItem null; the combo boxes then stay empty and Add is
+            // disabled.
+            if (ListOfFrames_Listbox.SelectedItem == null)
+            {
+                Add.IsEnabled = false;
+                return;
+            }
             string frameName = ListOfFrames_Listbox.SelectedItem.ToString();
             int frameRows = 1;
             int frameSlots = 1;
@@ -261,12 +266,8 @@ namespace DrawRack
             }
             CB_Row.SelectedIndex = 0;
             CB_Slot.SelectedIndex = 0;
-            // With an empty combo box, Text is empty and Convert.ToInt16 throws, so Add stays
-            // disabled only when the conversion succeeds with a value of zero or less.
-            if (Convert.ToInt16(CB_Row.Text) > 0 && Convert.ToInt16(CB_Slot.Text) > 0)
-            {
-                Add.IsEnabled = true;
-            }
+            // Add is enabled only when the frame has at least one row and one slot.
+            Add.IsEnabled = frameRows > 0 && frameSlots > 0;
         }
     }
 }
