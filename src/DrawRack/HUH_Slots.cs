@@ -44,6 +44,7 @@ namespace DrawRack
                 {
                     using (Transaction acTrans = acDoc.TransactionManager.StartTransaction())
                     {
+                        HashSet<ObjectId> toggledDefs = new HashSet<ObjectId>();
                         // Cycle through the objects in the collection
                         foreach (ObjectId acObjId in acObjIdColl)
                         {
@@ -69,13 +70,13 @@ namespace DrawRack
 
                                 List<AttributeDefinition> attributeDefinitionList = new List<AttributeDefinition>();
                                 int attributeCount = 0; // count of Slot and Row attributes in the block 
-                                // A block picked twice through two references is toggled twice,
-                                // ending up back in its previous state.
+                                // A block picked through several references is toggled only once.
+                                bool firstVisit = toggledDefs.Add(blockTableRecordId);
                                 foreach (var attDefId in blkTblRec)
                                 {
 
 
-                                    if (attDefId.ObjectClass.Name == "AcDbAttributeDefinition")
+                                    if (firstVisit && attDefId.ObjectClass.Name == "AcDbAttributeDefinition")
                                     {
                                         AttributeDefinition attribute = acTrans.GetObject(attDefId, OpenMode.ForWrite) as AttributeDefinition;
 
