@@ -119,7 +119,7 @@ namespace DrawRack
             string NameOfRack1 = RackName_Textbox.Text;
             #endregion
 
-            double Quantity = Convert.ToDouble(Quantity_Textbox.Text);
+            if (!double.TryParse(Quantity_Textbox.Text, out double Quantity)) { Show(); return; }
 
             // Глубина стойки (шаг установки держателей крепления
             string RackDepth = RackDepth_Textbox.Text;
@@ -127,7 +127,8 @@ namespace DrawRack
             // dividing by 10 and rounding to whole units gives the drawing depth, so 30 inches
             // becomes 762.0, then 76.2, then 76.
             string rd_inch = mmToInches();
-            double RDINCHES = Math.Round(Convert.ToDouble(rd_inch) / 10, 0);
+            if (!double.TryParse(rd_inch, out double RDValue)) { Show(); return; }
+            double RDINCHES = Math.Round(RDValue / 10, 0);
 
             // 48.3 is the front width of a full rack; the half rack uses 25.4.
             if (FullRack_Radio.IsChecked.GetValueOrDefault())
@@ -184,12 +185,13 @@ namespace DrawRack
             // Имя Стойки!!!
             string NameOfRack1 = RackName_Textbox.Text;
 
-            double Quantity = Convert.ToDouble(Quantity_Textbox.Text);
+            if (!double.TryParse(Quantity_Textbox.Text, out double Quantity)) { Show(); return; }
 
             // Глубина стойки (шаг установки держателей крепления
             string RackDepth = RackDepth_Textbox.Text;
             string rd_inch = mmToInches();
-            double RDINCHES = Math.Round(Convert.ToDouble(rd_inch) / 10, 0);
+            if (!double.TryParse(rd_inch, out double RDValue)) { Show(); return; }
+            double RDINCHES = Math.Round(RDValue / 10, 0);
             #endregion
             
             if (RackName_CheckBox.IsChecked.GetValueOrDefault())
@@ -235,12 +237,13 @@ namespace DrawRack
             // Имя Стойки!!!
             string NameOfRack1 = RackName_Textbox.Text;
 
-            double Quantity = Convert.ToDouble(Quantity_Textbox.Text);
+            if (!double.TryParse(Quantity_Textbox.Text, out double Quantity)) { Show(); return; }
 
             // Глубина стойки (шаг установки держателей крепления
             string RackDepth = RackDepth_Textbox.Text;
             string rd_inch = mmToInches();
-            double RDINCHES = Math.Round(Convert.ToDouble(rd_inch) / 10, 0);
+            if (!double.TryParse(rd_inch, out double RDValue)) { Show(); return; }
+            double RDINCHES = Math.Round(RDValue / 10, 0);
 
             // RackWidth is static, so the last choice made here or in Front_Click is kept for
             // later drawings.
@@ -290,10 +293,10 @@ namespace DrawRack
 
             // In inch mode the typed value is converted by 25.4 and rounded to one decimal; in
             // millimetre mode the text is returned unchanged, so an empty box gives an empty
-            // string.
+            // string in either mode.
             if (inches_RBTN.IsChecked.GetValueOrDefault())
             {
-                RDInches = Math.Round((Convert.ToDouble(RackDepth_Textbox.Text) * 25.4), 1).ToString();    // if it's real inches
+                RDInches = double.TryParse(RackDepth_Textbox.Text, out double inches) ? Math.Round(inches * 25.4, 1).ToString() : "";    // if it's real inches
             }
             else
             {
