@@ -257,7 +257,7 @@ namespace GetRackInfoFinal
             string Location2 = "";
             // Every comparison opens two fresh transactions to reread LOCATION, so the cost is
             // quadratic in database reads. A block without a LOCATION attribute keeps "" and then
-            // fails at the split index.
+            // sorts with an empty position.
             for (int j = DistinctList.Count() - 1; j >= 0; j--)
             {
                 for (int i = 0; i <= j; i++)
@@ -298,14 +298,14 @@ namespace GetRackInfoFinal
                     string[] LocationSplit1 = Location1.Split(',');
                     string[] LocationSplit2 = Location2.Split(',');
 
-                    string LocationSecondPart1 = LocationSplit1[1];
-                    string LocationSecondPart2 = LocationSplit2[1];
+                    string LocationSecondPart1 = LocationSplit1.Length > 1 ? LocationSplit1[1] : "";
+                    string LocationSecondPart2 = LocationSplit2.Length > 1 ? LocationSplit2[1] : "";
 
                     string[] LocationSecondPartSplit1 = LocationSecondPart1.Split(' ');
                     string[] LocationSecondPartSplit2 = LocationSecondPart2.Split(' ');
 
-                    string LocationThirdPart1 = LocationSecondPartSplit1[2];
-                    string LocationThirdPart2 = LocationSecondPartSplit2[2];
+                    string LocationThirdPart1 = LocationSecondPartSplit1.Length > 2 ? LocationSecondPartSplit1[2] : "";
+                    string LocationThirdPart2 = LocationSecondPartSplit2.Length > 2 ? LocationSecondPartSplit2[2] : "";
                     // Pads single-character positions to two characters so the ordinal comparison
                     // orders them by number. Without this, "9" would compare above "10"; with it,
                     // "09" compares below "10".
@@ -316,7 +316,7 @@ namespace GetRackInfoFinal
                     // empty entry when it starts with a space, so index 2 is its third token. For
                     // example, "R1, U 7" gives " U 7", then ["", "U", "7"], then "7". Any LOCATION
                     // without a comma, or with fewer than three space-separated tokens after it,
-                    // throws IndexOutOfRangeException.
+                    // gets an empty position.
                     int compare = string.Compare(LocationThirdPart1, 0, LocationThirdPart2, 0, 20);
 
                     // Location1 is from index j and Location2 from index i. A swap happens when
