@@ -188,15 +188,18 @@ namespace MarkCables
             {
                 foreach (SelectedObject id in selected)
                 {
+                    // A marker erased for an earlier line of this panel is passed over.
+                    if (id.ObjectId.IsErased) continue;
                     Entity ent = tr.GetObject(id.ObjectId, OpenMode.ForRead) as Entity;
                     if (ent is Circle)
                     {
                         Circle circ = (Circle)ent;
                         // For panels the marker sits at the midpoint of the line's Y values at its
-                        // start X. This is the same point FindIntersection returns for a 20-entity
-                        // panel.
+                        // start X, or at the line's end point. These are the points FindIntersection
+                        // returns for 20-entity and for 13- or 22-entity panels.
                         Point3d pnt = new Point3d(ln.StartPoint.X, (ln.StartPoint.Y + ln.EndPoint.Y) / 2, 0);
-                        if (pnt.TransformBy(ucs2wcs) == circ.Center)
+                        Point3d endPnt = new Point3d(ln.EndPoint.X, ln.EndPoint.Y, 0);
+                        if (pnt.TransformBy(ucs2wcs) == circ.Center || endPnt.TransformBy(ucs2wcs) == circ.Center)
                         {
                             circ.UpgradeOpen();
                             circ.Erase();
@@ -225,7 +228,7 @@ namespace MarkCables
                 if (StaticGeometry.IsPointInsideExtends3d(FindIntersection(dbObjCol, ln, "Device").TransformBy(ucs2wcs), ext) 
                     && Math.Round(ln.Length,2) == Math.Round(d,2))
                 {
-                    DrawCircle(ln.EndPoint.TransformBy(ucs2wcs), Red, Green, tr, ms, list, ln);
+                    DrawCircle(FindIntersection(dbObjCol, ln, "Device").TransformBy(ucs2wcs), Red, Green, tr, ms, list, ln);
                 }
             }
             if (_panel)
@@ -432,11 +435,17 @@ namespace MarkCables
                 BlockTableRecord acBlkTblRec = acTrans.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                 Polyline plineMain = (Polyline)acTrans.GetObject(mainPlineId, OpenMode.ForWrite);
                 SortCircles(acTrans);
+                if (_firstSideCircles.Count == 0 || _secondSideCircles.Count == 0)
+                {
+                    plineMain.Erase();
+                    acTrans.Commit();
+                    return;
+                }
                 // The main guide line is oriented so that it starts at the first side. Its start X
-                // is compared with the X of the topmost first-side marker, and when they differ
-                // the line is reversed before any vertex is read.
+                // and end X are compared with the X of the topmost first-side marker, and when the
+                // end is nearer the line is reversed before any vertex is read.
                 Circle tmp = acTrans.GetObject(_firstSideCircles.ElementAt(0).ObjId, OpenMode.ForRead) as Circle;
-                if (plineMain.StartPoint.X != tmp.Center.X)
+                if (Math.Abs(plineMain.StartPoint.X - tmp.Center.X) > Math.Abs(plineMain.EndPoint.X - tmp.Center.X))
                 {
                     PolylineReverse.ReversePolylineDirection(plineMain);
                 }
@@ -707,8 +716,7 @@ namespace MarkCables
         {
             foreach (ObjectId id in _firstSide)
             {
-                // A first-side id that no longer opens as a Circle ends the whole sort early. The
-                // second side is then neither collected nor sorted.
+                // A first-side id that no longer opens as a Circle is skipped.
                 try
                 {
                     Circle circ = tr.GetObject(id, OpenMode.ForRead) as Circle;
@@ -719,7 +727,7 @@ namespace MarkCables
                 }
                 catch
                 {
-                    return;
+                    continue;
                 }
             }
             foreach (ObjectId id in _secondSide)
