@@ -638,6 +638,8 @@ namespace Scheme_Manager
             panel1.Height = _canvasDeviceHeight + 100;
 
 
+            panel1.Paint -= new PaintEventHandler(panel1_Paint);
+            panel1.Scroll -= new ScrollEventHandler(panel1_Scroll);
             panel1.Paint += new PaintEventHandler(panel1_Paint);
             panel1.Scroll += new ScrollEventHandler(panel1_Scroll);
             panel1.Refresh();
@@ -924,7 +926,7 @@ namespace Scheme_Manager
                     // expected to fill.
                     if (_dv.SoftOptions.Contains("Yes"))
                     {
-                        if (count_blocks == 0 && count_devices == 0)
+                        if ((count_blocks == 0 && count_devices == 0) || ToList.lb_so_temp == null)
                         {
                             Options_form(manufacturer, model, acBlkTblRec, tr, acBlkRefR, Database);
                         }
@@ -946,9 +948,10 @@ namespace Scheme_Manager
 
                     // Extra power from the hard options is added only once. _dv is the shared main
                     // device, so every later block and device already shows the summed value.
-                    if (count_blocks == 0 && count_devices == 0)
+                    if (full_power != 0)
                     {
                         _dv.Power = _dv.Power + full_power;
+                        full_power = 0;
                     }
 
                     AttributeAdd addPower = new AttributeAdd(attPower, 2, "POWER", _dv.Power.ToString() + " W", "Comment",
