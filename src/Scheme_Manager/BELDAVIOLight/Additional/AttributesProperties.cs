@@ -206,12 +206,12 @@ namespace Scheme_Manager.BELDAVIOLight.Additional
                 rvs2_temp = false;
                 rvs3_temp = false;
                 rvs4_temp = false;
+                attRef_SYS = null;
 
                 foreach (ObjectId dbObjId in attCol)
                 {
-                    // Opened for read, yet SetNewComm assigns to these objects; the caller's
-                    // transaction must permit that.
-                    DBObject dbObj = tr.GetObject(dbObjId, OpenMode.ForRead);
+                    // Opened for write, since SetNewComm assigns to these objects.
+                    DBObject dbObj = tr.GetObject(dbObjId, OpenMode.ForWrite);
                     AttributeReference obj = dbObj as AttributeReference;
 
                     if (obj.Tag.Equals("POWER"))
@@ -242,10 +242,9 @@ namespace Scheme_Manager.BELDAVIOLight.Additional
                         rvs4_temp = true;
                     }
                 }
-                // Rearranges only when POWER, LOCATION and IP are all present and RACK is absent.
-                // SYSNAME is not checked, so its reference and Y slot may still hold data from an
-                // earlier symbol.
-                if (rvs1_temp && rvs2_temp && rvs3_temp && !rvs4_temp)
+                // Rearranges only when SYSNAME, POWER, LOCATION and IP are all present and RACK is
+                // absent.
+                if (attRef_SYS != null && rvs1_temp && rvs2_temp && rvs3_temp && !rvs4_temp)
                 {
                     // Highest Y first, e.g. {10, 7, 4, 1} stays {10, 7, 4, 1} and becomes slots
                     // 0..3 from top to bottom.
