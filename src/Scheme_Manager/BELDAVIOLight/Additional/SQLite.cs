@@ -26,12 +26,12 @@ namespace Scheme_Manager.BELDAVIOLight.Additional
                 using (SQLiteCommand command = connection.CreateCommand())
                 {
                     // Columns are joined with '?' into one scalar so one value carries the whole
-                    // row; a '?' inside a field shifts every later field. A NULL column makes the
-                    // joined string NULL.
-                    command.CommandText = "SELECT Manuf || '?' || Mod || '?' || Sysname || '?' || INs || '?' || OUTs || '?' || Power || '?' || Options || '?' || Type || '?' || Options_Hard || '?' || User || '?' || Comment FROM '" + table.Replace("'", "''") + "' WHERE upper(Model) = @model";
+                    // row; a '?' inside a field shifts every later field. A NULL column is read as
+                    // an empty field.
+                    command.CommandText = "SELECT ifnull(Manuf, '') || '?' || ifnull(Mod, '') || '?' || ifnull(Sysname, '') || '?' || ifnull(INs, '') || '?' || ifnull(OUTs, '') || '?' || ifnull(Power, '') || '?' || ifnull(Options, '') || '?' || ifnull(Type, '') || '?' || ifnull(Options_Hard, '') || '?' || ifnull(User, '') || '?' || ifnull(Comment, '') FROM '" + table.Replace("'", "''") + "' WHERE upper(Model) = @model";
                     command.Parameters.AddWithValue("@model", model.ToUpper());
                     command.CommandType = CommandType.Text;
-                    // No matching row, or a NULL column, gives null here and throws.
+                    // No matching row gives null here and throws.
                     string command_result = command.ExecuteScalar().ToString();
                     command.ExecuteNonQuery();
 
