@@ -11,7 +11,7 @@ namespace Scheme_Manager.EquipmentList
             if (object.ReferenceEquals(this, other)) return true;
             // Both PanelName and ConnectorsList take part in equality, matching the two fields
             // hashed below.
-            return this.PanelName.Equals(other.PanelName) && this.ConnectorsList.Equals(other.ConnectorsList);
+            return string.Equals(this.PanelName, other.PanelName) && string.Equals(this.ConnectorsList, other.ConnectorsList);
         }
 
         public override int GetHashCode()
