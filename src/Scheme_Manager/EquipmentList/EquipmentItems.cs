@@ -20,7 +20,7 @@ namespace Scheme_Manager.EquipmentList
             // Equality compares Type, Sysname, Manufacturer, Model, Power, Location and IP;
             // Number, Description and Quantity are ignored, so items differing only in those count
             // as duplicates.
-            return Type.Equals(other.Type) && Sysname.Equals(other.Sysname) && Manufacturer.Equals(other.Manufacturer) && Model.Equals(other.Model) && Power.Equals(other.Power) && Location.Equals(other.Location) && IP.Equals(other.IP);
+            return string.Equals(Type, other.Type) && string.Equals(Sysname, other.Sysname) && string.Equals(Manufacturer, other.Manufacturer) && string.Equals(Model, other.Model) && string.Equals(Power, other.Power) && string.Equals(Location, other.Location) && string.Equals(IP, other.IP);
         }
 
         /// <summary>
