@@ -87,13 +87,13 @@ namespace Scheme_Manager
                 {
                     // Comment and Counter_Options come back joined by '?'. They fill the
                     // description box and the "Can not be used with" box.
-                    cmd.CommandText = "select Comment || '?' || Counter_Options from Options_Hard WHERE upper(OptName) =  @optName AND upper(Model) = @model";
+                    cmd.CommandText = "select ifnull(Comment, '') || '?' || ifnull(Counter_Options, '') from Options_Hard WHERE upper(OptName) =  @optName AND upper(Model) = @model";
                     cmd.CommandType = CommandType.Text;
                     cmd.Parameters.AddWithValue("@optName", fullstring.ToUpper());
                     cmd.Parameters.AddWithValue("@model", model_opt.ToUpper());
                     string str_net = cmd.ExecuteScalar().ToString();
                     cmd.ExecuteNonQuery();
-                    string[] str_net1 = str_net.Split('?');
+                    string[] str_net1 = { str_net.Substring(0, str_net.LastIndexOf('?')), str_net.Substring(str_net.LastIndexOf('?') + 1) };
                     textBox1.Text = str_net1[0];
                     textBox2.Text = str_net1[1];
                 }
@@ -147,6 +147,10 @@ namespace Scheme_Manager
         {
             bool addORno = false;
             List<string> list_parts;
+            if (listBox1.SelectedItem == null || fullstring == null)
+            {
+                return;
+            }
             using (var DBcon1 = new SQLiteConnection("Data Source=C:\\Users\\Public\\SharedLibrary\\" + Database1 + ".xml;Version=3"))
             {
                 DBcon1.Open();
