@@ -292,9 +292,10 @@ namespace Scheme_Manager
                                     }
 
                                     // This removes the trailing space that the loop leaves. When
-                                    // the model has a single word, newModel is empty and
-                                    // Remove(-1) throws; the catch below then ends the whole scan.
-                                    newModel = newModel.Remove(newModel.Length - 1);
+                                    // the model has a single word, newModel is empty and is
+                                    // kept empty.
+                                    if (newModel.Length > 0)
+                                        newModel = newModel.Remove(newModel.Length - 1);
                                     d.ParentModel = newModel;
                                     d.Manufacturer = _fullModel.Split(' ').ElementAt(0);
                                     d.OptionName = attRef.TextString;
@@ -315,7 +316,8 @@ namespace Scheme_Manager
                                         newModel += parts.ElementAt(i) + " ";
                                     }
 
-                                    newModel = newModel.Remove(newModel.Length - 1);
+                                    if (newModel.Length > 0)
+                                        newModel = newModel.Remove(newModel.Length - 1);
                                     d.ParentModel = newModel;
                                     d.Manufacturer = _fullModel.Split(' ').ElementAt(0);
                                     d.OptionName = attRef.TextString;
@@ -335,7 +337,8 @@ namespace Scheme_Manager
                                 newModel += parts.ElementAt(i) + " ";
                             }
 
-                            newModel = newModel.Remove(newModel.Length - 1);
+                            if (newModel.Length > 0)
+                                newModel = newModel.Remove(newModel.Length - 1);
 
                             EquipmentList.EquipmentItems eq = AddEquipmentItemToList("Device", _sysname, _fullModel.Split(' ').ElementAt(0), newModel, _location, _power, _ip, "1", true);
                             result.Add(eq);
@@ -774,6 +777,8 @@ namespace Scheme_Manager
             Editor ed = document.Editor;
             UnSubscribeToDoc(db);
 
+            try
+            {
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 BlockTable bt;
@@ -817,7 +822,11 @@ namespace Scheme_Manager
                 }
                 tr.Commit();
             }
-            SubscribeToDoc(db);
+            }
+            finally
+            {
+                SubscribeToDoc(db);
+            }
             return result;
         }
 
