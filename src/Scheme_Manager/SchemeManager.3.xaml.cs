@@ -532,7 +532,7 @@ namespace Scheme_Manager
                             {
                                 // Each block reference is opened for write whether or not it
                                 // matches, so XData can be set without upgrading.
-                                BlockReference bref = (BlockReference)acTrans.GetObject(btrId, OpenMode.ForWrite);
+                                BlockReference bref = (BlockReference)acTrans.GetObject(btrId, OpenMode.ForWrite, false, true);
 
                                 foreach(ObjectId attr in bref.AttributeCollection)
                                 {
