@@ -372,9 +372,17 @@ namespace Scheme_Manager
 
             acDoc = Application.DocumentManager.MdiActiveDocument;
             if (acDoc == null) return; //If there are no open drawings -> return 
-            // Unlike the other attribute handlers, this one always reads from the active drawing's
-            // folder and ignores the separate-file setting.
-            string path = Attributes.Static.ProjectAttributesMethods.GetActiveFilePath(acDoc.Database);
+            // Like the other attribute handlers, this one reads from the separate attributes file's
+            // folder when that option is on, and from the active drawing's folder otherwise.
+            string path = string.Empty;
+            if (Settings.Default.UseAnotherProjectAttribute && !string.IsNullOrEmpty(Settings.Default.ProjectAttributesPath) && File.Exists(Settings.Default.ProjectAttributesPath))
+            {
+                path = System.IO.Path.GetDirectoryName(Settings.Default.ProjectAttributesPath);
+            }
+            else
+            {
+                path = Attributes.Static.ProjectAttributesMethods.GetActiveFilePath(acDoc.Database);
+            }
             Attributes.GUI.AttributesToExport attributesToExport = new Attributes.GUI.AttributesToExport(path);
             attributesToExport.ShowDialog();
 
