@@ -277,14 +277,14 @@ namespace Scheme_Manager
                         if (cableNamePairBuffer != null)
                         {
                             // The distance between vertices 2 and 3 tells the label shapes apart.
-                            // Exactly 1.5 is taken as an arrow, compared with ==, so a segment of
-                            // 1.4999 falls through to the X comparisons below. The polyline must
-                            // have at least five vertices (indices 0 to 4), or GetPoint2dAt
+                            // A length of 1.5, within 1e-6, is taken as an arrow. Other lengths
+                            // fall through to the X comparisons below. The polyline must have at
+                            // least five vertices (indices 0 to 4), or GetPoint2dAt
                             // throws.
                             double length = newCableLine.GetPoint2dAt(2).GetDistanceTo(newCableLine.GetPoint2dAt(3));
                             string type = "";
 
-                            if (length == 1.5)
+                            if (Math.Abs(length - 1.5) < 1e-6)
                             {
                                 type = "Arrow";
                             }
