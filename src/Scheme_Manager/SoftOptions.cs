@@ -95,28 +95,24 @@ namespace Scheme_Manager
                 using (var cmd = con.CreateCommand())
                 {
 
-                    // Comment and Counter_Options come back as one string joined by '?', so a '?'
-                    // inside either column shifts the split and puts the wrong text in the two
-                    // boxes.
-                    cmd.CommandText = "select Comment || '?' || Counter_Options from Options WHERE upper(OptName) =  @optName AND upper(Model) = @model";
+                    // Comment and Counter_Options come back as one string joined by '?', and it is
+                    // split at the last '?', so a '?' inside Comment stays in the comment.
+                    cmd.CommandText = "select ifnull(Comment, '') || '?' || ifnull(Counter_Options, '') from Options WHERE upper(OptName) =  @optName AND upper(Model) = @model";
                     cmd.Parameters.AddWithValue("@optName", fullstring.ToUpper());
                     cmd.Parameters.AddWithValue("@model", model_opt.ToUpper());
 
                     cmd.CommandType = CommandType.Text;
 
-                    // ExecuteScalar returns null when no row matches the option and model, and
-                    // ToString then throws; a NULL column concatenates to NULL in SQLite, so the
-                    // same happens.
-                    string combine = cmd.ExecuteScalar().ToString();
+                    // A NULL column is read as empty text, and when no row matches the option and
+                    // model both pieces are empty.
+                    string combine = (cmd.ExecuteScalar() ?? "?").ToString();
 
                     // This runs the same SELECT a second time and its result is discarded; the
                     // values shown come only from the ExecuteScalar above.
                     cmd.ExecuteNonQuery();
 
 
-                    // A Comment holding no '?' leaves a single element, so words[1] throws; only
-                    // the first two pieces are ever shown.
-                    string[] words = combine.Split('?');
+                    string[] words = { combine.Substring(0, combine.LastIndexOf('?')), combine.Substring(combine.LastIndexOf('?') + 1) };
 
                     Option_info.Text = words[0];
                     textBox2.Text = words[1];
@@ -197,6 +193,11 @@ namespace Scheme_Manager
             string[] counter_options;
             List<string> counter_options_list = null;
             bool flag_can_not_be_together = false;
+
+            if (listBox1.SelectedItem == null || fullstring == null)
+            {
+                return;
+            }
 
 
             using (var con = new SQLiteConnection("Data Source=C:\\Users\\Public\\SharedLibrary\\" + Database1 + ".xml;Version=3"))
