@@ -21,8 +21,9 @@ namespace ZenraRia.Additional
     {
 
         /// <summary>
-        /// Returns quietly if there is no active document or the user cancels either pick; nothing
-        /// is written to the drawing in those cases.
+        /// Returns quietly if there is no active document or the user cancels either pick, and with
+        /// a message when either end lies at no device block; nothing is written to the drawing in
+        /// those cases.
         /// </summary>
         public static void MarkCables(string cableName, string side)
         {
@@ -102,9 +103,15 @@ namespace ZenraRia.Additional
                 BlockReference big1 = GetNearestBlocks(pl, out point1, out config1, out m_BlockRef1ObjId);
                 BlockReference big2 = GetNearestBlocks(pl2, out point2, out config2, out m_BlockRef2ObjId);
 
+                if (m_BlockRef1ObjId.IsNull || m_BlockRef2ObjId.IsNull)
+                {
+                    ed.WriteMessage("\nNo device block found at a cable end.");
+                    return;
+                }
+
 
                 // The label goes 2 units above the cable end, and 5 units right of it for ends A
-                // and D or 13 units left for B, C or when no block was found. For an end at X=100
+                // and D or 13 units left for B and C. For an end at X=100
                 // this gives X=105 or X=87.
                 int offset = 0;
                 int offsety = 2;
@@ -132,8 +139,7 @@ namespace ZenraRia.Additional
                 ObjectId textid2 = StaticGeometry.AddMText(new Point3d(point2.X + offset, point2.Y + offsety, 0), cableName, ts, btr);
 
 
-                // These are reopened ForWrite from the returned ids; an end with no matching block
-                // leaves its id empty.
+                // These are reopened ForWrite from the returned ids.
                 big1 = ts.GetObject(m_BlockRef1ObjId, Teigha.DatabaseServices.OpenMode.ForWrite) as BlockReference;
                 big2 = ts.GetObject(m_BlockRef2ObjId, Teigha.DatabaseServices.OpenMode.ForWrite) as BlockReference;
 
