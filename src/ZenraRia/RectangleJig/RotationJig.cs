@@ -34,6 +34,7 @@ namespace ZenraRia.RectangleJig
             else
             {
                 rotation = promptDoubleResult.Value;
+                Rotation = rotation;
                 return SamplerStatus.OK;
             }
         }
