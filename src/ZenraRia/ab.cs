@@ -127,8 +127,7 @@ namespace ZenraRia
                             {
                                 cirle.UpgradeOpen();
                                 cirle.Erase();
-                                // The id is dropped from the side list only on the device path.
-                                // The panel path erases the marker but leaves its id in the list.
+                                // The id is dropped from the side list as well.
                                 list.Remove(cirle.ObjectId);
                                 pass = false;
                                 break;
@@ -148,6 +147,8 @@ namespace ZenraRia
             {
                 foreach (SelectedObject selOb in selected)
                 {
+                    // A marker erased for an earlier line of this panel is passed over.
+                    if (selOb.ObjectId.IsErased) continue;
                     Entity ent = tr.GetObject(selOb.ObjectId, OpenMode.ForRead) as Entity;
                     if (ent is Teigha.DatabaseServices.Circle)
                     {
@@ -159,6 +160,7 @@ namespace ZenraRia
                         {
                             cirle.UpgradeOpen();
                             cirle.Erase();
+                            list.Remove(cirle.ObjectId);
                             pass = false;
                             break;
                         }
@@ -185,7 +187,7 @@ namespace ZenraRia
                 // tested against the window like any other.
                 if (StaticGeometry.IsPointInsideExtends3d(FindIntersection(dbObjCol, ln, "Device").TransformBy(ucs2wcs), ext) && Math.Round(ln.Length,2) == Math.Round(multiplierForCircle,2))
                 {
-                    DrawCircle(ln.EndPoint.TransformBy(ucs2wcs), Red, Green, tr, ms, list, ln);
+                    DrawCircle(FindIntersection(dbObjCol, ln, "Device").TransformBy(ucs2wcs), Red, Green, tr, ms, list, ln);
                 }
             }
             if (_panel)
@@ -406,10 +408,11 @@ namespace ZenraRia
                 }
                 else
                 {
-                    // With break lines the larger count is used. A missing index on the shorter
+                    // With break lines the larger count is used, or none when a side has no
+                    // markers. A missing index on the shorter
                     // side makes ElementAt throw, and the catch then reuses that side's top
                     // marker, so several lines fan out from it.
-                    numerOfElements = _firstSideCircles.Count > _secondSideCircles.Count ? _firstSideCircles.Count : _secondSideCircles.Count;
+                    numerOfElements = (_firstSideCircles.Count == 0 || _secondSideCircles.Count == 0) ? 0 : (_firstSideCircles.Count > _secondSideCircles.Count ? _firstSideCircles.Count : _secondSideCircles.Count);
                 }
                 if (_breakline_for_polyline == false)
                 {
@@ -660,8 +663,8 @@ namespace ZenraRia
         }
 
         /// <summary>
-        /// Builds the lists that are paired by index. If reading a first-side marker fails, the
-        /// method returns at once, so the second side is not collected and nothing is sorted.
+        /// Builds the lists that are paired by index. A first-side marker that cannot be read is
+        /// skipped.
         /// </summary>
         private void SortCircles(Transaction tr)
         {
@@ -677,7 +680,7 @@ namespace ZenraRia
                 }
                 catch
                 {
-                    return;
+                    continue;
                 }
             }
             foreach (ObjectId objId in _secondSide)
