@@ -150,7 +150,7 @@ namespace cysaria.GUI
                 string q = "SELECT Model from Full_Table";
                 // The library file name is the selected manufacturer plus ".xml"; SelectedItem is
                 // null when nothing is selected, which lands in the catch.
-                string conn = @"Data Source = C:\Users\Public\SharedLibrary\" + ManufacturerCombobox.SelectedItem.ToString() + ".xml;Version=3";
+                string conn = @"Data Source = " + Path.Combine(Settings.Default.PathToDatabaseFolder, ManufacturerCombobox.SelectedItem.ToString() + ".xml") + ";Version=3";
                 string columnname = "Model";
 
                 _models = SoftDatabase.ReturnList(conn, q, columnname);
