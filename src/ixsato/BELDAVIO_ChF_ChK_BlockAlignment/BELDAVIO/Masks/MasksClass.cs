@@ -43,9 +43,9 @@ namespace ixsato.BELDAVIO_ChF_ChK_BlockAlignment.BELDAVIO.Masks
                         {
                             if (idObj == null)
                                 continue;
-                            // Each entity is opened for write, and any object that is not a block
+                            // Each entity is opened for read, and any object that is not a block
                             // reference is skipped.
-                            Entity ent = transaction.GetObject(idObj.ObjectId, OpenMode.ForWrite) as Entity;
+                            Entity ent = transaction.GetObject(idObj.ObjectId, OpenMode.ForRead) as Entity;
                             if (ent == null)
                                 continue;
                             if (!(ent is BlockReference block))
