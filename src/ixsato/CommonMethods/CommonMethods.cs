@@ -271,9 +271,12 @@ namespace ixsato.CommonMethods
 
                             if (attRef.Tag == "SIZE")
                             {
-                                // A non-numeric SIZE throws here, outside the try, and aborts the
-                                // whole search.
-                                rack.Size = Convert.ToInt32(attRef.TextString);
+                                // A non-numeric SIZE leaves the rack's size unset.
+                                int size;
+                                if (int.TryParse(attRef.TextString, out size))
+                                {
+                                    rack.Size = size;
+                                }
                             }
 
                             // A DEPTH value that does not parse as a number only drops that block
