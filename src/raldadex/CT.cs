@@ -46,7 +46,7 @@ namespace raldadex
             optSelection.AddAllowedClass(typeof(Polyline), true);
             PromptEntityResult resSelection = ed.GetEntity(optSelection);
 
-            if (resSelection.Status == PromptStatus.Cancel) return;
+            if (resSelection.Status != PromptStatus.OK) return;
 
             // If the picked polyline is an outline this plug-in drew, the drawing is redone around
             // its route instead of offsetting the outline itself.
