@@ -53,6 +53,7 @@ namespace raldadex.Classes {
 
             //Pass the options to the prompt, get result
             PromptPointResult res = prompts.AcquirePoint(opts);
+            if (res.Status != PromptStatus.OK) return SamplerStatus.Cancel;
 
             // no change since the last sampling?
             if (this._pos == res.Value) return SamplerStatus.NoChange;
