@@ -196,6 +196,13 @@ namespace raldadex.GUI
             return l;
         }
 
+        private static double ParsePower(string power)
+        {
+            double value;
+            if (power != null && double.TryParse(power.Split(' ')[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value)) return value;
+            return 0;
+        }
+
         /// <summary>
         /// Creates a table and fills it with the data from vm. Drags the table into dwg and adds it to modelspace
         /// </summary>
@@ -238,7 +245,7 @@ namespace raldadex.GUI
                         Type = cl.First().Type,
                         Sysname = "",
                         IP = "",
-                        Power = cl.First().Type == "Device" ? cl.Sum(it => Convert.ToDouble(it.Power.Split(' ')[0], CultureInfo.InvariantCulture)).ToString() + " W" : "",
+                        Power = cl.First().Type == "Device" ? cl.Sum(it => ParsePower(it.Power)).ToString() + " W" : "",
                         Location = "",
                         Model = cl.First().Model,
                         Quantity = cl.Sum(it => Convert.ToInt32(it.Quantity)).ToString(),
