@@ -58,7 +58,7 @@ namespace raldadex.GUI
         /// <param name="e"></param>
         private void SubmitBTN_Click(object sender, RoutedEventArgs e)
         {
-            // If a size does not parse, xmlOut is already created but DialogResult is not set to
+            // If a size does not parse, xmlOut is set back to null, DialogResult is not set to
             // true, and the window still closes.
             try
             {
@@ -72,7 +72,7 @@ namespace raldadex.GUI
             }
             catch (Exception ex)
             {
-
+                xmlOut = null;
             }
 
             Close();
