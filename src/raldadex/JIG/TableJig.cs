@@ -23,6 +23,8 @@ namespace raldadex.JIG
             jigOptions.Message = "\nInsertion point: ";
             PromptPointResult res = prompts.AcquirePoint(jigOptions);
             Point3d point = res.Value;
+            if (res.Status == PromptStatus.Cancel)
+                return SamplerStatus.Cancel;
 
             // Moves under 0.0001 drawing units count as jitter and report NoChange.
             if (position.DistanceTo(point) > 0.0001)
@@ -30,10 +32,7 @@ namespace raldadex.JIG
             else
                 return SamplerStatus.NoChange;
 
-            if (res.Status == PromptStatus.Cancel)
-                return SamplerStatus.Cancel;
-            else
-                return SamplerStatus.OK;
+            return SamplerStatus.OK;
         }
 
         /// <summary>
