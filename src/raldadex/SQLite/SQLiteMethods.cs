@@ -36,8 +36,8 @@ namespace raldadex.SQLite
                     sqlCommand.CommandText = command;
                     sqlCommand.CommandType = System.Data.CommandType.Text;
                     // ExecuteScalar gives the first column of the first row. When there are no
-                    // rows it returns null, and ToString then throws.
-                    result = sqlCommand.ExecuteScalar().ToString();
+                    // rows it returns null, which Convert.ToString turns into an empty string.
+                    result = Convert.ToString(sqlCommand.ExecuteScalar());
                 }
                 con.Close();
             }
