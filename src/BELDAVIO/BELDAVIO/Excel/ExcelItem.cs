@@ -85,6 +85,7 @@ namespace BELDAVIO.BELDAVIO.Excel
                 else if (output.ContainsKey(item.Model) && !outputCounter.Contains(item.Sysname))
                 {
                     output[item.Model] += 1;
+                    outputCounter.Add(item.Sysname);
                 }
             }
             return output;
