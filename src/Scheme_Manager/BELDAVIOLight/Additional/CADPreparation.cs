@@ -116,9 +116,15 @@ namespace Scheme_Manager.BELDAVIOLight.Additional
                 if (bt.Has(cleanedBlockName))
                 {
                     // Only the text before the first '_' is kept as the base, so "A_B_3" becomes
-                    // "A_4". A last part that is not a number throws.
+                    // "A_4". A name whose last part is not a number is kept whole and numbered
+                    // from 1.
                     string[] SplittedString = blockName.Split('_');
-                    int blockNumber = Convert.ToInt32(SplittedString[SplittedString.Count() - 1]);
+                    int blockNumber;
+                    if (!int.TryParse(SplittedString[SplittedString.Count() - 1], out blockNumber))
+                    {
+                        SplittedString = new[] { blockName };
+                        blockNumber = 0;
+                    }
                     blockNumber++;
                     blockName = SplittedString[0] + "_" + blockNumber.ToString();
 
