@@ -180,7 +180,11 @@ namespace raldadex.Classes
                         if (att != null)
                         {
                             DisplacementJig jigger = new DisplacementJig(att, insEnt.PickedPoint);
-                            ed.Drag(jigger);
+                            if (ed.Drag(jigger).Status != PromptStatus.OK)
+                            {
+                                tr.Abort();
+                                return;
+                            }
                         }
                         tr.Commit();
                     }
