@@ -37,6 +37,8 @@ namespace raldadex.JIG
                     UserInputControls.NoZeroResponseAccepted);
             jigOptions.Message = "\nEnter insert point: ";
             PromptPointResult res = prompts.AcquirePoint(jigOptions);
+            if (res.Status != PromptStatus.OK)
+                return SamplerStatus.Cancel;
             // An unmoved cursor returns NoChange so the drag is not redrawn.
             if (_ActualPoint == res.Value)
                 return SamplerStatus.NoChange;
