@@ -24,16 +24,13 @@ namespace GetRackInfoFinal
             jigOpts.Message = "\nInsertion point: ";
             PromptPointResult pr2 = prompts.AcquirePoint(jigOpts);
             Point3d acPtTemp = pr2.Value;
+            if (pr2.Status == PromptStatus.Cancel)
+                return SamplerStatus.Cancel;
             // Moves under 0.0001 count as no change, which avoids redrawing while the cursor stays
             // still.
             if (position.DistanceTo(acPtTemp) > 0.0001)
                 position = acPtTemp;
             else return SamplerStatus.NoChange;
-
-            // This check runs only after a move. On cancel the point is kept and Cancel is
-            // returned.
-            if (pr2.Status == PromptStatus.Cancel)
-                return SamplerStatus.Cancel;
 
             return SamplerStatus.OK;
         }

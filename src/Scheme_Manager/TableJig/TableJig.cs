@@ -22,17 +22,14 @@ namespace Scheme_Manager.TableJig
             options.Message = "\nInsertion point: ";
             PromptPointResult ppr = prompts.AcquirePoint(options);
             Point3d p = ppr.Value;
+            if (ppr.Status == PromptStatus.Cancel)
+                return SamplerStatus.Cancel;
 
             // Movements of 0.0001 or less count as no change, which avoids needless redraws.
             if (position.DistanceTo(p) > 0.0001)
                 position = p;
             else
                 return SamplerStatus.NoChange;
-
-            // The cancel check runs only after a movement is detected; a cancel with an unchanged
-            // point returns NoChange instead.
-            if (ppr.Status == PromptStatus.Cancel)
-                return SamplerStatus.Cancel;
 
             return SamplerStatus.OK;
         }
