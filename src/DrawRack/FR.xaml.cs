@@ -191,8 +191,7 @@ namespace DrawRack
         }
 
         /// <summary>
-        /// Expects a selected item; runs only from SelectionChanged, and with single selection mode
-        /// the selection is never cleared here.
+        /// Runs only from SelectionChanged; a cleared selection leaves every view box disabled.
         /// </summary>
         private void Check_Allviews()
         {
@@ -203,6 +202,7 @@ namespace DrawRack
             FrontOfRack.IsEnabled = false;
             SideOfRack.IsEnabled = false;
             RearOfRack.IsEnabled = false;
+            if (ListOfRacks_Listbox.SelectedItem == null) return;
 
             foreach (CheckRack CR in CheckRackList)
             {
