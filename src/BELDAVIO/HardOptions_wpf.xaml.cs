@@ -80,6 +80,7 @@ namespace BELDAVIO
         private void PossibleOptionsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Looks up the description by displayed name, so the first option with that name wins.
+            if (PossibleOptionsListBox.SelectedItem == null) { DescriptionTextBox.Text = string.Empty; return; }
             DescriptionTextBox.Text = _hol.Where(x => x.OptName == PossibleOptionsListBox.SelectedItem.ToString()).Select(x => x.Comment).FirstOrDefault();
         }
 

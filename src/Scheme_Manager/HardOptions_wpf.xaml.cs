@@ -69,6 +69,7 @@ namespace Scheme_Manager
         {
             // Shows the Comment of the first option with the selected name. When names repeat,
             // only the first description appears.
+            if (PossibleOptionsListBox.SelectedItem == null) { DescriptionTextBox.Text = string.Empty; return; }
             DescriptionTextBox.Text = _hol.Where(x => x.OptName == PossibleOptionsListBox.SelectedItem.ToString())
                                                                                 .Select(x => x.Comment).FirstOrDefault();
         }

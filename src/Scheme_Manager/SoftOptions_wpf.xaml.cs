@@ -57,6 +57,7 @@ namespace Scheme_Manager
 
         private void PossibleOptionsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (PossibleOptionsListBox.SelectedItem == null) { DescriptionTextBox.Text = string.Empty; return; }
             DescriptionTextBox.Text = _sol.Where(x => x.OptName == PossibleOptionsListBox.SelectedItem.ToString())
                                                                     .Select(x => x.Comment).FirstOrDefault();
         }
