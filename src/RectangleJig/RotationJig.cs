@@ -11,10 +11,6 @@ namespace RectangleJig
         double rotation = 0;
         Point3d basePoint;
         Vector3d normal;
-        /// <summary>
-        /// This public field is never assigned here; the chosen angle is in the private rotation
-        /// field.
-        /// </summary>
         public double Rotation;
 
         public RotationJig(Entity entity, Point3d basePoint, Vector3d normal)
@@ -44,6 +40,7 @@ namespace RectangleJig
             else
             {
                 rotation = pr.Value;
+                Rotation = rotation;
                 return SamplerStatus.OK;
             }
         }
