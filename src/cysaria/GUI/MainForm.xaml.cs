@@ -322,7 +322,7 @@ namespace cysaria.GUI
             try
             {
                 string sqlQuery = "SELECT Model from Full_Table";
-                string connectionString = "Data Source = " + @"C:\Users\Public\SharedLibrary\" + ManufacturerCombobox.SelectedItem.ToString() + ".xml;Version=3";
+                string connectionString = "Data Source = " + Path.Combine(Settings.Default.PathToDatabaseFolder, ManufacturerCombobox.SelectedItem.ToString() + ".xml") + ";Version=3";
                 string targetColumn = "Model";
 
                 _models = SoftDatabase.ReturnList(connectionString, sqlQuery, targetColumn);
