@@ -506,6 +506,7 @@ namespace BELDAVIO
                         this.rvs3_temp = false;
                         this.rvs4_temp = false;
                         this.rvs5_temp = false;
+                        this.attRef_SYS = null;
                         foreach (Teigha.DatabaseServices.ObjectId objectId in attributeCollection)
                         {
                             if (transaction.GetObject(objectId, Teigha.DatabaseServices.OpenMode.ForWrite) is Teigha.DatabaseServices.AttributeReference attributeReference)
@@ -546,10 +547,10 @@ namespace BELDAVIO
                                     this.rvs5_temp = true;
                             }
                         }
-                        // Only symbols that have POWER, LOCATION and IP, and have neither RACK nor
-                        // any FRAME tag, are rearranged. Other selected symbols are still opened
-                        // but are left unchanged.
-                        if (this.rvs1_temp && this.rvs2_temp && this.rvs3_temp && !this.rvs4_temp && !this.rvs5_temp)
+                        // Only symbols that have SYSNAME, POWER, LOCATION and IP, and have neither
+                        // RACK nor any FRAME tag, are rearranged. Other selected symbols are still
+                        // opened but are left unchanged.
+                        if (this.attRef_SYS != null && this.rvs1_temp && this.rvs2_temp && this.rvs3_temp && !this.rvs4_temp && !this.rvs5_temp)
                         {
                             // Sorting puts the Ys in ascending order, so slot 3 holds the topmost
                             // existing row. For example, Ys of 18, 10, 22 and 14 become 10, 14,
