@@ -103,6 +103,12 @@ namespace ixsato.Tests
             DrawRackView(doc, "Front", Point3d.Origin);
             DrawRackView(doc, "Side", new Point3d(100, 0, 0));
             DrawSymbol(doc, "DSP1");
+            // A block beside the racks whose SIZE is not a number of units does not hide them.
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                TestHost.Insert(tr, doc.Database, "Shelf", new Point3d(300, 0, 0), new Entity[0], ("SIZE", "1U"));
+                tr.Commit();
+            }
 
             // As FRack draws a second device, two units above the first, for the views Front and Side, from unit 10.
             var options = new List<string> { "Dante card" };
@@ -266,6 +272,12 @@ namespace ixsato.Tests
             doc.Editor.Queue(new[] { chassis.ObjectId });
             New("HUH_Slots");
             Assert.All(numbers, n => Assert.False(n.Invisible));
+
+            // Two references of one chassis picked together hide the numbers once.
+            ObjectId copy = TestHost.Add(doc, new BlockReference(new Point3d(300, 100, 0), chassis.BlockTableRecord));
+            doc.Editor.Queue(new[] { chassis.ObjectId, copy });
+            New("HUH_Slots");
+            Assert.All(numbers, n => Assert.True(n.Invisible));
         }
 
         [Fact]
