@@ -67,6 +67,17 @@ namespace ixsato.Tests
         }
 
         [Fact]
+        public void BunchWithNoConnectorsOnTheFirstSideDrawsNoCable()
+        {
+            Document doc = TestHost.NewDrawing();
+            Device(doc, "B", "DEV2", 100, -6, 12, 4);
+            doc.Editor.Queue(PromptStatus.None, new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None,
+                new Point3d(-6, 10, 0), new Point3d(94, 8, 0), PromptStatus.None);
+            TestHost.New("MarkCables.ab", "Draw");
+            Assert.Empty(TestHost.All<Polyline>(doc));
+        }
+
+        [Fact]
         public void BunchReversesASelectedGuideThatStartsAtTheSecondSide()
         {
             Document doc = TestHost.NewDrawing();
@@ -269,6 +280,12 @@ namespace ixsato.Tests
 
             var cable = new Scheme_Manager.CableList.CableListViewModel().CableListsItems.Single();
             Assert.Equal(new[] { "W7", "DEV1", "Port10", "DEV2", "Port12" }, new[] { cable.CableNumber, cable.SysnameOut, cable.ConnectorOut, cable.SysnameIn, cable.ConnectorIn });
+
+            // An end at no device block: a message, and no label.
+            ObjectId loose = TestHost.Pline(doc, 200, 50, 230, 50);
+            doc.Editor.Queue(from, loose);
+            Assert.Contains("No device block found at a cable end.", TestHost.Output(() => ZenraRia.Additional.MarkLines.MarkCables("W8", "")));
+            Assert.Equal(2, TestHost.All<MText>(doc).Count);
         }
     }
 }

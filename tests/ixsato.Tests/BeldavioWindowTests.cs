@@ -16,7 +16,7 @@ namespace ixsato.Tests
     /// </summary>
     public class BeldavioWindowTests
     {
-        private const string Row = "INSERT INTO Full_Table VALUES ('Acme', '{0}', 'Acme', '{0}', 'SW', 'VideoD:2_HDMI(In', 'LAN:1_RJ45(Net', '5', 'No', 'Square', 'No', 'No', '', '', '', '')";
+        private const string Row = "INSERT INTO Full_Table VALUES ('Acme', '{0}', 'Acme', '{0}', 'SW', 'VideoD:2_HDMI(In', 'LAN:1_RJ45(Net', '5', 'No', 'Square', 'No', 'No', NULL, '', '', '')"; // its Comment NULL
 
         [Fact]
         public void KitsOfASheetArePlacedFromTheLibrary()

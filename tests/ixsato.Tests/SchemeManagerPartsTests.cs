@@ -82,9 +82,12 @@ namespace ixsato.Tests
         {
             string folder = TestHost.TempFolder();
             string plan = Path.Combine(folder, "plan.dwg");
-            // The route as the floor plans window draws it.
+            // The route as the floor plans window draws it, on a polyline that already has another application's XData.
             Document drawn = TestHost.NewDrawing();
-            drawn.Editor.Queue(TestHost.Pline(drawn, 0, 0, 25.2, 0));
+            var route = new Polyline();
+            route.AddVertexAt(0, new Point2d(0, 0), 0, 0, 0);
+            route.AddVertexAt(1, new Point2d(25.2, 0), 0, 0, 0);
+            drawn.Editor.Queue(TestHost.Add(drawn, route, "OtherApp", "X", "Y", "Z"));
             TestHost.New("raldadex.CT", new raldadex.XML.XMLItem { Model = "Tray 100", Width = 10 }, new List<raldadex.XML.AdditionalItem>());
             drawn.Database.SaveAs(plan, DwgVersion.Current);
             string outline = TestHost.All<Polyline>(drawn).Single(p => p.Layer == "AVCADCableRoutes").Handle.ToString();
