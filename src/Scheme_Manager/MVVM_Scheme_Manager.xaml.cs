@@ -40,7 +40,7 @@ namespace Scheme_Manager {
     /// Interaction logic for MainWindow.xaml
     /// </summary>
     public partial class SchemeManager : System.Windows.Window {
-        private void EqipmentDatagrid_Update(object sender, DataGridBeginningEditEventArgs e) {
+        private void EquipmentDatagrid_Update(object sender, DataGridBeginningEditEventArgs e) {
             EquipmentItems row = (EquipmentItems)Equipment_Datagrid.SelectedItem;
             // Only these four equipment types may be edited in the grid; for any other row the
             // edit is cancelled before it starts.

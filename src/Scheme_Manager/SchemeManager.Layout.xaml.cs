@@ -139,7 +139,7 @@ namespace Scheme_Manager
         internal Button CL_ScanAgain;
         internal Button RescanLocations_BTN;
         internal Button FindWrong_BTN;
-        internal Button FIndIncorrectConnectors_BTN;
+        internal Button FindIncorrectConnectors_BTN;
         internal Button ExportCab_BTN;
         internal Button ImportCab_BTN;
         internal Button CreateTableBTN;
@@ -227,12 +227,12 @@ namespace Scheme_Manager
             SelectedRowsTextBlock = new TextBlock();
             PowerTextBlock = new TextBlock();
             Equipment_Datagrid = new BetterDataGrid.AutoFilterDataGrid();
-            ((DataGrid)Equipment_Datagrid).BeginningEdit += EqipmentDatagrid_Update;
+            ((DataGrid)Equipment_Datagrid).BeginningEdit += EquipmentDatagrid_Update;
             ((DataGrid)Equipment_Datagrid).CellEditEnding += EquipmentEdit_End;
             ((DataGrid)Equipment_Datagrid).LoadingRow += Equipment_DataGrid_LoadingRow;
             ((DataGrid)Equipment_Datagrid).SelectionChanged += Equipment_Datagrid_SelectionChanged;
-            Equipment_Datagrid.ContextMenu = NewContextMenu(GoTo_Click, MenuItem_Click_3, ShowModel_Click, DeleteBlock_Click,
-                MenuItem_Click, Location_Click, Replace_Device_by_Sysname_Click, HighlightItemsClick, DrawModelClick, MenuItem_Click_1);
+            Equipment_Datagrid.ContextMenu = NewContextMenu(GoTo_Click, RackProperties_Click, ShowModel_Click, DeleteBlock_Click,
+                SelectInDrawing_Click, Location_Click, Replace_Device_by_Sysname_Click, HighlightItemsClick, DrawModelClick, EquipmentColorLegend_Click);
             TI_EL = new TabItem();
             TI_EL.Content = NewPage(Equipment_Datagrid, Type_ComboBox, Manufacturer_ComboBox, Location_TextBox, clearFiltersEquipment,
                 Scan_BTN, ExportEquip_BTN, ExportToCadRevitEquipmentBTN, SumCheckBox, Autofocus_EQ,
@@ -243,7 +243,7 @@ namespace Scheme_Manager
             CL_ScanAgain = NewButton(CL_ScanAgain_Click);
             RescanLocations_BTN = NewButton(RescanLocations_BTN_Click);
             FindWrong_BTN = NewButton(FindIncorrect_BTN_Click);
-            FIndIncorrectConnectors_BTN = NewButton(FIndIncorrectConnectors_BTN_Click);
+            FindIncorrectConnectors_BTN = NewButton(FindIncorrectConnectors_BTN_Click);
             ExportCab_BTN = NewButton(ExportCab_BTN_Click);
             ImportCab_BTN = NewButton(ImportCab_BTN_Click);
             CreateTableBTN = NewButton(CreateTableBTN_Click);
@@ -256,10 +256,10 @@ namespace Scheme_Manager
             ((DataGrid)CableList_Datagrid).SelectionChanged += CableList_Datagrid_SelectionChanged;
             CableList_Datagrid.ContextMenu = NewContextMenu(BeginningOfLine_Click, EndOfLine_Click, RemoveLabel_Click, MarkLabels_Click,
                 SetCableRoute_Click, SetCableType_Click, AddCableTypeToDrawing_Click, BoundBox_Click_None, BoundBox_Click_Rectangle,
-                BoundBox_Click_Parallelogram, BoundBox_Click_Hexagon, AddDeviceInfoToDrawing_Click, MenuItem_Click_2);
+                BoundBox_Click_Parallelogram, BoundBox_Click_Hexagon, AddDeviceInfoToDrawing_Click, CableColorLegend_Click);
             tabControl.Items.Add(new TabItem
             {
-                Content = NewPage(CableList_Datagrid, CL_ScanAgain, RescanLocations_BTN, FindWrong_BTN, FIndIncorrectConnectors_BTN,
+                Content = NewPage(CableList_Datagrid, CL_ScanAgain, RescanLocations_BTN, FindWrong_BTN, FindIncorrectConnectors_BTN,
                     ExportCab_BTN, ImportCab_BTN, CreateTableBTN, Autofocus_CL, clearFiltersCables,
                     AllCablesTextBlock, SelectedCablesTextBlock)
             });
@@ -354,7 +354,7 @@ namespace Scheme_Manager
             TerminationPanelTextBox = NewTextBox(TerminationPanelTextBox_TextChanged);
             UseSelectedProjectAttributes = new CheckBox();
             UseSelectedProjectAttributes.Click += UseSelectedProjectAttributes_Click;
-            Button projectAttributesButton = NewButton(Button_Click);
+            Button projectAttributesButton = NewButton(SelectProjectAttributesFile_Click);
             PathToProjectAttributesTextBlock = new TextBlock();
             CableLeftOffsetTextBox = NewTextBox(LeftSideLabelTextBox_TextChanged);
             CableRightOffsetTextBox = NewTextBox(RightSideLabelTextBox_TextChanged);
@@ -414,7 +414,7 @@ namespace Scheme_Manager
             Captions(ProjectAttributesDataGrid.ContextMenu, "Draw table");
             Captions((clearFiltersEquipment, "Clear filters"), (Scan_BTN, "Scan"), (ExportEquip_BTN, "Export"), (ExportToCadRevitEquipmentBTN, "Export coordinates"),
                 (SumCheckBox, "Sum of all rows"), (Autofocus_EQ, "Autofocus"), (CL_ScanAgain, "Scan"), (RescanLocations_BTN, "Rescan locations"),
-                (FindWrong_BTN, "Find wrong locations"), (FIndIncorrectConnectors_BTN, "Find duplicate connectors"), (ExportCab_BTN, "Export"),
+                (FindWrong_BTN, "Find wrong locations"), (FindIncorrectConnectors_BTN, "Find duplicate connectors"), (ExportCab_BTN, "Export"),
                 (ImportCab_BTN, "Import cable types"), (CreateTableBTN, "Create table"), (Autofocus_CL, "Autofocus"), (clearFiltersCables, "Clear filters"),
                 (Assign_ScanAgain, "Scan"), (AssignmentSelected, "Assign selected"), (Autofocus_A, "Autofocus"), (LoadDWGsBTN, "Load floor plans"),
                 (SyncCableRoutesBTN, "Sync"), (ClearDWGsBTN, "Clear floor plans"), (ExportConduitsBTN, "Export conduits"), (Location_BTN, "Chassis / go to"),

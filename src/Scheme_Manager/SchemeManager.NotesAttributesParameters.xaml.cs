@@ -303,7 +303,7 @@ namespace Scheme_Manager
             }
         }
 
-        private void FIndIncorrectConnectors_BTN_Click(object sender, RoutedEventArgs e)
+        private void FindIncorrectConnectors_BTN_Click(object sender, RoutedEventArgs e)
         {
             var items = clvm.CableListsItems;
 
@@ -400,7 +400,7 @@ namespace Scheme_Manager
             }
         }
 
-        private void MenuItem_Click_1(object sender, RoutedEventArgs e)
+        private void EquipmentColorLegend_Click(object sender, RoutedEventArgs e)
         {
             acDoc = Application.DocumentManager.MdiActiveDocument;
             if (acDoc == null) return; //If there are no open drawings -> return 
@@ -409,7 +409,7 @@ namespace Scheme_Manager
             colorLegend.ShowDialog();
         }
 
-        private void MenuItem_Click_2(object sender, RoutedEventArgs e)
+        private void CableColorLegend_Click(object sender, RoutedEventArgs e)
         {
             acDoc = Application.DocumentManager.MdiActiveDocument;
             if (acDoc == null) return; //If there are no open drawings -> return 

@@ -43,7 +43,7 @@ namespace Scheme_Manager
         }
 
         // Rack properties of the selected rack.
-        private void MenuItem_Click_3(object sender, RoutedEventArgs e)
+        private void RackProperties_Click(object sender, RoutedEventArgs e)
         {
             if (!(Equipment_Datagrid.SelectedItem is EquipmentItems item) || item.Type != "Rack") return;
             new Racks.ChangeRackProperties(item.Sysname);
@@ -51,7 +51,7 @@ namespace Scheme_Manager
         }
 
         // Selects in the drawing every block of the selected rows.
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        private void SelectInDrawing_Click(object sender, RoutedEventArgs e)
         {
             acDoc = Application.DocumentManager.MdiActiveDocument;
             if (acDoc == null) return;
@@ -243,7 +243,7 @@ namespace Scheme_Manager
         }
 
         // Picks the parameters database of another project.
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SelectProjectAttributesFile_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "GalririoParameters.sqlite3|GalririoParameters.sqlite3" };
             if (dialog.ShowDialog() != true) return;
