@@ -29,7 +29,7 @@ namespace Scheme_Manager
             List<AvcadItem> cables = new List<AvcadItem>();
             int cableCount = 1;
             Dictionary<string, string> hyperlinks = new Dictionary<string, string>();
-            List<FeatherArrowInfo> features = new List<FeatherArrowInfo>();
+            List<FeatherArrowInfo> featherArrows = new List<FeatherArrowInfo>();
             using (Transaction tr = acCurDb.TransactionManager.StartTransaction())
             {
                 // Open the Block table for read
@@ -51,11 +51,11 @@ namespace Scheme_Manager
                         List<string> blockLayers = new List<string>();
                         // Only element 0 is ever read. Later entities appended to this list do not
                         // move the anchor.
-                        List<Extents3d> blockExtends = new List<Extents3d>();
-                        List<string> allLayesr = GetLayers();
-                        BlockReference caadBlockRef = (BlockReference)tr.GetObject(item.BlockId, OpenMode.ForRead);
+                        List<Extents3d> blockExtents = new List<Extents3d>();
+                        List<string> allLayers = GetLayers();
+                        BlockReference blockRef = (BlockReference)tr.GetObject(item.BlockId, OpenMode.ForRead);
                         DBObjectCollection acDBObjColl = new DBObjectCollection();
-                        caadBlockRef.Explode(acDBObjColl);
+                        blockRef.Explode(acDBObjColl);
 
                         double caadBlockHeight = 0;
 
@@ -77,12 +77,12 @@ namespace Scheme_Manager
                                 bool isInside = false;
                                 if (item.Type == "Device")
                                 {
-                                    blockExtends.Add(entity.GeometricExtents);
+                                    blockExtents.Add(entity.GeometricExtents);
                                     // GetConnectors works on the whole block reference, so its
                                     // result does not depend on which exploded entity triggered
                                     // this branch. The break below makes sure it runs only once
                                     // per device.
-                                    GetConnectors(caadBlockRef, item, out List<string> connectorsIn, out List<string> connectorsOut, out List<Point3d> coordinatesIn, out List<Point3d> coordinatesOut, out Point3d basePointfromBlock, out double blockHeight, out double blockWidth);
+                                    GetConnectors(blockRef, item, out List<string> connectorsIn, out List<string> connectorsOut, out List<Point3d> coordinatesIn, out List<Point3d> coordinatesOut, out Point3d basePointfromBlock, out double blockHeight, out double blockWidth);
                                     coordinates.BlockWidth = blockWidth;
                                     List<double> distancesIn = new List<double>();
                                     foreach (Point3d coordinate in coordinatesIn)
@@ -105,11 +105,11 @@ namespace Scheme_Manager
                                     coordinates.ConnectorsInDistances = distancesIn;
                                     coordinates.ConnectorsOutDistances = distancesOut;
                                     caadBlockHeight = coordinates.BlockHeight = blockHeight;
-                                    var blockExtend = blockExtends.ElementAt(0);
-                                    double blockMinX = blockExtend.MinPoint.X;
-                                    double blockMinY = blockExtend.MinPoint.Y;
-                                    double blockMaxX = blockExtend.MaxPoint.X;
-                                    double blockMaxY = blockExtend.MaxPoint.Y;
+                                    var blockExtent = blockExtents.ElementAt(0);
+                                    double blockMinX = blockExtent.MinPoint.X;
+                                    double blockMinY = blockExtent.MinPoint.Y;
+                                    double blockMaxX = blockExtent.MaxPoint.X;
+                                    double blockMaxY = blockExtent.MaxPoint.Y;
                                     // The anchor is 16 units to the right of the first entity's
                                     // minimum corner and 4 units above its block height. For
                                     // example, MinPoint (10,50) with height 20 gives (26,74).
@@ -119,18 +119,18 @@ namespace Scheme_Manager
                                 }
                                 if (item.Type == "Rack")
                                 {
-                                    blockExtends.Add(entity.GeometricExtents);
-                                    string sizeValue = StaticGeometry.GetAttributeReferenceValue(caadBlockRef, "SIZE");
+                                    blockExtents.Add(entity.GeometricExtents);
+                                    string sizeValue = StaticGeometry.GetAttributeReferenceValue(blockRef, "SIZE");
                                     // The SIZE attribute must be an integer. The height is SIZE ×
                                     // 4.4, so 42 gives 184.8. A value that is not a number throws,
                                     // and the outer catch then drops the whole rack from the
                                     // export.
                                     caadBlockHeight = (Convert.ToInt32(sizeValue) * 4.4);
-                                    var blockExtend = blockExtends.ElementAt(0);
-                                    double blockMinX = blockExtend.MinPoint.X;
-                                    double blockMinY = blockExtend.MinPoint.Y;
-                                    double blockMaxX = blockExtend.MaxPoint.X;
-                                    double blockMaxY = blockExtend.MaxPoint.Y;
+                                    var blockExtent = blockExtents.ElementAt(0);
+                                    double blockMinX = blockExtent.MinPoint.X;
+                                    double blockMinY = blockExtent.MinPoint.Y;
+                                    double blockMaxX = blockExtent.MaxPoint.X;
+                                    double blockMaxY = blockExtent.MaxPoint.Y;
                                     coordinates.X = blockMinX + coordinates.BlockWidth / 2;
                                     coordinates.Y = blockMinY + caadBlockHeight + 4;
                                 }
@@ -141,12 +141,12 @@ namespace Scheme_Manager
                                     // example "4x8|2". It replaces the item's description before
                                     // export.
                                     item.Description = string.Format("{0}x{1}|{2}", checkFrame.Rows.ToString(), checkFrame.Slots.ToString(), checkFrame.SA.ToString());
-                                    blockExtends.Add(entity.GeometricExtents);
-                                    var blockExtend = blockExtends.ElementAt(0);
-                                    double blockMinX = blockExtend.MinPoint.X;
-                                    double blockMinY = blockExtend.MinPoint.Y;
-                                    double blockMaxX = blockExtend.MaxPoint.X;
-                                    double blockMaxY = blockExtend.MaxPoint.Y;
+                                    blockExtents.Add(entity.GeometricExtents);
+                                    var blockExtent = blockExtents.ElementAt(0);
+                                    double blockMinX = blockExtent.MinPoint.X;
+                                    double blockMinY = blockExtent.MinPoint.Y;
+                                    double blockMaxX = blockExtent.MaxPoint.X;
+                                    double blockMaxY = blockExtent.MaxPoint.Y;
                                     coordinates.X = blockMinX + coordinates.BlockWidth / 2;
                                     coordinates.Y = blockMinY + caadBlockHeight + 4;
                                 }
@@ -162,17 +162,17 @@ namespace Scheme_Manager
                                         double leftLabelOffset = 8;
                                         if (leftLabelOffset <= Math.Round((maxX - minX), 5))
                                         {
-                                            blockExtends.Add(entity.GeometricExtents);
-                                            coordinates.PanelWidth = GetPanelWidth(caadBlockRef);
+                                            blockExtents.Add(entity.GeometricExtents);
+                                            coordinates.PanelWidth = GetPanelWidth(blockRef);
                                             // A height of -4 cancels the +4 added on the Y line
                                             // below, which puts panels exactly at the minimum Y of
                                             // their anchor entity.
                                             caadBlockHeight = -4;
-                                            var blockExtend = blockExtends.ElementAt(0);
-                                            double blockMinX = blockExtend.MinPoint.X;
-                                            double blockMinY = blockExtend.MinPoint.Y;
-                                            double blockMaxX = blockExtend.MaxPoint.X;
-                                            double blockMaxY = blockExtend.MaxPoint.Y;
+                                            var blockExtent = blockExtents.ElementAt(0);
+                                            double blockMinX = blockExtent.MinPoint.X;
+                                            double blockMinY = blockExtent.MinPoint.Y;
+                                            double blockMaxX = blockExtent.MaxPoint.X;
+                                            double blockMaxY = blockExtent.MaxPoint.Y;
                                             coordinates.X = blockMinX + 16;
                                             coordinates.Y = blockMinY + caadBlockHeight + 4;
                                             break;
@@ -186,14 +186,14 @@ namespace Scheme_Manager
                                         double leftLabelOffset = 8;
                                         if (leftLabelOffset <= Math.Round((maxX - minX), 5))
                                         {
-                                            blockExtends.Add(entity.GeometricExtents);
-                                            coordinates.PanelWidth = GetPanelWidth(caadBlockRef);
+                                            blockExtents.Add(entity.GeometricExtents);
+                                            coordinates.PanelWidth = GetPanelWidth(blockRef);
                                             caadBlockHeight = -4;
-                                            var blockExtend = blockExtends.ElementAt(0);
-                                            double blockMinX = blockExtend.MinPoint.X;
-                                            double blockMinY = blockExtend.MinPoint.Y;
-                                            double blockMaxX = blockExtend.MaxPoint.X;
-                                            double blockMaxY = blockExtend.MaxPoint.Y;
+                                            var blockExtent = blockExtents.ElementAt(0);
+                                            double blockMinX = blockExtent.MinPoint.X;
+                                            double blockMinY = blockExtent.MinPoint.Y;
+                                            double blockMaxX = blockExtent.MaxPoint.X;
+                                            double blockMaxY = blockExtent.MaxPoint.Y;
                                             coordinates.X = blockMinX + 16;
                                             coordinates.Y = blockMinY + caadBlockHeight + 4;
                                             break;
@@ -207,7 +207,7 @@ namespace Scheme_Manager
                                 string layerName = entity.Layer;
                                 if (!blockLayers.Contains(layerName))
                                 {
-                                    if (allLayesr.Contains(layerName))
+                                    if (allLayers.Contains(layerName))
                                     {
                                         blockLayers.Add(layerName);
                                     }
@@ -220,7 +220,7 @@ namespace Scheme_Manager
                         // Options are added right after their parent block. They take the parent's
                         // manufacturer but get no coordinates, so X and Y keep their default
                         // values.
-                        List<string> hardOptionsData = GetHardOptionsData(caadBlockRef, tr);
+                        List<string> hardOptionsData = GetHardOptionsData(blockRef, tr);
                         foreach (string hardOption in hardOptionsData)
                         {
                             AvcadItem hardOptionItem = new AvcadItem();
@@ -240,7 +240,7 @@ namespace Scheme_Manager
                             hardOptionItemCoordinates.Filters = new List<string>();
                             galririoItemCoordinates.Add(hardOptionItemCoordinates);
                         }
-                        List<string> softOptionsData = GetSoftOptionsData(caadBlockRef, tr);
+                        List<string> softOptionsData = GetSoftOptionsData(blockRef, tr);
                         foreach (string softOption in softOptionsData)
                         {
                             AvcadItem softOptionItem = new AvcadItem();
@@ -364,7 +364,7 @@ namespace Scheme_Manager
                                     break;
                                 }
                             }
-                            features.Add(info);
+                            featherArrows.Add(info);
                         }
                         else
                         {
@@ -418,10 +418,10 @@ namespace Scheme_Manager
                         // The label type is taken from the first matching shape. A label with no
                         // shape gets the generic "Cable Label" type. Every matching shape is also
                         // written as its own row below, using the same Sysname.
-                        List<FeatherArrowInfo> featuresForThisCable = features.Where(x => x.CableName == text.Contents).ToList();
-                        if (featuresForThisCable.Count > 0)
+                        List<FeatherArrowInfo> feathersForThisCable = featherArrows.Where(x => x.CableName == text.Contents).ToList();
+                        if (feathersForThisCable.Count > 0)
                         {
-                            item.Type = featuresForThisCable[0].Type;
+                            item.Type = feathersForThisCable[0].Type;
                         }
                         else
                         {
@@ -441,25 +441,25 @@ namespace Scheme_Manager
                         coordinates.Filters = new List<string>();
                         galririoItemCoordinates.Add(coordinates);
 
-                        for (int i = 0; i < featuresForThisCable.Count; i++)
+                        for (int i = 0; i < feathersForThisCable.Count; i++)
                         {
-                            GalririoItemCoordinates featureCoord = new GalririoItemCoordinates();
-                            AvcadItem featureItem = new AvcadItem();
-                            featureItem.Sysname = text.Contents;
-                            featureItem.Type = "FeatherArrowInfo";
-                            featureItem.Description = featuresForThisCable[i].Position;
-                            featureItem.Manufacturer = "";
-                            featureItem.Model = featuresForThisCable[i].Direction;
-                            if (featuresForThisCable[i].Connector != null)
-                                featureItem.Note = featuresForThisCable[i].Connector.Sysname + " " + featuresForThisCable[i].Connector.Description;
-                            featureItem.Power = "";
-                            featureItem.Location = "";
-                            featureItem.IP = "";
-                            featureCoord.Item = featureItem;
-                            featureCoord.X = featuresForThisCable[i].StartX;
-                            featureCoord.Y = featuresForThisCable[i].StartY;
-                            featureCoord.Filters = new List<string>();
-                            galririoItemCoordinates.Add(featureCoord);
+                            GalririoItemCoordinates featherCoord = new GalririoItemCoordinates();
+                            AvcadItem featherItem = new AvcadItem();
+                            featherItem.Sysname = text.Contents;
+                            featherItem.Type = "FeatherArrowInfo";
+                            featherItem.Description = feathersForThisCable[i].Position;
+                            featherItem.Manufacturer = "";
+                            featherItem.Model = feathersForThisCable[i].Direction;
+                            if (feathersForThisCable[i].Connector != null)
+                                featherItem.Note = feathersForThisCable[i].Connector.Sysname + " " + feathersForThisCable[i].Connector.Description;
+                            featherItem.Power = "";
+                            featherItem.Location = "";
+                            featherItem.IP = "";
+                            featherCoord.Item = featherItem;
+                            featherCoord.X = feathersForThisCable[i].StartX;
+                            featherCoord.Y = feathersForThisCable[i].StartY;
+                            featherCoord.Filters = new List<string>();
+                            galririoItemCoordinates.Add(featherCoord);
                         }
                     }
                 }
