@@ -36,15 +36,15 @@ namespace BELDAVIO
         /// </summary>
         private void VisioExcelBTN_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Win32.OpenFileDialog FilterDlg = new Microsoft.Win32.OpenFileDialog();
-            FilterDlg.DefaultExt = ".xlsx";
-            FilterDlg.Filter = "Excel documents (.xlsx)|*.xlsx";
-            bool? result = FilterDlg.ShowDialog();
+            Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog.DefaultExt = ".xlsx";
+            openFileDialog.Filter = "Excel documents (.xlsx)|*.xlsx";
+            bool? result = openFileDialog.ShowDialog();
             string filename = "";
             if (result == true)
             {
-                filename = FilterDlg.FileName;
-                var b = Visio.Visio.GetVisioData(filename);
+                filename = openFileDialog.FileName;
+                var importedItems = Visio.Visio.GetVisioData(filename);
                 var doc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
                 Teigha.DatabaseServices.Database db1 = doc.Database;
                 AutoCADLayers.AddLayers();
@@ -62,90 +62,90 @@ namespace BELDAVIO
                         var alreadyDonePatchPanels = new List<string>();
                         var alreadyDoneCables = new List<string>();
 
-                        foreach (var galririoItemCoordinatese in b)
+                        foreach (var galririoItemCoordinates in importedItems)
                         {
                             try
                             {
                                 string sysname;
                                 int i;
                                 string Counter;
-                                if (galririoItemCoordinatese.Type == "Rack")
+                                if (galririoItemCoordinates.Type == "Rack")
                                 {
                                     var neededSizes = new Regex("(.+)(, )(width )(\\d+)(, )(\\d+)( units)(, )(depth )(\\d+)");
-                                    var match = neededSizes.Match(galririoItemCoordinatese.Description);
+                                    var match = neededSizes.Match(galririoItemCoordinates.Description);
                                     // The rack width is fixed at 4.4 and does not come from the
                                     // description.
                                     double _Width = 4.4;
-                                    string _Name = galririoItemCoordinatese.Sysname;
+                                    string _Name = galririoItemCoordinates.Sysname;
                                     double _Height = System.Convert.ToDouble(match.Groups[6].Value);
                                     double _Depth = System.Convert.ToDouble(match.Groups[4].Value);
                                     double _Slots = System.Convert.ToDouble(match.Groups[10].Value);
-                                    string _Face = galririoItemCoordinatese.Model;
+                                    string _Face = galririoItemCoordinates.Model;
                                     if (_Face == "Front")
                                     {
                                         // The depth handed to the front and rear views is scaled
                                         // down by 10, so 600 becomes 60.
-                                        RackFront frame = new RackFront(trans, _Height, _Name, _Width, _Depth / 10, _Slots, false, _Slots.ToString(), galririoItemCoordinatese.X, galririoItemCoordinatese.Y);
+                                        RackFront frame = new RackFront(trans, _Height, _Name, _Width, _Depth / 10, _Slots, false, _Slots.ToString(), galririoItemCoordinates.X, galririoItemCoordinates.Y);
                                     }
                                     else if( _Face == "Rear" )
                                     {
-                                        RackRear frame = new RackRear(trans, _Height, _Name, _Width, _Depth / 10, _Slots, false, _Slots.ToString(), galririoItemCoordinatese.X, galririoItemCoordinatese.Y);
+                                        RackRear frame = new RackRear(trans, _Height, _Name, _Width, _Depth / 10, _Slots, false, _Slots.ToString(), galririoItemCoordinates.X, galririoItemCoordinates.Y);
                                     }
                                     else if(_Face == "Side")
                                     {
                                         // The side view gets _Slots / 10 where the other views get
                                         // _Depth / 10.
-                                        RackSide frame = new RackSide(trans, _Height, _Name, _Width, _Slots/10, _Slots, false, _Slots.ToString(), galririoItemCoordinatese.X, galririoItemCoordinatese.Y);
+                                        RackSide frame = new RackSide(trans, _Height, _Name, _Width, _Slots/10, _Slots, false, _Slots.ToString(), galririoItemCoordinates.X, galririoItemCoordinates.Y);
                                     }
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Chassis")
+                                if (galririoItemCoordinates.Type == "Chassis")
                                 {
                                     // The description must be exactly "<rows>x<slots>" with an
                                     // optional "|H" or "|V", for example "2x8|H" gives 2 rows, 8
                                     // slots and direction "H". Without the suffix, direction is an
                                     // empty string. Any other text draws nothing.
-                                    Match chassisString = Regex.Match(galririoItemCoordinatese.Description, @"^(?<rows>\d+)x(?<slots>\d+)(?:\|(?<direction>[HV]))?$");
+                                    Match chassisString = Regex.Match(galririoItemCoordinates.Description, @"^(?<rows>\d+)x(?<slots>\d+)(?:\|(?<direction>[HV]))?$");
 
                                     if (chassisString.Success)
                                     {
                                         int rows = int.Parse(chassisString.Groups["rows"].Value);
                                         int slots = int.Parse(chassisString.Groups["slots"].Value);
                                         string direction = chassisString.Groups["direction"].Value;
-                                        DrawRack.DrawFrame frame = new DrawRack.DrawFrame(slots, rows,direction ,galririoItemCoordinatese);
+                                        DrawRack.DrawFrame frame = new DrawRack.DrawFrame(slots, rows,direction ,galririoItemCoordinates);
                                     }
                                 }
 
 
-                                if (galririoItemCoordinatese.Type == "Device")
+                                if (galririoItemCoordinates.Type == "Device")
                                 {
-                                    _typeOfSignal = galririoItemCoordinatese.Filters;
+                                    _typeOfSignal = galririoItemCoordinates.Filters;
                                     try
                                     {
                                         // If the library lookup throws, an empty Device is used
                                         // instead, so the block is still drawn from the sheet data
                                         // alone.
-                                        _dv = Additional.SQLite.GetDeviceInfo(galririoItemCoordinatese.Manufacturer,
-                                            "Full_Table", galririoItemCoordinatese.Manufacturer,
-                                            galririoItemCoordinatese.Model);
+                                        _dv = Additional.SQLite.GetDeviceInfo(galririoItemCoordinates.Manufacturer,
+                                            "Full_Table", galririoItemCoordinates.Manufacturer,
+                                            galririoItemCoordinates.Model);
                                     }
                                     catch (Exception e1)
                                     {
                                         _dv = new Scheme_Manager.BELDAVIOLight.Additional.Device();
                                     }
 
-                                    _dv.Sysname = galririoItemCoordinatese.Sysname;
+                                    _dv.Sysname = galririoItemCoordinates.Sysname;
                                     // The block name is manufacturer and model run together plus
                                     // "_1", so every device of the same model shares one block
                                     // name.
-                                    _dv.FullName = galririoItemCoordinatese.Manufacturer + galririoItemCoordinatese.Model + "_1";
+                                    _dv.FullName = galririoItemCoordinates.Manufacturer + galririoItemCoordinates.Model + "_1";
                                     _dv.BlockForm = "Square";
-                                    _dv.Manufacturer = galririoItemCoordinatese.Manufacturer;
-                                    _dv.Model = galririoItemCoordinatese.Model;
+                                    _dv.Manufacturer = galririoItemCoordinates.Manufacturer;
+                                    _dv.Model = galririoItemCoordinates.Model;
                                     _dv.HardOptions = "No";
                                     _dv.SoftOptions = "No";
-                                    _dv.Location = galririoItemCoordinatese.Location;
-                                    _dv.IP = galririoItemCoordinatese.IP;
+                                    _dv.Location = galririoItemCoordinates.Location;
+                                    _dv.IP = galririoItemCoordinates.IP;
                                     // A null IP is turned into an empty string, so later string
                                     // use of IP does not meet null.
                                     if (string.IsNullOrEmpty(_dv.IP))
@@ -156,9 +156,9 @@ namespace BELDAVIO
                                     var hardOptions = new List<string>();
                                     var softOptions = new List<string>();
                                     var BlockInputConnectors = GetConnectors(
-                                        string.Join("", galririoItemCoordinatese.ConnectorsIn), "Full");
+                                        string.Join("", galririoItemCoordinates.ConnectorsIn), "Full");
                                     var BlockOutputConnectors = GetConnectors(
-                                        string.Join("", galririoItemCoordinatese.ConnectorsOut), "Full");
+                                        string.Join("", galririoItemCoordinates.ConnectorsOut), "Full");
                                     var layers = BlockInputConnectors.Select(x => x.Layer).Distinct()
                                         .ToList();
                                     layers.AddRange(BlockOutputConnectors.Select(x => x.Layer).Distinct()
@@ -170,12 +170,12 @@ namespace BELDAVIO
                                     // Termination Panel or Rack. When ElementAt runs past the end
                                     // it throws, and the catch ends the scan, so a device at the
                                     // end of the list still gets its options.
-                                    int g = Convert.ToInt32(galririoItemCoordinatese.Counter);
+                                    int g = Convert.ToInt32(galririoItemCoordinates.Counter);
                                     while (true)
                                     {
                                         try
                                         {
-                                            GalririoItemCoordinates q = b.ElementAt(g);
+                                            GalririoItemCoordinates q = importedItems.ElementAt(g);
                                             if (q.Type == "Device" || q.Type == "Patch Panel" ||
                                                 q.Type == "Termination Panel" || q.Type == "Rack")
                                             {
@@ -204,22 +204,22 @@ namespace BELDAVIO
 
                                     for (int l = 0; l < hardOptions.Count; l++)
                                     {
-                                        var uy = hardOptions.ElementAt(l);
+                                        var optionName = hardOptions.ElementAt(l);
                                         // Quotes are doubled so model and option names with
                                         // apostrophes stay valid SQL literals. The result is INs,
                                         // OUTs, Mod and Power joined by '?'.
-                                        string uower = Additional.SQLite.GetInfoSQLite(galririoItemCoordinatese.Manufacturer,
+                                        string optionInfo = Additional.SQLite.GetInfoSQLite(galririoItemCoordinates.Manufacturer,
                                             "select INs || '?' || OUTs || '?' || Mod || '?' || Power  from Options_Hard WHERE upper(Model) =  '" +
-                                            galririoItemCoordinatese.Model.ToUpper().Replace("'", "''") + "' AND upper(OptName) = '" + uy.ToUpper().Replace("'", "''") +
+                                            galririoItemCoordinates.Model.ToUpper().Replace("'", "''") + "' AND upper(OptName) = '" + optionName.ToUpper().Replace("'", "''") +
                                             "' ORDER BY Manufacturer");
-                                        var uowerite = uower.Split('?');
-                                        if (uowerite.Length > 3)
+                                        var optionFields = optionInfo.Split('?');
+                                        if (optionFields.Length > 3)
                                         {
                                             // A decimal comma is turned into a point because
                                             // XmlConvert parses with the invariant format, for
                                             // example "1,5" becomes 1.5 W added to the device
                                             // power. Rows with fewer than four fields add nothing.
-                                            double power = XmlConvert.ToDouble(uowerite[3].Replace(",", "."));
+                                            double power = XmlConvert.ToDouble(optionFields[3].Replace(",", "."));
                                             _dv.Power += power;
                                         }
                                     }
@@ -228,8 +228,8 @@ namespace BELDAVIO
                                     // dropped by 6. For example, with BlockWidth 50 the insertion
                                     // X is X + 9.
                                     CreateBlock(trans, _dv.FullName,
-                                        galririoItemCoordinatese.X + (galririoItemCoordinatese.BlockWidth - 32) / 2,
-                                        galririoItemCoordinatese.Y - 6, galririoItemCoordinatese, _dv, hardOptions,
+                                        galririoItemCoordinates.X + (galririoItemCoordinates.BlockWidth - 32) / 2,
+                                        galririoItemCoordinates.Y - 6, galririoItemCoordinates, _dv, hardOptions,
                                         softOptions);
                                 }
 
@@ -241,32 +241,32 @@ namespace BELDAVIO
                                 i = 0;
                                 Counter = "";
 
-                                if (galririoItemCoordinatese.Type == "Patch Panel")
+                                if (galririoItemCoordinates.Type == "Patch Panel")
                                 {
                                     // The panel position is shifted to centre a 14-wide panel, for
                                     // example PanelWidth 30 gives X - 8 + 8 = X. The item in the
                                     // sequence is changed in place, so the second pass sees the
                                     // shifted X and Y.
-                                    galririoItemCoordinatese.X = galririoItemCoordinatese.X - 8 +
-                                                              (galririoItemCoordinatese.PanelWidth - 14) / 2;
-                                    galririoItemCoordinatese.Y = galririoItemCoordinatese.Y + 2;
-                                    Visio.Visio.CreatePatch(trans, galririoItemCoordinatese, "A", "B");
+                                    galririoItemCoordinates.X = galririoItemCoordinates.X - 8 +
+                                                              (galririoItemCoordinates.PanelWidth - 14) / 2;
+                                    galririoItemCoordinates.Y = galririoItemCoordinates.Y + 2;
+                                    Visio.Visio.CreatePatch(trans, galririoItemCoordinates, "A", "B");
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Termination Panel")
+                                if (galririoItemCoordinates.Type == "Termination Panel")
                                 {
-                                    galririoItemCoordinatese.X = galririoItemCoordinatese.X - 8 +
-                                                              (galririoItemCoordinatese.PanelWidth - 14) / 2;
-                                    galririoItemCoordinatese.Y = galririoItemCoordinatese.Y + 2;
-                                    Visio.Visio.CreateTerm(trans, galririoItemCoordinatese, "A", "B");
+                                    galririoItemCoordinates.X = galririoItemCoordinates.X - 8 +
+                                                              (galririoItemCoordinates.PanelWidth - 14) / 2;
+                                    galririoItemCoordinates.Y = galririoItemCoordinates.Y + 2;
+                                    Visio.Visio.CreateTerm(trans, galririoItemCoordinates, "A", "B");
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Cable")
+                                if (galririoItemCoordinates.Type == "Cable")
                                 {
                                     // All Cable rows that share a Sysname form one polyline. The
                                     // first row seen builds it, and later rows with that name are
                                     // skipped.
-                                    if (alreadyDoneCables.Contains(galririoItemCoordinatese.Sysname))
+                                    if (alreadyDoneCables.Contains(galririoItemCoordinates.Sysname))
                                     {
                                         continue;
                                     }
@@ -274,30 +274,30 @@ namespace BELDAVIO
                                     Teigha.DatabaseServices.Polyline cable = new Teigha.DatabaseServices.Polyline();
                                     if (i == 0)
                                     {
-                                        cable.AddVertexAt(i, new Teigha.Geometry.Point2d(galririoItemCoordinatese.X, galririoItemCoordinatese.Y), 0d, 0d, 0d);
-                                        sysname = galririoItemCoordinatese.Sysname;
-                                        Counter = galririoItemCoordinatese.Counter;
+                                        cable.AddVertexAt(i, new Teigha.Geometry.Point2d(galririoItemCoordinates.X, galririoItemCoordinates.Y), 0d, 0d, 0d);
+                                        sysname = galririoItemCoordinates.Sysname;
+                                        Counter = galririoItemCoordinates.Counter;
                                         // Vertices are added in sequence order. The starting row
                                         // is recognised by its Counter so it is not added twice.
-                                        foreach (var VARIABLE in b)
+                                        foreach (var otherItem in importedItems)
                                         {
-                                            if (VARIABLE.Counter == Counter)
+                                            if (otherItem.Counter == Counter)
                                             {
                                                 continue;
                                             }
                                             else
                                             {
-                                                if (VARIABLE.Type == "Cable")
+                                                if (otherItem.Type == "Cable")
                                                 {
-                                                    if (VARIABLE.Sysname == sysname)
+                                                    if (otherItem.Sysname == sysname)
                                                     {
                                                         i += 1;
-                                                        cable.AddVertexAt(i, new Teigha.Geometry.Point2d(VARIABLE.X, VARIABLE.Y), 0d, 0d, 0d);
+                                                        cable.AddVertexAt(i, new Teigha.Geometry.Point2d(otherItem.X, otherItem.Y), 0d, 0d, 0d);
                                                     }
                                                 }
                                             }
                                         }
-                                        alreadyDoneCables.Add(galririoItemCoordinatese.Sysname);
+                                        alreadyDoneCables.Add(galririoItemCoordinates.Sysname);
                                         i = 0;
                                         btr.AppendEntity(cable);
                                         trans.AddNewlyCreatedDBObject(cable, true);
@@ -305,7 +305,7 @@ namespace BELDAVIO
                                 }
 
 
-                                if (galririoItemCoordinatese.Type == "Cable Label")
+                                if (galririoItemCoordinates.Type == "Cable Label")
                                 {
                                     // The application name must exist in the RegAppTable before
                                     // XData that uses it can be attached. It is added once and
@@ -326,10 +326,10 @@ namespace BELDAVIO
                                     }
 
                                     Teigha.DatabaseServices.MText mt = new Teigha.DatabaseServices.MText();
-                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinatese.X,
-                                        galririoItemCoordinatese.Y + 0.5, 0);
+                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinates.X,
+                                        galririoItemCoordinates.Y + 0.5, 0);
                                     mt.TextHeight = 1.8;
-                                    mt.Contents = galririoItemCoordinatese.Sysname;
+                                    mt.Contents = galririoItemCoordinates.Sysname;
                                     using (Teigha.DatabaseServices.ResultBuffer rb =
                                            new Teigha.DatabaseServices.ResultBuffer())
                                     {
@@ -341,11 +341,11 @@ namespace BELDAVIO
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1001,
                                             "BELDAVIOMarkCablesReport"));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Sysname));
+                                            galririoItemCoordinates.Sysname));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Description));
+                                            galririoItemCoordinates.Description));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Model));
+                                            galririoItemCoordinates.Model));
                                         mt.XData = rb;
                                     }
 
@@ -353,7 +353,7 @@ namespace BELDAVIO
                                     trans.AddNewlyCreatedDBObject(mt, true);
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Feather")
+                                if (galririoItemCoordinates.Type == "Feather")
                                 {
                                     var rat = (Teigha.DatabaseServices.RegAppTable) trans.GetObject(
                                         db1.RegAppTableId,
@@ -371,21 +371,21 @@ namespace BELDAVIO
                                     }
 
                                     Teigha.DatabaseServices.MText mt = new Teigha.DatabaseServices.MText();
-                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinatese.X,
-                                        galririoItemCoordinatese.Y + 0.5, 0);
+                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinates.X,
+                                        galririoItemCoordinates.Y + 0.5, 0);
                                     mt.TextHeight = 1.8;
-                                    mt.Contents = galririoItemCoordinatese.Sysname;
+                                    mt.Contents = galririoItemCoordinates.Sysname;
                                     using (Teigha.DatabaseServices.ResultBuffer rb =
                                            new Teigha.DatabaseServices.ResultBuffer())
                                     {
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1001,
                                             "BELDAVIOMarkCablesReport"));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Sysname));
+                                            galririoItemCoordinates.Sysname));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Model));
+                                            galririoItemCoordinates.Model));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Description));
+                                            galririoItemCoordinates.Description));
                                         mt.XData = rb;
                                     }
 
@@ -395,13 +395,13 @@ namespace BELDAVIO
                                     // The two cable ends are the items at Counter and Counter + 1.
                                     // The marker goes at the end nearer to the label. The 0.5
                                     // taken from Y matches the 0.5 the label was raised by.
-                                    var firstItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter));
-                                    var secondItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter) + 1);
-                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - firstItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - firstItem.Y - 0.5,
+                                    var firstItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter));
+                                    var secondItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter) + 1);
+                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - firstItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - firstItem.Y - 0.5,
                                                                    2));
-                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - secondItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - secondItem.Y - 0.5,
+                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - secondItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - secondItem.Y - 0.5,
                                                                    2));
                                     // Description and Model each carry a '|'-separated connector
                                     // record: Sysname, Connector, Description, an unused fourth
@@ -410,19 +410,19 @@ namespace BELDAVIO
                                     // label has been drawn.
                                     var firstConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Description.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Description.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Description.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Description.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Description.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Description.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Description.Split('|')[1],
+                                        Description = galririoItemCoordinates.Description.Split('|')[2],
+                                        Location = galririoItemCoordinates.Description.Split('|')[4],
+                                        Model = galririoItemCoordinates.Description.Split('|')[5]
                                     };
                                     var secondConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Model.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Model.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Model.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Model.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Model.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Model.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Model.Split('|')[1],
+                                        Description = galririoItemCoordinates.Model.Split('|')[2],
+                                        Location = galririoItemCoordinates.Model.Split('|')[4],
+                                        Model = galririoItemCoordinates.Model.Split('|')[5]
                                     };
                                     // Both distances are rounded to 5 decimals before comparing,
                                     // and a tie places the marker at the second end.
@@ -437,7 +437,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateFeather(point, trans, db1, "IN", firstItem.Description,
-                                                galririoItemCoordinatese.Sysname, firstConnector, secondConnector);
+                                                galririoItemCoordinates.Sysname, firstConnector, secondConnector);
                                         }
                                         else
                                         {
@@ -447,7 +447,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateFeather(point, trans, db1, "OUT", firstItem.Description,
-                                                galririoItemCoordinatese.Sysname, firstConnector, secondConnector);
+                                                galririoItemCoordinates.Sysname, firstConnector, secondConnector);
                                         }
                                     }
                                     else
@@ -462,7 +462,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateFeather(point, trans, db1, "IN", secondItem.Description,
-                                                galririoItemCoordinatese.Sysname, firstConnector, secondConnector);
+                                                galririoItemCoordinates.Sysname, firstConnector, secondConnector);
                                         }
                                         else
                                         {
@@ -472,12 +472,12 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateFeather(point, trans, db1, "OUT", secondItem.Description,
-                                                galririoItemCoordinatese.Sysname, firstConnector, secondConnector);
+                                                galririoItemCoordinates.Sysname, firstConnector, secondConnector);
                                         }
                                     }
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Hexagon")
+                                if (galririoItemCoordinates.Type == "Hexagon")
                                 {
                                     var rat = (Teigha.DatabaseServices.RegAppTable) trans.GetObject(
                                         db1.RegAppTableId,
@@ -495,21 +495,21 @@ namespace BELDAVIO
                                     }
 
                                     Teigha.DatabaseServices.MText mt = new Teigha.DatabaseServices.MText();
-                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinatese.X,
-                                        galririoItemCoordinatese.Y + 0.5, 0);
+                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinates.X,
+                                        galririoItemCoordinates.Y + 0.5, 0);
                                     mt.TextHeight = 1.8;
-                                    mt.Contents = galririoItemCoordinatese.Sysname;
+                                    mt.Contents = galririoItemCoordinates.Sysname;
                                     using (Teigha.DatabaseServices.ResultBuffer rb =
                                            new Teigha.DatabaseServices.ResultBuffer())
                                     {
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1001,
                                             "BELDAVIOMarkCablesReport"));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Sysname));
+                                            galririoItemCoordinates.Sysname));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Model));
+                                            galririoItemCoordinates.Model));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Description));
+                                            galririoItemCoordinates.Description));
                                         mt.XData = rb;
                                     }
 
@@ -519,34 +519,34 @@ namespace BELDAVIO
                                     // drawn once per Sysname. The same list is shared by Hexagon,
                                     // Rectangle and Rounded, so one name used across these types
                                     // draws markers only for the first.
-                                    if (alreadyDonePatchPanels.Contains(galririoItemCoordinatese.Sysname))
+                                    if (alreadyDonePatchPanels.Contains(galririoItemCoordinates.Sysname))
                                     {
                                         continue;
                                     }
 
-                                    var firstItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter));
-                                    var secondItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter) + 1);
-                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - firstItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - firstItem.Y - 0.5,
+                                    var firstItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter));
+                                    var secondItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter) + 1);
+                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - firstItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - firstItem.Y - 0.5,
                                                                    2));
-                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - secondItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - secondItem.Y - 0.5,
+                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - secondItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - secondItem.Y - 0.5,
                                                                    2));
                                     var firstConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Description.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Description.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Description.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Description.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Description.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Description.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Description.Split('|')[1],
+                                        Description = galririoItemCoordinates.Description.Split('|')[2],
+                                        Location = galririoItemCoordinates.Description.Split('|')[4],
+                                        Model = galririoItemCoordinates.Description.Split('|')[5]
                                     };
                                     var secondConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Model.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Model.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Model.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Model.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Model.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Model.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Model.Split('|')[1],
+                                        Description = galririoItemCoordinates.Model.Split('|')[2],
+                                        Location = galririoItemCoordinates.Model.Split('|')[4],
+                                        Model = galririoItemCoordinates.Model.Split('|')[5]
                                     };
                                     var firstPoint = new Teigha.Geometry.Point3d(firstItem.X, firstItem.Y, 0);
                                     var secondPoint = new Teigha.Geometry.Point3d(secondItem.X, secondItem.Y, 0);
@@ -560,10 +560,10 @@ namespace BELDAVIO
                                         // opposite end. Any IN/OUT pair other than the four listed
                                         // draws no markers.
                                         CreateChamferedRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateChamferedRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "IN" && secondItem.Model == "OUT")
@@ -573,10 +573,10 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateChamferedRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateChamferedRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "OUT" && secondItem.Model == "OUT")
@@ -586,10 +586,10 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateChamferedRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateChamferedRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "IN" && secondItem.Model == "IN")
@@ -599,17 +599,17 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateChamferedRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateChamferedRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
 
-                                    alreadyDonePatchPanels.Add(galririoItemCoordinatese.Sysname);
+                                    alreadyDonePatchPanels.Add(galririoItemCoordinates.Sysname);
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Rectangle")
+                                if (galririoItemCoordinates.Type == "Rectangle")
                                 {
                                     var rat = (Teigha.DatabaseServices.RegAppTable) trans.GetObject(
                                         db1.RegAppTableId,
@@ -627,54 +627,54 @@ namespace BELDAVIO
                                     }
 
                                     Teigha.DatabaseServices.MText mt = new Teigha.DatabaseServices.MText();
-                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinatese.X,
-                                        galririoItemCoordinatese.Y + 0.5, 0);
+                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinates.X,
+                                        galririoItemCoordinates.Y + 0.5, 0);
                                     mt.TextHeight = 1.8;
-                                    mt.Contents = galririoItemCoordinatese.Sysname;
+                                    mt.Contents = galririoItemCoordinates.Sysname;
                                     using (Teigha.DatabaseServices.ResultBuffer rb =
                                            new Teigha.DatabaseServices.ResultBuffer())
                                     {
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1001,
                                             "BELDAVIOMarkCablesReport"));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Sysname));
+                                            galririoItemCoordinates.Sysname));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Model));
+                                            galririoItemCoordinates.Model));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Description));
+                                            galririoItemCoordinates.Description));
                                         mt.XData = rb;
                                     }
 
                                     btr.AppendEntity(mt);
                                     trans.AddNewlyCreatedDBObject(mt, true);
-                                    if (alreadyDonePatchPanels.Contains(galririoItemCoordinatese.Sysname))
+                                    if (alreadyDonePatchPanels.Contains(galririoItemCoordinates.Sysname))
                                     {
                                         continue;
                                     }
 
-                                    var firstItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter));
-                                    var secondItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter) + 1);
-                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - firstItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - firstItem.Y - 0.5,
+                                    var firstItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter));
+                                    var secondItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter) + 1);
+                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - firstItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - firstItem.Y - 0.5,
                                                                    2));
-                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - secondItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - secondItem.Y - 0.5,
+                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - secondItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - secondItem.Y - 0.5,
                                                                    2));
                                     var firstConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Description.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Description.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Description.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Description.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Description.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Description.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Description.Split('|')[1],
+                                        Description = galririoItemCoordinates.Description.Split('|')[2],
+                                        Location = galririoItemCoordinates.Description.Split('|')[4],
+                                        Model = galririoItemCoordinates.Description.Split('|')[5]
                                     };
                                     var secondConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Model.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Model.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Model.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Model.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Model.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Model.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Model.Split('|')[1],
+                                        Description = galririoItemCoordinates.Model.Split('|')[2],
+                                        Location = galririoItemCoordinates.Model.Split('|')[4],
+                                        Model = galririoItemCoordinates.Model.Split('|')[5]
                                     };
                                     var firstPoint = new Teigha.Geometry.Point3d(firstItem.X, firstItem.Y, 0);
                                     var secondPoint = new Teigha.Geometry.Point3d(secondItem.X, secondItem.Y, 0);
@@ -685,10 +685,10 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "IN" && secondItem.Model == "OUT")
@@ -698,10 +698,10 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "OUT" && secondItem.Model == "OUT")
@@ -711,10 +711,10 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "IN" && secondItem.Model == "IN")
@@ -724,17 +724,17 @@ namespace BELDAVIO
                                         string label2 =
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRectangle(firstPoint, trans, db1, firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRectangle(secondPoint, trans, db1, secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
 
-                                    alreadyDonePatchPanels.Add(galririoItemCoordinatese.Sysname);
+                                    alreadyDonePatchPanels.Add(galririoItemCoordinates.Sysname);
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Rounded")
+                                if (galririoItemCoordinates.Type == "Rounded")
                                 {
                                     var rat = (Teigha.DatabaseServices.RegAppTable) trans.GetObject(
                                         db1.RegAppTableId,
@@ -752,54 +752,54 @@ namespace BELDAVIO
                                     }
 
                                     Teigha.DatabaseServices.MText mt = new Teigha.DatabaseServices.MText();
-                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinatese.X,
-                                        galririoItemCoordinatese.Y + 0.5, 0);
+                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinates.X,
+                                        galririoItemCoordinates.Y + 0.5, 0);
                                     mt.TextHeight = 1.8;
-                                    mt.Contents = galririoItemCoordinatese.Sysname;
+                                    mt.Contents = galririoItemCoordinates.Sysname;
                                     using (Teigha.DatabaseServices.ResultBuffer rb =
                                            new Teigha.DatabaseServices.ResultBuffer())
                                     {
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1001,
                                             "BELDAVIOMarkCablesReport"));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Sysname));
+                                            galririoItemCoordinates.Sysname));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Model));
+                                            galririoItemCoordinates.Model));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Description));
+                                            galririoItemCoordinates.Description));
                                         mt.XData = rb;
                                     }
 
                                     btr.AppendEntity(mt);
                                     trans.AddNewlyCreatedDBObject(mt, true);
-                                    if (alreadyDonePatchPanels.Contains(galririoItemCoordinatese.Sysname))
+                                    if (alreadyDonePatchPanels.Contains(galririoItemCoordinates.Sysname))
                                     {
                                         continue;
                                     }
 
-                                    var firstItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter));
-                                    var secondItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter) + 1);
-                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - firstItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - firstItem.Y - 0.5,
+                                    var firstItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter));
+                                    var secondItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter) + 1);
+                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - firstItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - firstItem.Y - 0.5,
                                                                    2));
-                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - secondItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - secondItem.Y - 0.5,
+                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - secondItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - secondItem.Y - 0.5,
                                                                    2));
                                     var firstConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Description.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Description.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Description.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Description.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Description.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Description.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Description.Split('|')[1],
+                                        Description = galririoItemCoordinates.Description.Split('|')[2],
+                                        Location = galririoItemCoordinates.Description.Split('|')[4],
+                                        Model = galririoItemCoordinates.Description.Split('|')[5]
                                     };
                                     var secondConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Model.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Model.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Model.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Model.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Model.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Model.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Model.Split('|')[1],
+                                        Description = galririoItemCoordinates.Model.Split('|')[2],
+                                        Location = galririoItemCoordinates.Model.Split('|')[4],
+                                        Model = galririoItemCoordinates.Model.Split('|')[5]
                                     };
                                     var firstPoint = new Teigha.Geometry.Point3d(firstItem.X, firstItem.Y, 0);
                                     var secondPoint = new Teigha.Geometry.Point3d(secondItem.X, secondItem.Y, 0);
@@ -811,11 +811,11 @@ namespace BELDAVIO
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRoundedRectangle(firstPoint, doc, trans, db1,
                                             firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRoundedRectangle(secondPoint, doc, trans, db1,
                                             secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "IN" && secondItem.Model == "OUT")
@@ -826,11 +826,11 @@ namespace BELDAVIO
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRoundedRectangle(firstPoint, doc, trans, db1,
                                             firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRoundedRectangle(secondPoint, doc, trans, db1,
                                             secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "OUT" && secondItem.Model == "OUT")
@@ -841,11 +841,11 @@ namespace BELDAVIO
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRoundedRectangle(firstPoint, doc, trans, db1,
                                             firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRoundedRectangle(secondPoint, doc, trans, db1,
                                             secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
                                     else if (firstItem.Model == "IN" && secondItem.Model == "IN")
@@ -856,18 +856,18 @@ namespace BELDAVIO
                                             $"{firstConnector.Sysname} {firstConnector.Description}";
                                         CreateRoundedRectangle(firstPoint, doc, trans, db1,
                                             firstItem.Description,
-                                            firstItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            firstItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, secondItem.FeatherNote);
                                         CreateRoundedRectangle(secondPoint, doc, trans, db1,
                                             secondItem.Description,
-                                            secondItem.Model, galririoItemCoordinatese.Sysname, firstConnector,
+                                            secondItem.Model, galririoItemCoordinates.Sysname, firstConnector,
                                             secondConnector, firstItem.FeatherNote);
                                     }
 
-                                    alreadyDonePatchPanels.Add(galririoItemCoordinatese.Sysname);
+                                    alreadyDonePatchPanels.Add(galririoItemCoordinates.Sysname);
                                 }
 
-                                if (galririoItemCoordinatese.Type == "Arrow")
+                                if (galririoItemCoordinates.Type == "Arrow")
                                 {
                                     var rat = (Teigha.DatabaseServices.RegAppTable) trans.GetObject(
                                         db1.RegAppTableId,
@@ -885,21 +885,21 @@ namespace BELDAVIO
                                     }
 
                                     Teigha.DatabaseServices.MText mt = new Teigha.DatabaseServices.MText();
-                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinatese.X,
-                                        galririoItemCoordinatese.Y + 0.5, 0);
+                                    mt.Location = new Teigha.Geometry.Point3d(galririoItemCoordinates.X,
+                                        galririoItemCoordinates.Y + 0.5, 0);
                                     mt.TextHeight = 1.8;
-                                    mt.Contents = galririoItemCoordinatese.Sysname;
+                                    mt.Contents = galririoItemCoordinates.Sysname;
                                     using (Teigha.DatabaseServices.ResultBuffer rb =
                                            new Teigha.DatabaseServices.ResultBuffer())
                                     {
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1001,
                                             "BELDAVIOMarkCablesReport"));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Sysname));
+                                            galririoItemCoordinates.Sysname));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Model));
+                                            galririoItemCoordinates.Model));
                                         rb.Add(new Teigha.DatabaseServices.TypedValue(1000,
-                                            galririoItemCoordinatese.Description));
+                                            galririoItemCoordinates.Description));
                                         mt.XData = rb;
                                     }
 
@@ -908,28 +908,28 @@ namespace BELDAVIO
                                     // Unlike the Feather branch, distances here have no 0.5
                                     // offset, and there is no per-Sysname check, so every Arrow
                                     // row draws a marker.
-                                    var firstItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter));
-                                    var secondItem = b.ElementAt(Convert.ToInt32(galririoItemCoordinatese.Counter) + 1);
-                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - firstItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - firstItem.Y,
+                                    var firstItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter));
+                                    var secondItem = importedItems.ElementAt(Convert.ToInt32(galririoItemCoordinates.Counter) + 1);
+                                    double lenght1 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - firstItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - firstItem.Y,
                                                                    2));
-                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinatese.X - secondItem.X, 2) +
-                                                               Math.Pow(galririoItemCoordinatese.Y - secondItem.Y, 2));
+                                    double lenght2 = Math.Sqrt(Math.Pow(galririoItemCoordinates.X - secondItem.X, 2) +
+                                                               Math.Pow(galririoItemCoordinates.Y - secondItem.Y, 2));
                                     var firstConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Description.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Description.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Description.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Description.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Description.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Description.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Description.Split('|')[1],
+                                        Description = galririoItemCoordinates.Description.Split('|')[2],
+                                        Location = galririoItemCoordinates.Description.Split('|')[4],
+                                        Model = galririoItemCoordinates.Description.Split('|')[5]
                                     };
                                     var secondConnector = new ConnectorInfo()
                                     {
-                                        Sysname = galririoItemCoordinatese.Model.Split('|')[0],
-                                        Connector = galririoItemCoordinatese.Model.Split('|')[1],
-                                        Description = galririoItemCoordinatese.Model.Split('|')[2],
-                                        Location = galririoItemCoordinatese.Model.Split('|')[4],
-                                        Model = galririoItemCoordinatese.Model.Split('|')[5]
+                                        Sysname = galririoItemCoordinates.Model.Split('|')[0],
+                                        Connector = galririoItemCoordinates.Model.Split('|')[1],
+                                        Description = galririoItemCoordinates.Model.Split('|')[2],
+                                        Location = galririoItemCoordinates.Model.Split('|')[4],
+                                        Model = galririoItemCoordinates.Model.Split('|')[5]
                                     };
                                     if (Math.Round(lenght1, 5) < Math.Round(lenght2, 5))
                                     {
@@ -942,7 +942,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateArrow(point, trans, db1, "IN", firstItem.Description,
-                                                galririoItemCoordinatese.Sysname);
+                                                galririoItemCoordinates.Sysname);
                                         }
                                         else
                                         {
@@ -952,7 +952,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateArrow(point, trans, db1, "OUT", firstItem.Description,
-                                                galririoItemCoordinatese.Sysname);
+                                                galririoItemCoordinates.Sysname);
                                         }
                                     }
                                     else
@@ -967,7 +967,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateArrow(point, trans, db1, "IN", secondItem.Description,
-                                                galririoItemCoordinatese.Sysname);
+                                                galririoItemCoordinates.Sysname);
                                         }
                                         else
                                         {
@@ -977,7 +977,7 @@ namespace BELDAVIO
                                             else
                                                 mirror = true;
                                             CreateArrow(point, trans, db1, "OUT", secondItem.Description,
-                                                galririoItemCoordinatese.Sysname);
+                                                galririoItemCoordinates.Sysname);
                                         }
                                     }
                                 }
@@ -1006,7 +1006,7 @@ namespace BELDAVIO
                                     Teigha.DatabaseServices.OpenMode.ForRead) as
                                 Teigha.DatabaseServices.BlockTableRecord;
                         var alradyDone = new List<string>();
-                        foreach (var galririoItemCoordinatese in b)
+                        foreach (var galririoItemCoordinates in importedItems)
                         {
                             try
                             {
@@ -1017,9 +1017,9 @@ namespace BELDAVIO
                                 // "2" and slot "3-4", which is then cut to "3".
                                 var locPartsSlot = new Regex("(.+)(, )(Row )(\\d+)(, )(Slot|Slots)( )(.+)");
 
-                                if (locParts.IsMatch(galririoItemCoordinatese.Location))
+                                if (locParts.IsMatch(galririoItemCoordinates.Location))
                                 {
-                                    var match = locParts.Match(galririoItemCoordinatese.Location);
+                                    var match = locParts.Match(galririoItemCoordinates.Location);
                                     var location = match.Groups[1].Value;
                                     double slotsQuantity = Convert.ToDouble(match.Groups[4].Value);
                                     string slot = match.Groups[6].Value;
@@ -1030,20 +1030,20 @@ namespace BELDAVIO
                                     double height1 = 0.0;
                                     double width1 = 0.0;
                                     double depth1 = 0.0;
-                                    if (galririoItemCoordinatese.Type == "Device")
+                                    if (galririoItemCoordinates.Type == "Device")
                                     {
                                         // Each Sysname is placed only once. The name is recorded
                                         // after placement, at the end of this block.
-                                        if (alradyDone.Contains(galririoItemCoordinatese.Sysname))
+                                        if (alradyDone.Contains(galririoItemCoordinates.Sysname))
                                         {
                                             continue;
                                         }
 
                                         string filterRet = Additional.SQLite.GetInfoSQLite(
-                                            galririoItemCoordinatese.Manufacturer,
+                                            galririoItemCoordinates.Manufacturer,
                                             "SELECT Width || '?' || Height || '?' || Depth from Full_Table WHERE upper(Manufacturer) =  '" +
-                                            galririoItemCoordinatese.Manufacturer.ToUpper().Replace("'", "''") +
-                                            "' AND upper(Model) = '" + galririoItemCoordinatese.Model.ToUpper().Replace("'", "''") + "'");
+                                            galririoItemCoordinates.Manufacturer.ToUpper().Replace("'", "''") +
+                                            "' AND upper(Model) = '" + galririoItemCoordinates.Model.ToUpper().Replace("'", "''") + "'");
                                         var resfilt = filterRet.Split('?');
                                         // Width, Height and Depth come back '?'-joined and are
                                         // parsed with the invariant format. All three are divided
@@ -1053,12 +1053,12 @@ namespace BELDAVIO
                                         depth1 = XmlConvert.ToDouble(resfilt[2]);
                                         List<string> hardOptions = new List<string>();
                                         List<string> softOptions = new List<string>();
-                                        int i = Convert.ToInt32(galririoItemCoordinatese.Counter);
+                                        int i = Convert.ToInt32(galririoItemCoordinates.Counter);
                                         while (true)
                                         {
                                             try
                                             {
-                                                GalririoItemCoordinates q = b.ElementAt(i);
+                                                GalririoItemCoordinates q = importedItems.ElementAt(i);
                                                 if (q.Type == "Device" || q.Type == "Patch Panel" ||
                                                     q.Type == "Termination Panel" || q.Type == "Rack")
                                                 {
@@ -1086,22 +1086,22 @@ namespace BELDAVIO
                                         }
 
                                         string filterRetPower = Additional.SQLite.GetInfoSQLite(
-                                            galririoItemCoordinatese.Manufacturer,
+                                            galririoItemCoordinates.Manufacturer,
                                             "SELECT Power from Full_Table WHERE upper(Manufacturer) =  '" +
-                                            galririoItemCoordinatese.Manufacturer.ToUpper().Replace("'", "''") +
-                                            "' AND upper(Model) = '" + galririoItemCoordinatese.Model.ToUpper().Replace("'", "''") + "'");
-                                        galririoItemCoordinatese.Power = filterRetPower + " W";
+                                            galririoItemCoordinates.Manufacturer.ToUpper().Replace("'", "''") +
+                                            "' AND upper(Model) = '" + galririoItemCoordinates.Model.ToUpper().Replace("'", "''") + "'");
+                                        galririoItemCoordinates.Power = filterRetPower + " W";
                                         var BlockItself1 = new BlockItself(height1 / 10.0, width1 / 10.0,
-                                            depth1 / 10.0, galririoItemCoordinatese, location, slotsQuantity, slot,
+                                            depth1 / 10.0, galririoItemCoordinates, location, slotsQuantity, slot,
                                             "Device", softOptions, hardOptions);
                                     }
-                                    else if (galririoItemCoordinatese.Type == "Patch Panel" ||
-                                             galririoItemCoordinatese.Type == "Termination Panel")
+                                    else if (galririoItemCoordinates.Type == "Patch Panel" ||
+                                             galririoItemCoordinates.Type == "Termination Panel")
                                     {
                                         // A panel Sysname may carry a "|||" suffix, and only the
                                         // part before it is used for duplicate checks and for
                                         // placement.
-                                        if (alradyDone.Contains(galririoItemCoordinatese.Sysname.Split(
+                                        if (alradyDone.Contains(galririoItemCoordinates.Sysname.Split(
                                                 new string[] { "|||" }, StringSplitOptions.None).ElementAt(0)))
                                         {
                                             continue;
@@ -1114,25 +1114,25 @@ namespace BELDAVIO
                                         // Depth 100, Height 44" in any letter case. If it does not
                                         // match, parsing the empty groups throws and the panel is
                                         // skipped.
-                                        Match match1 = rgx.Match(galririoItemCoordinatese.Model);
+                                        Match match1 = rgx.Match(galririoItemCoordinates.Model);
                                         width1 = XmlConvert.ToDouble(match1.Groups[2].Value);
                                         depth1 = XmlConvert.ToDouble(match1.Groups[5].Value);
                                         height1 = XmlConvert.ToDouble(match1.Groups[8].Value);
-                                        galririoItemCoordinatese.Sysname = galririoItemCoordinatese.Sysname
+                                        galririoItemCoordinates.Sysname = galririoItemCoordinates.Sysname
                                             .Split(new string[] { "|||" }, StringSplitOptions.None).ElementAt(0);
                                         List<string> hardOptions = new List<string>();
                                         List<string> softOptions = new List<string>();
                                         var BlockItself1 = new BlockItself(height1 / 10.0, width1 / 10.0,
-                                            depth1 / 10.0, galririoItemCoordinatese, location, slotsQuantity, slot,
-                                            galririoItemCoordinatese.Type, softOptions, hardOptions);
+                                            depth1 / 10.0, galririoItemCoordinates, location, slotsQuantity, slot,
+                                            galririoItemCoordinates.Type, softOptions, hardOptions);
                                     }
 
-                                    alradyDone.Add(galririoItemCoordinatese.Sysname);
+                                    alradyDone.Add(galririoItemCoordinates.Sysname);
                                 }
 
-                                if (locPartsSlot.IsMatch(galririoItemCoordinatese.Location))
+                                if (locPartsSlot.IsMatch(galririoItemCoordinates.Location))
                                 {
-                                    var match = locPartsSlot.Match(galririoItemCoordinatese.Location);
+                                    var match = locPartsSlot.Match(galririoItemCoordinates.Location);
                                     var frameName = match.Groups[1].Value;
                                     var row = match.Groups[4].Value;
                                     var slot = match.Groups[8].Value;
@@ -1144,7 +1144,7 @@ namespace BELDAVIO
                                     // The frame is looked up by name among non-Chassis items. The
                                     // chassis geometry itself comes from the Chassis item found
                                     // further below.
-                                    var frame = b.FirstOrDefault(x => x.Sysname == frameName && x.Type != "Chassis");
+                                    var frame = importedItems.FirstOrDefault(x => x.Sysname == frameName && x.Type != "Chassis");
                                     if (frame != null)
                                     {
                                         // Sizes come from a per-manufacturer library file opened
@@ -1166,19 +1166,19 @@ namespace BELDAVIO
                                         string filterRetPower =
                                             SQLiteMethods.ReturnValue(
                                                 "Data Source=C:\\Users\\Public\\SharedLibrary\\" +
-                                                galririoItemCoordinatese.Manufacturer + ".xml;Version=3",
+                                                galririoItemCoordinates.Manufacturer + ".xml;Version=3",
                                                 "SELECT Power from Full_Table WHERE upper(Manufacturer) =  '" +
-                                                galririoItemCoordinatese.Manufacturer.ToUpper().Replace("'", "''") +
-                                                "' AND upper(Model) = '" + galririoItemCoordinatese.Model.ToUpper().Replace("'", "''") + "'");
+                                                galririoItemCoordinates.Manufacturer.ToUpper().Replace("'", "''") +
+                                                "' AND upper(Model) = '" + galririoItemCoordinates.Model.ToUpper().Replace("'", "''") + "'");
                                         try
                                         {
                                             string brushsize_ =
                                                 SQLiteMethods.ReturnValue(
                                                     @"Data Source=C:\Users\Public\SharedLibrary\Parameters.sqlite3;Version=3",
                                                     "SELECT D.value FROM Devices as D,Parameters as P where upper(manufacturer) =  '" +
-                                                    galririoItemCoordinatese.Manufacturer.ToUpper().Replace("'", "''") +
+                                                    galririoItemCoordinates.Manufacturer.ToUpper().Replace("'", "''") +
                                                     "' AND upper(model) = '" +
-                                                    galririoItemCoordinatese.Model.ToUpper().Replace("'", "''") +
+                                                    galririoItemCoordinates.Model.ToUpper().Replace("'", "''") +
                                                     "' and D.parameter=P.id and P.parameter = 'Slot'");
                                             // A zero or unreadable 'Slot' value returns from the
                                             // whole handler. The second transaction is then
@@ -1190,9 +1190,9 @@ namespace BELDAVIO
                                             if (brushsize == 0.0)
                                             {
                                                 System.Windows.MessageBox.Show("The value 'Slot' for " +
-                                                                               galririoItemCoordinatese.Manufacturer +
+                                                                               galririoItemCoordinates.Manufacturer +
                                                                                " "
-                                                                               + galririoItemCoordinatese.Model +
+                                                                               + galririoItemCoordinates.Model +
                                                                                " doesn't exist in your database!\nUse Parameter 'Slot' in GALRIRIO Database Manager.");
                                                 return;
                                             }
@@ -1200,8 +1200,8 @@ namespace BELDAVIO
                                         catch (Exception e1)
                                         {
                                             System.Windows.MessageBox.Show("The value 'Slot' for " +
-                                                                           galririoItemCoordinatese.Manufacturer + " "
-                                                                           + galririoItemCoordinatese.Model +
+                                                                           galririoItemCoordinates.Manufacturer + " "
+                                                                           + galririoItemCoordinates.Model +
                                                                            " doesn't exist in your database!\nUse Parameter 'Slot' in GALRIRIO Database Manager.");
                                             return;
                                         }
@@ -1215,7 +1215,7 @@ namespace BELDAVIO
                                         // Nothing is placed unless a Chassis item has the same
                                         // name as the frame and a description in the
                                         // "<rows>x<slots>[|H|V]" form.
-                                        var chassis = b.FirstOrDefault(x => x.Sysname == frameName && x.Type == "Chassis");
+                                        var chassis = importedItems.FirstOrDefault(x => x.Sysname == frameName && x.Type == "Chassis");
                                         if (chassis!=null)
                                         {
                                             Match chassisString = Regex.Match(chassis.Description, @"^(?<rows>\d+)x(?<slots>\d+)(?:\|(?<direction>[HV]))?$");
@@ -1230,9 +1230,9 @@ namespace BELDAVIO
                                                 AutoCADLayers.AddLayers();
                                                 var BlockItself1 = new DrawRack.BlockItself4(rackheight1 / 10.0,
                                                     rackdepth1 / 10.0,
-                                                    Convert.ToDouble(row), galririoItemCoordinatese.Manufacturer + " " + galririoItemCoordinatese.Model,
-                                                    galririoItemCoordinatese.Sysname,
-                                                    galririoItemCoordinatese.IP, filterRetPower.ToString() + " W", "FACE", frameName, "", brushsize,
+                                                    Convert.ToDouble(row), galririoItemCoordinates.Manufacturer + " " + galririoItemCoordinates.Model,
+                                                    galririoItemCoordinates.Sysname,
+                                                    galririoItemCoordinates.IP, filterRetPower.ToString() + " W", "FACE", frameName, "", brushsize,
                                                     Convert.ToInt16(slot), "SIDE", "Device", false, new List<string>(),
                                                     new List<string>(), rows, slots, direction);
                                             }    
@@ -1240,11 +1240,10 @@ namespace BELDAVIO
                                     }
                                 }
                             }
-                            catch (Exception e1)
+                            catch (Exception)
                             {
                                 // Errors on one item are dropped so the remaining items are still
                                 // placed.
-                                string agda = e1.Message;
                             }
                         }
 
