@@ -104,7 +104,7 @@ namespace BELDAVIO
         internal DataGrid ImportExcelDevicesDataGrid;
         internal DataGridTextColumn ImportExcelModelColumn;
         internal DataGridTextColumn ImportExcelQuantityColumn;
-        internal DataGridTextColumn ImportExceStateColumn;
+        internal DataGridTextColumn ImportExcelStateColumn;
         internal Button SubmitImportExcelBTN;
         internal CheckBox UniqueImportExcel_Checkbox;
         internal CheckBox SelectAllImportExcelCheckBox;
@@ -435,10 +435,10 @@ namespace BELDAVIO
             ImportExcelDevicesDataGrid = new DataGrid { Margin = new Thickness(2), Height = 200 };
             ImportExcelModelColumn = new DataGridTextColumn { Header = "Model", Binding = new Binding("Model") };
             ImportExcelQuantityColumn = new DataGridTextColumn { Header = "Quantity", Binding = new Binding("Quantity") };
-            ImportExceStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
+            ImportExcelStateColumn = new DataGridTextColumn { Header = "State", Binding = new Binding("State") };
             ImportExcelDevicesDataGrid.Columns.Add(ImportExcelModelColumn);
             ImportExcelDevicesDataGrid.Columns.Add(ImportExcelQuantityColumn);
-            ImportExcelDevicesDataGrid.Columns.Add(ImportExceStateColumn);
+            ImportExcelDevicesDataGrid.Columns.Add(ImportExcelStateColumn);
 
             SubmitImportExcelBTN = NewButton("Submit");
             SubmitImportExcelBTN.Click += SubmitImportExcelBTN_Click;

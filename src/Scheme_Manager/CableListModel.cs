@@ -210,7 +210,7 @@ namespace Scheme_Manager
                     if (xdata != null)
                     {
                         string dts = "";
-                        bool skipDublicate = false;
+                        bool skipDuplicate = false;
                         for (int i = 0; i < xdata.AsArray().Length; i++)
                         {
                             // Index 0 is the registered application name, not data.
@@ -220,14 +220,14 @@ namespace Scheme_Manager
                                 // A repeated cable number sets the skip flag so values 2 and 3 of
                                 // that label are dropped too.
                                 if (cableNumbers.Contains((string)xdata.AsArray()[1].Value))
-                                    { skipDublicate = true; continue; }
+                                    { skipDuplicate = true; continue; }
                                 else cableNumbers.Add((string)xdata.AsArray()[1].Value);
                                 dts += (string)xdata.AsArray()[1].Value + "|";
                             }
-                            if (i == 2) { if (skipDublicate) continue; dts += (string)xdata.AsArray()[2].Value + "|"; }
+                            if (i == 2) { if (skipDuplicate) continue; dts += (string)xdata.AsArray()[2].Value + "|"; }
                             // The record is added only once value 3 is reached; a buffer with
                             // fewer than four entries adds nothing.
-                            if (i == 3) { if (skipDublicate) continue; dts += (string)xdata.AsArray()[3].Value; dataStr.Add(dts); dts = ""; }
+                            if (i == 3) { if (skipDuplicate) continue; dts += (string)xdata.AsArray()[3].Value; dataStr.Add(dts); dts = ""; }
                         }
                     }
                 }

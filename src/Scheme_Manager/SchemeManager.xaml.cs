@@ -208,7 +208,7 @@ namespace Scheme_Manager
                     // Single quotes are doubled so names containing an apostrophe stay inside the
                     // SQL string literal. The supplier base is opened by its .xml path as a SQLite
                     // version 3 file.
-                    string comment = SoftDatabase.GetSecription($"Data Source={_Address_Of_Bases + "\\" + Manufacturer}.xml;Version=3", $"SELECT Comment FROM Full_Table WHERE upper(Manufacturer) = '{Manufacturer.ToUpper().Replace("'", "''")}' AND upper(Model) = '{Model.ToUpper().Replace("'", "''")}'");
+                    string comment = SoftDatabase.GetDescription($"Data Source={_Address_Of_Bases + "\\" + Manufacturer}.xml;Version=3", $"SELECT Comment FROM Full_Table WHERE upper(Manufacturer) = '{Manufacturer.ToUpper().Replace("'", "''")}' AND upper(Model) = '{Model.ToUpper().Replace("'", "''")}'");
                     tmp.Description = comment;
                     // Whatever comment comes back is cached, including an empty one, so the query
                     // is not repeated for that device.
@@ -250,13 +250,13 @@ namespace Scheme_Manager
                         // returns the placeholder.
                         if (!System.IO.File.Exists(_Address_Of_Bases + "\\" + Manufacturer + ".xml"))
                             throw new Exception();
-                        comment = SoftDatabase.GetSecription($"Data Source={_Address_Of_Bases + "\\" + Manufacturer}.xml;Version=3", $"SELECT Comment FROM Options_Hard WHERE upper(Manufacturer) = '{Manufacturer.ToUpper().Replace("'", "''")}' AND upper(Model) = '{Model.ToUpper().Replace("'", "''")}' AND upper(OptName) = '{OptionName.ToUpper().Replace("'", "''")}'");
+                        comment = SoftDatabase.GetDescription($"Data Source={_Address_Of_Bases + "\\" + Manufacturer}.xml;Version=3", $"SELECT Comment FROM Options_Hard WHERE upper(Manufacturer) = '{Manufacturer.ToUpper().Replace("'", "''")}' AND upper(Model) = '{Model.ToUpper().Replace("'", "''")}' AND upper(OptName) = '{OptionName.ToUpper().Replace("'", "''")}'");
                     }
                     else
                     {
                         if (!System.IO.File.Exists(_Address_Of_Bases + "\\" + Manufacturer + ".xml"))
                             throw new Exception();
-                        comment = SoftDatabase.GetSecription($"Data Source={_Address_Of_Bases + "\\" + Manufacturer}.xml;Version=3", $"SELECT Comment FROM Options WHERE upper(Manufacturer) = '{Manufacturer.ToUpper().Replace("'", "''")}' AND upper(Model) = '{Model.ToUpper().Replace("'", "''")}' AND upper(OptName) = '{OptionName.ToUpper().Replace("'", "''")}'");
+                        comment = SoftDatabase.GetDescription($"Data Source={_Address_Of_Bases + "\\" + Manufacturer}.xml;Version=3", $"SELECT Comment FROM Options WHERE upper(Manufacturer) = '{Manufacturer.ToUpper().Replace("'", "''")}' AND upper(Model) = '{Model.ToUpper().Replace("'", "''")}' AND upper(OptName) = '{OptionName.ToUpper().Replace("'", "''")}'");
                     }
                     tmp.Description = comment;
                     optionsCache.Add(tmp);

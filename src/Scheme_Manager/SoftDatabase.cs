@@ -223,7 +223,7 @@ namespace Scheme_Manager
         /// <summary>
         /// Returns the placeholder "Description" when the query fails or yields no value.
         /// </summary>
-        public static string GetSecription(string connection, string command)
+        public static string GetDescription(string connection, string command)
         {
             string value = "Description";
 
