@@ -108,8 +108,7 @@ namespace BELDAVIO
             {
                 // With no options selected, the connectors are set to "No". Because the loop below
                 // is skipped, the total power becomes 0.
-                string Cnn = "No", Otc = "No";
-                Change_In_Out.setConn(Connectors_In1, Connectors_Out1, Cnn, Otc);
+                Change_In_Out.setConn(Connectors_In1, Connectors_Out1, "No", "No");
                
             }
 

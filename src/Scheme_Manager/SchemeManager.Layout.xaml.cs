@@ -547,8 +547,7 @@ namespace Scheme_Manager
             }
             // The factor 0.8 is truncated, not rounded: 12 becomes 9.6 and then 9, and 7 becomes
             // 5.6 and then 5.
-            int result = (int)((double)numberT * 0.8);
-            return result;
+            return (int)(numberT * 0.8);
         }
         /// <summary>
         /// Конвертирует подготовленное пользователем значение обратно в норму программы
@@ -563,10 +562,9 @@ namespace Scheme_Manager
             // This does not undo Convert exactly. Shown 9 gives 9 / 0.8 = 11.25, stored as 11, not
             // the original 12. Only integer text parses here; "9.5" or empty text throws
             // FormatException, and a null value throws on ToString.
-            int result = (int)(((double)int.Parse(value.ToString(),
+            return (int)(int.Parse(value.ToString(),
             System.Globalization.CultureInfo.InvariantCulture
-            )) / 0.8);
-            return result;
+            ) / 0.8);
         }
         #endregion
     }
