@@ -422,7 +422,7 @@ namespace Scheme_Manager
         {
             try
             {
-                string path = @"C:\Users\Public\SharedLibrary";
+                string path = _Address_Of_Bases;
                 ParametersMethods.DrawParametersOnCanvas(MainCanvasParameters, ManufacturerLabelParameters, path, ParametersDataGrid);
             }
             catch (System.Exception ex)

@@ -281,7 +281,7 @@ namespace Scheme_Manager
             // runs only once the list is complete.
             InsertOptions(_softOptions, "Soft Option");
             InsertOptions(_hardOptions, "Hard Option");
-            InsertAssignments("GALRIRIOEquipmentAssignment");
+            InsertAssignments(AssignmentApp);
             int number = 0;
             int ignoredNumber = 0;
             foreach (var x in source)
@@ -501,7 +501,7 @@ namespace Scheme_Manager
             var ed = doc.Editor;
 
             // The library is read from a fixed shared folder, whichever drawing is open.
-            string folderPath = @"C:\Users\Public\SharedLibrary";
+            string folderPath = _Address_Of_Bases;
 
             var P = System.IO.Path.Combine(folderPath, "Parameters.sqlite3");
 
