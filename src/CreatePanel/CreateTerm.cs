@@ -2,7 +2,7 @@ using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
 using Teigha.Geometry;
 using Teigha.DatabaseServices;
-using BricscanApp = Bricscad.ApplicationServices.Application;
+using BricscadApp = Bricscad.ApplicationServices.Application;
 using Teigha.Runtime;
 using Exception = Teigha.Runtime.Exception;
 using System;
@@ -54,7 +54,7 @@ namespace CreatePanel
             layers.Add("TermDirection");
             layers.Add("TermDepth");
 
-            Document doc = BricscanApp.DocumentManager.MdiActiveDocument;
+            Document doc = BricscadApp.DocumentManager.MdiActiveDocument;
 
             if (null == doc)
                 return;
@@ -89,7 +89,7 @@ namespace CreatePanel
 
             // Layers were created under separate locks above, so the block work takes its own
             // document lock for the rest of the constructor.
-            using (BricscanApp.DocumentManager.MdiActiveDocument.LockDocument())
+            using (BricscadApp.DocumentManager.MdiActiveDocument.LockDocument())
             {
                 //Name of block
                 string blockName = PatchName + "_1";
@@ -137,7 +137,7 @@ namespace CreatePanel
                     // The block table is opened for write only after a free name is found, so the
                     // name search runs on a read-only table.
                     bt.UpgradeOpen();
-                    BricscanApp.UpdateScreen();
+                    BricscadApp.UpdateScreen();
                     ObjectId idbtr = bt.Add(btr);
                     tr.AddNewlyCreatedDBObject(btr, true);
 
@@ -277,7 +277,7 @@ namespace CreatePanel
                         // Name the block and add the block definition to the drawing database
                         btr2.Name = result2;
                         bt2.UpgradeOpen();
-                        BricscanApp.UpdateScreen();
+                        BricscadApp.UpdateScreen();
                         ObjectId idbtr2 = bt2.Add(btr2);
                         tr.AddNewlyCreatedDBObject(btr2, true);
 
@@ -674,7 +674,7 @@ namespace CreatePanel
             //part to detect the array of blocks and to find Quantity
 
             // Open the active document and database      
-            Document doc = BricscanApp.DocumentManager.MdiActiveDocument;
+            Document doc = BricscadApp.DocumentManager.MdiActiveDocument;
 
             if (null == doc)
                 return;
@@ -779,7 +779,7 @@ namespace CreatePanel
         void ChangeTermDescription(string BlockName, string UnitDescription)
         {
             // Open the active document and database      
-            Document doc = BricscanApp.DocumentManager.MdiActiveDocument;
+            Document doc = BricscadApp.DocumentManager.MdiActiveDocument;
 
             if (null == doc)
                 return;
@@ -877,7 +877,7 @@ namespace CreatePanel
             string result ="";
 
             // Open the active document and database      
-            Document doc = BricscanApp.DocumentManager.MdiActiveDocument;
+            Document doc = BricscadApp.DocumentManager.MdiActiveDocument;
 
             // doc is not null-checked here, unlike the other scans.
             Database db = doc.Database;
