@@ -591,12 +591,12 @@ namespace CreatePanel
                                         if (attRef.TextString.Equals(BlockName))
                                         {
                                             brForLocation = br;
-                                            // setDescription is called twice here, once to test
+                                            // GetFullDescription is called twice here, once to test
                                             // and once to read, returning the same attribute
                                             // value.
-                                            if (!setDescription(brForLocation, trans, UnitDescription).Equals(""))
+                                            if (!GetFullDescription(brForLocation, trans, UnitDescription).Equals(""))
                                             {
-                                                newDescription = setDescription(brForLocation, trans, UnitDescription)+",";
+                                                newDescription = GetFullDescription(brForLocation, trans, UnitDescription)+",";
                                             }
                                         }
                                     }
@@ -621,19 +621,19 @@ namespace CreatePanel
         }
 
         //--------------------find Old Description---------------
-        private string setDescription(BlockReference BRforLocation, Transaction trans, string Unit)
+        private string GetFullDescription(BlockReference BRforLocation, Transaction trans, string Unit)
         {
-            string KZ="";//Full Term description
+            string fullDescription="";//Full Term description
             AttributeCollection attCol = BRforLocation.AttributeCollection;
             foreach (ObjectId attId in attCol)
             {
                 AttributeReference attRef = (AttributeReference)trans.GetObject(attId, OpenMode.ForWrite);
                 if (attRef.Tag.Equals("FULL DESCRIPTION"))
                 {
-                    KZ = attRef.TextString;
+                    fullDescription = attRef.TextString;
                 }
             }
-            return KZ;
+            return fullDescription;
         }
     }
 }

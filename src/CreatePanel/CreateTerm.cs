@@ -931,12 +931,12 @@ namespace CreatePanel
                                         {
                                             BlockReference BR_Updated = br1;
                                             
-                                            // setDescription opens each attribute for write even
+                                            // GetFullDescription opens each attribute for write even
                                             // though it only reads TextString here. It is called
                                             // twice for a matching reference.
-                                            if (!setDescription(BR_Updated, myT, UnitDescription).Equals(""))
+                                            if (!GetFullDescription(BR_Updated, myT, UnitDescription).Equals(""))
                                             {
-                                                result = setDescription(BR_Updated, myT, UnitDescription) + ",";
+                                                result = GetFullDescription(BR_Updated, myT, UnitDescription) + ",";
                                             }
                                         }
                                     }
@@ -966,7 +966,7 @@ namespace CreatePanel
         /// Returns the text of the last FULL DESCRIPTION attribute on the reference, or "" if it
         /// has none. Unit is not used.
         /// </summary>
-        string setDescription(BlockReference BRforLocation, Transaction trans, string Unit)
+        string GetFullDescription(BlockReference BRforLocation, Transaction trans, string Unit)
         {
             string result = "";
             AttributeCollection atts = BRforLocation.AttributeCollection;
