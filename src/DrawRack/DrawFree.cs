@@ -144,17 +144,17 @@ namespace DrawRack
                             // so that a name containing an apostrophe still forms a valid SQL
                             // literal, and both sides are upper-cased so that matching ignores
                             // case.
-                            string test1 = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Width || '?' || Height || '?' || Depth from Full_Table " +
+                            string sizeInfo = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Width || '?' || Height || '?' || Depth from Full_Table " +
                                                                             "WHERE upper(Manufacturer) =  '" + _fullManufacturer.ToUpper().Replace("'", "''") + "' AND upper(Model) = '" + _fullModel_v2.ToUpper().Replace("'", "''") + "'");
-                            fullModelDetails = test1.Split('?');
+                            fullModelDetails = sizeInfo.Split('?');
 
                             // A POWER attribute on the block takes precedence; the database value
                             // is used only when the block has none, and " W" is appended to it.
                             if (_power == null)
                             {
-                                string test2 = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Power from Full_Table " +
+                                string powerInfo = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Power from Full_Table " +
                 "WHERE upper(Manufacturer) =  '" + _fullManufacturer.ToUpper().Replace("'", "''") + "' AND upper(Model) = '" + _fullModel_v2.ToUpper().Replace("'", "''") + "'");
-                                _power = test2.ToString() + " W";
+                                _power = powerInfo + " W";
                             }
 
                         }
@@ -273,17 +273,17 @@ namespace DrawRack
                         // let's find it in the database
                         try
                         {
-                            string test1 = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Width || '?' || Height || '?' || Depth from Full_Table " +
+                            string sizeInfo = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Width || '?' || Height || '?' || Depth from Full_Table " +
                                                                             "WHERE upper(Manufacturer) =  '" + _fullManufacturer.ToUpper().Replace("'", "''") + "' AND upper(Model) = '" + _fullModel_v2.ToUpper().Replace("'", "''") + "'");
-                            fullModelDetails = test1.Split('?');
+                            fullModelDetails = sizeInfo.Split('?');
 
                             // A POWER attribute on the block takes precedence over the database
                             // value.
                             if (_power == null)
                             {
-                                string test2 = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Power from Full_Table " +
+                                string powerInfo = DatabaseMethods.getInfoSQLite(_fullManufacturer, "SELECT Power from Full_Table " +
                 "WHERE upper(Manufacturer) =  '" + _fullManufacturer.ToUpper().Replace("'", "''") + "' AND upper(Model) = '" + _fullModel_v2.ToUpper().Replace("'", "''") + "'");
-                                _power = test2.ToString() + " W";
+                                _power = powerInfo + " W";
                             }
 
                         }
