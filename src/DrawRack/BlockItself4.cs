@@ -372,7 +372,7 @@ namespace DrawRack
 
                         BlockReference br = tr.GetObject(asObj, OpenMode.ForRead) as BlockReference;
                         AttributeCollection attCol = br.AttributeCollection;
-                        bool sysboool = false;
+                        bool sysnameMatch = false;
                         bool rackbool = false;
                         // The flags are checked on every attribute, so once a match holds, the
                         // same reference is added again for each attribute that follows, which can
@@ -385,7 +385,7 @@ namespace DrawRack
                             {
                                 if (attRef.TextString.Equals(Sysname))
                                 {
-                                    sysboool = true;
+                                    sysnameMatch = true;
                                 }
                             }
                             if (Rack)
@@ -394,14 +394,14 @@ namespace DrawRack
                                 {
                                     rackbool = true;
                                 }
-                                if (sysboool & rackbool)
+                                if (sysnameMatch & rackbool)
                                 {
                                     objects.Add(br.ObjectId);
                                 }
                             }
                             else
                             {
-                                if (sysboool)
+                                if (sysnameMatch)
                                 {
                                     objects.Add(br.ObjectId);
                                 }

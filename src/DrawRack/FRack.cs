@@ -154,10 +154,10 @@ namespace DrawRack
             Rack = frack.getSelectedRack();
             Unit = frack.getSelectedUnit();
             TypeOfDrawing = frack.getChecked();
-            String G = "";
+            String viewCodes = "";
             for (int i = 0; i < TypeOfDrawing.Count(); i++)
             {
-                G += TypeOfDrawing.ElementAt(i);
+                viewCodes += TypeOfDrawing.ElementAt(i);
             }
 
 
@@ -226,18 +226,18 @@ namespace DrawRack
                 if (Depth == 0) { Depth = 80; }
 
                 // Earlier copies with this name are erased before the new views are drawn. This
-                // happens even when G matches none of the view combinations below, in which case
+                // happens even when viewCodes matches none of the view combinations below, in which case
                 // the device is only removed.
                 RemoveBRbyName(Sysname);
-                // G joins the dialog's checked view codes in the order getChecked returns them.
+                // viewCodes joins the dialog's checked view codes in the order getChecked returns them.
                 // Only "F", "FS", "R" and "SR" draw anything.
-                if (G.Equals("F"))
+                if (viewCodes.Equals("F"))
                 {
                     // All sizes are divided by 10 before drawing. The last view argument names the
                     // companion view for the pair.
                     BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "FRONT", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
                 }
-                else if (G.Equals("FS"))
+                else if (viewCodes.Equals("FS"))
                 {
                     // For front plus side, the front view is drawn first and then the side view,
                     // each naming the other as its companion.
@@ -245,11 +245,11 @@ namespace DrawRack
                     br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "SIDE", Rack, "", currentUnit, Unit, "FRONT", type, inches, _options, _hard_options);
 
                 }
-                else if (G.Equals("R"))
+                else if (viewCodes.Equals("R"))
                 {
                     BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "REAR", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
                 }
-                else if (G.Equals("SR"))
+                else if (viewCodes.Equals("SR"))
                 {
                     BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "REAR", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
                     br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "SIDE", Rack, "", currentUnit, Unit, "REAR", type, inches, _options, _hard_options);

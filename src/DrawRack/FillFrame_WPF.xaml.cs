@@ -21,7 +21,7 @@ namespace DrawRack
         /// FRAMEVIEW, so the same frame name can appear several times.
         /// </summary>
         private List<CheckFrame> CheckFrameList = new List<CheckFrame>();
-        List<string> fff = new List<string>();
+        List<string> frameNames = new List<string>();
 
         public FF()
         {
@@ -32,9 +32,9 @@ namespace DrawRack
 
             // The list box shows each frame name once, sorted, even when several views of that
             // frame exist.
-            foreach (var p in CheckFrameList) { fff.Add(p.Check_FrameName); }
-            fff = fff.Distinct().OrderBy(x => x).ToList();
-            ListOfFrames_Listbox.ItemsSource = fff;
+            foreach (var p in CheckFrameList) { frameNames.Add(p.Check_FrameName); }
+            frameNames = frameNames.Distinct().OrderBy(x => x).ToList();
+            ListOfFrames_Listbox.ItemsSource = frameNames;
 
         }
 

@@ -39,10 +39,10 @@ namespace DrawRack
 				// set up a name for the Rackblock
 				string sBlock = NameOfRack + "_1";
 
-				Document damdoc = Application.DocumentManager.MdiActiveDocument;
-				if (damdoc == null) return;
-				Database db = damdoc.Database;
-				Editor ed = damdoc.Editor;
+				Document doc = Application.DocumentManager.MdiActiveDocument;
+				if (doc == null) return;
+				Database db = doc.Database;
+				Editor ed = doc.Editor;
 
 				// Create our new block in the block table ..
 				using (Transaction acTrans = db.TransactionManager.StartTransaction())
