@@ -327,10 +327,10 @@ namespace CreatePanel
                 ents.Add(line);
             }
             // This is a short lead line at mid-height, going 2 units to the left of the frame.
-            var zeverLine = new Line(new Point3d(-RackWidth / 2-1, -2, 0),new Point3d(-RackWidth / 2 -3, -2, 0));
+            var leadLine = new Line(new Point3d(-RackWidth / 2-1, -2, 0),new Point3d(-RackWidth / 2 -3, -2, 0));
 
-            zeverLine.Layer = "TermBorder";
-            ents.Add(zeverLine);
+            leadLine.Layer = "TermBorder";
+            ents.Add(leadLine);
 
             var text = new MText();
             text.Layer = "TermNumber";
@@ -381,9 +381,9 @@ namespace CreatePanel
                 line.Layer = "TermBorder";
                 ents.Add(line);
             }
-            var zeverLine = new Line(new Point3d(-RackWidth / 2 - 1, position-2, 0), new Point3d(-RackWidth / 2 - 3,position - 2, 0));
-            zeverLine.Layer = "TermBorder";
-            ents.Add(zeverLine);
+            var leadLine = new Line(new Point3d(-RackWidth / 2 - 1, position-2, 0), new Point3d(-RackWidth / 2 - 3,position - 2, 0));
+            leadLine.Layer = "TermBorder";
+            ents.Add(leadLine);
             //Number of Connectors
             if (k < 9)
             {
