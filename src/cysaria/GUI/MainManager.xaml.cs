@@ -417,15 +417,15 @@ namespace cysaria.GUI
                             {
                                 TypedValue[] xdatas = rbb.AsArray();
                                 int iterationBound = xdatas.Length / 4;
-                                int jav = 1;
+                                int xdataIndex = 1;
                                 for (int k = 0; k < iterationBound; k++)
                                 {
 
-                                    structItem.Sysname = xdatas[jav].Value.ToString();
-                                    structItem.Description = xdatas[jav + 1].Value.ToString();
-                                    structItem.Quantity = xdatas[jav + 2].Value.ToString();
-                                    structItem.Size = xdatas[jav + 3].Value.ToString();
-                                    jav = jav + 4;
+                                    structItem.Sysname = xdatas[xdataIndex].Value.ToString();
+                                    structItem.Description = xdatas[xdataIndex + 1].Value.ToString();
+                                    structItem.Quantity = xdatas[xdataIndex + 2].Value.ToString();
+                                    structItem.Size = xdatas[xdataIndex + 3].Value.ToString();
+                                    xdataIndex = xdataIndex + 4;
 
                                 }
 
