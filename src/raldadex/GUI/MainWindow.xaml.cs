@@ -798,7 +798,7 @@ namespace raldadex.GUI
                                     var entity = (BlockReference)transaction.GetObject(id, OpenMode.ForWrite);
                                     var point = entity.Position;
                                     entity.Erase(true);
-                                    string scaleTexsBoxt = $"{FirstScaleTextBox.Text}:{SecondScaleTextBox.Text}";
+                                    string scale = $"{FirstScaleTextBox.Text}:{SecondScaleTextBox.Text}";
                                     // This manModel value is built but never passed. SetBlock
                                     // receives symbol.Model instead.
                                     string manModel = "";
@@ -808,7 +808,7 @@ namespace raldadex.GUI
                                     }
                                     catch (Exception) { }
                                     var ps = ImportBlocks.SetBlock(doc, db, ed, fullPath, Path.GetFileNameWithoutExtension(path),
-                                                                point, scaleTexsBoxt, symbol.Model, symbol.Sysname, blocksPreview.GetSelectedObject(), 
+                                                                point, scale, symbol.Model, symbol.Sysname, blocksPreview.GetSelectedObject(), 
                                                                 symbol.Note, symbol.Location);
                                 }
                                 transaction.Commit();
@@ -1276,9 +1276,9 @@ namespace raldadex.GUI
             cabR.ShowDialog();
             if (cabR.DialogResult == true)
             {
-                var trasesTitle = ctvm.CableTraceItems.Select(x => x.Model).ToList();
+                var traceTitles = ctvm.CableTraceItems.Select(x => x.Model).ToList();
                 // Trace titles must be unique. A duplicate is refused before anything is drawn.
-                if (trasesTitle.Contains(cabR.GetTitle()))
+                if (traceTitles.Contains(cabR.GetTitle()))
                 {
                     System.Windows.MessageBox.Show($"{cabR.GetTitle()} already presents");
                 }
@@ -1698,15 +1698,15 @@ namespace raldadex.GUI
 
                             if (match.Success)
                             {
-                                string number1 = match.Groups["width"].Value;
-                                string number2 = match.Groups["height"].Value;
+                                string width = match.Groups["width"].Value;
+                                string height = match.Groups["height"].Value;
                                 string type = match.Groups["type"].Value;
 
                                 var xMLItem = new raldadex.XML.XMLItem
                                 {
                                     Model = cableRoute.Model,
-                                    Width = Convert.ToDouble(number1),
-                                    Height = Convert.ToDouble(number2),
+                                    Width = Convert.ToDouble(width),
+                                    Height = Convert.ToDouble(height),
                                     Type = type,
                                 };
 
@@ -1770,14 +1770,14 @@ namespace raldadex.GUI
 
                             if (match.Success)
                             {
-                                string number1 = match.Groups["width"].Value;
-                                string number2 = match.Groups["height"].Value;
+                                string width = match.Groups["width"].Value;
+                                string height = match.Groups["height"].Value;
 
                                 var xMLItem = new raldadex.XML.XMLItem
                                 {
                                     Model = cableRoute.Model,
-                                    Width = Convert.ToDouble(number1),
-                                    Height = Convert.ToDouble(number2)
+                                    Width = Convert.ToDouble(width),
+                                    Height = Convert.ToDouble(height)
                                 };
                                 if (additionalPolyline.GetXDataForApplication(applicationName) != null)
                                 {
