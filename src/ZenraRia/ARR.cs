@@ -63,12 +63,12 @@ namespace ZenraRia
             if (FirstPart == null)
                 return;
 
-            bool breakCommand = Main(acDoc, acCurDb, ed, wcs2ucs, 0, 255, _firstSide, _firstSideBR, "\nChoose OUTPUTs connectors");
-            if (!breakCommand)
+            bool firstSideChosen = Main(acDoc, acCurDb, ed, wcs2ucs, 0, 255, _firstSide, _firstSideBR, "\nChoose OUTPUTs connectors");
+            if (!firstSideChosen)
                 return;
 
-            bool dummy = Main(acDoc, acCurDb, ed, wcs2ucs, 255, 0, _secondSide, _secondSideBR, "\nChoose INPUTs connectors");
-            if (!dummy)
+            bool secondSideChosen = Main(acDoc, acCurDb, ed, wcs2ucs, 255, 0, _secondSide, _secondSideBR, "\nChoose INPUTs connectors");
+            if (!secondSideChosen)
                 return;
             using (Transaction acTrans = acDoc.TransactionManager.StartOpenCloseTransaction())
             {
@@ -398,7 +398,7 @@ namespace ZenraRia
         /// </summary>
         private Boolean CheckExistedCircles(SelectionSet selected, Transaction tr, Line ln, Matrix3d ucs2wcs, List<ObjectId> list)
         {
-            bool dummy = true;
+            bool noExistingMarker = true;
             if (_device)
             {
                 foreach (SelectedObject so in selected)
@@ -421,7 +421,7 @@ namespace ZenraRia
                                 int index = list.IndexOf(existedCircle.ObjectId);
                                 if (index >= 0) (list == _firstSide ? _firstSideBR : _secondSideBR).RemoveAt(index);
                                 list.Remove(existedCircle.ObjectId);
-                                dummy = false;
+                                noExistingMarker = false;
                                 break;
                             }
                         }
@@ -454,7 +454,7 @@ namespace ZenraRia
                                 int index = list.IndexOf(existedCircle.ObjectId);
                                 if (index >= 0) (list == _firstSide ? _firstSideBR : _secondSideBR).RemoveAt(index);
                                 list.Remove(existedCircle.ObjectId);
-                                dummy = false;
+                                noExistingMarker = false;
                                 break;
                             }
                         }
@@ -465,7 +465,7 @@ namespace ZenraRia
                     }
                 }
             }
-            return dummy;
+            return noExistingMarker;
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace ZenraRia
         /// </summary>
         private Boolean Main(Document acDoc, Database acCurDb,Editor ed, Matrix3d ucs2wcs, byte Red, byte Green, List<ObjectId> list, List<ObjectId> listBR, string message)
         {
-            bool dummy = false;
+            bool framingFinished = false;
             while (true)
             {
                 RectangleDraw rectangle = new RectangleDraw();
@@ -527,7 +527,7 @@ namespace ZenraRia
 
                 if (resultSelect == "None")
                 {
-                    dummy = true;
+                    framingFinished = true;
                     break;
                 }
 
@@ -610,7 +610,7 @@ namespace ZenraRia
                     acTrans.Commit();
                 }
             }
-            return dummy;
+            return framingFinished;
         }
 
         private void RemoveCircles(List<ObjectId> Circles)
