@@ -33,7 +33,7 @@ namespace DrawRack
         private static BlockReference BRforLocation;
         private Double sSQLvalue;
         private static Double Width;
-        private static Double Heigth;
+        private static Double Height;
         private static Double Depth;
         private static Double MinX;
         private static Double MinY;
@@ -250,7 +250,7 @@ namespace DrawRack
                 // XmlConvert parses with the invariant format, so stored values must use '.' as
                 // the decimal separator whatever the system culture is.
                 Width = XmlConvert.ToDouble(subStr[0]);
-                Heigth = XmlConvert.ToDouble(subStr[1]);
+                Height = XmlConvert.ToDouble(subStr[1]);
                 Depth = XmlConvert.ToDouble(subStr[2]);
 
 
@@ -319,13 +319,13 @@ namespace DrawRack
             RemoveBRbyName(Sysname);
             // Height and width are passed divided by 10. For example, a stored width of 480
             // becomes 48.
-            BlockItself4 cl = new BlockItself4(Heigth / 10, Width / 10, Row, FullModel, Sysname, Ip_Address, Power, "FACE", Frame, "", sSQLvalue, Slot, "SIDE", "Device", inches, _options, _hard_options, FrameRows, FrameSlots, FrameSA);
+            BlockItself4 cl = new BlockItself4(Height / 10, Width / 10, Row, FullModel, Sysname, Ip_Address, Power, "FACE", Frame, "", sSQLvalue, Slot, "SIDE", "Device", inches, _options, _hard_options, FrameRows, FrameSlots, FrameSA);
 
             Sysnames.Add(Sysname);
             // Static and per-run state is reset here so that the next run of the command starts
             // from defaults.
             inches = false;
-            currentUnit += (Heigth / 44);
+            currentUnit += (Height / 44);
             Depth = 0;
             currentUnit = 0;
 

@@ -40,7 +40,7 @@ namespace DrawRack
         static int Unit;
         static BlockReference BRforLocation;
         static double Width;
-        static double Heigth;
+        static double Height;
         static double Depth;
         static double MinX;
         static double MinY;
@@ -218,7 +218,7 @@ namespace DrawRack
                     // XmlConvert always parses with a '.' decimal separator, whatever the
                     // machine's regional settings are.
                     Width = XmlConvert.ToDouble(Newmodel[0]);
-                    Heigth = XmlConvert.ToDouble(Newmodel[1]);
+                    Height = XmlConvert.ToDouble(Newmodel[1]);
                     Depth = XmlConvert.ToDouble(Newmodel[2]);
                 }
                 // Blocks with no depth from the database or from a depth attribute are drawn 80
@@ -235,24 +235,24 @@ namespace DrawRack
                 {
                     // All sizes are divided by 10 before drawing. The last view argument names the
                     // companion view for the pair.
-                    BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "FRONT", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
+                    BlockItself br = new BlockItself(Height / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "FRONT", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
                 }
                 else if (viewCodes.Equals("FS"))
                 {
                     // For front plus side, the front view is drawn first and then the side view,
                     // each naming the other as its companion.
-                    BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "FRONT", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
-                    br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "SIDE", Rack, "", currentUnit, Unit, "FRONT", type, inches, _options, _hard_options);
+                    BlockItself br = new BlockItself(Height / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "FRONT", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
+                    br = new BlockItself(Height / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "SIDE", Rack, "", currentUnit, Unit, "FRONT", type, inches, _options, _hard_options);
 
                 }
                 else if (viewCodes.Equals("R"))
                 {
-                    BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "REAR", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
+                    BlockItself br = new BlockItself(Height / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "REAR", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
                 }
                 else if (viewCodes.Equals("SR"))
                 {
-                    BlockItself br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "REAR", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
-                    br = new BlockItself(Heigth / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "SIDE", Rack, "", currentUnit, Unit, "REAR", type, inches, _options, _hard_options);
+                    BlockItself br = new BlockItself(Height / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "REAR", Rack, "", currentUnit, Unit, "SIDE", type, inches, _options, _hard_options);
+                    br = new BlockItself(Height / 10, Width / 10, Depth / 10, FullModel, Sysname, Ip_Address, Power, "SIDE", Rack, "", currentUnit, Unit, "REAR", type, inches, _options, _hard_options);
                 }
                 // The name is recorded so that a second selected block with the same name is
                 // skipped by the check at the top of the loop.
@@ -262,7 +262,7 @@ namespace DrawRack
                 inches = false;
                 // The next device starts below this one. Heights are counted as 44 per rack unit,
                 // so a height of 88 moves currentUnit on by 2.
-                currentUnit += (Heigth / 44);
+                currentUnit += (Height / 44);
                 Depth = 0;
             }
             // Everything the run collected is cleared so the static fields start empty the next
@@ -499,7 +499,7 @@ namespace DrawRack
                             {
                                 // PATCHHEIGHT is given in rack units, so a value of 2 becomes 88
                                 // at 44 per unit.
-                                Heigth = Convert.ToDouble(attref.TextString) * 44;
+                                Height = Convert.ToDouble(attref.TextString) * 44;
                                 count1++;
                             }
                             if (attref.Tag.Equals("PATCHWIDTH"))
@@ -534,7 +534,7 @@ namespace DrawRack
                             if (attref.Tag.Equals("TERMHEIGHT"))
                             {
                                 // TERMHEIGHT is in rack units, like PATCHHEIGHT.
-                                Heigth = Convert.ToDouble(attref.TextString) * 44;
+                                Height = Convert.ToDouble(attref.TextString) * 44;
                                 count1++;
                             }
                             if (attref.Tag.Equals("TERMWIDTH"))
