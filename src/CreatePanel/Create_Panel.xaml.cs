@@ -58,7 +58,7 @@ namespace CreatePanel
             }            
             else
             {
-                string PatchName = PatchName_TextBox.Text.ToString();
+                string PatchName = PatchName_TextBox.Text;
                 // An empty box is refused here: the input filters block letters and spaces but do
                 // not stop the field from being cleared.
                 int parsedValue;
@@ -146,7 +146,7 @@ namespace CreatePanel
                 }
                 else
                 {
-                    string NameOfTerminationPanel = NameOfPanel_TextBox.Text.ToString();
+                    string NameOfTerminationPanel = NameOfPanel_TextBox.Text;
                     int parsedValue;
                     if (!int.TryParse(StartNumber_Term_TextBox.Text, out parsedValue) || !int.TryParse(Units_Term.tbValue.Text, out parsedValue))
                     {
@@ -552,7 +552,7 @@ namespace CreatePanel
             }
             else
             {
-                string NameOfTerminationPanel = NameOfPanel_TextBox.Text.ToString();
+                string NameOfTerminationPanel = NameOfPanel_TextBox.Text;
                 int parsedValue;
                 if (!int.TryParse(StartNumber_Term_TextBox.Text, out parsedValue) || !int.TryParse(Units_Term.tbValue.Text, out parsedValue))
                 {

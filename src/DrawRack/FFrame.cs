@@ -120,7 +120,7 @@ namespace DrawRack
                 if (per.Status != Bricscad.EditorInput.PromptStatus.OK)
                     return;
 
-                blkRefObjectId = (ObjectId)per.ObjectId;
+                blkRefObjectId = per.ObjectId;
 
                 using (DocumentLock dl = doc.LockDocument())
                 {
