@@ -104,8 +104,7 @@ namespace CreatePanel
         }
         public string getDirection()
         {
-            string Direction = "F";
-            return Direction;
+            return "F";
         }
         /// <summary>
         /// The mm and inch branches differ only in the appended inch mark, for example "450" in mm
@@ -191,8 +190,7 @@ namespace CreatePanel
         public string getDirectionTerm()
         {
 
-            string Direction = "F";
-            return Direction;
+            return "F";
         }
         public string getDepthOfTerm()
         {

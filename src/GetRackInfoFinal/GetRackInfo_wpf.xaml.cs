@@ -498,8 +498,7 @@ namespace GetRackInfoFinal
         private string TermConnectors(Teigha.DatabaseServices.BlockReference Block)
         {
             // Always returns an empty string; Block is not read.
-            string TermConnectors = "";
-            return TermConnectors;
+            return "";
         }
         /// <summary>
         /// Distincts PatchPanels contained in <see langword="List(BlockReference)"/>.

@@ -504,15 +504,13 @@ namespace cysaria.GUI
                 d = System.Convert.ToDouble(del);
                 k = System.Convert.ToInt32(d);
             }
-            int degerr = (int)(k * 0.8);
-            return degerr;
+            return (int)(k * 0.8);
         }
 
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            int gg = (int)(int.Parse(value.ToString(), CultureInfo.InvariantCulture) / 0.8);
-            return gg;
+            return (int)(int.Parse(value.ToString(), CultureInfo.InvariantCulture) / 0.8);
 
         }
     }
