@@ -234,10 +234,10 @@ namespace CreatePanel
                                             // The xdata is written back with the same four-item
                                             // layout, so a later run parses it the same way.
                                             using (ResultBuffer rb = new ResultBuffer(
-                                                 new TypedValue(1001, regAppNameTV.Value.ToString()),
-                                                 new TypedValue(1000, appStr.Value.ToString()),
-                                                 new TypedValue(1000, fromString),
-                                                 new TypedValue(1000, toString)))
+                                                 new TypedValue((int)DxfCode.ExtendedDataRegAppName, regAppNameTV.Value.ToString()),
+                                                 new TypedValue((int)DxfCode.ExtendedDataAsciiString, appStr.Value.ToString()),
+                                                 new TypedValue((int)DxfCode.ExtendedDataAsciiString, fromString),
+                                                 new TypedValue((int)DxfCode.ExtendedDataAsciiString, toString)))
                                             {
                                                 cable.XData = rb;
                                             }
@@ -338,10 +338,10 @@ namespace CreatePanel
                                         else
                                             toString = $"{fN1}|{fT1}|{fL1}||{fD1}|{fH1}";
                                         using (ResultBuffer rb = new ResultBuffer(
-                                             new TypedValue(1001, regAppNameTV.Value.ToString()),
-                                             new TypedValue(1000, appStr.Value.ToString()),
-                                             new TypedValue(1000, fromString),
-                                             new TypedValue(1000, toString)))
+                                             new TypedValue((int)DxfCode.ExtendedDataRegAppName, regAppNameTV.Value.ToString()),
+                                             new TypedValue((int)DxfCode.ExtendedDataAsciiString, appStr.Value.ToString()),
+                                             new TypedValue((int)DxfCode.ExtendedDataAsciiString, fromString),
+                                             new TypedValue((int)DxfCode.ExtendedDataAsciiString, toString)))
                                         {
                                             cable.XData = rb;
                                         }

@@ -257,7 +257,7 @@ namespace raldadex
                     TypedValue tvCurrent = rbEnumVar.Current;
                     // Replacing XData with just an application name removes that application's
                     // data. Each 1001 entry found is cleared this way.
-                    if (tvCurrent.TypeCode == 1001) ent.XData = new ResultBuffer(tvCurrent);
+                    if (tvCurrent.TypeCode == (int)DxfCode.ExtendedDataRegAppName) ent.XData = new ResultBuffer(tvCurrent);
                 }
             }
         }
