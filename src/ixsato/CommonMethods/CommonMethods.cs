@@ -32,7 +32,7 @@ namespace ixsato.CommonMethods
             {
                 using (Transaction tr = acCurDb.TransactionManager.StartTransaction())
                 {
-                    // Step 1: Retrieve all cable labels with IDs from the general method
+                    // Retrieve all cable labels with IDs from the general method
                     List<ObjectId> cableLabels = CableLinesMethods.GetAllCableLabels("BELDAVIOMarkCablesReport");
 
                     // Loop through each ObjectId and retrieve the corresponding MText object
