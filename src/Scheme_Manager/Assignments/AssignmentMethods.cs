@@ -115,8 +115,8 @@ namespace Scheme_Manager.Assignments
                     // Reads all XData from every application, so the data kept for other
                     // applications can be copied back unchanged.
                     var array = ent.XData.AsArray();
-                    var orrb = ent.GetXDataForApplication(appName);
-                    if (orrb != null)
+                    var appXData = ent.GetXDataForApplication(appName);
+                    if (appXData != null)
                     {
                         var existingBuffer = ent.XData;
                         if (existingBuffer == null) { tr.Commit();return; }
@@ -128,7 +128,7 @@ namespace Scheme_Manager.Assignments
                                 // A 1001 code starts an application's group. Entries are dropped
                                 // only while inside appName's group, and everything else is
                                 // copied.
-                                if (tv.TypeCode == 1001)
+                                if (tv.TypeCode == (int)DxfCode.ExtendedDataRegAppName)
                                 {
                                     write = (tv.Value as string) == appName;
                                     if (!write) buffer.Add(tv);
@@ -139,7 +139,7 @@ namespace Scheme_Manager.Assignments
                                 }
                             }
                             List<EquipmentAssignmentClass> list = new List<EquipmentAssignmentClass>();
-                            var array1 = orrb.AsArray();
+                            var array1 = appXData.AsArray();
                             // Parses the same triplet layout as GetAssignments. The list is
                             // rebuilt, and then the first entry that matches on all three fields
                             // is removed.
