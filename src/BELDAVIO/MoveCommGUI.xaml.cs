@@ -726,9 +726,8 @@ namespace BELDAVIO
 
         /// <summary>
         /// Flips the Invisible flag of the named attribute definition in the block definition, not
-        /// on the reference. Every insertion of that block is affected. Each selected reference
-        /// flips it once, so two selected references to the same block cancel each other out and
-        /// leave the flag as it was.
+        /// on the reference. Every insertion of that block is affected. Each block definition is
+        /// flipped once, however many of its references are selected.
         /// </summary>
         private void SetVisibleAttribute(string Tag)
         {
@@ -740,6 +739,7 @@ namespace BELDAVIO
             {
                 using (Teigha.DatabaseServices.Transaction transaction = database.TransactionManager.StartTransaction())
                 {
+                    System.Collections.Generic.HashSet<Teigha.DatabaseServices.ObjectId> flippedBlocks = new System.Collections.Generic.HashSet<Teigha.DatabaseServices.ObjectId>();
                     foreach (Teigha.DatabaseServices.ObjectId acObjId in this._acObjIdColl)
                     {
                         // Only objects whose runtime class is a block reference are handled. Any
@@ -751,7 +751,7 @@ namespace BELDAVIO
                             // The block definition is opened for write because its attribute
                             // definitions, not the reference's attributes, are changed.
                             Teigha.DatabaseServices.BlockTableRecord blockTableRecord2 = (Teigha.DatabaseServices.BlockTableRecord)transaction.GetObject(blockTableRecord1, Teigha.DatabaseServices.OpenMode.ForWrite);
-                            if (blockTableRecord2.HasAttributeDefinitions)
+                            if (blockTableRecord2.HasAttributeDefinitions && flippedBlocks.Add(blockTableRecord1))
                             {
                                 foreach (Teigha.DatabaseServices.ObjectId objectId2 in blockTableRecord2)
                                 {
@@ -781,8 +781,9 @@ namespace BELDAVIO
 
         /// <summary>
         /// Fillets pairs of lines inside each selected block's definition with radius 2.0. Because
-        /// the definition is edited, every insertion of the same block changes. Blocks without
-        /// attribute definitions are skipped.
+        /// the definition is edited, every insertion of the same block changes. Each definition is
+        /// filleted once, however many of its references are selected. Blocks without attribute
+        /// definitions are skipped.
         /// </summary>
         private void RoundCorners()
         {
@@ -794,13 +795,14 @@ namespace BELDAVIO
             {
                 using (Teigha.DatabaseServices.Transaction transaction = database.TransactionManager.StartTransaction())
                 {
+                    System.Collections.Generic.HashSet<Teigha.DatabaseServices.ObjectId> filletedBlocks = new System.Collections.Generic.HashSet<Teigha.DatabaseServices.ObjectId>();
                     foreach (Teigha.DatabaseServices.ObjectId acObjId in this._acObjIdColl)
                     {
                         if (!(acObjId.ObjectClass.Name != "AcDbBlockReference"))
                         {
                             Teigha.DatabaseServices.BlockReference blockReference = (Teigha.DatabaseServices.BlockReference)transaction.GetObject(acObjId, Teigha.DatabaseServices.OpenMode.ForRead);
                             Teigha.DatabaseServices.ObjectId blockTableRecord1 = blockReference.BlockTableRecord;
-                            if (transaction.GetObject(blockTableRecord1, Teigha.DatabaseServices.OpenMode.ForWrite) is Teigha.DatabaseServices.BlockTableRecord blockTableRecord2 && blockTableRecord2.HasAttributeDefinitions)
+                            if (transaction.GetObject(blockTableRecord1, Teigha.DatabaseServices.OpenMode.ForWrite) is Teigha.DatabaseServices.BlockTableRecord blockTableRecord2 && blockTableRecord2.HasAttributeDefinitions && filletedBlocks.Add(blockTableRecord1))
                             {
                                 System.Collections.Generic.List<Teigha.DatabaseServices.Line> lineList = new System.Collections.Generic.List<Teigha.DatabaseServices.Line>();
                                 foreach (Teigha.DatabaseServices.ObjectId objectId2 in blockTableRecord2)
