@@ -121,11 +121,13 @@ namespace ixsato.Tests
             AssignmentMethods.AddTextToDrawing(assignments[0], "GALRIRIOEquipmentAssignment");
             MText label = TestHost.All<MText>(doc).Single();
             Assert.Equal(("Dome camera", new Point3d(30, 5, 0), "GALRIRIOAssignmentText"), (label.Contents, label.Location, label.Layer));
-            Assert.Equal(host.ToString(), label.GetXDataForApplication("GALRIRIOAssignmentText").AsArray()[1].Value);
+            Assert.Equal(host.Handle.ToString(), label.GetXDataForApplication("GALRIRIOAssignmentText").AsArray()[1].Value);
+            doc.Editor.Queue(new Point3d(30, 10, 0));
+            AssignmentMethods.AddTextToDrawing(assignments[1], "GALRIRIOEquipmentAssignment");
 
             AssignmentMethods.DeleteAssignment(assignments[0], "GALRIRIOEquipmentAssignment");
             Assert.Equal(new[] { "Wall mount" }, new AssignmentVM().Assignments.Select(a => a.Description));
-            Assert.Empty(TestHost.All<MText>(doc));
+            Assert.Equal(new[] { "Wall mount" }, TestHost.All<MText>(doc).Select(m => m.Contents));
         }
 
         [Fact]

@@ -45,9 +45,9 @@ namespace Scheme_Manager.Assignments
                         if (pr.Status == Bricscad.EditorInput.PromptStatus.Cancel) mtext.Erase();
                         else {
                         XDATA.XDataClass xclass = new XDATA.XDataClass();
-                        // Stores the host's ObjectId as text. DeleteAssignment compares entry 1 of
+                        // Stores the host's handle as text. DeleteAssignment compares entry 1 of
                         // this XData to find the labels it should remove.
-                        xclass.SetXData("GALRIRIOAssignmentText", assign.ID.ToString(), mtext.ObjectId);
+                        xclass.SetXData("GALRIRIOAssignmentText", assign.ID.Handle.ToString(), mtext.ObjectId);
                         }
                     }
                     tr.Commit();
@@ -82,7 +82,7 @@ namespace Scheme_Manager.Assignments
                         if (pr.Status == Bricscad.EditorInput.PromptStatus.Cancel) mtext.Erase();
                         else {
                         XDATA.XDataClass xclass = new XDATA.XDataClass();
-                        xclass.SetXData("GALRIRIOAssignmentText", assign.ID.ToString(), mtext.ObjectId);
+                        xclass.SetXData("GALRIRIOAssignmentText", assign.ID.Handle.ToString(), mtext.ObjectId);
                         }
                     }
                     tr.Commit();
@@ -93,7 +93,7 @@ namespace Scheme_Manager.Assignments
         
         
         /// <summary>
-        /// Removes one assignment from the host's XData and erases the labels linked to that host.
+        /// Removes one assignment from the host's XData and erases that assignment's labels.
         /// </summary>
         public static void DeleteAssignment(Scheme_Manager.Assignment.Assignment assign, string appName)
         {
@@ -170,8 +170,8 @@ namespace Scheme_Manager.Assignments
                             }
                             ent.XData = buffer;
 
-                            // Every label linked to this host is erased, even when the host
-                            // carries other assignments.
+                            // Only the labels linked to this host that show this assignment's
+                            // description are erased.
                             foreach (Teigha.DatabaseServices.ObjectId item in acBlkTblRec)
                             {
                                 if (item.ObjectClass.Name != "AcDbMText")
@@ -179,7 +179,7 @@ namespace Scheme_Manager.Assignments
                                 Teigha.DatabaseServices.MText text = (Teigha.DatabaseServices.MText)tr.GetObject(item, Teigha.DatabaseServices.OpenMode.ForRead);
                                 if (text.GetXDataForApplication("GALRIRIOAssignmentText") != null)
                                 {
-                                    if(text.GetXDataForApplication("GALRIRIOAssignmentText").AsArray()[1].Value.ToString() == assign.ID.ToString())
+                                    if(text.GetXDataForApplication("GALRIRIOAssignmentText").AsArray()[1].Value.ToString() == assign.ID.Handle.ToString() && text.Contents == assign.Description)
                                     {
                                         text.UpgradeOpen();
                                         text.Erase(true);
