@@ -125,6 +125,7 @@ namespace Scheme_Manager {
         private void EquipmentEdit_End(object sender, DataGridCellEditEndingEventArgs e) {
             acDoc = Application.DocumentManager.MdiActiveDocument;
             if (acDoc == null) return;
+            if (e.EditAction == DataGridEditAction.Cancel) return;
             System.Windows.Controls.TextBox editedTextBox = e.EditingElement as System.Windows.Controls.TextBox;
             DataGridColumn dataGridCol = e.Column;
             if (dataGridCol.Header.ToString().Equals("Sysname")) {
@@ -609,7 +610,7 @@ namespace Scheme_Manager {
                                         //Find model space multiline texts
                                         if (id.ObjectClass.Name != "AcDbMText")
                                             continue;
-                                        var acEnt = (MText)transact.GetObject(id, OpenMode.ForWrite);
+                                        var acEnt = (MText)transact.GetObject(id, OpenMode.ForRead);
 
                                         // MTexts whose text is not this cable number but which
                                         // carry a GALRIRIOCableTypes value equal to it are erased,
@@ -642,6 +643,7 @@ namespace Scheme_Manager {
                                                 // Setting XData replaces only the XData of the
                                                 // application named in the buffer; other
                                                 // applications' XData on the label remains.
+                                                acEnt.UpgradeOpen();
                                                 acEnt.XData = rb;
                                             }
                                         }

@@ -490,6 +490,7 @@ namespace Scheme_Manager
         {
             acDoc = Application.DocumentManager.MdiActiveDocument;
             if (acDoc is null) return;
+            if (e.EditAction == DataGridEditAction.Cancel) return;
             try
             {
                 Note item = (Note)NotesDatagrid.SelectedItem;

@@ -361,6 +361,7 @@ namespace cysaria.GUI
         /// </summary>
         private void StructuralDataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            if (e.EditAction == DataGridEditAction.Cancel) return;
             try
             {
                 TextBox tb = e.EditingElement as TextBox;
