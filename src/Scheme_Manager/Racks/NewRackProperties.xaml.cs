@@ -68,22 +68,22 @@ namespace Scheme_Manager.Racks
                     MessageBoxButton.OK);
                 return;
             }
+            // Read before the views are erased, so a quantity that does not parse (pasted text
+            // skips the input filter) throws while the racks still stand.
+            double quant = Convert.ToDouble(Quantity_TextBox.Text);
             // Reads the views before erasing them. Their positions and old sizes are needed to
             // place the replacements.
             List<Rack> racks = FindRackVersions(_rackName);
             RemoveExistingRacks(racks);
             _rackName = RackName_TextBox.Text;
             match = inchesOrMM.Match(Depth_TextBox.Text);
-            // The quantity box has already blocked non-digit input and an empty value. Convert
-            // still uses the current culture.
-            double quant = Convert.ToDouble(Quantity_TextBox.Text);
             string tempInches = match.Groups[0].Value;
             // In inches mode the value is turned into millimetres. For example, 24 in becomes
             // 609.6.
             string inches = mmToInches(match.Groups[0].Value);
             // Drawing units are tenths of a millimetre of the real size, so 600 mm gives a depth
             // of 60. The unit height of 4.4 and the widths of 48.3 and 25.4 follow the same scale.
-            double depth = Convert.ToDouble(inches) / 10;
+            double depth = Convert.ToDouble(inches, CultureInfo.InvariantCulture) / 10;
             double unit = 4.4;
             double width;
             if (_19I_RBTN.IsChecked.GetValueOrDefault())
@@ -136,12 +136,12 @@ namespace Scheme_Manager.Racks
                     if (rack.Depth.EndsWith("\""))
                     {
                         depthOfRack = rack.Depth.Remove(rack.Depth.Length - 1);
-                        depthOfRack = (Convert.ToDouble(depthOfRack) * 25.4).ToString();
+                        depthOfRack = (Convert.ToDouble(depthOfRack, CultureInfo.InvariantCulture) * 25.4).ToString(CultureInfo.InvariantCulture);
                     }
                     // Shifts the side view by half the change in depth, so it stays centred on its
                     // old centre. For example, an old depth of 600 mm and a new scaled depth of 80
                     // give a shift of +10.
-                    double elementValue = Math.Round(rack.InsertPoint.X + ((depth - Convert.ToDouble(depthOfRack) / 10) / 2), 1);
+                    double elementValue = Math.Round(rack.InsertPoint.X + ((depth - Convert.ToDouble(depthOfRack, CultureInfo.InvariantCulture) / 10) / 2), 1);
                     insertPoint = new Teigha.Geometry.Point3d(elementValue, insertPoint.Y, insertPoint.Z);
                     // Width and depth are both passed as depth, because a side view is drawn as
                     // deep as the rack.
@@ -170,7 +170,7 @@ namespace Scheme_Manager.Racks
             string d = "";
             if (inches_RBTN.IsChecked.GetValueOrDefault())
             {
-                d = (Convert.ToDouble(depth, CultureInfo.InvariantCulture) * 25.4).ToString();
+                d = (Convert.ToDouble(depth, CultureInfo.InvariantCulture) * 25.4).ToString(CultureInfo.InvariantCulture);
             }
             else
             {
