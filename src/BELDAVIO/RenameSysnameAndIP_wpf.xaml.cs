@@ -437,7 +437,9 @@ namespace BELDAVIO
                         MessageBox.Show("This is not a BELDAVIO device", "Information");
                     }
 
-                    if (renameOther)
+                    // Linked blocks and labels follow only a pick that read both old values, so a
+                    // block without them never reuses an earlier pick's name or IP.
+                    if (renameOther && sysnameEx && ipEx)
                     {
                         // An unchecked field counts as not changed, so the linked blocks keep
                         // their old value for it.
@@ -909,9 +911,8 @@ namespace BELDAVIO
                     foreach (ObjectId id in advCablingCablesBufferObj)
                     {
                         var cableLabel = (MText)tr.GetObject(id, OpenMode.ForWrite);
-                        // The label is touched only when its text starts with the old name.
-                        // Replace then swaps every occurrence in the text.
-                        if(cableLabel.Text.StartsWith(oldSysname))
+                        // The label is touched only when its text is exactly the old name.
+                        if(cableLabel.Text == oldSysname)
                         {
                             // Contents is set from the plain Text, so any inline formatting in the
                             // label is replaced by plain text.

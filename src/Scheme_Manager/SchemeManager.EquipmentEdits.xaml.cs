@@ -662,9 +662,8 @@ namespace Scheme_Manager
                     foreach (ObjectId id in allAdvancedCables)
                     {
                         var t = (MText)acTrans.GetObject(id, OpenMode.ForWrite);
-                        // Only labels that begin with the old name are rewritten, but Replace
-                        // changes every occurrence of it in the text.
-                        if (oldSysname != "" && t.Text.StartsWith(oldSysname))
+                        // Only labels whose text is exactly the old name are rewritten.
+                        if (oldSysname != "" && t.Text == oldSysname)
                         {
                             t.Contents = t.Text.Replace(oldSysname, newSysname);
                         }
