@@ -56,8 +56,8 @@ namespace BELDAVIO
                 AddToBtr(btr, tr, new Arc(cArc.Center, cArc.Radius, firstIsClockwise ? angle1 : angle2, firstIsClockwise ? angle2 : angle1));
             }
 
-            // Returns true even when the lines never intersect and nothing was changed.
-            return true;
+            // Returns false when the lines never intersect and nothing was changed.
+            return intersectCollection.Count > 0;
         }
 
         /// <summary>
