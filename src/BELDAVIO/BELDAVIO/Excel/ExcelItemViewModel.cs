@@ -236,7 +236,8 @@ namespace BELDAVIO.BELDAVIO.Excel
                 }
                 catch (Exception)
                 {
-
+                    // The row is still listed, so the user sees that it was not checked.
+                    ExcelItemList.Add(new ExcelItem { Model = excelDocument.GetCellValueAsString(row, 1) + " " + excelDocument.GetCellValueAsString(row, 2), Quantity = excelDocument.GetCellValueAsString(row, 3), State = "Not Checked" });
                 }
             }
 
