@@ -1347,25 +1347,28 @@ namespace raldadex.GUI
             var trace = CableTracesDataGrid.SelectedItem as CableTrace;
             if (trace == null) return;
             this.Hide();
-            using (doc.LockDocument())
-            {
-                using (var transaction = db.TransactionManager.StartTransaction())
-                {
-                    var polyline = (Polyline)transaction.GetObject(trace.ObjectId, OpenMode.ForWrite);
-                    // Trace data is removed before the user picks the route again, so cancelling
-                    // the pick leaves the polyline without trace data.
-                    ClearXData(polyline);
-                    transaction.Commit();
-                }
-            }
-
             try
             {
                 var addCableRoute = new AddCableRoute(trace.Model);
             }
             catch (System.Exception ex)
-            { }
+            { System.Windows.MessageBox.Show(ex.Message); }
             ctvm.CableTraceUpdate();
+            // The old polyline's trace data is removed only once the pick has put the title on
+            // another polyline, so a cancelled or failed pick keeps it.
+            if (ctvm.CableTraceItems.Count(x => x.Model == trace.Model) > 1)
+            {
+                using (doc.LockDocument())
+                {
+                    using (var transaction = db.TransactionManager.StartTransaction())
+                    {
+                        var polyline = (Polyline)transaction.GetObject(trace.ObjectId, OpenMode.ForWrite);
+                        ClearXData(polyline);
+                        transaction.Commit();
+                    }
+                }
+                ctvm.CableTraceUpdate();
+            }
             ed.UpdateScreen();
             this.Show();
         }
