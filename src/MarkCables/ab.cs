@@ -158,6 +158,8 @@ namespace MarkCables
             {
                 foreach (SelectedObject id in selected)
                 {
+                    // A marker erased for an earlier line of this device is passed over.
+                    if (id.ObjectId.IsErased) continue;
                     try
                     {
                         Entity ent = tr.GetObject(id.ObjectId, OpenMode.ForRead) as Entity;
@@ -305,6 +307,8 @@ namespace MarkCables
 
                     foreach (SelectedObject id in selected)
                     {
+                        // A marker erased while unmarking a line of this frame is passed over.
+                        if (id.ObjectId.IsErased) continue;
                         Entity entity = tr.GetObject(id.ObjectId, OpenMode.ForRead) as Entity;
                         if (entity is BlockReference)
                         {

@@ -403,6 +403,8 @@ namespace ZenraRia
             {
                 foreach (SelectedObject so in selected)
                 {
+                    // A marker erased for an earlier stub of this block is passed over.
+                    if (so.ObjectId.IsErased) continue;
                     try
                     {
                         Entity entity = tr.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
@@ -438,6 +440,8 @@ namespace ZenraRia
             {
                 foreach (SelectedObject so in selected)
                 {
+                    // A marker erased for an earlier stub of this block is passed over.
+                    if (so.ObjectId.IsErased) continue;
                     try
                     {
                         Entity entity = tr.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
@@ -564,6 +568,8 @@ namespace ZenraRia
 
                     foreach (SelectedObject so in ss)
                     {
+                        // A marker erased while unmarking a stub of this frame is passed over.
+                        if (so.ObjectId.IsErased) continue;
                         Entity entity = acTrans.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
                         if (entity is BlockReference)
                         {

@@ -415,6 +415,8 @@ namespace ZenraRia
             {
                 foreach (SelectedObject so in selected)
                 {
+                    // A marker erased for an earlier stub of this block is passed over.
+                    if (so.ObjectId.IsErased) continue;
                     try
                     {
                         Entity ent = tr.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
@@ -445,6 +447,8 @@ namespace ZenraRia
             {
                 foreach (SelectedObject so in selected)
                 {
+                    // A marker erased for an earlier stub of this block is passed over.
+                    if (so.ObjectId.IsErased) continue;
                     try
                     {
                         Entity ent = tr.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
@@ -563,6 +567,8 @@ namespace ZenraRia
                     BlockTableRecord ms = tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                     foreach (SelectedObject selObj in selSet)
                     {
+                        // A marker erased while unmarking a stub of this frame is passed over.
+                        if (selObj.ObjectId.IsErased) continue;
                         Entity ent = tr.GetObject(selObj.ObjectId, OpenMode.ForRead) as Entity;
                         if (ent is BlockReference)
                         {

@@ -117,6 +117,8 @@ namespace ZenraRia
             {
                 foreach (SelectedObject selOb in selected)
                 {
+                    // A marker erased for an earlier line of this device is passed over.
+                    if (selOb.ObjectId.IsErased) continue;
                     try
                     {
                         Entity ent = tr.GetObject(selOb.ObjectId, OpenMode.ForRead) as Entity;
@@ -264,6 +266,8 @@ namespace ZenraRia
                     BlockTableRecord ms = tr.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                     foreach (SelectedObject selObj in selectionSet)
                     {
+                        // A marker erased while unmarking a line of this frame is passed over.
+                        if (selObj.ObjectId.IsErased) continue;
                         Entity ent = tr.GetObject(selObj.ObjectId, OpenMode.ForRead) as Entity;
                         if (ent is BlockReference)
                         {

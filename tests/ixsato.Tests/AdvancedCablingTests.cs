@@ -59,7 +59,8 @@ namespace ixsato.Tests
             Document doc = TestHost.NewDrawing();
             Device(doc, "A", "DEV1", 0, -6, 10, 5);
             Device(doc, "B", "DEV2", 100, -6, 12, 4);
-            doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
+            // The first side is framed three times: the second frame unmarks both connectors.
+            doc.Editor.Queue(new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), new Point3d(-10, 0, 0), new Point3d(-3, 20, 0), PromptStatus.None,
                 new Point3d(90, 0, 0), new Point3d(97, 20, 0), PromptStatus.None,
                 new Point3d(-6, 10, 0), new Point3d(50, 10, 0), new Point3d(50, 8, 0), new Point3d(94, 8, 0), PromptStatus.None);
             TestHost.New("MarkCables.ab", "Draw");
@@ -206,8 +207,10 @@ namespace ixsato.Tests
             Assert.Equal("W05", XData(arrow, "BELDAVIOAdvancedCabling"));
         }
 
-        [Fact]
-        public void FramingAMarkedPanelConnectorAgainTakesItsMarkerOutOfBothLists()
+        [Theory]
+        [InlineData("ZenraRia.ARR")]
+        [InlineData("ZenraRia.FEATH")]
+        public void FramingAMarkedPanelConnectorAgainTakesItsMarkerOutOfBothLists(string type)
         {
             Document doc = TestHost.NewDrawing();
             ObjectId panel = Device(doc, "P", "PP1", 0, -6, 15, 5);
@@ -217,17 +220,15 @@ namespace ixsato.Tests
                 ((AttributeReference)tr.GetObject(br.AttributeCollection[0], OpenMode.ForWrite)).Tag = "PATCHNAME";
                 tr.Commit();
             }
-            object arr = Bare("ZenraRia.ARR");
+            object arr = Bare(type);
             List<ObjectId> list = Field<List<ObjectId>>(arr, "_firstSide"), blocks = Field<List<ObjectId>>(arr, "_firstSideBR");
             doc.Editor.Queue(new Point3d(-1, 0, 0), new Point3d(1, 20, 0), PromptStatus.None);
             Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, list, blocks, "\nFrame"));
-            Circle marker = TestHost.All<Circle>(doc).Single();
-            Assert.Equal(new Point3d(0, 10, 0), marker.Center);
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                Assert.False((bool)Call(arr, "CheckExistedCircles", SelectionSet.FromObjectIds(new[] { marker.ObjectId }), tr, new Line(new Point3d(0, 0, 0), new Point3d(0, 20, 0)), Matrix3d.Identity, list));
-                tr.Commit();
-            }
+            Assert.Equal(new Point3d(0, 10, 0), TestHost.All<Circle>(doc).Single().Center);
+            // The same frame again unmarks the connector; the erased marker in it is passed over.
+            doc.Editor.Queue(new Point3d(-1, 0, 0), new Point3d(1, 20, 0), PromptStatus.None);
+            Assert.True((bool)Call(arr, "Main", doc, doc.Database, doc.Editor, Matrix3d.Identity, (byte)0, (byte)255, list, blocks, "\nFrame"));
+            Assert.Empty(TestHost.All<Circle>(doc));
             Assert.Empty(list);
             Assert.Empty(blocks);
         }
