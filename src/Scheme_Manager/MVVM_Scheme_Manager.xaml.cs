@@ -491,11 +491,9 @@ namespace Scheme_Manager {
                         if (entXData != null) {
                             var enumerator = entXData.GetEnumerator();
                             while (enumerator.MoveNext()) {
-                                // Only the cabling of this very cable number is erased.
-                                if (enumerator.Current.Value.ToString() == Sysname) {
-                                    // UpgradeOpen on an entity already erased within this loop is
-                                    // not guarded; an entity with several matching values is
-                                    // erased again.
+                                // Only the cabling of this very cable number is erased, and
+                                // an entity with several matching values only once.
+                                if (enumerator.Current.Value.ToString() == Sysname && !acEnt.IsErased) {
                                     acEnt.UpgradeOpen();
                                     acEnt.Erase(true);
                                 }
@@ -507,7 +505,7 @@ namespace Scheme_Manager {
                         if (entXData != null) {
                             var enumerator = entXData.GetEnumerator();
                             while (enumerator.MoveNext()) {
-                                if (enumerator.Current.Value.ToString() == Sysname) {
+                                if (enumerator.Current.Value.ToString() == Sysname && !acEnt.IsErased) {
                                     acEnt.UpgradeOpen();
                                     acEnt.Erase(true);
                                 }
@@ -517,7 +515,7 @@ namespace Scheme_Manager {
                         if (entXData != null) {
                             var enumerator = entXData.GetEnumerator();
                             while (enumerator.MoveNext()) {
-                                if (enumerator.Current.Value.ToString() == Sysname) {
+                                if (enumerator.Current.Value.ToString() == Sysname && !acEnt.IsErased) {
                                     acEnt.UpgradeOpen();
                                     acEnt.Erase(true);
                                 }
