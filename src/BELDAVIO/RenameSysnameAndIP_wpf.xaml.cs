@@ -166,14 +166,14 @@ namespace BELDAVIO
                 {
                     continue;
                 }
-                var blRef = tr.GetObject(bt_objectId, OpenMode.ForWrite) as BlockReference;
+                var blRef = tr.GetObject(bt_objectId, OpenMode.ForWrite, false, true) as BlockReference;
 
 
                 var atts = blRef.AttributeCollection;
 
                 foreach (ObjectId arId in atts)
                 {
-                    AttributeReference ar = tr.GetObject(arId, OpenMode.ForWrite) as AttributeReference;
+                    AttributeReference ar = tr.GetObject(arId, OpenMode.ForWrite, false, true) as AttributeReference;
 
                     if (ar.Tag == "LOCATION")
                     {
@@ -339,12 +339,12 @@ namespace BELDAVIO
                 {
                     using (Teigha.DatabaseServices.Transaction tr = doc.TransactionManager.StartTransaction())
                     {
-                        blRef = (BlockReference)tr.GetObject(per.ObjectId, OpenMode.ForWrite);
+                        blRef = (BlockReference)tr.GetObject(per.ObjectId, OpenMode.ForWrite, false, true);
 
                         AttributeCollection atts = blRef.AttributeCollection;
                         foreach (ObjectId arId in atts)
                         {
-                            AttributeReference ar = (AttributeReference)tr.GetObject(arId, OpenMode.ForWrite);
+                            AttributeReference ar = (AttributeReference)tr.GetObject(arId, OpenMode.ForWrite, false, true);
 
                             if (ar.Tag.Equals("SYSNAME") || ar.Tag.Equals("FRAMENAME"))
                             {
@@ -564,7 +564,7 @@ namespace BELDAVIO
                             bool isSetted = false;
                             foreach (ObjectId attId in attCol)
                             {
-                                DBObject obj = tr.GetObject(attId, OpenMode.ForWrite);
+                                DBObject obj = tr.GetObject(attId, OpenMode.ForWrite, false, true);
                                 AttributeReference attRef = obj as AttributeReference;
                                 // A block counts as linked when its SYSNAME or FRAMENAME equals
                                 // the old name.
