@@ -365,13 +365,12 @@ namespace GetRackInfoFinal
         }
 
         /// <summary>
-        /// Sets <see cref="GetRackInfo"/> to "Enable" when listbox has items else "Disable".
+        /// Sets <see cref="GetRackInfo"/> to "Enable" when a rack is selected else "Disable".
         /// </summary>
         private void SetButton()
         {
-            // Enabled whenever the rack list has items; selection events can only fire when it has
-            // some.
-            GetRackInfo.IsEnabled = (ListOfRacks_Listbox.Items.Count > 0) ? true : false;
+            // A rack that is deselected again (Ctrl+click) disables the button too.
+            GetRackInfo.IsEnabled = (ListOfRacks_Listbox.SelectedItem != null) ? true : false;
         }
 
         /// <summary>
